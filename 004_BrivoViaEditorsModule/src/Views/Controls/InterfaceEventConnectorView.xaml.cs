@@ -1,0 +1,20 @@
+using System.Windows.Controls;
+
+namespace BrivoVia.EditorsModule.Views.Controls
+{
+    public partial class InterfaceEventConnectorView : UserControl
+    {
+    #region Constructor
+
+        /// <summary>
+        /// The connector view's content is declared entirely in its XAML.
+        /// </summary>
+        public InterfaceEventConnectorView()
+        {
+            // Loads the markup; code using named elements must follow this.
+            this.InitializeComponent();
+        }
+
+    #endregion
+    }
+}

@@ -1,0 +1,448 @@
+using System;
+using System.ComponentModel;
+
+namespace BrivoVia.Infrastructure.Common
+{
+    /// <summary>
+    /// Which kind of data map an entry belongs to: one owned by the project or one shipped with the
+    /// tool.
+    /// </summary>
+    public enum DataMapType
+    {
+        Project,
+        BrivoVia
+    }
+
+    public enum DeviceChangeType
+    {
+        AppDefinition,
+        Selected
+    }
+
+    /// <summary>
+    /// Members carry no explicit values, so their numbers follow declaration order; insert new
+    /// kinds before Unknown so Unknown stays last.
+    /// </summary>
+    public enum DocumentType
+    {
+        Mapping,
+        FunctionBlock,
+        ServiceInterface,
+        ApplicationBlock,
+        ApplicationBlockMonitor,
+        Device,
+        RunEnvironment,
+        InterfaceFb,
+        StateMachine,
+        Code,
+        LuaLibrary,
+        InterfaceSi,
+        Text,
+        Unknown
+    }
+        
+    /// <summary>
+    /// The name is kept exactly as spelled because callers refer to it; renaming it breaks every
+    /// use.
+    /// </summary>
+    public enum EidtorTarget
+    {
+        App,
+        Service,
+    }
+
+    public enum EConnectorType
+    {
+        Empty,
+        EventConnection,
+        DataConnection
+    }
+
+    /// <summary>
+    /// Member names are lower case and may be matched against platform strings as text, so do not
+    /// rename them.
+    /// </summary>
+    public enum BrivoViaDevicePlatform
+    {
+        win32,
+        win64,
+        raspbian,
+        pixtend_v2,
+        plcnext
+    }
+
+    /// <summary>
+    /// Unknown is the last member, so new sources belong before it to keep it last.
+    /// </summary>
+    public enum FunctionBlockTypeSource
+    {
+        Fbrt,
+        BrivoVia,
+        Project,
+        Module,
+        Unknown
+    }
+
+    public enum InterfaceEntryFieldType
+    {
+        Name,
+        Comment,
+        Type,
+        ArraySize,
+        InitialValue,
+        DataValue
+    }
+
+    public enum InterfaceEntryType
+    {
+        InEvent,
+        InputVariable,
+        OutEvent,
+        OutputVariable,
+        Socket,
+        Plug,
+        InternalVariable
+    }
+
+    public enum MappingEventType
+    {
+        DataUpdated
+    }
+
+    /// <summary>
+    /// The Description text is what a converter reading DescriptionAttribute shows to the user; the
+    /// member name is never shown.
+    /// </summary>
+    public enum MappingMemoryViewType
+    {
+        [Description("Show bits")]
+        BitView,
+        [Description("Show bytes")]
+        ByteView,
+    }
+
+    public enum ModifiedEditorType
+    {
+        Mapping,
+        FunctionBlock,
+        ApplicationBlock,
+        ProjectItems
+    }
+
+    public enum ModifiedElementType
+    {
+        Project,
+        Description,
+        Program,
+        Reference,
+        ApplicationBlock,
+        FunctionBlock,
+        RunEnvironment,
+        DataMap,
+        Tag,
+        DataIn,
+        DataOut,
+        EventIn,
+        EventOut
+    }
+
+    public enum ModifiedEventType
+    {
+        Rename,
+        Delete,
+        Add
+    }
+
+    public enum MonitorDocumentType
+    {
+        ApplicationBlock,
+        RunEnvironment
+    }
+
+    /// <summary>
+    /// ValueReceived is in the same list as the user requests, so one handler can take both
+    /// outgoing requests and incoming values.
+    /// </summary>
+    public enum MonitorRequestType
+    {
+        AddWatch,
+        RemoveWatch,
+        ResetAllWatch,
+        TriggerEvent,
+        ForceValue,
+        RemoveValue,
+        ValueReceived,
+    }
+
+    /// <summary>
+    /// Plural members name the folder nodes and singular members name their children; Empty is the
+    /// last value and means no element.
+    /// </summary>
+    public enum ProjectElementType
+    {
+        Project,
+        Description,
+        Program,
+        References,
+        Reference,
+        Devices,
+        Device,
+        ApplicationBlocks,
+        ApplicationBlock,
+        FunctionBlocks,
+        FunctionBlock,
+        RunEnvironments,
+        RunEnvironment,
+        Services,
+        ServiceContract,
+        DataMaps,
+        DataMap,
+        Scripts,
+        LuaLibraries,
+        LuaLibrary,
+        Empty
+    }
+
+    /// <summary>
+    /// ActiveRunEnvironment is separate from RunEnvironment so the active one can be drawn
+    /// differently in the tree.
+    /// </summary>
+    public enum ProjectElementIconType
+    {
+        Project,
+        Folder,
+        Reference,
+        References,
+        Device,
+        ApplicationBlock,
+        ApplicationBlockUi,
+        FunctionBlock,
+        RunEnvironments,
+        RunEnvironment,
+        ActiveRunEnvironment,
+        ServiceContract,
+        DataMap,
+        LuaLibrary,
+        TextFile,
+        None
+    }
+
+    public enum RenameEditorType
+    {
+        Mapping,
+        FunctionBlock,
+        ApplicationBlock,
+        ProjectItems
+    }
+
+    public enum RenamedElementType
+    {
+        Project,
+        Description,
+        Program,
+        Reference,
+        ApplicationBlock,
+        FunctionBlock,
+        RunEnvironment,
+        DataMap,
+        Tag,
+        DataIn,
+        DataOut,
+        EventIn,
+        EventOut
+    }
+
+    /// <summary>
+    /// Same two values as EditType; the two enums are not interchangeable, so convert explicitly
+    /// between them.
+    /// </summary>
+    public enum RunMode
+    {
+        Editor,
+        Monitor
+    }
+
+    /// <summary>
+    /// Segment Behaviour
+    /// only for Routing
+    /// Source = connection is closest to StartPoint
+    /// Destination = connection is closest to EndPoint
+    /// </summary>
+    public enum SegmentBehaviour
+    {
+        /// <summary>
+        /// Horizontal, Vertical and Dot describe the shape of a segment; Source and Destination are
+        /// used only for routing, as the summary says.
+        /// </summary>
+        Horizontal, 
+        Vertical, 
+        Dot,
+        Wrong,
+        Source,
+        Destination
+    }
+
+    public enum ServiceContractEventType
+    {
+        VersionChanged,
+        PlatformEnabledChanged,
+        ActionsChanged,
+        ParametersChanged
+    }
+
+    public enum ServiceInterfaceType
+    {
+        Input,
+        Output
+    }
+
+    public enum StateMachineElementPropertyType
+    {
+        Name,
+        Condition,
+        Position,
+        SetStartState,
+        EntryActions,
+        OutTransitions,
+    }
+
+    public enum StateMachineElementType
+    {
+        State,
+        Transition,
+        Anchor,
+    }
+
+    public enum TagEventType
+    {
+        TagSelected,
+        TagRenamed,
+        TagOffsetChanged,
+        TagBitOffsetChanged,
+        TagArraySizeChanged,
+        TagDataTypeChanged,
+        TagSourceChanged,
+        TagValueUpdate,
+        TagValueProvided
+    }
+
+    public enum ToolBoxEntryType
+    {
+        ToolBox,
+        ToolBoxTray,
+        Basic,
+        Composite,
+        Adapter,
+        /// <summary>
+        /// Empty is a member in the middle of the list, not the default, so the default value is
+        /// ToolBox.
+        /// </summary>
+        Empty,
+        Device,
+        ApplicationBlock,
+        ServiceContract,
+        Extension,
+        Map,
+        Service_In,
+        Service_Out,
+    }
+
+    /// <summary>
+    /// Every Add member comes right before its matching Remove, which lets an undo step be paired
+    /// with its inverse.
+    /// </summary>
+    public enum UndoRedoEventType
+    {
+        AddFunctionBlock,
+        RemoveFunctionBlock,
+        AddIoBlock,
+        RemoveIoBlock,
+        AddConnector,
+        RemoveConnector,
+        AddEndPoint,
+        RemoveEndPoint,
+    }
+
+    public enum VariableEventType
+    {
+        Delete,
+        UpdateName,
+        Create,
+        Select
+    }
+
+    public enum VariableSource
+    {
+        AllVariables,
+        InputVariables,
+        OutputVariables,
+        InternalVariables
+    }
+
+    public enum ExportType
+    {
+        Project,
+        Template,
+        Release,
+    }
+
+    public enum EditType
+    {
+        Editor,
+        Monitor
+    }
+    /// <summary>
+    /// Represents the source of a value.
+    /// </summary>
+    public enum ValueSourceType
+    {
+        /// <summary>
+        /// Default is the zero value, so a value that was never assigned reads as Default.
+        /// </summary>
+        Default,
+        Configuration,
+        Monitor,
+        Forced
+    }
+
+    /// <summary>
+    /// Application Editor Types
+    /// </summary>
+    public enum EditorType
+    {
+        /// <summary>
+        /// Interface Editor
+        /// </summary>
+        InterfaceEditor,
+
+        /// <summary>
+        /// Application Editor
+        /// </summary>
+        ApplicationEditor,
+
+        /// <summary>
+        /// Application Monitor
+        /// </summary>
+        ApplicationMonitor,
+
+        /// <summary>
+        /// Configuration Editor
+        /// </summary>
+        ConfigurationEditor,
+
+        /// <summary>
+        /// Configuration Monitor
+        /// </summary>
+        ConfigurationMonitor,
+
+        /// <summary>
+        /// Device Editor
+        /// </summary>
+        DeviceEditor,
+
+        /// <summary>
+        /// Device Monitor
+        /// </summary>
+        DeviceMonitor
+    }
+}

@@ -1,0 +1,22 @@
+using BrivoVia.Infrastructure.Types.Output;
+
+namespace BrivoVia.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// Writes messages to the output window, tagged with a type and a source.
+    /// </summary>
+    public interface IOutputMessageManager
+    {
+        /// <summary>
+        /// id may be null; level sets how far the message is indented.
+        /// </summary>
+        void PostOutputMessage(string message, int? id, int level, OutputWindowMessageType type,
+            OutputWindowSourceType source);
+
+        void PostOutputMessage(string message, OutputWindowMessageType type, OutputWindowSourceType source);
+        /// <summary>
+        /// Switches which source the output window shows.
+        /// </summary>
+        void ChangeOutputWindowSource(OutputWindowSourceType type);
+    }
+}
