@@ -72,6 +72,48 @@ namespace BrivoVia.Infrastructure.Common
     }
 
     /// <summary>
+    /// The runtime an app runs on. An app stores the member name as its Target text, and the
+    /// launcher starts the executable named after it in lower case (brivovia.exe).
+    /// </summary>
+    public enum AppTarget
+    {
+        /// <summary>
+        /// The BrivoVia runtime: a native executable that loads the app's boot file and is
+        /// managed, monitored and mapped over the Melrevio ports.
+        /// </summary>
+        BrivoVia,
+
+        /// <summary>
+        /// The FBRT Java runtime (fbrt.jar), whose resources are created over the FORTE protocol
+        /// and which shows the app's panels.
+        /// </summary>
+        UserInterface
+    }
+
+    /// <summary>
+    /// The kind of runtime an application block is made for, as stored in the block's Target.
+    /// </summary>
+    public enum ApplicationBlockTarget
+    {
+        Executable
+    }
+
+    /// <summary>
+    /// What a tool or project item is when dragged onto an editor; None starts no drag.
+    /// </summary>
+    public enum ApplicationToolType
+    {
+        None,
+        FunctionBlock,
+        ApplicationBlock,
+        Service,
+        Device,
+        Map,
+        ServiceProvider,
+        RunEnvironment
+    }
+
+    /// <summary>
     /// Unknown is the last member, so new sources belong before it to keep it last.
     /// </summary>
     public enum FunctionBlockTypeSource

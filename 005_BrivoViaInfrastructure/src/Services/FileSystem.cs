@@ -84,7 +84,7 @@ namespace BrivoVia.Infrastructure.Services
             }
             catch (Exception ex) when (IsCommonFileSystemException(ex))
             {
-                throw new DirectoryCreateException(string.Format(Errors.creating_directory_failed, path), ex);
+                throw new DirectoryCreateException(string.Format(Errors.creating_directory_failed, path, ex.Message), ex);
             }
         }
 
@@ -97,7 +97,7 @@ namespace BrivoVia.Infrastructure.Services
             }
             catch (Exception ex) when (IsCommonFileSystemException(ex))
             {
-                throw new DirectoryDeleteException(string.Format(Errors.deleting_directory_failed, path), ex);
+                throw new DirectoryDeleteException(string.Format(Errors.deleting_directory_failed, path, ex.Message), ex);
             }
         }
 
@@ -133,7 +133,7 @@ namespace BrivoVia.Infrastructure.Services
             }
             catch (Exception ex) when (IsCommonFileSystemException(ex))
             {
-                throw new CopyException(string.Format(Errors.copying_directory_failed, sourcePath, destPath), ex);
+                throw new CopyException(string.Format(Errors.copying_directory_failed, sourcePath, destPath, ex.Message), ex);
             }
         }
 

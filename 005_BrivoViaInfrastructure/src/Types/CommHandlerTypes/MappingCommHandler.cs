@@ -1,3 +1,4 @@
+using BrivoVia.Infrastructure.Interfaces.Comm;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping;
 
@@ -6,7 +7,7 @@ namespace BrivoVia.Infrastructure.Types.CommHandlerTypes
     /// <summary>
     /// No members of its own; derived handlers define all behaviour.
     /// </summary>
-    public abstract class MappingCommHandler
+    public abstract class MappingCommHandler : IDataStream
     {
     }
 }
