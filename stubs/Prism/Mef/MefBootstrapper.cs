@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Prism.Events;
 using Prism.Logging;
 using Prism.Modularity;
 using Prism.Regions;
@@ -71,7 +72,8 @@ namespace Prism.Mef
         /// </summary>
         protected virtual void ConfigureAggregateCatalog()
         {
-            AggregateCatalog.Catalogs.Add(new AssemblyCatalog(typeof(MefBootstrapper).Assembly));
+            AggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(EventAggregator), typeof(RegionManager),
+                typeof(RegionViewRegistry), typeof(RegionAdapterMappings), typeof(RegionBehaviorFactory)));
         }
 
         /// <summary>
@@ -109,7 +111,13 @@ namespace Prism.Mef
             return mappings;
         }
 
-        protected abstract DependencyObject CreateShell();
+        /// <summary>
+        /// The main window; none by default, and then no shell step runs.
+        /// </summary>
+        protected virtual DependencyObject CreateShell()
+        {
+            return null;
+        }
 
         protected virtual void InitializeShell()
         {
