@@ -51,7 +51,6 @@ namespace Prism.Mef
             ConfigureRegionAdapterMappings();
 
             CreateAndShowShell();
-            Logger.Log("Initializing modules.", Category.Debug, Priority.Low);
             InitializeModules();
             Logger.Log("Bootstrapper sequence completed.", Category.Debug, Priority.Low);
         }
@@ -79,11 +78,11 @@ namespace Prism.Mef
         /// <summary>
         /// A container over the aggregate catalog in which each part type counts once, although
         /// two catalogs may reach the same assembly (a directory scan also finds the exe's own
-        /// assembly and this one).
+        /// assembly and this one). Thread-safe, as background tasks also resolve parts.
         /// </summary>
         protected virtual CompositionContainer CreateContainer()
         {
-            return new CompositionContainer(new DistinctPartsCatalog(AggregateCatalog));
+            return new CompositionContainer(new DistinctPartsCatalog(AggregateCatalog), true);
         }
 
         /// <summary>
