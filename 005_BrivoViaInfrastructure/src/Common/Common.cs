@@ -91,14 +91,6 @@ namespace BrivoVia.Infrastructure.Common
     }
 
     /// <summary>
-    /// The kind of runtime an application block is made for, as stored in the block's Target.
-    /// </summary>
-    public enum ApplicationBlockTarget
-    {
-        Executable
-    }
-
-    /// <summary>
     /// What a tool or project item is when dragged onto an editor; None starts no drag.
     /// </summary>
     public enum ApplicationToolType
