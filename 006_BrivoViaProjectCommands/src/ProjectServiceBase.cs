@@ -83,19 +83,19 @@ namespace BrivoVia.ProjectCommands
 
             switch (result)
             {
-                case CompletionState.Pass:
+                case CompletionState.Success:
                 {
                     var msg = string.Format(Messages.complete, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);
                     break;
                 }
-                case CompletionState.Fail:
+                case CompletionState.Failed:
                 {
                     var msg = string.Format(Messages.error_complete, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);
                     break;
                 }
-                case CompletionState.Cancel:
+                case CompletionState.Cancelled:
                 {
                     var msg = string.Format(Messages.cancelled, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);

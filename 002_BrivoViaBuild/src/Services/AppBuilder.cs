@@ -172,7 +172,7 @@ namespace BrivoVia.Build.Services
             catch (OperationCanceledException)
             {
                 BuildCancel = true;
-                return CompletionState.Canceled;
+                return CompletionState.Cancelled;
             }
         }
 
@@ -183,7 +183,7 @@ namespace BrivoVia.Build.Services
             // Because of ConfigureAwait(false), the boot directory and extension steps continue
             // off the UI thread. If the token is already canceled, the task is canceled and the
             // await throws OperationCanceledException, which OnCommand turns into
-            // CompletionState.Canceled.
+            // CompletionState.Cancelled.
             var buildRuntimeSuccess = await Task.Factory.StartNew(() => BuildRuntimes(cToken), cToken).ConfigureAwait(false);
             Logger.LogDebug($"BuildRuntimes complete with result <{buildRuntimeSuccess}>");
 

@@ -103,7 +103,7 @@ namespace BrivoVia.Build.Services
             }, cToken).ConfigureAwait(false);
 
             // DeleteAppsDirectory returns true on every path, so this always reports Success.
-            return result ? CompletionState.Success : CompletionState.Fail;
+            return result ? CompletionState.Success : CompletionState.Failed;
         }
 
         #endregion

@@ -108,12 +108,12 @@ namespace BrivoVia.EditorsModule.Services
         }
 
         /// <summary>
-        /// Only EnvironmentActiveChanged events move the active path; other configuration events
+        /// Only ActiveConfiguration events move the active path; other configuration events
         /// are ignored.
         /// </summary>
         private void ActiveConfigurationChanged(ConfigurationInfo data)
         {
-            if (data.EventType == ConfigurationEventType.EnvironmentActiveChanged)
+            if (data.EventType == ConfigurationEventType.ActiveConfiguration)
                 _activeRunEnvironment = data.Path;
         }
 

@@ -523,7 +523,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             var parameter = new ConfigurationInfo();
             parameter.Name = Name;
             parameter.Path = FilePath;
-            parameter.EventType = ConfigurationEventType.NewValue;
+            parameter.EventType = ConfigurationEventType.SetDefaultConfiguration;
             EventAggregator.GetEvent<ConfigurationChangedEvent>().Publish(parameter);
         }
 

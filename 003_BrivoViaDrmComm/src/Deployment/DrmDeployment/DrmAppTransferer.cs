@@ -178,7 +178,7 @@ namespace BrivoVia.DrmComm.Deployment.DrmDeployment
                 throw new TransferException("Transfer failed.", e);
             }
             Logger.LogInfo("App transfer result available");
-            return transferAppSuccess ? CompletionState.Success : CompletionState.Fail;
+            return transferAppSuccess ? CompletionState.Success : CompletionState.Failed;
         }
 
         /// <summary>

@@ -174,12 +174,12 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                         StatusBarStatus.Ready,
                         Messages.Kill.StatusBar.Messages.kill_complete);
                     break;
-                case CompletionState.Error:
+                case CompletionState.Failed:
                     _dependency.Resolve<IStatusBarNotifier>().PostMessage(0,
                         StatusBarStatus.Ready,
                         Messages.Kill.StatusBar.Messages.kill_error_complete);
                     break;
-                case CompletionState.Cancel:
+                case CompletionState.Cancelled:
                     _dependency.Resolve<IStatusBarNotifier>().PostMessage(0,
                         StatusBarStatus.Ready,
                         Messages.Kill.StatusBar.Messages.kill_cancelled);
@@ -223,11 +223,11 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                 cToken.ThrowIfCancellationRequested();
 
-                return isKillSuccess ? CompletionState.Success : CompletionState.Error;
+                return isKillSuccess ? CompletionState.Success : CompletionState.Failed;
             }
             catch (OperationCanceledException)
             {
-                return CompletionState.Cancel;
+                return CompletionState.Cancelled;
             }
         }
 

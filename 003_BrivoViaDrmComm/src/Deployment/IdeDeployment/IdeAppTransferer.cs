@@ -160,7 +160,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                 Logger.LogDebug($"Finished TransferApps with result <{result}>");
                 _previousTransferInvalid = !result;
-                return result ? CompletionState.Success : CompletionState.Fail;
+                return result ? CompletionState.Success : CompletionState.Failed;
             }
             catch (OperationCanceledException)
             {

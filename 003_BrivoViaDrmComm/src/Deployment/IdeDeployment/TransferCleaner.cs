@@ -156,7 +156,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             }
             catch (OperationCanceledException)
             {
-                return CompletionState.Canceled;
+                return CompletionState.Cancelled;
             }
         }
         private bool DeleteDeployDirectories(CancellationToken cToken)
@@ -263,7 +263,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                 // OK retries the whole device from the start, recursively and without a limit;
                 // Cancel becomes an OperationCanceledException, which OnCommand reports as
-                // Canceled.
+                // Cancelled.
                 if (MessageService.AskOkCancelQuestion(message))
                 {
                     return DeleteRemoteDeployementDirectory(path, device, cToken);

@@ -151,7 +151,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             }
             catch (OperationCanceledException)
             {
-                return CompletionState.Cancel;
+                return CompletionState.Cancelled;
             }
         }
 

@@ -119,7 +119,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             Commands.CancelOperation.UnregisterCommand(StopApplicationsCommand.CancelCommand);
             _logger.LogDebug("Unregistered Stop Cancel Command.");
 
-            // Any result other than Success, Rejected or Cancelled leaves the status bar
+            // Any result other than Success, Failed or Cancelled leaves the status bar
             // unchanged.
             switch (result)
             {
@@ -128,7 +128,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 case CompletionState.Success:
                     PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_complete, 0);
                     break;
-                case CompletionState.Rejected:
+                case CompletionState.Failed:
                     PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_error_complete, 0);
                     break;
                 case CompletionState.Cancelled:

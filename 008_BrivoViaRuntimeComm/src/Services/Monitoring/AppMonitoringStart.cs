@@ -185,7 +185,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                     StatusBarNotifier.PostMessage(0, StatusBarStatus.Ready, "Monitoring command complete successfully.");
 
                     break;
-                case CompletionState.Failure:
+                case CompletionState.Failed:
                     StatusBarNotifier.PostMessage(0, StatusBarStatus.Ready, "Monitoring command complete with error.");
                     break;
                 case CompletionState.Cancelled:
@@ -264,7 +264,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
                 #endregion Run
 
-                return result ? CompletionState.Success : CompletionState.Failure;
+                return result ? CompletionState.Success : CompletionState.Failed;
             }
             catch (OperationCanceledException)
             {

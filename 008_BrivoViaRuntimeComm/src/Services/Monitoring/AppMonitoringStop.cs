@@ -117,10 +117,10 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         case CompletionState.Success:
           PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_complete, 0);
           break;
-        case CompletionState.Fail:
+        case CompletionState.Failed:
           PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_error_complete, 0);
           break;
-        case CompletionState.Cancel:
+        case CompletionState.Cancelled:
           PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_terminated, 0);
           break;
       }
