@@ -1,0 +1,95 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using BrivoVia.Infrastructure.Commands;
+using Xunit;
+
+namespace BrivoVia.Tests.Commands
+{
+    public class AsyncCommandTests
+    {
+        [Fact]
+        public async Task RunReportsItsResultAndIsExecutingOnlyWhileRunning()
+        {
+            var gate = new TaskCompletionSource<CompletionState>();
+            CompletionState? completed = null;
+            var command = AsyncCommand.Create(_ => gate.Task, () => true, r => completed = r, e => throw e);
+
+            var run = command.ExecuteAsync(null);
+
+            Assert.True(command.IsExecuting);
+            Assert.False(command.CanExecute(null));
+            Assert.True(command.CancelCommand.CanExecute(null));
+
+            gate.SetResult(CompletionState.Success);
+            await run;
+
+            Assert.Equal(CompletionState.Success, completed);
+            Assert.False(command.IsExecuting);
+            Assert.True(command.CanExecute(null));
+            Assert.False(command.CancelCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public async Task CancelCommandCancelsTheRunAndAnUncaughtCancelReachesOnError()
+        {
+            AggregateException fault = null;
+            var completedCalled = false;
+            var command = AsyncCommand.Create<CompletionState>(
+                async token =>
+                {
+                    await Task.Delay(Timeout.Infinite, token);
+                    return CompletionState.Success;
+                },
+                () => true, _ => completedCalled = true, e => fault = e);
+
+            var run = command.ExecuteAsync(null);
+            command.CancelCommand.Execute(null);
+            await run;
+
+            Assert.False(completedCalled);
+            Assert.IsAssignableFrom<OperationCanceledException>(Assert.Single(fault.InnerExceptions));
+            Assert.False(command.IsExecuting);
+        }
+
+        [Fact]
+        public async Task ACommandThatThrowsBeforeItsFirstAwaitFaultsToOnError()
+        {
+            AggregateException fault = null;
+            var command = AsyncCommand.Create<CompletionState>(
+                _ => throw new InvalidOperationException("boom"), null, _ => { }, e => fault = e);
+
+            await command.ExecuteAsync(null);
+
+            Assert.IsType<InvalidOperationException>(Assert.Single(fault.InnerExceptions));
+            Assert.False(command.IsExecuting);
+        }
+
+        [Fact]
+        public async Task CompositeRunsRegisteredCommandsThatTheirPredicateRefusesAndAwaitsTheirHandlers()
+        {
+            // A service awaits another service's composite while it runs itself, which the other
+            // command's predicate refuses.
+            var composite = new AsyncCompositeCommand<CompletionState>();
+            CompletionState? completed = null;
+            var command = AsyncCommand.Create(
+                async _ =>
+                {
+                    await Task.Yield();
+                    return CompletionState.Failed;
+                },
+                () => false, r => completed = r, e => throw e);
+            composite.RegisterCommand(command);
+
+            Assert.False(composite.CanExecute(null));
+            await composite.ExecuteAsync();
+
+            Assert.Equal(CompletionState.Failed, completed);
+
+            composite.UnregisterCommand(command);
+            completed = null;
+            await composite.ExecuteAsync();
+            Assert.Null(completed);
+        }
+    }
+}
