@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
-using BrivoVia.Editors.Infrastructure.Models.GraphScreenDefinition;
 using BrivoVia.Build.Exceptions;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Exceptions;
@@ -18,7 +17,6 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Utilities;
 using Prism.Events;
 using System.Collections.ObjectModel;
-using BrivoVia.Editors.Infrastructure.Models.GraphDefinition;
 
 namespace BrivoVia.Build.Services
 {

@@ -559,14 +559,14 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                     // An Application without a path keeps its current icon.
                     if (!String.IsNullOrEmpty(_filePath))
                     {
-                        ApplicationBlockTarget appType = ApplicationBlockTarget.Executable;
+                        ApplicationBlockTarget appType = ApplicationBlockTarget.Core;
                         // When the target cannot be read, the icon is left unchanged.
                         if (!ModelProvider.GetApplicationBlockTarget(_filePath, ref appType))
                             break; // Just return if exception occurs
 
                         switch (appType)
                         {
-                            case ApplicationBlockTarget.Executable:
+                            case ApplicationBlockTarget.Core:
                                 IconType = ProjectElementIconType.Application;
                                 break;
                             default:

@@ -12,6 +12,7 @@ namespace NorvaRio.Services
     using BrivoVia.Infrastructure.Events.Editors;
     using BrivoVia.Infrastructure.Events.ProjectExplorer;
     using BrivoVia.Infrastructure.Interfaces;
+    using Setting = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.Setting;
 
     using Prism.Events;
 
@@ -555,7 +556,7 @@ namespace NorvaRio.Services
                             // Only settings of the function block type are copied, named
                             // "FB.Element". For example, function block "Pid" with element "Kp"
                             // gives "Pid.Kp".
-                            if (applicationModel.Settings[counter].Type ==BrivoVia.Editors.Infrastructure.ABDefinition.SettingType.FunctionBlock)
+                            if (applicationModel.Settings[counter].Type ==BrivoVia.Editors.Infrastructure.ABDefinition.SettingType.Set)
                             {
                                 block.Setting.Add(new Setting() { Name = string.Format("{0}.{1}", applicationModel.Settings[counter].FunctionBlock, applicationModel.Settings[counter].InterfaceElement), Value = applicationModel.Settings[counter].Value });
                             }

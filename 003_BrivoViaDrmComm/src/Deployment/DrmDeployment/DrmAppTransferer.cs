@@ -6,7 +6,6 @@ namespace BrivoVia.DrmComm.Deployment.DrmDeployment
     using System.Threading;
     using System.Threading.Tasks;
     using Editors.Infrastructure.Models.DeviceDefinition;
-    using Editors.Infrastructure.Models.ProjectDefinition;
     using Exceptions;
     using Infrastructure.Commands;
     using Infrastructure.Interfaces;

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Runtime.Serialization.Json;
 using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
+using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Interfaces;
 
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
@@ -19,6 +20,8 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime.Forte;
 
 using BrivoVia.Infrastructure.Types.Runtime.Resource;
+using Setting = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.Setting;
+using Terminal = BrivoVia.Editors.Infrastructure.ABDefinition.Terminal;
 
 namespace BrivoVia.RuntimeComm.Services.Management
 {

@@ -11,7 +11,7 @@ using BrivoVia.Infrastructure.Events.Mapping;
 using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Interfaces.Comm.Communication;
 using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
-using BrivoVia.Infrastructure.Schemas.Mapping;
+using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.Infrastructure.Types.CommHandlerTypes;
 using BrivoVia.Infrastructure.Types.MapMonitorService;
 using BrivoVia.Infrastructure.Types.Output;

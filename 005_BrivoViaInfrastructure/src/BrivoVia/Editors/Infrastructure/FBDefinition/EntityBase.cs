@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace BrivoVia.Editors.Infrastructure.MappingDefinition
+namespace BrivoVia.Editors.Infrastructure.FBDefinition
 {
 	/// <summary>
 	/// T is expected to be the deriving type itself. The serializer is built for typeof(T) and is
