@@ -553,7 +553,7 @@ namespace NorvaRio.Services
                         block.Setting.Clear();
                         for(int counter = 0; counter < applicationModel.Settings.Count; counter++)
                         {
-                            // Only settings of the function block type are copied, named
+                            // Only Set settings (not sealed ones) are copied, named
                             // "FB.Element". For example, function block "Pid" with element "Kp"
                             // gives "Pid.Kp".
                             if (applicationModel.Settings[counter].Type ==BrivoVia.Editors.Infrastructure.ABDefinition.SettingType.Set)
