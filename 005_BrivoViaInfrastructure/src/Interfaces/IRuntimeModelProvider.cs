@@ -1,5 +1,6 @@
 using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
+using Setting = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.Setting;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Types.Runtime;
 using System.Collections.Generic;

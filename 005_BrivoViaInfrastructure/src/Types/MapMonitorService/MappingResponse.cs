@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BrivoVia.Infrastructure.Schemas.Mapping;
+using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.Infrastructure.Types.Runtime;
 
 namespace BrivoVia.Infrastructure.Types.MapMonitorService

@@ -6,6 +6,7 @@ namespace BrivoVia.Infrastructure.Interfaces.Comm.Management
 {
     using BrivoVia.Editors.Infrastructure.ABDefinition;
     using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
+    using Setting = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.Setting;
 
     /// <summary>
     /// Builds a resource on the runtime: create the resource, its function blocks and their

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-using BrivoVia.Infrastructure.Schemas.Mapping;
+using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 
 namespace BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping
