@@ -148,7 +148,7 @@ namespace BrivoVia.Build.Services
                 Logger.LogDebug($"Using runEnvironment <{runEnvironment.Name}>");
 
                 var msg = string.Format(BuildMessages.OutputWindow.Info.build_started, projectName, runEnvironment.Name);
-                PostBuildOutputMessage(msg, OutputWindowMessageType.Action);
+                PostBuildOutputMessage(msg, OutputWindowMessageType.Info);
                 try
                 {
                     Logger.LogDebug("Waiting for BuildApps to complete...");
@@ -207,7 +207,7 @@ namespace BrivoVia.Build.Services
             // extensions are still built.
             if (uniqueRuntimeBuildDetails.Count == 0)
             {
-                PostBuildOutputMessage(BuildRuntimeMessages.OutputWindow.Info.no_runtimes_to_build, OutputWindowMessageType.Action);
+                PostBuildOutputMessage(BuildRuntimeMessages.OutputWindow.Info.no_runtimes_to_build, OutputWindowMessageType.Info);
                 Logger.LogDebug("No items in uniqueRuntimeBuildDetails: returning from BuildRuntimes...");
                 return true;
             }
@@ -320,17 +320,17 @@ namespace BrivoVia.Build.Services
                 case AppTarget.BrivoVia:
                     switch (runtimeBuildDetail.Platform)
                     {
-                        case BrivoViaDevicePlatform.BrivoViaWindows:
-                        case BrivoViaDevicePlatform.BrivoViaMacosx:
+                        case BrivoViaDevicePlatform.win64:
+                        case BrivoViaDevicePlatform.win32:
                             runtime = "brivovia.exe";
                             break;
-                        case BrivoViaDevicePlatform.BrivoViaLinuxX86:
-                        case BrivoViaDevicePlatform.BrivoViaLinuxArm:
+                        case BrivoViaDevicePlatform.raspbian:
+                        case BrivoViaDevicePlatform.pixtend_v2:
                             runtime = "brivovia";
                             break;
-                        // Universal APK targets have no file checked here, so they always count as
+                        // plcnext targets have no file checked here, so they always count as
                         // built.
-                        case BrivoViaDevicePlatform.BrivoViaUniversalApk:
+                        case BrivoViaDevicePlatform.plcnext:
                             return true;
                         default:
                             // An unknown platform or target throws instead of reporting the build

@@ -97,7 +97,7 @@ namespace BrivoVia.Build.Services
         {
             var result = await Task.Factory.StartNew(() =>
             {
-                StatusBarNotifier.PostMessage(50, StatusBarStatus.Progress, Messages.Clean.StatusBar.Messages.clean_in_progress);
+                StatusBarNotifier.PostMessage(50, StatusBarStatus.Busy, Messages.Clean.StatusBar.Messages.clean_in_progress);
 
                 return DeleteAppsDirectory();
             }, cToken).ConfigureAwait(false);
@@ -117,7 +117,7 @@ namespace BrivoVia.Build.Services
             var appsDirectoryPath = _dependency.Resolve<IAppBuilder>().AppsDirectory;
             if (!_fileSystem.DirectoryExists(appsDirectoryPath)) return true;
 
-            StatusBarNotifier.PostMessage(50, StatusBarStatus.Progress, Messages.Clean.StatusBar.Messages.clean_in_progress);
+            StatusBarNotifier.PostMessage(50, StatusBarStatus.Busy, Messages.Clean.StatusBar.Messages.clean_in_progress);
 
             try
             {
@@ -132,7 +132,7 @@ namespace BrivoVia.Build.Services
                 if (MessageService.AskOkCancelQuestion(dialogMessage))
                     DeleteAppsDirectory();
 
-                StatusBarNotifier.PostMessage(0, StatusBarStatus.Ok, Messages.Clean.StatusBar.Messages.clean_cancelled);
+                StatusBarNotifier.PostMessage(0, StatusBarStatus.Ready, Messages.Clean.StatusBar.Messages.clean_cancelled);
 
                 return true;
             }

@@ -157,10 +157,10 @@ namespace BrivoVia.Build.Services
             _logger.LogDebug($"Using bootDirectory as <{_bootDirectory}>");
 
             var overwriteBoot = true;
-            // Spirit devices are overwritten without asking. For other platforms an existing boot
+            // plcnext devices are overwritten without asking. For other platforms an existing boot
             // file needs the user's confirmation, and a cancel stops the whole build by throwing
             // OperationCanceledException.
-            if (device.Platform != BrivoViaDevicePlatform.spirit.ToString() && _fileSystem.FileExists(Path.Combine(_bootDirectory, GetBootFileName(app.Name))))
+            if (device.Platform != BrivoViaDevicePlatform.plcnext.ToString() && _fileSystem.FileExists(Path.Combine(_bootDirectory, GetBootFileName(app.Name))))
             {
                 var message =
                     string.Format(Messages.Build.BootDirectory.MessageBox.Messages.boot_directory_overwrite, _bootDirectory, app.Name);
@@ -430,9 +430,9 @@ namespace BrivoVia.Build.Services
 
             var configurationBuildPath = Path.Combine(appsDirectory, activeEnv.Name);
             // A valid build needs a boot file for every app on every device of the active run
-            // environment, except apps targeting FZHost. The path must match the one
+            // environment, except apps targeting UserInterface. The path must match the one
             // BuildBootDirectory uses: AppsDirectory/runenv/IP/device/app.
-            return devices.ReturnOnErrorForEach(device => device.Apps.Where(app => app.GetAppTarget() != AppTarget.FZHost).ReturnOnErrorForEach(app => _fileSystem.FileExists(Path.Combine(configurationBuildPath, device.IP, device.Name, app.Name, GetBootFileName(app.Name)))));
+            return devices.ReturnOnErrorForEach(device => device.Apps.Where(app => app.GetAppTarget() != AppTarget.UserInterface).ReturnOnErrorForEach(app => _fileSystem.FileExists(Path.Combine(configurationBuildPath, device.IP, device.Name, app.Name, GetBootFileName(app.Name)))));
         }
 
         public bool BuildBootFile(BrivoViaDevice device, App app)
@@ -533,20 +533,20 @@ namespace BrivoVia.Build.Services
         public bool BuildStartBatchFile(App app, BrivoViaDevicePlatform platform)
         {
             string startFile;
-            // spirit gets no start script and counts as success. Platforms not listed here throw.
+            // plcnext gets no start script and counts as success. Platforms not listed here throw.
             switch (platform)
             {
-                case BrivoViaDevicePlatform.windows10:
-                case BrivoViaDevicePlatform.windows_clr:
+                case BrivoViaDevicePlatform.win64:
+                case BrivoViaDevicePlatform.win32:
                     startFile = Path.Combine(_bootDirectory, "start_runtime.bat");
                     break;
 
-                case BrivoViaDevicePlatform.ubuntu:
-                case BrivoViaDevicePlatform.raspian:
+                case BrivoViaDevicePlatform.pixtend_v2:
+                case BrivoViaDevicePlatform.raspbian:
                     startFile = Path.Combine(_bootDirectory, "start_runtime.sh");
                     break;
 
-                case BrivoViaDevicePlatform.spirit:
+                case BrivoViaDevicePlatform.plcnext:
                     return true;
 
                 default:

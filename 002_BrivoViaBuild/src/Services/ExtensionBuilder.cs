@@ -67,7 +67,7 @@ namespace BrivoVia.Build.Services
             _activeRunEnv = _modelProvider.GetActiveRunEnvironment();
 
             _activeRunEnv.BrivoViaDevice.ContinueOnErrorForEach(device =>
-                device.Apps.Where(app => app.GetAppTarget() == AppTarget.MELREVIO).ContinueOnErrorForEach(app => BuildExtension(app, device)));
+                device.Apps.Where(app => app.GetAppTarget() == AppTarget.BrivoVia).ContinueOnErrorForEach(app => BuildExtension(app, device)));
 
             return true;
         }
@@ -85,9 +85,9 @@ namespace BrivoVia.Build.Services
             var appDirectoryPath = Path.Combine(appsPath, _activeRunEnv.Name, device.IP, device.Name, app.Name);
             try
             {
-                // Devices on AM4379_HB01 skip the standard interface library. The other platforms
+                // Devices on plcnext skip the standard interface library. The other platforms
                 // copy it and overwrite any older copy.
-                if (device.Platform != BrivoViaDevicePlatform.AM4379_HB01.ToString())
+                if (device.Platform != BrivoViaDevicePlatform.plcnext.ToString())
                 {
                     var appFrameworkSourceFilePath = GetStandardExtensionLibPath(device);
 
@@ -124,10 +124,10 @@ namespace BrivoVia.Build.Services
 
                     foreach (var extensionDependencyFile in runtimeExtension.ExtensionDependencyFiles)
                     {
-                        // On AM4379_HB01, any dependency whose path contains "lib" anywhere is
+                        // On plcnext, any dependency whose path contains "lib" anywhere is
                         // skipped. This is a substring test, so a file name containing "lib" is
                         // skipped as well.
-                        if (device.Platform == BrivoViaDevicePlatform.AM4379_HB01.ToString())
+                        if (device.Platform == BrivoViaDevicePlatform.plcnext.ToString())
                         {
                             var libFolder = "lib";
                             if (extensionDependencyFile.Contains(libFolder))
@@ -145,7 +145,7 @@ namespace BrivoVia.Build.Services
             }
             catch (SourceNotFoundException e)
             {
-                _outputMessageManager.PostOutputMessage(e.Message, OutputWindowMessageType.Information);
+                _outputMessageManager.PostOutputMessage(e.Message, OutputWindowMessageType.Info, OutputWindowSourceType.Build);
             }
 
             return true;
@@ -172,29 +172,29 @@ namespace BrivoVia.Build.Services
             if (_fileSystem.DirectoryIsEmpty(extensionSourceDirPath))
             {
                 var message = string.Format(Errors.extension_source_is_empty, extensionSourceDirPath);
-                _outputMessageManager.PostOutputMessage(message, OutputWindowMessageType.Information);
+                _outputMessageManager.PostOutputMessage(message, OutputWindowMessageType.Info, OutputWindowSourceType.Build);
             }
 
             return extensionSourceDirPath;
         }
 
         /// <summary>
-        /// Windows-based AM3352 platforms use the .dll build and the AM5728/AM4379 platforms use
-        /// the .so build. Any other platform throws.
+        /// Windows platforms use the .dll build and the Linux platforms (raspbian, pixtend_v2,
+        /// plcnext) use the .so build. Any other platform throws.
         /// </summary>
         private string GetStandardExtensionLibName(BrivoViaDevicePlatform platform)
         {
             switch(platform)
             {
                 //...LP && ...P => .dll
-                case BrivoViaDevicePlatform.AM3352_P :
-                case BrivoViaDevicePlatform.AM3352_LP:
+                case BrivoViaDevicePlatform.win64 :
+                case BrivoViaDevicePlatform.win32:
                     return "fzsp_intrf.dll";
 
                 //...HB70 && ...B10 => .so
-                case BrivoViaDevicePlatform.AM5728_HB70:
-                case BrivoViaDevicePlatform.AM5728_B10:
-                case BrivoViaDevicePlatform.AM4379_HB01:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
+                case BrivoViaDevicePlatform.plcnext:
                     return "libfzsp_intrf.so";
 
                 default:

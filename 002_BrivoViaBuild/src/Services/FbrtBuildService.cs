@@ -75,15 +75,15 @@ namespace BrivoVia.Build.Services
             _logger.LogDebug("Building FBRT Runtimes... ");
             var message = string.Format(
                     Info.building_runtime,
-                    AppTarget.Fbrte);
-            _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.General, 0);
+                    AppTarget.UserInterface);
+            _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.Info, 0);
 
             // The FBRT path is read once per build and shared by every runtime detail, so an empty
             // or missing folder stops the whole build before anything is copied.
             var fbrtPath = _settingsProvider.ReadString("FbrtPath", string.Empty);
             if (string.IsNullOrEmpty(fbrtPath))
             {
-                throw new InvalidPathException(string.Format(Errors.empty_runtime_path, AppTarget.Fbrte));
+                throw new InvalidPathException(string.Format(Errors.empty_runtime_path, AppTarget.UserInterface));
             }
             _logger.LogDebug($"Read FBRT path as <{fbrtPath}>");
             // Check the FBRT properties
@@ -93,7 +93,7 @@ namespace BrivoVia.Build.Services
                 throw new InvalidPathException(
                     string.Format(
                         Errors.runtime_path_not_valid,
-                        AppTarget.Fbrte,
+                        AppTarget.UserInterface,
                         fbrtPath));
             }
 
@@ -165,9 +165,9 @@ namespace BrivoVia.Build.Services
                 {
                     var message = string.Format(
                     Info.runtime_built,
-                    AppTarget.Fbrte,
+                    AppTarget.UserInterface,
                     destination);
-                    _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.General, 1);
+                    _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.Info, 1);
 
                 }
                 // CopyFbrtDirectory either returns true or throws, so reaching this line always

@@ -78,9 +78,9 @@ namespace BrivoVia.Build.Services
         {
             // The status bar is set to 5 at the start and 100 at the end; nothing is posted in
             // between.
-            _statusBarNotifier.PostMessage(5, StatusBarStatus.Inf, "Building MELREVIO runtimes");
-            var message = string.Format(Info.building_runtime, AppTarget.Melrevio);
-            _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.General, 0);
+            _statusBarNotifier.PostMessage(5, StatusBarStatus.Busy, "Building MELREVIO runtimes");
+            var message = string.Format(Info.building_runtime, AppTarget.BrivoVia);
+            _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.Info, 0);
 
             // The details are put in a list only when they are not one already, so a lazy sequence
             // is enumerated once.
@@ -90,7 +90,7 @@ namespace BrivoVia.Build.Services
             // ReturnOnErrorForEach's result is ignored, so this method returns true whatever
             // happens to the individual runtimes; failures surface only as exceptions.
             runtimes.ReturnOnErrorForEach(x => BuildWithoutSourceCode(x, cToken));
-            _statusBarNotifier.PostMessage(100, StatusBarStatus.Inf, "Building MELREVIO runtimes");
+            _statusBarNotifier.PostMessage(100, StatusBarStatus.Busy, "Building MELREVIO runtimes");
             return true;
         }
 
@@ -108,24 +108,24 @@ namespace BrivoVia.Build.Services
             var melrevioSrcPath = _settingsProvider.ReadString(@"MelrevioPath", string.Empty);
             if (string.IsNullOrEmpty(melrevioSrcPath))
             {
-                throw new InvalidPathException(string.Format(Errors.empty_runtime_path, AppTarget.Melrevio));
+                throw new InvalidPathException(string.Format(Errors.empty_runtime_path, AppTarget.BrivoVia));
             }
 
             string executableName;
             switch (runtimeDetail.Platform)
             {
-                case BrivoViaDevicePlatform.WindowsX64:
-                case BrivoViaDevicePlatform.WindowsX86:
+                case BrivoViaDevicePlatform.win64:
+                case BrivoViaDevicePlatform.win32:
                     executableName = "brivovia.exe";
                     break;
 
-                case BrivoViaDevicePlatform.Raspbian:
-                case BrivoViaDevicePlatform.LinuxPi:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     executableName = "brivovia";
                     break;
 
-                // Ti devices get no executable and count as built without anything being copied.
-                case BrivoViaDevicePlatform.Ti:
+                // plcnext devices get no executable and count as built without anything being copied.
+                case BrivoViaDevicePlatform.plcnext:
                     return true;
                 default:
                     // Any platform not listed above stops the build for this detail with an
@@ -134,7 +134,7 @@ namespace BrivoVia.Build.Services
             }
 
             // The source executable is looked for in a subfolder named after the platform enum
-            // value, for example MelrevioPath\WindowsX64\brivovia.exe.
+            // value, for example MelrevioPath\win64\brivovia.exe.
             var melrevioSrcFilePath = Path.Combine(melrevioSrcPath, runtimeDetail.Platform.ToString(), executableName);
             if (_fileSystem.FileExists(melrevioSrcFilePath))
             {
@@ -143,7 +143,7 @@ namespace BrivoVia.Build.Services
             throw new InvalidPathException(
                     string.Format(
                         Errors.runtime_path_not_valid,
-                        AppTarget.Melrevio,
+                        AppTarget.BrivoVia,
                         melrevioSrcFilePath));
         }
         /// <summary>
@@ -200,8 +200,8 @@ namespace BrivoVia.Build.Services
                     _fileSystem.CopyFile(srcFileName, fullFileName, true);
                     _logger.LogDebug("Copied executable.");
 
-                    var message = string.Format(Info.runtime_built, AppTarget.Melrevio, directoryName);
-                    _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.General, 1);
+                    var message = string.Format(Info.runtime_built, AppTarget.BrivoVia, directoryName);
+                    _appBuilder.PostBuildOutputMessage(message, OutputWindowMessageType.Info, 1);
                 }
                 catch (CopyException copyException)
                 {

@@ -46,15 +46,15 @@ namespace BrivoVia.Build.Services
         #region IStartFileCreator
 
         /// <summary>
-        /// Any app target other than MELREVIO or FBRT throws ArgumentOutOfRangeException.
+        /// Any app target other than BrivoVia or UserInterface throws ArgumentOutOfRangeException.
         /// </summary>
         public bool CreateStartFile(App app, string fileName, BrivoViaDevicePlatform platform)
         {
             switch (app.GetAppTarget())
             {
-                case AppTarget.MELREVIO:
+                case AppTarget.BrivoVia:
                     return CreateMelrevioStartFile(app, fileName, platform);
-                case AppTarget.FBRT:
+                case AppTarget.UserInterface:
                     return CreateFbrtStartFile(app, fileName);
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -109,14 +109,14 @@ namespace BrivoVia.Build.Services
 
             switch (platform)
             {
-                case BrivoViaDevicePlatform.AM3352_P:
-                case BrivoViaDevicePlatform.AM3352_LP:
+                case BrivoViaDevicePlatform.win64:
+                case BrivoViaDevicePlatform.win32:
                     command1 = "START brivovia.exe " + appNameAndParams;
                     command2 = "EXIT";
                     break;
-                case BrivoViaDevicePlatform.AM5728_HB70:
-                case BrivoViaDevicePlatform.AM5728_B10:
-                case BrivoViaDevicePlatform.AM4379_HB01:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
+                case BrivoViaDevicePlatform.plcnext:
                     // Linux platforms start the runtime in the background with sudo and then exit
                     // with status 0. The Windows case uses START and EXIT instead.
                     command1 = "sudo ./brivovia  " + appNameAndParams + " &";

@@ -162,7 +162,7 @@ namespace BrivoVia.DrmComm.Deployment.DrmDeployment
         /// <returns>Task&lt;CompletionState&gt;.</returns>
         public override async Task<CompletionState> OnCommand(CancellationToken cToken)
         {
-            _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.DeployApps);
+            _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Deploy);
             var runEnv = _modelProvider.GetActiveRunEnvironment();
             Logger.LogInfo("Waiting for drm handler to transfer active run env apps... ");
             
@@ -187,7 +187,7 @@ namespace BrivoVia.DrmComm.Deployment.DrmDeployment
         protected override void PostErrorOutputMessage(Exception excp)
         {
             var error = excp.GetMessages();
-            this._outputMessageManager.PostOutputMessage(error, default, default, OutputWindowMessageType.ErrorMessage, OutputWindowSourceType.DeployApps);
+            this._outputMessageManager.PostOutputMessage(error, default, default, OutputWindowMessageType.Error, OutputWindowSourceType.Deploy);
         }
 
         /// <summary>

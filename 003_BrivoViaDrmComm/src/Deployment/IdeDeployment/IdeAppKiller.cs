@@ -210,7 +210,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                 _dependency.Resolve<IEventAggregator>()
                  .GetEvent<OutputWindowSourceChangedEvent>()
-                 .Publish(OutputWindowSourceType.Debug);
+                 .Publish(OutputWindowSourceType.Kill);
                 _logger.LogDebug("Published OutputWindowSourceChanged.");
 
                 _logger.LogDebug("Waiting for KillRuntimes to finish...");
@@ -218,8 +218,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 _logger.LogDebug($"Finished KillRuntimes with result <{isKillSuccess}>");
 
                 _eventAggregator.GetEvent<MonitoringStateChangedEvent>()
-                .Publish(MonitoringState.Inactive);
-                _logger.LogDebug($"Published MonitoringStateChanged with <{MonitoringState.Inactive}>.");
+                .Publish(MonitoringState.Off);
+                _logger.LogDebug($"Published MonitoringStateChanged with <{MonitoringState.Off}>.");
 
                 cToken.ThrowIfCancellationRequested();
 
@@ -241,7 +241,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             if (cToken.IsCancellationRequested)
             {
                 activeDevices.ForEach(StopRunningApp);
-                _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Debug);
+                _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Kill);
                 PostKillOutputMessage("Kill Operation is Cancelled.", 1, OutputWindowMessageType.Error);
             }
 
@@ -315,7 +315,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 DeviceName = device.Name,
                 RuntimeType = app.GetAppTarget()
             };
-            if (runtimeDetail.Ip == "localhost" || runtimeDetail.Ip == "127.0.0.1" || (string.IsNullOrEmpty(runtimeDetail.Ip) && runtimeDetail.Platform == BrivoViaDevicePlatform.IPC || runtimeDetail.Platform == BrivoViaDevicePlatform.VCU))
+            if (runtimeDetail.Ip == "localhost" || runtimeDetail.Ip == "127.0.0.1" || (string.IsNullOrEmpty(runtimeDetail.Ip) && runtimeDetail.Platform == BrivoViaDevicePlatform.win64 || runtimeDetail.Platform == BrivoViaDevicePlatform.win32))
             {
                 if (_dependency.Resolve<IConsoleWindow>().IsMonitoringMode)
                 {
@@ -402,11 +402,11 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                         {
                             return true;
                         }
-                        if (runtimeDetail.Platform != BrivoViaDevicePlatform.PLCnext && StopRuntimeByManagementPort(runtimeDetail, cToken))
+                        if (runtimeDetail.Platform != BrivoViaDevicePlatform.plcnext && StopRuntimeByManagementPort(runtimeDetail, cToken))
                         {
                             return true;
                         }
-                        if (runtimeDetail.Platform != BrivoViaDevicePlatform.PLCnext)
+                        if (runtimeDetail.Platform != BrivoViaDevicePlatform.plcnext)
                         {
                             return ConstrucKillAppProcessArguments(client, BootUpEnable, runtimeDetail, app, cToken);
                         }
@@ -519,7 +519,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         {
             cToken.ThrowIfCancellationRequested();
 
-            if (runtimeDetail.RuntimeType == AppTarget.Forte)
+            if (runtimeDetail.RuntimeType == AppTarget.UserInterface)
             {
                 var fbrtDownloadRequestsExecutor = _dependency.Resolve<IFbrtDownloadRequestsExecutor>();
                 fbrtDownloadRequestsExecutor.Disconnect(runtimeDetail);
@@ -597,7 +597,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             if (_isLuchningAppKill)
             {
-                _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Debug);
+                _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Kill);
             }
 
             if (isQueryStopRuntimeAccepted)
@@ -627,7 +627,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
         private void PostKillOutputMessage(string message, int level, OutputWindowMessageType type)
         {
-            _outputMessageManager.PostOutputMessage(message, null, level, type, OutputWindowSourceType.Debug);
+            _outputMessageManager.PostOutputMessage(message, null, level, type, OutputWindowSourceType.Kill);
         }
     }
 }

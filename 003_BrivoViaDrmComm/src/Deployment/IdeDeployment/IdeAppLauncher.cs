@@ -226,7 +226,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     _documentManager.SaveAllDocuments();
                     Logger.LogDebug("Saved all documents.");
 
-                    _eventAggregator.GetEvent<OutputWindowSourceChangedEvent>().Publish(OutputWindowSourceType.Application);
+                    _eventAggregator.GetEvent<OutputWindowSourceChangedEvent>().Publish(OutputWindowSourceType.Deploy);
                     Logger.LogDebug("Published OutputWindowSourceChanged.");
                 }
 
@@ -400,7 +400,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             // Status bar percentages used through the launch are fixed steps: 0 here, 10, 30, 40,
             // 60 and 80 in the remote path.
-            StatusBarNotifier.PostMessage(0, StatusBarStatus.InProgress, "Launching app process is start.");
+            StatusBarNotifier.PostMessage(0, StatusBarStatus.Busy, "Launching app process is start.");
 
             var runEnv = _modelProvider.GetActiveRunEnvironment();
 
@@ -467,7 +467,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 return await Task.Factory.StartNew(() => true, cToken).ConfigureAwait(false);
             }
 
-            StatusBarNotifier.PostMessage(10, StatusBarStatus.InProgress, "Launching app process is start.");
+            StatusBarNotifier.PostMessage(10, StatusBarStatus.Busy, "Launching app process is start.");
 
             int appCount = 1;
 
@@ -501,8 +501,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                         return false;
                     }
                 case BrivoViaDevicePlatform.plcnext:
-                case BrivoViaDevicePlatform.ubuntu16:
-                case BrivoViaDevicePlatform.ubuntu18:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     {
                         var runtimeDeploymentPath = device?.DeployPath;
 
@@ -544,7 +544,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                         var result = RunCommandRemotely(device, app, cToken);
 
-                        StatusBarNotifier.PostMessage(80, StatusBarStatus.InProgress,
+                        StatusBarNotifier.PostMessage(80, StatusBarStatus.Busy,
                             "App launching process completed.");
 
                         PostLaunchRuntimeMessage(result, runtimeDeploymentPath, app);
@@ -605,7 +605,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     if (client.IsConnected)
                     {
 
-                        StatusBarNotifier.PostMessage(30, StatusBarStatus.InProgress, $"{device.Name} launching in process...");
+                        StatusBarNotifier.PostMessage(30, StatusBarStatus.Busy, $"{device.Name} launching in process...");
 
                         if (device.Platform == BrivoViaDevicePlatform.plcnext.ToString())
                         {
@@ -691,7 +691,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             for (int i = 1; i < 40; i++)
             {
                 cToken.ThrowIfCancellationRequested();
-                StatusBarNotifier.PostMessage((int)(30 + i), StatusBarStatus.InProgress, "PlcNext app launching in process...");
+                StatusBarNotifier.PostMessage((int)(30 + i), StatusBarStatus.Busy, "PlcNext app launching in process...");
                 Thread.Sleep(500);
             }
 
@@ -717,7 +717,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             string CmtServiceStart = $"sudo systemctl start {ShellQuote(UnitFile)}";
 
             string ServiceRunningFilePath = client.RunCommand($" systemctl | grep BrivoVia | grep running").Result;
-            StatusBarNotifier.PostMessage(40, StatusBarStatus.InProgress, "Checking BrivoVia running apps..");
+            StatusBarNotifier.PostMessage(40, StatusBarStatus.Busy, "Checking BrivoVia running apps..");
             // The grep output is split on the status words, spaces and newlines, so each remaining
             // token is expected to be a running unit name; any other word left in the output would
             // also be treated as a unit.
@@ -754,7 +754,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                     client.RunCommand(ServiceRunningFilePath);
 
-                    StatusBarNotifier.PostMessage(60, StatusBarStatus.InProgress, "");
+                    StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "");
                     return true;
                 }
 
@@ -776,7 +776,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             ServiceRunningFilePath = OpenSystemFolderCmd + " && " + DaemonReloadCmd + " && " + CmtServiceStart;
 
             client.RunCommand(ServiceRunningFilePath);
-            StatusBarNotifier.PostMessage(60, StatusBarStatus.InProgress, "");
+            StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "");
 
             return true;
         }
@@ -851,8 +851,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             // platform throws.
             switch (platform)
             {
-                case BrivoViaDevicePlatform.ubuntu16:
-                case BrivoViaDevicePlatform.ubuntu18:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     {
                         var errMsg = string.Format(Messages.Deploy.Launch.OutputWindow.Errors.cannot_run_here,
                             device.Name, device.Platform);
@@ -972,7 +972,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             // example the 2nd of 3 apps gives 2 * 100 / 4 = 50. The divisor counts all apps of the
             // device, including disabled ones.
             StatusBarNotifier.PostMessage(Convert.ToInt32(runtimeCount * 100 / (device.Apps.Count + 1)),
-                StatusBarStatus.InProgress, msg1);
+                StatusBarStatus.Busy, msg1);
 
             runtimeCount++;
 
@@ -1080,7 +1080,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             // for the Java target it is replaced by java from the configured JRE bin path.
             var fileName = Path.Combine(runtimeDeploymentPath, app.Target.ToLower() + ".exe");
 
-            if (app.GetAppTarget() == AppTarget.FBRELEASE)
+            if (app.GetAppTarget() == AppTarget.UserInterface)
             {
                 fileName = Path.Combine(_settingsProvider.ReadString(
                     "JreBinPath", "")
@@ -1105,10 +1105,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                             + $"{app.Name}" + ".fzb";
             switch (app.GetAppTarget())
             {
-                case AppTarget.FBRTE:
+                case AppTarget.BrivoVia:
                     //arguments already set at init.
                     break;
-                case AppTarget.FBRELEASE:
+                case AppTarget.UserInterface:
                     var libPath = Path.Combine(runtimeDeploymentPath, "lib");
                     var executablePath = Path.Combine(runtimeDeploymentPath, "fbrt.jar");
 
@@ -1189,7 +1189,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 message,
                 level: level,
                 type: outputWindowMessageType,
-                sourceType: OutputWindowSourceType.Application);
+                sourceType: OutputWindowSourceType.Deploy);
         }
 
         protected override void PostErrorOutputMessage(Exception excp)
@@ -1200,7 +1200,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 msg,
                 level: 0,
                 type: OutputWindowMessageType.Error,
-                sourceType: OutputWindowSourceType.Application);
+                sourceType: OutputWindowSourceType.Deploy);
         }
 
         #endregion

@@ -207,7 +207,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             List<BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.BrivoViaDevice> activeDevices = _runtimeModelProvider.GetActiveDevicesForRunEnvironment(activeRunEnv);
 
             var results = new bool[activeDevices.Count];
-            StatusBarNotifier.PostMessage(0, StatusBarStatus.Percent, "Transferring app process is ready.");
+            StatusBarNotifier.PostMessage(0, StatusBarStatus.Busy, "Transferring app process is ready.");
             try
             {
             
@@ -240,7 +240,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             {
                 PostDeployOutputMessage(Transfer.OutputWindow.Info.no_device_to_transfer, 0);
             }
-            StatusBarNotifier.PostMessage(100, StatusBarStatus.Completed);
+            StatusBarNotifier.PostMessage(100, StatusBarStatus.Ready, "");
 
             return result;
         }
@@ -259,7 +259,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             }
 
 
-            StatusBarNotifier.PostMessage(10, StatusBarStatus.Completed, "Transferring app process is start.");
+            StatusBarNotifier.PostMessage(10, StatusBarStatus.Busy, "Transferring app process is start.");
             return await remoteApps.AsyncContinueOnErrorForEach(runtime =>
                    Task.Factory.StartNew(() => HandleTransferOfAppRemotly(remoteDevice, runtime, cToken), cToken));
 
@@ -303,7 +303,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     {
                         userPasswordData.OnUserPasswordShow(device.Name);
                     }
-                    StatusBarNotifier.PostMessage(20, StatusBarStatus.Completed, "Transferring app process is start.");
+                    StatusBarNotifier.PostMessage(20, StatusBarStatus.Busy, "Transferring app process is start.");
                     transferResult = DeployAppRemotly(device, app, userPasswordData, appSourcePath, cToken, ref outMessage);
 
                     if (userPasswordData.SaveCheck == true && !string.IsNullOrEmpty(userPasswordData.UserName) && !string.IsNullOrEmpty(userPasswordData.Password) &&
@@ -322,7 +322,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     {
                         userPasswordData.UserName = Eramake.eCryptography.Decrypt(deviceManagerconfig.UserName);
                         userPasswordData.Password = Eramake.eCryptography.Decrypt(deviceManagerconfig.Password);
-                        StatusBarNotifier.PostMessage(20, StatusBarStatus.Completed, "Transferring app process is start.");
+                        StatusBarNotifier.PostMessage(20, StatusBarStatus.Busy, "Transferring app process is start.");
                         transferResult = DeployAppRemotly(device, app, userPasswordData, appSourcePath, cToken, ref outMessage);
                     }
                     catch (Exception e)
@@ -421,7 +421,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             PostDeployOutputMessage(
                 string.Format(Transfer.OutputWindow.Info.tranferring_to_device, localDevice.Name, localDevice.IP), 0);
 
-            StatusBarNotifier.PostMessage(10, StatusBarStatus.Completed, "Transferring app process is start.");
+            StatusBarNotifier.PostMessage(10, StatusBarStatus.Busy, "Transferring app process is start.");
             var localApps = localDevice.Apps.Where(app => app.ParseAppEnabled()).ToList();
             if (localApps.Count == 0)
             {
@@ -433,7 +433,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
 
 
-            StatusBarNotifier.PostMessage(20, StatusBarStatus.Completed, "Transferring app process is start.");
+            StatusBarNotifier.PostMessage(20, StatusBarStatus.Busy, "Transferring app process is start.");
             return await localApps.AsyncContinueOnErrorForEach(runtime =>
                    Task.Factory.StartNew(() => HandleTransferOfApp(localDevice, runtime, cToken), cToken));
 
@@ -443,15 +443,15 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         public bool DeployAppRemotly(BrivoViaDevice device, App app, UserNameAndPasswordData userPasswordData, string appSourcePath,
          CancellationToken cToken, ref string strOutMessage)
         {
-            StatusBarNotifier.PostMessage(30, StatusBarStatus.Completed, $"Connecting with remotely {device.Platform}...");
+            StatusBarNotifier.PostMessage(30, StatusBarStatus.Busy, $"Connecting with remotely {device.Platform}...");
 
             switch (device.GetPlatformType())
             {
                 case BrivoViaDevicePlatform.plcnext:
                     return PlcNextAppDeployRemmotly(device, app, userPasswordData, appSourcePath, cToken, ref strOutMessage);
 
-                case BrivoViaDevicePlatform.rasbian:
-                case BrivoViaDevicePlatform.pixtendV2:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     return RasbianOrPixtend_v2AppDeployRemotly(device, app, userPasswordData, appSourcePath, cToken, ref strOutMessage);
 
                 default:
@@ -486,10 +486,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                             {
 
                                 DirectoryInfo runtimeSourceInfo = new DirectoryInfo(appSourcePath);
-                                StatusBarNotifier.PostMessage(40, StatusBarStatus.Completed, $"Transferring {device.Name} {app.Name} files.");
+                                StatusBarNotifier.PostMessage(40, StatusBarStatus.Busy, $"Transferring {device.Name} {app.Name} files.");
                                 UploadDirectory(sftp, appSourcePath, remotelyAppTransferPath);
 
-                                StatusBarNotifier.PostMessage(60, StatusBarStatus.Completed, $"Transferring {device.Name} {app.Name} files.");
+                                StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, $"Transferring {device.Name} {app.Name} files.");
                                 //Files make as executable mode after upload 
                                 MakeFilesExecutableAndTransferServiceFile(device, client, userPasswordData, deployPath, cToken, app);
 
@@ -537,7 +537,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                             sftp.Connect();
                             if (sftp.IsConnected)
                             {
-                                StatusBarNotifier.PostMessage(40, StatusBarStatus.Completed, $"Transferring {device.Name} {app.Name} files.");
+                                StatusBarNotifier.PostMessage(40, StatusBarStatus.Busy, $"Transferring {device.Name} {app.Name} files.");
                                 UploadDirectory(sftp, appSourcePath, remotelyAppTransferPath);
                                 MakeFilesExecutableAndTransferServiceFile(device, client, userPasswordData, remotelyAppTransferPath, cToken, app);
                                 return true;
@@ -587,8 +587,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             string strFileName = "";
             switch (device.GetPlatformType())
             {
-                case BrivoViaDevicePlatform.winx64:
-                case BrivoViaDevicePlatform.winx86:
+                case BrivoViaDevicePlatform.win64:
+                case BrivoViaDevicePlatform.win32:
 
                     if (!_fileSystem.DirectoryExists(appSourcePath))
                     {
@@ -597,8 +597,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     strFileName = SystemInformation.GetUUID() + ".key";
                     break;
 
-                case BrivoViaDevicePlatform.rasbian:
-                case BrivoViaDevicePlatform.pixtendV2:
+                case BrivoViaDevicePlatform.raspbian:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     strFileName = userPasswordData.RemoteDeviceSerialNumber + ".key";
                     break;
 
@@ -630,7 +630,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
         private void CheckOrCreateNewRemoteDirecotry(string appDeploymentPath, BrivoViaDevice device, SshClient client)
         {
-            StatusBarNotifier.PostMessage(30, StatusBarStatus.Completed, $"Connected with {device.Platform}.");
+            StatusBarNotifier.PostMessage(30, StatusBarStatus.Busy, $"Connected with {device.Platform}.");
 
 
             if (!string.IsNullOrEmpty(client.RunCommand($"cd {QuoteShellArgument(appDeploymentPath)}").Error))
@@ -674,11 +674,11 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 string remotelyTransferServiceFilePath = appremotepath + "/" + strTransferServiceFile;
 
 
-                StatusBarNotifier.PostMessage(60, StatusBarStatus.Completed, "Transferring service file.");
+                StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "Transferring service file.");
                 string strProcess = EnableOrDisableServiceFile(client, strTransferServiceFile, app, remotelyTransferServiceFilePath);
                 client.RunCommand(strProcess);
 
-                StatusBarNotifier.PostMessage(80, StatusBarStatus.Completed, $"Files make executable.");
+                StatusBarNotifier.PostMessage(80, StatusBarStatus.Busy, $"Files make executable.");
                 MakeFileExecutable(client, appremotepath);
 
             }
@@ -692,7 +692,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 client.RunCommand(copyNewApp);
                 string fransferringapptoplcnextapp = $"cd {QuoteShellArgument(dest)}&& mv {QuoteShellArgument(app.Name + ".fzb")} CurrentApp.fzb";
                 client.RunCommand(fransferringapptoplcnextapp);
-                StatusBarNotifier.PostMessage(80, StatusBarStatus.Completed, $"Files make executable.");
+                StatusBarNotifier.PostMessage(80, StatusBarStatus.Busy, $"Files make executable.");
                 string runtimeExecutable = $"chmod -R 777 {QuoteShellArgument(dest)}";
                 client.RunCommand((runtimeExecutable));
 
@@ -776,7 +776,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
 
             string appSourcePath = GetAppSourcePath(device.IP, device.Name, app.Name);
-            StatusBarNotifier.PostMessage(40, StatusBarStatus.Completed, "Transferring app...");
+            StatusBarNotifier.PostMessage(40, StatusBarStatus.Busy, "Transferring app...");
             string appDeploymentPath = _componentPathProvider.GetLocalAppDeploymentPath(device, app.Name);
             if (appDeploymentPath == string.Empty)
             {
@@ -807,7 +807,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             try
             {
-                StatusBarNotifier.PostMessage(60, StatusBarStatus.Completed, "Transferring app...");
+                StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "Transferring app...");
                 if (!Directory.Exists(appSourcePath))
                 {
                     Logger.LogError($"AppSourcePath <{appSourcePath}> not found");
@@ -815,7 +815,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     PostDeployOutputMessage(message, 1, OutputWindowMessageType.Error);
                     return false;
                 }
-                StatusBarNotifier.PostMessage(80, StatusBarStatus.Completed, "Transferring app...");
+                StatusBarNotifier.PostMessage(80, StatusBarStatus.Busy, "Transferring app...");
                 _fileSystem.CopyDirectory(appSourcePath, appDeploymentPath);
 
                 if (!Directory.Exists(appDeploymentPath))

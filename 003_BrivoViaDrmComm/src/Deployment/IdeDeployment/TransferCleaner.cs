@@ -18,6 +18,7 @@ using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
+using BrivoVia.Infrastructure.Utilities;
 using BrivoVia.ProjectCommands;
 using Renci.SshNet;
 using IFileSystem = BrivoVia.Infrastructure.Interfaces.IFileSystem;
@@ -65,7 +66,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         protected override IMessageService MessageService { get; }
         protected sealed override IBrivoViaLogger Logger { get; }
         /// <summary>
-        /// Empty when the setting is absent, which makes the SSP paths end at the data folder
+        /// Empty when the setting is absent, which makes the plcnext paths end at the data folder
         /// itself.
         /// </summary>
         private string AppID => _settingsProvider.ReadString("PlcNextAppID", "");
@@ -202,7 +203,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 Port = Convert.ToInt32(device.Apps[0].ManagementPort),
                 RuntimeName = device.Apps[0].Name,
                 DeviceName = device.Name,
-                RuntimeType = AppTarget.Local
+                RuntimeType = device.Apps[0].GetAppTarget()
             };
             cToken.ThrowIfCancellationRequested();
             string deployPath = $"{path}/{device.Name}";
@@ -285,10 +286,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 sschclient.Connect();
                 if (sschclient.IsConnected)
                 {
-                    // Non-SSP devices get a deploy folder under the SSH user's home plus removal
-                    // of their systemd unit files; SSP devices instead have the app data folder
+                    // Non-plcnext devices get a deploy folder under the SSH user's home plus removal
+                    // of their systemd unit files; plcnext devices instead have the app data folder
                     // keyed by AppID cleared.
-                    if (device.Platform != BrivoViaDevicePlatform.SSP.ToString())
+                    if (device.Platform != BrivoViaDevicePlatform.plcnext.ToString())
                     {
                         // Relative to /home/<user>, e.g. user admin, path deploy, device D1 gives
                         // /home/admin/deploy/D1.
@@ -422,8 +423,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         protected override void PostErrorOutputMessage(Exception excp)
         {
             string message = excp.GetMessages();
-            _outputMessageManager.PostOutputMessage(message, null, OutputWindowIndentationType.None,
-                OutputWindowMessageType.Error, OutputWindowSourceType.IdeLogger);
+            _outputMessageManager.PostOutputMessage(message, null, (int)OutputWindowIndentationType.None,
+                OutputWindowMessageType.Error, OutputWindowSourceType.Deploy);
         }
         #endregion // Methods
 
