@@ -73,8 +73,8 @@ namespace BrivoVia.RuntimeComm.Services.Communication
       _socket2Forte = TimeOutSocket.Connect(RuntimeDetail.Ip, RuntimeDetail.Port, 3000);
       // Nagle's algorithm is turned off only for the two Linux platforms, so small frames are sent
       // at once there.
-      _socket2Forte.NoDelay = RuntimeDetail.Platform == BrivoViaDevicePlatform.ARMLinux ||
-                              RuntimeDetail.Platform == BrivoViaDevicePlatform.XLinux;
+      _socket2Forte.NoDelay = RuntimeDetail.Platform == BrivoViaDevicePlatform.raspbian ||
+                              RuntimeDetail.Platform == BrivoViaDevicePlatform.pixtend_v2;
       _socket2ForteStream = _socket2Forte.GetStream();
       _socket2ForteOutputStream = new BinaryWriter(_socket2ForteStream);
       _socket2ForteInputStream = new BinaryReader(_socket2ForteStream);

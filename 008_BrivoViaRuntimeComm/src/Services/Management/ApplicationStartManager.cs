@@ -122,7 +122,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 PostStartOutputMessage(
                     string.Format(ForteDownloadMessages.Default.download_level1_info,
                         _projectManagerService.GetProjectName(), activeRunEnvironment.Name),
-                    OutputWindowMessageType.Start);
+                    OutputWindowMessageType.Info);
 
                 // Tracking is cleared before the new start, and the empty list is published so
                 // listeners drop the previous running state.
@@ -144,7 +144,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
                 // Monitoring is collapsed after every start attempt, whether it succeeded or
                 // failed.
-                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.Collapsed);
+                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.Off);
                 return wiringStarted
                     ? CompletionState.Success
                     : CompletionState.Failed;
@@ -245,7 +245,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             switch (runtimeDetail.RuntimeType)
             {
-                case AppTarget.MELREVIO:
+                case AppTarget.BrivoVia:
                 {
                     // The comm handler is verified and registered on the default starter first.
                     // The starting itself goes through the instance named after this runtime.
@@ -255,12 +255,12 @@ namespace BrivoVia.RuntimeComm.Services.Management
                         .StartApplications(blocks, runtimeDetail,
                             cToken);
                 }
-                case AppTarget.NativeBundle:
+                case AppTarget.UserInterface:
                 {
                     return _dependency.Resolve<IFbrtApplicationStarter>()
                         .DownloadAndStartApplications(blocks, runtimeDetail, cToken);
                 }
-                // Only MELREVIO and NativeBundle runtimes are handled. Any other RuntimeType throws,
+                // Only BrivoVia and UserInterface runtimes are handled. Any other RuntimeType throws,
                 // and that runtime is reported as failed.
                 default:
                 {

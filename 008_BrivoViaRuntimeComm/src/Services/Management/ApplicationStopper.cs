@@ -155,7 +155,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 Commands.CancelOperation.RegisterCommand(StopApplicationsCommand.CancelCommand);
                 _logger.LogDebug("Registered Stop Cancel Command.");
 
-                _eventAggregator.GetEvent<OutputWindowSourceChangedEvent>().Publish(OutputWindowSourceType.RuntimeComm);
+                _eventAggregator.GetEvent<OutputWindowSourceChangedEvent>().Publish(OutputWindowSourceType.Stop);
                 _logger.LogDebug("Published OutputWindowSourceChanged.");
 
                 var startedBlocks = _applicationStartService.StartedAppBlocks;
@@ -168,7 +168,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 PostOutputMessage(
                     string.Format(ForteCleanMessages.Default.clean_level1_info, appName,
                         envName.Name),
-                    OutputWindowMessageType.Warning);
+                    OutputWindowMessageType.Warn);
 
                 // An empty set of running blocks only produces a warning. Execution continues and
                 // KillLaunchedApps still runs.
@@ -176,7 +176,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 {
                     PostOutputMessage(
                         ForteCleanMessages.Default.stop_no_running_app,
-                        OutputWindowMessageType.Warning);
+                        OutputWindowMessageType.Warn);
                 }
 
 
@@ -188,17 +188,16 @@ namespace BrivoVia.RuntimeComm.Services.Management
                     // posted.
                     cToken.ThrowIfCancellationRequested();
 
-                    // Only Server and Orchestration targets get a "not supported" warning here.
+                    // Only UserInterface targets get a "not supported" warning here.
                     // Other runtime types pass silently, and none are stopped inside this loop.
                     switch (block.RuntimeDetail.RuntimeType)
                     {
-                        case AppTarget.Server:
-                        case AppTarget.Orchestration:
+                        case AppTarget.UserInterface:
                         {
                             var message =
                                 string.Format(ForteCleanMessages.Default.stop_not_supported,
                                     block.Name);
-                            PostOutputMessage(message, OutputWindowMessageType.Warning);
+                            PostOutputMessage(message, OutputWindowMessageType.Warn);
                             break;
                         }
                     }
@@ -212,10 +211,10 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 _logger.LogDebug($"Finished executing Kill DeployedApps Command.");
 
                 // A cancel requested during the kill still yields Cancelled even though the kill
-                // already finished. In that case MonitoringCompleted is not published.
+                // already finished. In that case MonitoringState.Off is not published.
                 cToken.ThrowIfCancellationRequested();
 
-                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.MonitoringCompleted);
+                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.Off);
             }
             catch (OperationCanceledException)
             {
@@ -246,7 +245,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             // window.
             message = message.Replace("\n", "");
             message = message.Replace("\n\r", "");
-            _outputMessageManager.PostOutputMessage(message, null, 0, type, OutputWindowSourceType.RuntimeComm);
+            _outputMessageManager.PostOutputMessage(message, null, 0, type, OutputWindowSourceType.Stop);
         }
       
         private void PostStatusBarMessage(StatusBarStatus status, string message, int progressValue)

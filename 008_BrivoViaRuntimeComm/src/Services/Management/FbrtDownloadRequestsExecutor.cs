@@ -38,7 +38,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       // An empty destination is sent because only one runtime is addressed.
       var response = CommHandler.SendRequest(destination, commandString);
 
-      var downloadedForteObject = new DownloadedForteObject { Type = Type.Resource, Name = resource.Name, DownloadMode = DownloadMode.Start };
+      var downloadedForteObject = new DownloadedForteObject { Type = Type.Resource, Name = resource.Name, DownloadMode = DownloadMode.Starting };
 
       // The result of the step-by-step output handling is ignored here; the return value comes
       // only from ParseResponse.
@@ -58,7 +58,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       var responseString = CommHandler.SendRequest("", commandString);
 
       // The name shows in output messages as, for example, "BOUNDS->[0,0,100,100]".
-      var downloadedForteObject = new DownloadedForteObject { Type = Type.Parameter, DownloadMode = DownloadMode.Default, Name = property + "->" + value };
+      var downloadedForteObject = new DownloadedForteObject { Type = Type.Parameter, DownloadMode = DownloadMode.Writing, Name = property + "->" + value };
       return HandleRequestResponse("", commandString, responseString, downloadedForteObject, Id - 1);
 
     }

@@ -34,7 +34,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
       var destination = ""; /*Only one runtime now */
       var response = CommHandler.SendRequest(destination, killCommandString);
-      var downloadedForteObject = new DownloadedForteObject { DownloadMode = DownloadMode.Kill, Name = resource.Name, Type = Type.Resource };
+      var downloadedForteObject = new DownloadedForteObject { DownloadMode = DownloadMode.Stopping, Name = resource.Name, Type = Type.Resource };
 
       // Delete is sent only when the kill step succeeded.
       if (!HandleRequestResponse(destination, killCommandString, response, downloadedForteObject, Id - 2))
@@ -43,7 +43,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       }
       response = CommHandler.SendRequest(destination, deleteCommandString);
       // The same object is reused so that the delete messages name the same resource.
-      downloadedForteObject.DownloadMode = DownloadMode.Delete;
+      downloadedForteObject.DownloadMode = DownloadMode.Deleting;
       return HandleRequestResponse(destination, deleteCommandString, response, downloadedForteObject, Id - 1);
     }
 
@@ -115,7 +115,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
     {
       // The 1 passed here is an output window argument whose meaning is not shown; error messages
       // are posted as the Error type and all others as Information.
-      OutputMessage.PostOutputMessage(message, id, 1, error ? OutputWindowMessageType.Error : OutputWindowMessageType.Information);
+      OutputMessage.PostOutputMessage(message, id, 1, error ? OutputWindowMessageType.Error : OutputWindowMessageType.Info, OutputWindowSourceType.Kill);
     }
   }
 }

@@ -74,7 +74,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 Type = Infrastructure.Types.Runtime.Forte.Type.Connection,
                 Name = name,
-                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Create
+                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Creating
             };
             var result = HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
             return result;
@@ -91,7 +91,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             var downloadedForteObject = new DownloadedForteObject
             {
                 Type = Infrastructure.Types.Runtime.Forte.Type.Resource,
-                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Create,
+                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Creating,
                 Name = resource.Name
             };
             var result =HandleRequestResponse("", request, response, downloadedForteObject, Id - 1);
@@ -110,8 +110,8 @@ namespace BrivoVia.RuntimeComm.Services.Management
             var response = CommHandler.SendRequest(destination, request, true);
             var downloadedForteObject = new DownloadedForteObject
             {
-                Type = Infrastructure.Types.Runtime.Forte.Type.FunctionBlock,
-                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Create,
+                Type = Infrastructure.Types.Runtime.Forte.Type.Functionblock,
+                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Creating,
                 Name = fb.Name
             };
             var result = HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
@@ -185,7 +185,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         private void PostOutputMessage(string message, int? id, bool error)
         {
             OutputMessageManager.PostOutputMessage(message, id, 1, error ?
-                OutputWindowMessageType.Error : OutputWindowMessageType.Normal, OutputWindowSourceType.Brivovia);
+                OutputWindowMessageType.Error : OutputWindowMessageType.Info, OutputWindowSourceType.Start);
         }
 
         /// <summary>
@@ -233,14 +233,14 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 Type = Infrastructure.Types.Runtime.Forte.Type.Connection,
                 Name = name,
-                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Create
+                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Creating
             };
             var result = HandleRequestResponse(resource.Name, request, response, downloadedForteObject, Id - 1);
             return result;
         }
 
         /// <summary>
-        /// Start is logged as an Update of the resource, not a Create.
+        /// Start is logged as Starting the resource, not as Creating it.
         /// </summary>
         public bool StartResource(Resource resource)
         {
@@ -253,7 +253,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 Type = Infrastructure.Types.Runtime.Forte.Type.Resource,
                 Name = resource.Name,
-                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Update
+                DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Starting
             };
             var result = HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
             return result;

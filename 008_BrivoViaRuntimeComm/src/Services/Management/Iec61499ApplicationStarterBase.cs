@@ -117,7 +117,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
 
             var message = string.Format(ForteDownloadMessages.Default.download_downloading_message, appName);
-            _statusBarNotifier.PostMessage(0, StatusBarStatus.TaskStatus, message);
+            _statusBarNotifier.PostMessage(0, StatusBarStatus.Busy, message);
             _totalApplicationObjects = downloadObjects.Count;
 
             // Starts at 1 so the first progress report already counts the object being sent. With
@@ -172,13 +172,13 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 case Type.Resource:
                     if (!DownloadRequestsExecutor.CreateResource((Resource)downloadObject.ForteObjectInstance)) return false;
                     break;
-                case Type.FunctionBlock:
+                case Type.Functionblock:
                     if (!DownloadRequestsExecutor.CreateFb((FunctionBlock)downloadObject.ForteObjectInstance, downloadObject.ResourceInstance)) return false;
                     break;
                 case Type.Connection:
                     if (!DownloadRequestsExecutor.CreateConnection((Connector)downloadObject.ForteObjectInstance, downloadObject.ResourceInstance)) return false;
                     break;
-                case Type.OverriddenSetting:
+                case Type.Parameter:
                     if (!DownloadRequestsExecutor.WriteFbParameter((Setting)downloadObject.ForteObjectInstance, downloadObject.ResourceInstance)) return false;
                     break;
             }
@@ -208,7 +208,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 ForteObjectInstance = fb,
                 ResourceInstance = resourceInstance,
-                Type = Type.FunctionBlock
+                Type = Type.Functionblock
             }));
 
             downloadObjects.AddRange(appBlock.Connectors.Select(conn => new ForteDownloadObject
@@ -232,19 +232,19 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 ForteObjectInstance = setting,
                 ResourceInstance = resourceInstance,
-                Type = Type.OverriddenSetting
+                Type = Type.Parameter
             }));
 
 
             // Defaults are appended after the overrides, so the overridden value and the untouched
-            // defaults are each written once. Both kinds use Type.OverriddenSetting and go through
+            // defaults are each written once. Both kinds use Type.Parameter and go through
             // WriteFbParameter.
             downloadObjects.AddRange(from setting in settings
                 select new ForteDownloadObject
                 {
                     ForteObjectInstance = setting,
                     ResourceInstance = resourceInstance,
-                    Type = Type.OverriddenSetting
+                    Type = Type.Parameter
                 });
 
            

@@ -125,7 +125,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                        .VerifyAndRegisterCommHandler(runtimeDetail);
             _queryCts = new CancellationTokenSource();
             var requestQueryLicenseStatus =
-                CreateMelrevioManagementRequest(ManagementMessageId.StopRuntimeEngine, runtimeDetail);
+                CreateMelrevioManagementRequest(ManagementMessageId.QueryStopRuntime, runtimeDetail);
             _logger.LogDebug($"Initializing polling block for <{runtimeDetail}>");
             var numUint = _messageHandler.SendRequest(requestQueryLicenseStatus);
             if (numUint)
@@ -143,7 +143,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             // request will carry.
             _appBlockSequenceMap.Add(_sequenceNumber, blocks);
             var requestLoadBootFile = CreateMelrevioManagementRequest(
-                ManagementMessageId.LoadBootFile,
+                ManagementMessageId.LoadBootfile,
                 runtimeDetail,
                 _dependency.Resolve<IBootDirectoryBuilder>().GetBootFileName(runtimeDetail.RuntimeName));
             // The number is recorded before sending so a fast response can still be matched. On a
@@ -179,7 +179,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 _ = _sentRequests.Remove(associatedRequestNumber);
                 // Only accepted and declined responses are handled. Any other response id is
                 // consumed without further action.
-                if (response.ResponseHeader.ResponseId == ResponseId.ResponseAccepted)
+                if (response.ResponseHeader.ResponseId == ResponseId.RequestAccepted)
                     HandleAcceptedResponse(associatedRequestNumber, response);
                 else if (response.ResponseHeader.ResponseId == ResponseId.RequestDeclined)
                     HandleDeclinedResponse(associatedRequestNumber, response);
@@ -193,7 +193,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                         response.ResponseHeader.SequenceNumber,
                         ex.GetType().ToString(),
                         ex.Message);
-                _dependency.Resolve<IApplicationStartManager>().PostStartOutputMessage(messageToWindow, OutputWindowMessageType.Failure);
+                _dependency.Resolve<IApplicationStartManager>().PostStartOutputMessage(messageToWindow, OutputWindowMessageType.Error);
             }
         }
 
@@ -203,23 +203,23 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             if (response.ResponseHeader.ManagementMessageId == ManagementMessageId.QueryAppStatus)
                 HandleQueryAppStatusResponse(response);
-            if (response.ResponseHeader.ManagementMessageId == ManagementMessageId.LoadBootFile)
+            if (response.ResponseHeader.ManagementMessageId == ManagementMessageId.LoadBootfile)
                 HandleLoadBootFileResponse(associatedRequestNumber, response);
             if (response.ResponseHeader.ManagementMessageId == ManagementMessageId.QueryLicenseStatus)
                 HandelLicenseStatusResponse(response);
             // An accepted stop marks the app as stopped and closes the connection. Later responses
             // from the device are not expected after this.
-            if (response.ResponseHeader.ManagementMessageId != ManagementMessageId.StopRuntimeEngine) return;
+            if (response.ResponseHeader.ManagementMessageId != ManagementMessageId.QueryStopRuntime) return;
             IsAppStopped = true;
             _messageHandler.Disconnect();
         }
 
         private void HandelLicenseStatusResponse(MelrevioManagementResponse response)
         {
-            // Pi devices skip the licence check entirely.
-            if (response.RuntimeDetail.Platform == BrivoViaDevicePlatform.Pi) return;
+            // raspbian devices skip the licence check entirely.
+            if (response.RuntimeDetail.Platform == BrivoViaDevicePlatform.raspbian) return;
             ResponseForLicense result = response.LicneseResponse;
-            if (result != ResponseForLicense.Licensed)
+            if (result != ResponseForLicense.DevValidLiceKeyValidLiceNotExpired)
             {
                 // DefaultDesktopOnly shows the box on the default desktop. It still blocks the
                 // thread that processes this response until the user closes it.
@@ -242,7 +242,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                     MelrevioMessages.response_end_fail,
                     associatedRequestNumber,
                     response.RequestDeclinedErrorCode);
-            _applicationStartManager.PostStartOutputMessage(messageToWindow, OutputWindowMessageType.Failure);
+            _applicationStartManager.PostStartOutputMessage(messageToWindow, OutputWindowMessageType.Error);
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                     MessageSize       = 0,
                     ManagementMessageId = messageId,
                     SequenceNumber    = _sequenceNumber++,
-                    DataType          = data is null ? DataType.NilData : DataType.CharacterData,
+                    DataType          = data is null ? DataType.None : DataType.String,
                     Revision          = 256,
                     HandshakeMode     = '0'
                 };

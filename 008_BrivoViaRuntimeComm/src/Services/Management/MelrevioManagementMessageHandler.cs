@@ -69,25 +69,25 @@ namespace BrivoVia.RuntimeComm.Services.Management
             byte[] responseData = rawAsyncResponse.DataBytes;
             try
             {
-                // A TEXT reply carries UTF-8 JSON status; every BYTE reply reads only its first
+                // A String reply carries UTF-8 JSON status; every Binary reply reads only its first
                 // byte, so an empty data array throws and lands in the catch below.
-                if (managementResponseHeader.DataType == DataType.TEXT)
+                if (managementResponseHeader.DataType == DataType.String)
                 {
                     string jsonString = Encoding.UTF8.GetString(responseData);
 
                     managementResponse.BrivoViaRteStatus = BrivoViaRteStatus.Deserialize(jsonString);
                 }
-                else if (managementResponse.ResponseHeader.ResponseId == ResponseId.Fail && managementResponse.ResponseHeader.DataType == DataType.BYTE)
+                else if (managementResponse.ResponseHeader.ResponseId == ResponseId.RequestDeclined && managementResponse.ResponseHeader.DataType == DataType.Binary)
                 {
                     managementResponse.RequestDeclinedErrorCode = (RequestDeclinedErrorCodes)responseData[0];
                 }
-                else if (managementResponse.ResponseHeader.DataType == DataType.BYTE)
+                else if (managementResponse.ResponseHeader.DataType == DataType.Binary)
                 {
 
                     managementResponse.LicneseResponse = (ResponseForLicense)responseData[0];
 
                 }
-                    else if(managementResponse.ResponseHeader.DataType == DataType.BYTE)
+                    else if(managementResponse.ResponseHeader.DataType == DataType.Binary)
                 {
                     managementResponse.StopRuntimeResponse = (ResponseForStopRuntime)responseData[0];
                 }
@@ -130,7 +130,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             MelrevioManagementRequestDetails requestDetails = new MelrevioManagementRequestDetails
             {
                 ManagementRequest = request,
-                RequestMode = RequestMode.Send,
+                RequestMode = RequestMode.Sending,
                 MelrevioObject = GetMelrevioObject(request),
              };
             try
@@ -157,8 +157,8 @@ namespace BrivoVia.RuntimeComm.Services.Management
         /// </summary>
         private void RuntimeError(RuntimeCommException excp, MelrevioManagementRequest request)
         {
-            _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.IDE);
-            _outputMessageManager.PostOutputMessage($"{excp.Message}", OutputWindowMessageType.Error, OutputWindowSourceType.IDE);
+            _outputMessageManager.ChangeOutputWindowSource(OutputWindowSourceType.Start);
+            _outputMessageManager.PostOutputMessage($"{excp.Message}", OutputWindowMessageType.Error, OutputWindowSourceType.Start);
             _stopMonitoring.OnStopMonitoringApps(request.RuntimeDetail);
 
             
@@ -178,14 +178,14 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             switch (request.RequestHeader.ManagementMessageId)
             {
-                case ManagementMessageId.BrivoViaSystemControl:
-                    return MelrevioObject.BrivoViaSystem;
-                case ManagementMessageId.FileExecute:
-                    return MelrevioObject.File;
-                case ManagementMessageId.Folder:
-                    return MelrevioObject.Folder;
-                case ManagementMessageId.Archive:
-                    return MelrevioObject.Archive;
+                case ManagementMessageId.QueryStopRuntime:
+                    return MelrevioObject.QueryStopRuntimeRequest;
+                case ManagementMessageId.QueryAppStatus:
+                    return MelrevioObject.QueryAppRequest;
+                case ManagementMessageId.LoadBootfile:
+                    return MelrevioObject.BootFileInfo;
+                case ManagementMessageId.QueryLicenseStatus:
+                    return MelrevioObject.QueryLicenseRequest;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -215,14 +215,14 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
         private void CreateAndPublishRequestMessage(MelrevioManagementRequestDetails requestDetails, Exception requestException)
         {
-            // File requests are sent without any begin, request or end output messages.
-            if (requestDetails.MelrevioObject == MelrevioObject.File)
+            // App status queries are sent without any begin, request or end output messages.
+            if (requestDetails.MelrevioObject == MelrevioObject.QueryAppRequest)
             {
                 return;                
             }
 
             string beginMessage = string.Format(MelrevioMessages.command_begin, requestDetails.RequestMode, requestDetails.MelrevioObject);
-            _applicationStartManager.PostStartOutputMessage(beginMessage, OutputWindowMessageType.Normal);
+            _applicationStartManager.PostStartOutputMessage(beginMessage, OutputWindowMessageType.Info);
 
             // The header is written as JSON so the output window shows exactly what was sent,
             // followed by the data text.
@@ -231,7 +231,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             serializer.WriteObject(stream, requestDetails.ManagementRequest.RequestHeader);
 
             string requestMessage = string.Format(MelrevioMessages.request_begin, requestDetails.ManagementRequest.RequestHeader.SequenceNumber, Encoding.UTF8.GetString(stream.ToArray()) + "\n" + requestDetails.ManagementRequest.Data);
-            _applicationStartManager.PostStartOutputMessage(requestMessage, OutputWindowMessageType.Normal);
+            _applicationStartManager.PostStartOutputMessage(requestMessage, OutputWindowMessageType.Info);
 
             string endMessage;
             if (requestException != null)
@@ -242,7 +242,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             {
                 endMessage = string.Format(MelrevioMessages.request_end_success, requestDetails.ManagementRequest.RequestHeader.SequenceNumber);
             }
-            _applicationStartManager.PostStartOutputMessage(endMessage, requestException == null ? OutputWindowMessageType.Normal : OutputWindowMessageType.Error);
+            _applicationStartManager.PostStartOutputMessage(endMessage, requestException == null ? OutputWindowMessageType.Info : OutputWindowMessageType.Error);
         }
 
         /// <summary>

@@ -260,7 +260,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
                 StatusBarNotifier.PostMessage(30, StatusBarStatus.Busy, "Open Monitoring RunEnvironment Editor mode");
 
-                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.EditorActivity);
+                _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.On);
 
                 #endregion Run
 
@@ -330,11 +330,11 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             bool result;
             switch (runtimeDetail.RuntimeType)
             {
-                case AppTarget.Forte:
+                case AppTarget.UserInterface:
                     result = (_dependency.Resolve<IFbrtApplicationStarter>())
                                                                  .DownloadAndStartApplications(blocks, runtimeDetail, cToken);
                     break;
-                case AppTarget.Pharos:
+                case AppTarget.BrivoVia:
                     StatusBarNotifier.PostMessage(70, StatusBarStatus.Busy, "");
                     // The comm handler is checked and registered before resolving the starter
                     // instance named for this runtime.

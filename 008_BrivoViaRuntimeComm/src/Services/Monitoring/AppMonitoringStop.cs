@@ -100,7 +100,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       _logger.LogError("Failed to execute Stop Command.", excp);
       Commands.CancelOperation.UnregisterCommand(StopApplicationsCommand.CancelCommand);
       _logger.LogError("Unregistered Stop Cancel Command.");
-      PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_aborted, 0);
+      PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_aborted, 0);
 
       var message = string.Format(ForteCleanMessages.Default.stop_abort_message, excp.Message);
 
@@ -115,13 +115,13 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       switch (result)
       {
         case CompletionState.Success:
-          PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_complete, 0);
+          PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_complete, 0);
           break;
         case CompletionState.Failed:
-          PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_error_complete, 0);
+          PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_error_complete, 0);
           break;
         case CompletionState.Cancelled:
-          PostStatusBarMessage(StatusBarStatus.Finished, ForteCleanMessages.Default.stop_terminated, 0);
+          PostStatusBarMessage(StatusBarStatus.Ready, ForteCleanMessages.Default.stop_terminated, 0);
           break;
       }
     }
@@ -135,7 +135,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
     {
       var consoleWindow = this._dependency.Resolve<IConsoleWindow>();
       consoleWindow.IsMonitoringModeStopped = true;
-      PostStatusBarMessage(StatusBarStatus.Running, $"Stop monitoring app process is ready.");
+      PostStatusBarMessage(StatusBarStatus.Busy, $"Stop monitoring app process is ready.");
       _logger.LogDebug("Executing Stop Command...");
       // Registering the cancel command here lets the global cancel operation signal cToken for
       // this run.
@@ -143,7 +143,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       _logger.LogDebug("Registered Stop Cancel Command.");
       _eventAggregator.GetEvent<OutputWindowSourceChangedEvent>().Publish(OutputWindowSourceType.Stop);
       _logger.LogDebug($"Published OutputWindowSourceChanged.");
-      PostStatusBarMessage(StatusBarStatus.Running, "", 10);
+      PostStatusBarMessage(StatusBarStatus.Busy, "", 10);
       List<StartedAppBlocks> startedBlocks = this._applicationStartService.StartedAppBlocks;
       _logger.LogDebug(
         $"Got startedBlocks <{startedBlocks.Select(block => block.Name).ToString<string>()}");
@@ -152,26 +152,26 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
       string projectName = this._projectManagerService.GetProjectName();
 
-      PostStatusBarMessage(StatusBarStatus.Running, $"Stop monitoirng mode of {projectName}", 20);
+      PostStatusBarMessage(StatusBarStatus.Busy, $"Stop monitoirng mode of {projectName}", 20);
 
       RunEnvironment elem = _modelProvider.GetActiveRunEnvironment();
 
-      PostStatusBarMessage(StatusBarStatus.Running, "", 30);
+      PostStatusBarMessage(StatusBarStatus.Busy, "", 30);
 
       PostOutputMessage(
         string.Format(ForteCleanMessages.Default.clean_level1_info, 
         projectName,
         elem.Name),
-        OutputWindowMessageType.Normal);
+        OutputWindowMessageType.Info);
 
       List<StartedAppBlocks> list = startedBlocks.Where(app => app.Running).ToList();
 
       if (!list.Any())
       {
-        PostOutputMessage(ForteCleanMessages.Default.stop_no_running_app, OutputWindowMessageType.Normal);
+        PostOutputMessage(ForteCleanMessages.Default.stop_no_running_app, OutputWindowMessageType.Info);
       }
 
-      // Cancellation is checked once per running application; MelrevioB and MelrevioC targets only get a
+      // Cancellation is checked once per running application; UserInterface targets only get a
       // not-supported message and are still disconnected later with the rest of their device.
       foreach (StartedAppBlocks blockApp in startedBlocks.Where(app => app.Running)
         .ToList())
@@ -181,18 +181,17 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         AppTarget runtimeType = blockApp.RuntimeDetail.RuntimeType;
         switch (runtimeType)
         {
-          case AppTarget.MelrevioB:
-          case AppTarget.MelrevioC:
+          case AppTarget.UserInterface:
 
             string message = string.Format(ForteCleanMessages.Default.stop_not_supported, blockApp.Name);
 
-            PostOutputMessage(message, OutputWindowMessageType.Normal);
+            PostOutputMessage(message, OutputWindowMessageType.Info);
 
             break;
         }
       }
 
-      PostStatusBarMessage(StatusBarStatus.Running, "", 30);
+      PostStatusBarMessage(StatusBarStatus.Busy, "", 30);
       _logger.LogDebug("Waiting for KillLaunchedApps to Complete...");
 
       // Devices are handled one after another, continuing past a failing device, and the result is
@@ -219,7 +218,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
     public bool StopMonitoringMode()
     {
-      _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.OffDissconnected);
+      _eventAggregator.GetEvent<MonitoringStateChangedEvent>().Publish(MonitoringState.Off);
       return true;
     }
 
@@ -254,7 +253,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       {
         _logger.LogDebug($"Found no apps in device <{device.Name}>");
 
-        PostOutputMessage("No app is found ", OutputWindowMessageType.Normal);
+        PostOutputMessage("No app is found ", OutputWindowMessageType.Info);
 
         return true;
       }
@@ -273,7 +272,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
     private bool HandleStopMonitoringMode(BrivoViaDevice device, App app, ref int runtimeCount)
     {
       // Integer division, so percentages round down.
-      _statusBarNotifier.PostMessage(runtimeCount * 100 / device.Apps.Count, StatusBarStatus.Running,
+      _statusBarNotifier.PostMessage(runtimeCount * 100 / device.Apps.Count, StatusBarStatus.Busy,
         $"Stop {app.Name} monitoring mode");
       var runtimeDetail = new RuntimeDetail
       {

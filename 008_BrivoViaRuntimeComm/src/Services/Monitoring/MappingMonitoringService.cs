@@ -66,30 +66,30 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
          switch (request.MapRequestType)
          {
-            case MapRequestType.Map:
+            case MapRequestType.CreateMap:
                // Each case connects here, and the handler method connects again before it sends.
                _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
-               var createMapRequest = ConstructMelrevioRequest(MappingMessageId.MapCreateMap, request);
+               var createMapRequest = ConstructMelrevioRequest(MappingMessageId.CreateMap, request);
                _mappingRequestResponseHandler.CreateMap(createMapRequest);
                break;
-            case MapRequestType.Tag:
+            case MapRequestType.CreateTags:
                _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
-               var createTagRequest = ConstructMelrevioRequest(MappingMessageId.MapCreateTag, request);
+               var createTagRequest = ConstructMelrevioRequest(MappingMessageId.CreateTags, request);
                _mappingRequestResponseHandler.CreateTag(createTagRequest);
                break;
-            case MapRequestType.TagUpdate:
+            case MapRequestType.UpdateTags:
                _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
-               var updateTagRequest = ConstructMelrevioRequest(MappingMessageId.MapReplaceTag, request);
+               var updateTagRequest = ConstructMelrevioRequest(MappingMessageId.UpdateTags, request);
                _mappingRequestResponseHandler.UpdateTag(updateTagRequest);
                break;
-            case MapRequestType.EndMapping:
+            case MapRequestType.EndMap:
                _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
-               var endMappingRequest = ConstructMelrevioRequest(MappingMessageId.MapDeleteMap, request);
+               var endMappingRequest = ConstructMelrevioRequest(MappingMessageId.EndMap, request);
                _mappingRequestResponseHandler.EndMap(endMappingRequest);
                break;
-            case MapRequestType.DeleteTag:
+            case MapRequestType.DeleteTags:
                _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
-               var deleteTagRequest = ConstructMelrevioRequest(MappingMessageId.MapDeleteTag, request);
+               var deleteTagRequest = ConstructMelrevioRequest(MappingMessageId.DeleteTags, request);
                _mappingRequestResponseHandler.DeleteTag(deleteTagRequest);             
                break;
             default:
@@ -131,7 +131,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          mySendHeader.MappingMessageId = mappingMessageId;
          // The sequence number is a ushort, so after 65535 it wraps around to 0.
          mySendHeader.SequenceNumber = _sequenceNumber++;
-         mySendHeader.DataType = xmlData == null ? DataType.NoData : DataType.XData;
+         mySendHeader.DataType = xmlData == null ? DataType.None : DataType.Xml;
          mySendHeader.Revision = 1 << 8; // 1 * 256
          mySendHeader.HandshakeMode = '1';
 
@@ -165,16 +165,16 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       {
          var mappingResponseMessage = new MappingResponse
          {
-            RequestResult = response.Header.ResponseId == ResponseId.MapSucceeded
-                               ? RuntimeRequestResult.Success
-                               : RuntimeRequestResult.Failed,
-            Tags = response.Header.DataType == DataType.XData ? response.MappingData.Tags : null,
+            RequestResult = response.Header.ResponseId == ResponseId.RequestAccepted
+                               ? RuntimeRequestResult.RequestAccepted
+                               : RuntimeRequestResult.RequestDeclined,
+            Tags = response.Header.DataType == DataType.Xml ? response.MappingData.Tags : null,
             MapName = response.MappingData.Name
          };
 
          // Only monitor responses reach MappingResponseReceivedEvent; other responses are just
          // logged.
-         if (response.Header.MappingMessageId == MappingMessageId.MapMonitorRequest)
+         if (response.Header.MappingMessageId == MappingMessageId.MapUpdate)
          {
             _eventAggregator.GetEvent<MappingResponseReceivedEvent>().Publish(mappingResponseMessage);
          }
@@ -204,7 +204,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       {
          var messageToPost = new OutputMessage
          {
-            SourceType = OutputWindowSourceType.MappingEngine,
+            SourceType = OutputWindowSourceType.Mapping,
             Message = message,
             MessageType = type
          };

@@ -20,6 +20,8 @@ using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Management;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
 using BrivoVia.RuntimeComm.BaseClasses;
+using MelrevioObject = BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping.MelrevioObject;
+using RequestMode = BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping.RequestMode;
 using BrivoVia.RuntimeComm.Messages.MelrevioMessages;
 using Prism.Events;
 
@@ -67,7 +69,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             mappingResponseMessage.Header = MelrevioMappingHeader.MarshalFromArray(rawResponse.HeaderBytes);
 
             //get our xml if our header shows we have it.
-            if (mappingResponseMessage.Header.DataType != DataType.NoData)
+            if (mappingResponseMessage.Header.DataType != DataType.None)
             {
                // With NoData, ByteData is left unset, so the branches below only read it when
                // DataType promises a payload.
@@ -75,7 +77,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             }
 
             // deserialize xml mapping definition
-            if (mappingResponseMessage.Header.DataType == DataType.XData)
+            if (mappingResponseMessage.Header.DataType == DataType.Xml)
             {
                var stringData = "";
                stringData = Encoding.UTF8.GetString(mappingResponseMessage.ByteData);
@@ -84,8 +86,8 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                // the response log.
                mappingResponseMessage.MappingData = BrivoViaMapping.Deserialize(stringData);
             }
-            else if (mappingResponseMessage.Header.ResponseId == ResponseId.MapFailed &&
-                     mappingResponseMessage.Header.DataType == DataType.BData8)
+            else if (mappingResponseMessage.Header.ResponseId == ResponseId.RequestDeclined &&
+                     mappingResponseMessage.Header.DataType == DataType.Binary)
             {
                // For a failed map with BData8 data, only the first byte is read, and it is taken
                // as the decline reason.
@@ -98,13 +100,13 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // A response that fails to decode is logged as fatal and dropped, so it is never
             // logged as a response and never published.
             Dependency.Resolve<IMappingMonitoringService>().PostMappingOutputMessage(
-               string.Format(MelrevioMessages.response_deserialization_error, ex.GetType(), ex.Message), OutputWindowMessageType.Fatal);
+               string.Format(MelrevioMessages.response_deserialization_error, ex.GetType(), ex.Message), OutputWindowMessageType.Error);
             return;
          }
 
          // Monitor responses skip the response log here; only the other message ids are written to
          // the output window.
-         if (mappingResponseMessage.Header.MappingMessageId != MappingMessageId.MapMonitorRequest)
+         if (mappingResponseMessage.Header.MappingMessageId != MappingMessageId.MapUpdate)
          {
             CreateAndPublishResponseMessage(mappingResponseMessage);
          }
@@ -128,7 +130,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          {
             MappingRequest = request,
             MelrevioObject = MelrevioObject.Map,
-            RequestMode = RequestMode.Create
+            RequestMode = RequestMode.Creating
          };
 
          try
@@ -172,7 +174,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          {
             MappingRequest = request,
             MelrevioObject = MelrevioObject.Tag,
-            RequestMode = RequestMode.Create
+            RequestMode = RequestMode.Creating
          };
 
          try
@@ -213,7 +215,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          {
             MappingRequest = request,
             MelrevioObject = MelrevioObject.Tag,
-            RequestMode = RequestMode.Replace
+            RequestMode = RequestMode.Updating
          };
 
          try
@@ -253,7 +255,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          {
             MappingRequest = request,
             MelrevioObject = MelrevioObject.Map,
-            RequestMode = RequestMode.Delete
+            RequestMode = RequestMode.Ending
          };
 
          try
@@ -293,7 +295,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          {
             MappingRequest = request,
             MelrevioObject = MelrevioObject.Tag,
-            RequestMode = RequestMode.Delete
+            RequestMode = RequestMode.Deleting
          };
 
          try
@@ -401,7 +403,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             requestDetails.MappingRequest.Header.SequenceNumber);
          }
 
-         monitoringService.PostMappingOutputMessage(requestAfter, requestException == null ? OutputWindowMessageType.Info : OutputWindowMessageType.Fatal);
+         monitoringService.PostMappingOutputMessage(requestAfter, requestException == null ? OutputWindowMessageType.Info : OutputWindowMessageType.Error);
       }
 
       /// <summary>
@@ -418,7 +420,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
          // This path is reached only if a caller passes a monitor response, because
          // DeserializeRawMappingResponse filters those out before calling.
-         if (response.Header.MappingMessageId == MappingMessageId.MapMonitorRequest)
+         if (response.Header.MappingMessageId == MappingMessageId.MapUpdate)
          {
             message = string.Format(
                MelrevioMonitoringMessages.monitoring_response_watch_update,
@@ -429,7 +431,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
             return;
          }
-         else if (response.Header.ResponseId == ResponseId.MapSucceeded)
+         else if (response.Header.ResponseId == ResponseId.RequestAccepted)
          {
             message = string.Format(
                MelrevioMessages.response_end_success,
@@ -445,9 +447,9 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                Encoding.UTF8.GetString(serHeader.ToArray()) + "\n");
          }
 
-         var responseType = response.Header.ResponseId == ResponseId.MapSucceeded
+         var responseType = response.Header.ResponseId == ResponseId.RequestAccepted
                                   ? OutputWindowMessageType.Info
-                                  : OutputWindowMessageType.Fatal;
+                                  : OutputWindowMessageType.Error;
         
          Dependency.Resolve<IMelrevioMonitoringService>()
             .PostMonitoringOutputMessage(message, responseType);
@@ -460,7 +462,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             exception.GetType(),
             exception.Message);
 
-         Dependency.Resolve<IMappingMonitoringService>().PostMappingOutputMessage(message, OutputWindowMessageType.Fatal);
+         Dependency.Resolve<IMappingMonitoringService>().PostMappingOutputMessage(message, OutputWindowMessageType.Error);
       }
 
       /// <summary>
@@ -474,7 +476,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             exception.GetType(),
             exception.Message);
 
-         Dependency.Resolve<IMappingMonitoringService>().PostMappingOutputMessage(message, OutputWindowMessageType.Fatal);
+         Dependency.Resolve<IMappingMonitoringService>().PostMappingOutputMessage(message, OutputWindowMessageType.Error);
       }
 
    }

@@ -76,17 +76,17 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                 var x = Marshal.SizeOf(melrevioMonitoringResponse.ResponseHeader);
                 melrevioMonitoringResponse.ResponseHeader =
                     MelrevioMonitoringHeader.MarshalFromArray(rawResponse.HeaderBytes);
-                if (melrevioMonitoringResponse.ResponseHeader.DataType != DataType.DataNone)
+                if (melrevioMonitoringResponse.ResponseHeader.DataType != DataType.None)
                 {
-                    // Any DataType other than DataNone carries a payload, so the raw data bytes
+                    // Any DataType other than None carries a payload, so the raw data bytes
                     // are kept on the response.
                     melrevioMonitoringResponse.ByteData = rawResponse.DataBytes;
                 }
 
-                if (melrevioMonitoringResponse.ResponseHeader.DataType == DataType.DataXml)
+                if (melrevioMonitoringResponse.ResponseHeader.DataType == DataType.Xml)
                 {
                     var output = "";
-                    // Payload bytes are read as UTF-8. If DataType is DataXml but DataBytes is
+                    // Payload bytes are read as UTF-8. If DataType is Xml but DataBytes is
                     // null, GetString throws and the catch reports a deserialization error.
                     output = Encoding.UTF8.GetString(melrevioMonitoringResponse.ByteData);
 
@@ -101,7 +101,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                     melrevioMonitoringResponse.MonitorData = BrivoViaMonitor.Deserialize(output);
                 }
                 else if (melrevioMonitoringResponse.ResponseHeader.ResponseId == ResponseId.RequestDeclined &
-                         melrevioMonitoringResponse.ResponseHeader.DataType == DataType.DataByte)
+                         melrevioMonitoringResponse.ResponseHeader.DataType == DataType.Binary)
                 {
                     // Only the first payload byte is read as the decline code. An empty payload
                     // throws IndexOutOfRangeException, which the catch turns into an error
@@ -122,7 +122,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             }
             // Status updates are pushed by the runtime rather than answering a request, so only
             // non-status replies are echoed to the output window here.
-            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId != MonitoringMessageId.StatusUpdate)
+            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId != MonitoringMessageId.WatchUpdate)
             {
                 CreateAndPublishResponseMessage(melrevioMonitoringResponse);
             }
@@ -130,7 +130,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // With requestAck fixed at false, the condition below is always false, so status
             // updates are never acknowledged from this path.
             const bool requestAck = false;
-            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.StatusUpdate & requestAck)
+            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.WatchUpdate & requestAck)
             {
                 SendReadAcknowledgement(melrevioMonitoringResponse);
             }
@@ -138,22 +138,22 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         }
 
         /// <summary>
-        /// Creates and sends a request to the runtime to acknowledge the received of a StatusUpdate request.
+        /// Creates and sends a request to the runtime to acknowledge the received of a WatchUpdate request.
         /// </summary>
         /// <param name="melrevioMonitoringResponse"></param>
         public void SendReadAcknowledgement(MelrevioMonitoringResponse melrevioMonitoringResponse)
         {
             // The acknowledgement echoes the sequence number of the status update so the runtime
-            // can match it, and carries no payload (DataNone).
+            // can match it, and carries no payload (None).
             var responseHeader = new MelrevioMonitoringHeader
             {
                 StartTag = 0x50,
                 MessageSize = 0,
-                MonitoringMessageId = MonitoringMessageId.StatusUpdate,
+                MonitoringMessageId = MonitoringMessageId.WatchUpdate,
                 SequenceNumber = melrevioMonitoringResponse.ResponseHeader.SequenceNumber,
-                DataType = DataType.DataNone,
+                DataType = DataType.None,
                 Revision = 256,
-                ResponseId = ResponseId.Success
+                ResponseId = ResponseId.RequestAccepted
             };
             // MessageSize excludes the first 4 header bytes. For example, a 16-byte marshalled
             // header gives a MessageSize of 12. The cast to ushort truncates if the header ever
@@ -182,14 +182,14 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         public void SendRequest(MelrevioMonitoringRequest request)
         {
             // GetRequestBytes and GetRequestMode both run before the try. Serialization failures,
-            // or a StatusUpdate or unknown message id, therefore throw to the caller, and no
+            // or a WatchUpdate or unknown message id, therefore throw to the caller, and no
             // output message is written for them.
             var requestBytes = GetRequestBytes(request);
             var requestObject = new MelrevioMonitoringRequestDetails
             {
                 MonitoringRequest = request,
                 RequestMode = GetRequestMode(request),
-                MelrevioObject = MelrevioObject.FzAny
+                MelrevioObject = MelrevioObject.Watches
             };
             try
             {
@@ -214,18 +214,18 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         {
             switch (request.RequestHeader.MonitoringMessageId)
             {
-                case MonitoringMessageId.SetPropertyOneShot:
-                    return RequestMode.Set;
-                case MonitoringMessageId.SetPropertyWatch:
-                    return RequestMode.SetWatch;
-                case MonitoringMessageId.UnWatch:
-                    return RequestMode.UnWatch;
-                case MonitoringMessageId.WatchProperty:
-                    return RequestMode.Watch;
-                case MonitoringMessageId.RequestPropertyOneShot:
-                    return RequestMode.Get;
-                case MonitoringMessageId.StatusUpdate:
-                    // StatusUpdate is only ever sent by the runtime, so it is not a valid outgoing
+                case MonitoringMessageId.ForceValue:
+                    return RequestMode.Forcing;
+                case MonitoringMessageId.RemoveForce:
+                    return RequestMode.Resetting;
+                case MonitoringMessageId.RemoveSubscription:
+                    return RequestMode.Deleting;
+                case MonitoringMessageId.AddSubscritpion:
+                    return RequestMode.Adding;
+                case MonitoringMessageId.ClearAll:
+                    return RequestMode.DeletingAll;
+                case MonitoringMessageId.WatchUpdate:
+                    // WatchUpdate is only ever sent by the runtime, so it is not a valid outgoing
                     // request type.
                     throw new InvalidDataException("Invalid monitoring request");
                 default:
@@ -272,7 +272,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             var statusMessageSerializer = new DataContractJsonSerializer(typeof(MelrevioMonitoringHeader));
             statusMessageSerializer.WriteObject(response, melrevioMonitoringResponse.ResponseHeader);
             string outputMessage;
-            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.StatusUpdate)
+            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.WatchUpdate)
             {
                 outputMessage = string.Format(MelrevioMonitoringMessages.monitoring_response_watch_update,
                     "\n" + Encoding.UTF8.GetString(response.ToArray()) + "\n" + melrevioMonitoringResponse.XmlString);
@@ -280,7 +280,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             }
             else
             {
-                var isSuccess = melrevioMonitoringResponse.ResponseHeader.ResponseId == ResponseId.Success;
+                var isSuccess = melrevioMonitoringResponse.ResponseHeader.ResponseId == ResponseId.RequestAccepted;
                 if (isSuccess)
                 {
                     outputMessage = string.Format(MelrevioMessages.response_end_success,
@@ -293,7 +293,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                         $"{melrevioMonitoringResponse.RequstDeclinedErrorCode}\n{Encoding.UTF8.GetString(response.ToArray())}\n");
                 }
                 Dependency.Resolve<IMelrevioMonitoringService>().PostMonitoringOutputMessage(outputMessage,
-                    isSuccess ? OutputWindowMessageType.Message : OutputWindowMessageType.Error);
+                    isSuccess ? OutputWindowMessageType.Info : OutputWindowMessageType.Error);
             }
 
         }
@@ -331,7 +331,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                 failMessage = string.Format(MelrevioMessages.request_end_success,
                     requestObject.MonitoringRequest.RequestHeader.SequenceNumber);
             }
-            Dependency.Resolve<IMelrevioMonitoringService>().PostMonitoringOutputMessage(failMessage, requestException != null? OutputWindowMessageType.Error : OutputWindowMessageType.Message);
+            Dependency.Resolve<IMelrevioMonitoringService>().PostMonitoringOutputMessage(failMessage, requestException != null? OutputWindowMessageType.Error : OutputWindowMessageType.Info);
         }
 
         public Task StopProcessingResponses()

@@ -103,7 +103,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                 MessageSize = 0,
                 MonitoringMessageId = monitoringMessageId,
                 SequenceNumber = _sequenceNumber++,
-                DataType = monitorData == null ? DataType.Empty : DataType.Schema,
+                DataType = monitorData == null ? DataType.None : DataType.Xml,
                 Revision = 256,
                 HandshakeMode = '1'
             };
@@ -191,7 +191,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         {
             BrivoViaMonitor monitoringResponseData = melrevioMonitoringResponse.MonitorData;            
 
-            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.WatchDataUpdate)
+            if (melrevioMonitoringResponse.ResponseHeader.MonitoringMessageId == MonitoringMessageId.WatchUpdate)
             {
                 ConvertAndPublishWatchUpdate(monitoringResponseData, runtimeDetail);                
             }
@@ -208,7 +208,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                 // The service is resolved from the container here instead of calling its own
                 // method directly, so the message goes through whatever instance is registered
                 // under the interface.
-                _dependency.Resolve<IMelrevioMonitoringService>().PostMonitoringOutputMessage(MelrevioMonitoringMessages.monitoring_watch_update_no_data, OutputWindowMessageType.Critical);                                
+                _dependency.Resolve<IMelrevioMonitoringService>().PostMonitoringOutputMessage(MelrevioMonitoringMessages.monitoring_watch_update_no_data, OutputWindowMessageType.Error);                                
                 return;
             }
 
@@ -228,12 +228,12 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             var dataNameProcesses = portData.Name.Split(new[] { '.' }, 5);
             MonitoringResponse monitoringType = new MonitoringResponse
                     {
-                        RequestType = Infrastructure.Types.Runtime.MonitorType.Formatted,
+                        RequestType = Infrastructure.Types.Runtime.MonitorType.Read,
                         ApplicationName = runtimeDetail.DeviceName + "." + runtimeDetail.RuntimeName + "." + dataNameProcesses[0],
                         FunctionBlockName = dataNameProcesses[1],
                         PortName = dataNameProcesses[2],
                         Value = dataNameProcesses.Length == 4 ? dataNameProcesses[3] : dataNameProcesses[4],
-                        RequestResult = RuntimeRequestResult.Success,
+                        RequestResult = RuntimeRequestResult.RequestAccepted,
                         Forced = portData.Force == "True",                        
                     };
             monitoringReads.Add(monitoringType);
@@ -296,7 +296,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         private void HandleConnectException(Exception exception)
         {
             var exceptionMessage = string.Format(MelrevioSocketMessages.connect_failed, exception.GetType(), exception.Message);
-            PostMonitoringOutputMessage(exceptionMessage, OutputWindowMessageType.Critical);
+            PostMonitoringOutputMessage(exceptionMessage, OutputWindowMessageType.Error);
         }
 
         private void HanldeRequestException(Exception exception)
@@ -304,7 +304,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // This reports the counter after it was incremented, which is one more than the failed
             // request's sequence number.
             var exceptionMessage = string.Format(MelrevioSocketMessages.send_failed, _sequenceNumber, exception.GetType(), exception.Message);
-            PostMonitoringOutputMessage(exceptionMessage, OutputWindowMessageType.Critical);            
+            PostMonitoringOutputMessage(exceptionMessage, OutputWindowMessageType.Error);            
         }
 
         public void PostMonitoringOutputMessage(string message, OutputWindowMessageType messageType)

@@ -51,11 +51,11 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
          switch (appTarget)
          {
-            case AppTarget.SimCore:
+            case AppTarget.BrivoVia:
                _dependency.Resolve<IMelrevioMonitoringService>().QueueMonitoringRequest(monitoringRequests);
                break;
 
-            case AppTarget.DynSim:
+            case AppTarget.UserInterface:
                // Requests for this target are accepted and dropped.
                break;
 
