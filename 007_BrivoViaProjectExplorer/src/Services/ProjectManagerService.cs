@@ -197,7 +197,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     if (item.ElementType == ProjectElementType.ApplicationBlock ||
                        item.ElementType == ProjectElementType.FunctionBlock ||
                        item.ElementType == ProjectElementType.RunEnvironment ||
-                       item.ElementType == ProjectElementType.ServiceInterface ||
+                       item.ElementType == ProjectElementType.ServiceContract ||
                        item.ElementType == ProjectElementType.DataMap ||
                        item.ElementType == ProjectElementType.Scripts ||
                        item.ElementType == ProjectElementType.LuaLibrary)
@@ -349,7 +349,7 @@ namespace BrivoVia.ProjectExplorer.Services
             CopyProjectFiles(Path.Combine(exportPath, LuaLibrariesF), ProjectElementType.LuaLibrary);
             DirectoryCopy(Path.Combine(GetProjectDirectory(), ServicesF), Path.Combine(exportPath, ServicesF), true);
 
-            if (ExportProjectViewModel.SelectedExportType == ExportType.OpenProject)
+            if (ExportProjectViewModel.SelectedExportType == ExportType.Release)
             {
                 DirectoryCopy(Path.Combine(GetProjectDirectory(), BinFolder), Path.Combine(exportPath, BinFolder), true);
             }
@@ -961,7 +961,7 @@ namespace BrivoVia.ProjectExplorer.Services
                         }
                     });
                     break;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
 
 
                     _currentProject.ServiceInterfaces.Add(new ServiceInterface
@@ -1023,7 +1023,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Device:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Description:
                 case ProjectElementType.Services:
                 case ProjectElementType.DataMaps:
@@ -1061,7 +1061,7 @@ namespace BrivoVia.ProjectExplorer.Services
             {
                 // Time to create instances of the root element
                 _rootItem = RootItemFactory.CreateExport().Value;
-                _rootItem.Initialize(null, ProjectElementType.Root, false);
+                _rootItem.Initialize(null, ProjectElementType.Project, false);
                 // Add root element to the list of top level elements.
                 RootItems.Add(_rootItem);
             }
@@ -1184,7 +1184,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 vmDevice.Name = runName;
                 vmDevice.Tooltip = run.ProjectElement.Comment;
                 vmDevice.FilePath = Path.Combine(projectreferencePath, run.ProjectElement.Path);
-                vmDevice.IconType = isActive ? ProjectElementIconType.DeviceSelected : ProjectElementIconType.Device;
+                vmDevice.IconType = isActive ? ProjectElementIconType.ActiveRunEnvironment : ProjectElementIconType.RunEnvironment;
             }
 
         }
@@ -1206,7 +1206,7 @@ namespace BrivoVia.ProjectExplorer.Services
                         _currentProject.DataMaps.Remove(removeItem);
                     }
                     break;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     {
                         var removeItem = _currentProject.ServiceInterfaces.FirstOrDefault(entry => entry.ProjectElement.Path == relative);
                         if (removeItem == null)
@@ -1265,7 +1265,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Device:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Description:
                 case ProjectElementType.Services:
                 case ProjectElementType.DataMaps:
@@ -1302,7 +1302,7 @@ namespace BrivoVia.ProjectExplorer.Services
                         item.ProjectElement.Name = newName;
                     }
                     break;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     {
                         var item = _currentProject.ServiceInterfaces.FirstOrDefault(entry => entry.ProjectElement.Path == relative);
                         if (item == null)
@@ -1356,7 +1356,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Device:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Description:
                 case ProjectElementType.Services:
                 case ProjectElementType.DataMaps:
@@ -1391,7 +1391,7 @@ namespace BrivoVia.ProjectExplorer.Services
                         item.ProjectElement.Comment = newComment;
                     }
                     break;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     {
                         var item = _currentProject.ServiceInterfaces.FirstOrDefault(entry => entry.ProjectElement.Path == relative);
                         if (item == null)
@@ -1439,7 +1439,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Device:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Description:
                 case ProjectElementType.Services:
                 case ProjectElementType.DataMaps:
@@ -1558,7 +1558,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 SaveProject();
             // A root rename does not publish ProjectReName here, only the DocumentRenamed sent by
             // RenameBasicElement.
-            if (type != ProjectElementType.Root && result)
+            if (type != ProjectElementType.Project && result)
                 EventAggregator?.GetEvent<ProjectReName>()?.Publish(
                     new ProjectElementInfo
                     {
@@ -1571,7 +1571,7 @@ namespace BrivoVia.ProjectExplorer.Services
         }
         private bool RenameBasicElement(IProjectItemViewModel parent, ProjectElementType type, string filePath, string value, ref string outPath)
         {
-            if (type == ProjectElementType.FunctionBlock || type == ProjectElementType.ServiceInterface)
+            if (type == ProjectElementType.FunctionBlock || type == ProjectElementType.ServiceContract)
             {
                 // A non-empty result means the resolver already maps this name to a file, so
                 // function block and service names must be unique beyond this project folder.
@@ -1622,7 +1622,7 @@ namespace BrivoVia.ProjectExplorer.Services
             // For the root, the project file has already been renamed inside its old directory.
             // The directory is then moved to a sibling named after the new file name without
             // extension. Example: C:\P\Old\Old.fz renamed to New gives C:\P\New\New.fz.
-            if (type == ProjectElementType.Root)
+            if (type == ProjectElementType.Project)
             {
                 FileInfo fileInfo = new FileInfo(filePath);
                 string newdirectory = Path.Combine(fileInfo.Directory.Parent.FullName, fileName);
@@ -1722,7 +1722,7 @@ namespace BrivoVia.ProjectExplorer.Services
         public void UpdateComment(IProjectItemViewModel parent, ProjectElementType elementType, string filePath, string value)
         {
             // The root comment is stored in memory only; it is written on the next SaveProject.
-            if (elementType == ProjectElementType.Root)
+            if (elementType == ProjectElementType.Project)
             {
                 _currentProject.Comment = value;
                 return;
@@ -1758,7 +1758,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     // stray .map files count as existing names.
                     return Directory.GetFiles(Path.Combine(new[] { GetMapsDirectory() }), @"*.map").ToList();
 
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return _currentProject.ServiceInterfaces.Select(si => GetFullPath(si.ProjectElement.Path))
                         .ToList();
 
@@ -1779,7 +1779,7 @@ namespace BrivoVia.ProjectExplorer.Services
 
                 case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Description:
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Devices:
                 case ProjectElementType.DataMaps:
                 case ProjectElementType.LuaLibraries:
@@ -1913,7 +1913,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return DevicesF;
                 case ProjectElementType.DataMap:
                     return DataMapsF;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return ServicesF;
                 case ProjectElementType.ApplicationBlock:
                     return ApplicationBlocksF;
@@ -1935,7 +1935,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return "Project device";
                 case ProjectElementType.DataMap:
                     return "Project data map";
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return "Project service contract";
                 case ProjectElementType.ApplicationBlock:
                     return "Project application block";
@@ -1958,7 +1958,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return "Device files (*.fzd)|*.fzd|All files (*.*)|*.*";
                 case ProjectElementType.DataMap:
                     return "DataMap files (*.map)|*.map|All files (*.*)|*.*";
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return "Service Contract files (*.fzc)|*.fzc|All files (*.*)|*.*";
                 case ProjectElementType.ApplicationBlock:
                     return "Application files (*.fza)|*.fza|All files (*.*)|*.*";
@@ -1983,7 +1983,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return GetProjectFolder(LuaLibrariesF);
                 case ProjectElementType.DataMap:
                     return GetProjectFolder(DataMapsF);
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return GetProjectFolder(ServicesF);
                 case ProjectElementType.ApplicationBlock:
                     return GetProjectFolder(ApplicationBlocksF);
@@ -1991,7 +1991,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return GetProjectFolder(FunctionBlocksF);
                 case ProjectElementType.RunEnvironment:
                     return GetProjectFolder(RunEnvironmentF);
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                 case ProjectElementType.Program:
                 case ProjectElementType.Services:
                 case ProjectElementType.ApplicationBlocks:
@@ -2001,7 +2001,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 case ProjectElementType.LuaLibraries:
                 case ProjectElementType.Devices:
                 case ProjectElementType.RunEnvironments:
-                case ProjectElementType.None:
+                case ProjectElementType.Empty:
                     return string.Empty;
                 default:
                     // Types outside the listed ones throw, so a new enum value must be added to
@@ -2018,7 +2018,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return "Device.fzd";
                 case ProjectElementType.DataMap:
                     return "DataMap.map";
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return "ServiceContract.fzc";
                 case ProjectElementType.ApplicationBlock:
                     return "ApplicationBlock.fza";
@@ -2047,7 +2047,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     return ComponentResolver.TemplateFunctionBlock;
                 case ProjectElementType.RunEnvironment:
                     return ComponentResolver.TemplateRunEnvironment;
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     return ComponentResolver.TemplateServiceContract;
                 case ProjectElementType.LuaLibrary:
                     return ComponentResolver.TemplateLuaLibrary;
@@ -2063,7 +2063,7 @@ namespace BrivoVia.ProjectExplorer.Services
 
             switch (eType)
             {
-                case ProjectElementType.Root:
+                case ProjectElementType.Project:
                     RunNewProjectDialog();
                     break;
                 case ProjectElementType.ApplicationBlock:
@@ -2075,7 +2075,7 @@ namespace BrivoVia.ProjectExplorer.Services
 
         private void RunNewProjectDialog()
         {
-            SelectSourceViewModel.Setup(ProjectElementType.Root);
+            SelectSourceViewModel.Setup(ProjectElementType.Project);
             var dialog = SelectSourceViewFactory.CreateExport().Value;
 
 
@@ -2250,8 +2250,8 @@ namespace BrivoVia.ProjectExplorer.Services
                     // Icons are matched by display name, so the tree names must equal
                     // ProjectElement.Name for the selection mark to show.
                     vmConfig.IconType = vmConfig.Name == obj.Name
-                        ? ProjectElementIconType.DeviceSelected
-                        : ProjectElementIconType.Device;
+                        ? ProjectElementIconType.ActiveRunEnvironment
+                        : ProjectElementIconType.RunEnvironment;
                 }
             }
         }

@@ -102,7 +102,7 @@ namespace BrivoVia.ProjectExplorer.Services
                                 item => item.Name == ToolboxManagerService.Devices);
 
                     }
-                case ProjectElementType.Application:
+                case ProjectElementType.ApplicationBlock:
                     {
                         return
                             this._toolboxes.FirstOrDefault(
@@ -123,7 +123,7 @@ namespace BrivoVia.ProjectExplorer.Services
                                 item => item.Name == ToolboxManagerService.DataMaps);
 
                     }
-                case ProjectElementType.ServiceInterface:
+                case ProjectElementType.ServiceContract:
                     {
                         return
                             this._toolboxes.FirstOrDefault(
@@ -147,21 +147,21 @@ namespace BrivoVia.ProjectExplorer.Services
             // down, so it is required in practice.
             var runtimesEntry = new ToolBoxEntryViewModel(EventAggregator,
                 ModelProvider,
-                ToolBoxEntryType.MountPoint) { Name = ToolboxManagerService.Runtimes, Path = ComponentResolver?.RuntimesFolder };
+                ToolBoxEntryType.ToolBox) { Name = ToolboxManagerService.Runtimes, Path = ComponentResolver?.RuntimesFolder };
 
             // Clear out our master list or any subsequent runtime entries if they exist.
             runtimesEntry.SubFoldersAndFiles.Clear();
 
             var fzrtEntryModel = new ToolBoxEntryViewModel(EventAggregator,
                 ModelProvider,
-                ToolBoxEntryType.MountPoint) { Name = ToolboxManagerService.Fzrt, Path = ComponentResolver?.FzRuntimeFolder };
+                ToolBoxEntryType.ToolBox) { Name = ToolboxManagerService.Fzrt, Path = ComponentResolver?.FzRuntimeFolder };
 
             fzrtEntryModel.SubFoldersAndFiles.Clear();
 
             //Build the Extensions
             _extensions = new ToolBoxEntryViewModel(EventAggregator,
                 ModelProvider,
-                ToolBoxEntryType.FunctionalFolder)
+                ToolBoxEntryType.ToolBoxTray)
             { Name = ToolboxManagerService.Extensions, Path = this.SettingsProvider.ReadString("MelrevioPath", "") };
             fzrtEntryModel.SubFoldersAndFiles.Add(_extensions);
 
@@ -169,7 +169,7 @@ namespace BrivoVia.ProjectExplorer.Services
             //Standard library may not have function blocks Folder. In that case just show empty folder
             var standardLibrary = new ToolBoxEntryViewModel(EventAggregator,
                 ModelProvider,
-                ToolBoxEntryType.FunctionalFolder)
+                ToolBoxEntryType.ToolBoxTray)
             { Name = "Standard Library", Path = Path.Combine(ComponentResolver.FzRuntimeFolder, "Standard Library") };
             fzrtEntryModel.SubFoldersAndFiles.Add(standardLibrary);
             // Marked loaded because its children were added by hand; the runtime root is marked
@@ -211,13 +211,13 @@ namespace BrivoVia.ProjectExplorer.Services
             // install path.
             var fzrtEntryModel = new ToolBoxEntryViewModel(EventAggregator,
                 ModelProvider,
-                ToolBoxEntryType.MountPoint) { Name = ToolboxManagerService.Extensions, Loaded = true };
+                ToolBoxEntryType.ToolBox) { Name = ToolboxManagerService.Extensions, Loaded = true };
             fzrtEntryModel.SubFoldersAndFiles.Clear();
             foreach (IRuntimeExtension runtimeExtension in ExtensionsService.GetKnownExtensions())
             {
                 fzrtEntryModel.SubFoldersAndFiles.Add(new ToolBoxEntryViewModel(EventAggregator,
                     ModelProvider,
-                    ToolBoxEntryType.MountPoint)
+                    ToolBoxEntryType.ToolBox)
                 {
                     Name = runtimeExtension.Name,
                     Path = runtimeExtension.ExtensionInstallPath

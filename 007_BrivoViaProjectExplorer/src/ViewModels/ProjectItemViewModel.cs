@@ -215,7 +215,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             {
                 ChildItems = new ObservableCollection<IProjectItemViewModel>();
                 var dummyChild = ItemsFactory.CreateExport();
-                dummyChild.Value.Initialize(this, ProjectElementType.Dummy, false);
+                dummyChild.Value.Initialize(this, ProjectElementType.Empty, false);
                 ChildItems.Add(dummyChild.Value);
                 _loaded = false;
                 _isExpanded = false;
@@ -262,21 +262,21 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 // clipboard is ignored.
                 switch (type)
                 {
-                        case ProjectElementType.Message:
-                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Message);
+                        case ProjectElementType.DataMap:
+                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.DataMap);
                             break;
-                        case ProjectElementType.Block:
-                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Block);
+                        case ProjectElementType.FunctionBlock:
+                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.FunctionBlock);
                      break;
-                        case ProjectElementType.Application:
-                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Application);
+                        case ProjectElementType.ApplicationBlock:
+                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.ApplicationBlock);
                      break;
-                        case ProjectElementType.Graph:
-                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Graph);
+                        case ProjectElementType.ServiceContract:
+                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.ServiceContract);
                      break;
 
-                     case ProjectElementType.Executable:
-                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Executable);
+                     case ProjectElementType.Reference:
+                            ProjectManagerService.PasteProjectElement(this, filePath, ProjectElementType.Reference);
                      break;
 
                 }
@@ -353,20 +353,20 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.Devices:
                     ProjectManagerService.AddProjectElement(this, ProjectElementType.Device, true);
                     break;
-                case ProjectElementType.Messages:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Message, true);
+                case ProjectElementType.DataMaps:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.DataMap, true);
                     break;
-                case ProjectElementType.Blocks:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Block, true);
+                case ProjectElementType.FunctionBlocks:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.FunctionBlock, true);
                     break;
-                case ProjectElementType.Graphs:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Graph, true);
+                case ProjectElementType.Services:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.ServiceContract, true);
                     break;
-                case ProjectElementType.Configurations:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Configuration, true);
+                case ProjectElementType.RunEnvironments:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.RunEnvironment, true);
                     break;
-                case ProjectElementType.Executables:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Executable, true);
+                case ProjectElementType.References:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Reference, true);
                     break;
             }
         }
@@ -375,23 +375,23 @@ namespace BrivoVia.ProjectExplorer.ViewModels
         {
             switch (ElementType)
             {
-                case ProjectElementType.Messages:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Message, false);
+                case ProjectElementType.DataMaps:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.DataMap, false);
                     break;
-                case ProjectElementType.Blocks:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Block, false);
+                case ProjectElementType.FunctionBlocks:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.FunctionBlock, false);
                     break;
-                case ProjectElementType.Applications:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Application, false);
+                case ProjectElementType.ApplicationBlocks:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.ApplicationBlock, false);
                     break;
-                case ProjectElementType.Graphs:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Graph, false);
+                case ProjectElementType.Services:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.ServiceContract, false);
                     break;
-                case ProjectElementType.Configurations:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Configuration, false);
+                case ProjectElementType.RunEnvironments:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.RunEnvironment, false);
                     break;
-                case ProjectElementType.Executables:
-                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Executable, false);
+                case ProjectElementType.References:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.Reference, false);
                     break;
             }
         }
@@ -431,39 +431,39 @@ namespace BrivoVia.ProjectExplorer.ViewModels
 
             switch (ElementType)
             {
-                case ProjectElementType.Application:
-                case ProjectElementType.Block:
-                case ProjectElementType.Graph:
-                case ProjectElementType.Executable:
-                case ProjectElementType.Message:
-                case ProjectElementType.Configuration:
+                case ProjectElementType.ApplicationBlock:
+                case ProjectElementType.FunctionBlock:
+                case ProjectElementType.ServiceContract:
+                case ProjectElementType.Reference:
+                case ProjectElementType.DataMap:
+                case ProjectElementType.RunEnvironment:
                     EventAggregator.GetEvent<DocumentOpen>().Publish(new DocumentInfo {DocumentPath = FilePath, DocumentType = ElementType});
                     break;
-                case ProjectElementType.Project:
+                case ProjectElementType.Description:
                     string projectDir = ProjectManagerService.GetProjectDirectory();
                     var fileLocal = ComponentResolver.ProjectDescriptionFile;
                     var projectPath = Path.Combine(projectDir, fileLocal);
                     EventAggregator.GetEvent<DocumentOpen>()
-                        .Publish(new DocumentInfo { DocumentPath = projectPath, DocumentType = ProjectElementType.Project});
+                        .Publish(new DocumentInfo { DocumentPath = projectPath, DocumentType = ProjectElementType.Description});
                     break;
                 case ProjectElementType.Device:
-                    // Device files open with the Executable document type. The device event then
+                    // Device files open with the device editor. The device event then
                     // syncs the tree view.
-                    EventAggregator.GetEvent<DocumentOpen>().Publish(new DocumentInfo { DocumentPath = FilePath, DocumentType = ProjectElementType.Executable });
+                    EventAggregator.GetEvent<DocumentOpen>().Publish(new DocumentInfo { DocumentPath = FilePath, DocumentType = ProjectElementType.Device });
                     // Update tree view
                     EventAggregator.GetEvent<DeviceEditorActiveEvent>().Publish(new DeviceInfo{ DeviceName = Name, FilePath = FilePath});
                     break;
-                case ProjectElementType.ProjectExplorer:
-                case ProjectElementType.Folder:
-                case ProjectElementType.Configurations:
-                case ProjectElementType.Applications:
-                case ProjectElementType.Dummy:
+                case ProjectElementType.Project:
+                case ProjectElementType.Program:
+                case ProjectElementType.RunEnvironments:
+                case ProjectElementType.ApplicationBlocks:
+                case ProjectElementType.Empty:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Blocks:
-                case ProjectElementType.Graphs:
-                case ProjectElementType.Actions:
-                case ProjectElementType.Messages:
-                case ProjectElementType.Executables:
+                case ProjectElementType.FunctionBlocks:
+                case ProjectElementType.Services:
+                case ProjectElementType.LuaLibraries:
+                case ProjectElementType.DataMaps:
+                case ProjectElementType.References:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -483,13 +483,13 @@ namespace BrivoVia.ProjectExplorer.ViewModels
 
             switch (ElementType)
             {
-                case ProjectElementType.ProjectExplorer:
-                case ProjectElementType.Application:
-                case ProjectElementType.Block:
-                case ProjectElementType.Graph:
-                case ProjectElementType.Executable:
-                case ProjectElementType.Message:
-                case ProjectElementType.Configuration:
+                case ProjectElementType.Project:
+                case ProjectElementType.ApplicationBlock:
+                case ProjectElementType.FunctionBlock:
+                case ProjectElementType.ServiceContract:
+                case ProjectElementType.Reference:
+                case ProjectElementType.DataMap:
+                case ProjectElementType.RunEnvironment:
                     // Leaf documents and the explorer root show this node in the property grid.
                     // Containers, folders and Dummy clear it.
                     PropertyGrid.AttachToObject(this);
@@ -498,19 +498,19 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                     // Update Tree View
                     EventAggregator.GetEvent<SelectDevice>().Publish(new DeviceInfo { DeviceName = Name, FilePath = FilePath });
                     break;
-                case ProjectElementType.Project:
-                case ProjectElementType.Folder:
-                case ProjectElementType.Script:
+                case ProjectElementType.Description:
+                case ProjectElementType.Program:
+                case ProjectElementType.LuaLibrary:
                 case ProjectElementType.Scripts:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Blocks:
-                case ProjectElementType.Graphs:
-                case ProjectElementType.Actions:
-                case ProjectElementType.Configurations:
-                case ProjectElementType.Applications:
-                case ProjectElementType.Executables:
-                case ProjectElementType.Dummy:
-                case ProjectElementType.Messages:
+                case ProjectElementType.FunctionBlocks:
+                case ProjectElementType.Services:
+                case ProjectElementType.LuaLibraries:
+                case ProjectElementType.RunEnvironments:
+                case ProjectElementType.ApplicationBlocks:
+                case ProjectElementType.References:
+                case ProjectElementType.Empty:
+                case ProjectElementType.DataMaps:
                     PropertyGrid.AttachToObject(null);
                     break;
                 default:
@@ -536,26 +536,26 @@ namespace BrivoVia.ProjectExplorer.ViewModels
         {
             switch (_elementType)
             {
-                case ProjectElementType.ProjectExplorer:
+                case ProjectElementType.Project:
                     IconType = ProjectElementIconType.Project;
                     break;
-                case ProjectElementType.Folder:
+                case ProjectElementType.Program:
                     IconType = ProjectElementIconType.Folder;
                     break;
-                case ProjectElementType.Applications:
-                case ProjectElementType.Graphs:
-                case ProjectElementType.Blocks:
-                case ProjectElementType.Configurations:
+                case ProjectElementType.ApplicationBlocks:
+                case ProjectElementType.Services:
+                case ProjectElementType.FunctionBlocks:
+                case ProjectElementType.RunEnvironments:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Actions:
-                case ProjectElementType.Messages:
-                    IconType = ProjectElementIconType.SubFolder;
+                case ProjectElementType.LuaLibraries:
+                case ProjectElementType.DataMaps:
+                    IconType = ProjectElementIconType.Folder;
                     break;
                 case ProjectElementType.Device:
                     IconType = ProjectElementIconType.Device;
                     break;
 
-                case ProjectElementType.Application:
+                case ProjectElementType.ApplicationBlock:
                     // An Application without a path keeps its current icon.
                     if (!String.IsNullOrEmpty(_filePath))
                     {
@@ -567,39 +567,39 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                         switch (appType)
                         {
                             case ApplicationBlockTarget.Core:
-                                IconType = ProjectElementIconType.Application;
+                                IconType = ProjectElementIconType.ApplicationBlock;
                                 break;
                             default:
                                 throw new ArgumentOutOfRangeException();
                         }
                     }
                     break;
-                case ProjectElementType.Graph:
-                    IconType = ProjectElementIconType.Graph;
+                case ProjectElementType.ServiceContract:
+                    IconType = ProjectElementIconType.ServiceContract;
                     break;
-                case ProjectElementType.Configuration:
-                    IconType = ProjectElementIconType.Configuration;
+                case ProjectElementType.RunEnvironment:
+                    IconType = ProjectElementIconType.RunEnvironment;
                     break;
-                case ProjectElementType.Executables:
-                    IconType = ProjectElementIconType.Executables;
+                case ProjectElementType.References:
+                    IconType = ProjectElementIconType.References;
                     break;
-                case ProjectElementType.Executable:
-                    IconType = ProjectElementIconType.Executable;
+                case ProjectElementType.Reference:
+                    IconType = ProjectElementIconType.Reference;
                     break;
-                case ProjectElementType.Block:
-                    IconType = ProjectElementIconType.Block;
+                case ProjectElementType.FunctionBlock:
+                    IconType = ProjectElementIconType.FunctionBlock;
                     break;
-                case ProjectElementType.Message:
-                    IconType = ProjectElementIconType.Message;
+                case ProjectElementType.DataMap:
+                    IconType = ProjectElementIconType.DataMap;
                     break;
-                case ProjectElementType.Dummy:
-                    IconType = ProjectElementIconType.Dummy;
+                case ProjectElementType.Empty:
+                    IconType = ProjectElementIconType.None;
                     break;
-                case ProjectElementType.Project:
-                    IconType = ProjectElementIconType.ProjectFile;
+                case ProjectElementType.Description:
+                    IconType = ProjectElementIconType.TextFile;
                     break;
-                case ProjectElementType.Script:
-                    IconType = ProjectElementIconType.Resource;
+                case ProjectElementType.LuaLibrary:
+                    IconType = ProjectElementIconType.LuaLibrary;
                     break;
                 case ProjectElementType.Scripts:
                     IconType = ProjectElementIconType.Folder;
@@ -625,29 +625,29 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             {
                 case ProjectElementType.Device:
                     return ApplicationToolType.Device;
-                case ProjectElementType.Application:
-                    return ApplicationToolType.Process;
-                case ProjectElementType.Graph:
-                    return ApplicationToolType.Sequencer;
-                case ProjectElementType.Message:
-                    return ApplicationToolType.Message;
-                case ProjectElementType.Configuration:
-                    return ApplicationToolType.Configuration;
-                case ProjectElementType.ProjectExplorer:
+                case ProjectElementType.ApplicationBlock:
+                    return ApplicationToolType.ApplicationBlock;
+                case ProjectElementType.ServiceContract:
+                    return ApplicationToolType.Service;
+                case ProjectElementType.DataMap:
+                    return ApplicationToolType.Map;
+                case ProjectElementType.RunEnvironment:
+                    return ApplicationToolType.RunEnvironment;
                 case ProjectElementType.Project:
-                case ProjectElementType.Folder:
+                case ProjectElementType.Description:
+                case ProjectElementType.Program:
                 case ProjectElementType.Devices:
-                case ProjectElementType.Applications:
-                case ProjectElementType.Graphs:
-                case ProjectElementType.Executables:
-                case ProjectElementType.Executable:
-                case ProjectElementType.Blocks:
-                case ProjectElementType.Block:
-                case ProjectElementType.Messages:
-                case ProjectElementType.Actions:
-                case ProjectElementType.Configurations:
-                case ProjectElementType.Dummy:
-                    return ApplicationToolType.Undefined;
+                case ProjectElementType.ApplicationBlocks:
+                case ProjectElementType.Services:
+                case ProjectElementType.References:
+                case ProjectElementType.Reference:
+                case ProjectElementType.FunctionBlocks:
+                case ProjectElementType.FunctionBlock:
+                case ProjectElementType.DataMaps:
+                case ProjectElementType.LuaLibraries:
+                case ProjectElementType.RunEnvironments:
+                case ProjectElementType.Empty:
+                    return ApplicationToolType.None;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -168,10 +168,10 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             // visibility unchanged.
             switch (obj.DocumentType)
             {
-                case DocumentType.ControllerToFile:
-                case DocumentType.PLCNextController:
-                case DocumentType.Generic:
-                case DocumentType.DataTypesEditor:
+                case DocumentType.ApplicationBlockMonitor:
+                case DocumentType.ServiceInterface:
+                case DocumentType.Text:
+                case DocumentType.Mapping:
                     HideToolBoxItems(ToolBoxes);
                     break;
             }
@@ -287,9 +287,9 @@ namespace BrivoVia.ProjectExplorer.ViewModels
         private void OnToolboxSelectionChanged(ToolboxSelectionInfo info)
         {
             //We need to handle only when selected entry is a service interface or function block
-            if (info.ItemType == ToolBoxEntryType.Language
-               || info.ItemType == ToolBoxEntryType.ServiceInterface
-               || info.ItemType == ToolBoxEntryType.ServiceProvider)
+            if (info.ItemType == ToolBoxEntryType.Basic
+               || info.ItemType == ToolBoxEntryType.ServiceContract
+               || info.ItemType == ToolBoxEntryType.Extension)
             {
                 // The description page lives next to the source with an .html extension, e.g.
                 // Motor.xml gives Motor.html.
@@ -301,7 +301,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
 
                 // Language entries are labelled as function blocks; both service kinds share the
                 // service interface label.
-                string itemType = (info.ItemType == ToolBoxEntryType.Language)
+                string itemType = (info.ItemType == ToolBoxEntryType.Basic)
                     ? FunctionBlock
                     : ServiceInterface;
                 DescriptionTitle = itemType + " : " + sbName;
