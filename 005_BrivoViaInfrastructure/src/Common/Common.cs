@@ -160,7 +160,8 @@ namespace BrivoVia.Infrastructure.Common
         Mapping,
         FunctionBlock,
         ApplicationBlock,
-        ProjectItems
+        ProjectItems,
+        InternalVariable
     }
 
     public enum ModifiedElementType
@@ -177,7 +178,9 @@ namespace BrivoVia.Infrastructure.Common
         DataIn,
         DataOut,
         EventIn,
-        EventOut
+        EventOut,
+        ServiceContract,
+        LuaLibrary
     }
 
     public enum ModifiedEventType
@@ -283,7 +286,10 @@ namespace BrivoVia.Infrastructure.Common
         DataIn,
         DataOut,
         EventIn,
-        EventOut
+        EventOut,
+        Device,
+        ServiceContract,
+        LuaLibrary
     }
 
     /// <summary>

@@ -126,7 +126,7 @@ namespace NorvaRio.Services
             {
                 // Only application blocks and environments react to element modifications; other
                 // document types are left alone.
-                if (doc.DocumentType == DocumentType.ApplicationBlock || doc.DocumentType == DocumentType.Environment)
+                if (doc.DocumentType == DocumentType.ApplicationBlock || doc.DocumentType == DocumentType.RunEnvironment)
                 {
                     doc.ModificationOfElement(doc.FileName, obj);
                 }
@@ -244,7 +244,7 @@ namespace NorvaRio.Services
 
             var CommonElementInfo = new ApplicationElementInfo()
             {
-                EditorType = RenameEditorType.EnvironmentEditor,
+                EditorType = RenameEditorType.ProjectItems,
                 OldName = obj.OldFilePath,
                 NewName = obj.NewFilePath,
                 ElementType = (RenamedElementType)Enum.Parse(typeof(RenamedElementType), obj.DocumentType.ToString())
@@ -298,17 +298,17 @@ namespace NorvaRio.Services
                 document.IsActive = true;
                 ApplicationCommands.CloseActiveDocument.Execute(null);
             }
-            // External devices and headers are closed but cause no dependent update; the other
+            // Devices and the project description are closed but cause no dependent update; the other
             // types are converted by name into ModifiedElementType, so both enums must share
             // member names.
-            if (obj.DocumentType == ProjectElementType.External_Device ||obj.DocumentType == ProjectElementType.Header )
+            if (obj.DocumentType == ProjectElementType.Device ||obj.DocumentType == ProjectElementType.Description )
             {
                 return;
             }
             var modifiedElementInfo = new ModifiedElementInfo()
             {
-                EventType = ModifiedEventType.ElementRemoval,
-                EditorType = ModifiedEditorType.EnvironmentEditor,
+                EventType = ModifiedEventType.Delete,
+                EditorType = ModifiedEditorType.ProjectItems,
                 ElementType =
                     (ModifiedElementType)
                         Enum.Parse(typeof (ModifiedElementType), obj.DocumentType.ToString()),
@@ -375,7 +375,7 @@ namespace NorvaRio.Services
                 {
                     // An environment open in monitor mode must stop monitoring before it is torn
                     // down; other document types and edit modes close without this step.
-                    if (document.EditType == EditType.Monitor && document.DocumentType == DocumentType.Environment)
+                    if (document.EditType == EditType.Monitor && document.DocumentType == DocumentType.RunEnvironment)
                     {
                         //Environment monitoring
                         Commands.MonitoringStop.Execute(null);
@@ -540,7 +540,7 @@ namespace NorvaRio.Services
                 switch (doc.DocumentType)
                 {
                     case DocumentType.FunctionBlock:
-                    case DocumentType.IOBlock:
+                    case DocumentType.Mapping:
                         foreach (var file in _documents.Where(doc1 => doc1.DocumentType == DocumentType.ApplicationBlock).ToList())
                         {
                             var guiId = ModelProvider.LoadApplicationBlock(file.FileName);
@@ -561,7 +561,7 @@ namespace NorvaRio.Services
                         }
                         break;
                     case DocumentType.ApplicationBlock:
-                        foreach (var file in _documents.Where(doc1 => doc1.DocumentType == DocumentType.Environment).ToList())
+                        foreach (var file in _documents.Where(doc1 => doc1.DocumentType == DocumentType.RunEnvironment).ToList())
                         {
                             var guiId = ModelProvider.LoadEnvironment(file.FileName);
                             
@@ -573,8 +573,8 @@ namespace NorvaRio.Services
                             }
                         }
                         break;
-                    case DocumentType.Environment:
-                    case DocumentType.Header:
+                    case DocumentType.RunEnvironment:
+                    case DocumentType.Device:
                         break;
                 }
             }
@@ -593,7 +593,7 @@ namespace NorvaRio.Services
                 return;
             }
             document.LoadFromFile(doc.FileName);
-            if (doc.DocumentType == DocumentType.Environment || doc.DocumentType == DocumentType.Header)
+            if (doc.DocumentType == DocumentType.RunEnvironment || doc.DocumentType == DocumentType.Device)
             {
                 document.OnDeviceReNavigate();
             }
@@ -665,8 +665,8 @@ namespace NorvaRio.Services
         {
             switch (obj.Type)
             {
-                case MonitorDocumentType.Instance:
-                    var doc = GetMonitorDocument(obj.DocumentPath, obj.InstancePath, DocumentType.InstanceDetails);
+                case MonitorDocumentType.ApplicationBlock:
+                    var doc = GetMonitorDocument(obj.DocumentPath, obj.InstancePath, DocumentType.ApplicationBlockMonitor);
                     if (doc != null)
                     {
                         // The instance path serves as both id and title, which lets
@@ -677,8 +677,8 @@ namespace NorvaRio.Services
                         doc.IsActive = true;
                     }
                     break;
-                case MonitorDocumentType.Environment:
-                    var document = GetDocument(obj.DocumentPath, false, DocumentType.Environment);
+                case MonitorDocumentType.RunEnvironment:
+                    var document = GetDocument(obj.DocumentPath, false, DocumentType.RunEnvironment);
                     if (document != null)
                     {
                         document.EditType = EditType.Monitor;
@@ -699,17 +699,17 @@ namespace NorvaRio.Services
         {
             switch (obj.Type)
             {
-                case MonitorDocumentType.Instance:
+                case MonitorDocumentType.ApplicationBlock:
                     // Closing instance monitoring closes every instance details document, not only
                     // the one named in the request.
-                    CloseDocuments(DocumentType.InstanceDetails);
+                    CloseDocuments(DocumentType.ApplicationBlockMonitor);
                     break;
-                case MonitorDocumentType.Environment:
+                case MonitorDocumentType.RunEnvironment:
                     foreach (var document in _documents)
                     {
-                        if (document.DocumentType == DocumentType.Environment)
+                        if (document.DocumentType == DocumentType.RunEnvironment)
                         {
-                            document.EditType = EditType.Modify;
+                            document.EditType = EditType.Editor;
                             document.IsReadOnly = false;
                             if (document.IsActive)
                             {

@@ -77,7 +77,7 @@ namespace NorvaRio.Services
                     }
                     // The pattern is the same as for function blocks, but it only applies when the
                     // rename comes from the IO map editor.
-                    var ioBlocks = applicationModel.IOBlocks.Where(x => Path.GetFileNameWithoutExtension(x.Path) == aeInfo.parentElementName && aeInfo.EditorType == RenameEditorType.IOMap).ToList();
+                    var ioBlocks = applicationModel.IOBlocks.Where(x => Path.GetFileNameWithoutExtension(x.Path) == aeInfo.parentElementName && aeInfo.EditorType == RenameEditorType.Mapping).ToList();
                     foreach (var ioBlock in ioBlocks)
                     {
                         applicationModel.Connectors.Where(x => x.Terminal.InterfaceElement == aeInfo.OldName && x.Terminal.FunctionBlock == ioBlock.Name).ToList().ForEach(x => { x.Terminal.InterfaceElement = aeInfo.NewName; });
@@ -97,7 +97,7 @@ namespace NorvaRio.Services
         /// </summary>
         public void DeviceConnectorUpdate(ApplicationElementInfo obj, bool deleteConnections)
         {
-            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnv);
+            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnvironment);
             foreach (var file in files)
             {
                 var documentId = this.ModelProvider.LoadEnvironment(file);
@@ -152,21 +152,21 @@ namespace NorvaRio.Services
         {
             switch (meInfo.EditorType)
             {
-                case ModifiedEditorType.AppBlock:
+                case ModifiedEditorType.ApplicationBlock:
                     switch (meInfo.ElementType)
                     {
-                        case ModifiedElementType.EventInput:
+                        case ModifiedElementType.EventIn:
                             this.DeviceConnectorDelete(meInfo);
                             break;
 
-                        case ModifiedElementType.IOMap:
+                        case ModifiedElementType.DataMap:
                         case ModifiedElementType.FunctionBlock:
                             this.AppBlockConnectorsDelete(meInfo);
                             break;
                     }
 
                     break;
-                case ModifiedEditorType.DeviceMap:
+                case ModifiedEditorType.Mapping:
                     this.DeviceConnectorDelete(meInfo);
                     break;
                 case ModifiedEditorType.FunctionBlock:
@@ -242,7 +242,7 @@ namespace NorvaRio.Services
         /// <param name="meinfo">Model changed Event arguments</param>
         private void DeviceConnectorDelete(ModifiedElementInfo meinfo)
         {
-            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnv);
+            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnvironment);
             foreach (var file in files)
             {
                 var documentId = this.ModelProvider.LoadEnvironment(file);
@@ -256,7 +256,7 @@ namespace NorvaRio.Services
                             // Block type names are stored without an extension, so the parent path
                             // is trimmed the same way before comparing.
                             var blocks = app.Blocks.Where(x => x.TypeName == Path.GetFileNameWithoutExtension(meinfo.parentElementName)).ToList();
-                            if (meinfo.ElementType == ModifiedElementType.EventInput)
+                            if (meinfo.ElementType == ModifiedElementType.EventIn)
                             {
                                 foreach (var block in blocks)
                                 {
@@ -281,7 +281,7 @@ namespace NorvaRio.Services
                                 }
                             }
 
-                            if (meinfo.ElementType == ModifiedElementType.IOMap)
+                            if (meinfo.ElementType == ModifiedElementType.DataMap)
                             {
                                 foreach (var block in blocks)
                                 {
@@ -357,7 +357,7 @@ namespace NorvaRio.Services
                         }
                     }
 
-                    if (meInfo.ElementType == ModifiedElementType.IOMap)
+                    if (meInfo.ElementType == ModifiedElementType.DataMap)
                     {
                         foreach (var functionBlockObj in applicationModel.IOBlocks.Where(x => Path.GetFileNameWithoutExtension(x.Path) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
                         {
@@ -368,7 +368,7 @@ namespace NorvaRio.Services
                             // model is passed as the parent, and the block instance name is passed
                             // as OldName, so device connectors and bindings for that map are
                             // removed.
-                            this.DeviceConnectorDelete(new ModifiedElementInfo { ElementType = ModifiedElementType.IOMap, parentElementName = applicationModel.Name, OldName = functionBlockObj.Name });
+                            this.DeviceConnectorDelete(new ModifiedElementInfo { ElementType = ModifiedElementType.DataMap, parentElementName = applicationModel.Name, OldName = functionBlockObj.Name });
                         }
                     }
                     applicationModel.SaveToFile(file);
@@ -390,7 +390,7 @@ namespace NorvaRio.Services
                     this.RenameAutoUpdateRunEnvirmentDevices(doc);
                     break;
                 case ProjectElementType.FunctionBlock:
-                case ProjectElementType.IOMapping:
+                case ProjectElementType.DataMap:
                     this.RenameAutoUpdateApplicationBlock(doc);
                     break;
             }
@@ -424,7 +424,7 @@ namespace NorvaRio.Services
 
                         applicationModel.SaveToFile(file);
                     }
-                    else if (doc.DocumentType == ProjectElementType.IOMapping)
+                    else if (doc.DocumentType == ProjectElementType.DataMap)
                     {
                         var oldIOBlockName = Path.GetFileName(doc.OldFilePath);
                         var newIOBlockName = Path.GetFileName(doc.NewFilePath);
@@ -445,7 +445,7 @@ namespace NorvaRio.Services
         /// <param name="doc">Project Element Arguments</param>
         private void RenameAutoUpdateRunEnvirmentDevices(ProjectElementInfo doc)
         {
-            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnv);
+            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnvironment);
             foreach (var file in files)
             {
                 var documentId = this.ModelProvider.LoadEnvironment(file);
@@ -488,7 +488,7 @@ namespace NorvaRio.Services
                 deviceModel.SaveToFile(doc.NewFilePath);
             }
 
-            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnv);
+            var files = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnvironment);
             foreach (var file in files)
             {
                 var documentId = this.ModelProvider.LoadEnvironment(file);
@@ -518,7 +518,7 @@ namespace NorvaRio.Services
         /// </summary>
         public void AllDocumentsUpdate()
         {
-            var runEnvfiles = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnv);
+            var runEnvfiles = this.ProjectManager.GetProjectFiles(ProjectElementType.RunEnvironment);
             foreach (var file in runEnvfiles)
             {
                 var documentId = this.ModelProvider.LoadEnvironment(file);
