@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Services.Log;
-using BrivoVia.Infrastructure.Services.UndoRedo;
 using JaldaVan.ViewModels;
 using JaldaVan.Views;
 using NorvaRio.Services;

@@ -13,7 +13,6 @@ namespace BrivoVia.Build.Services
     using BrivoVia.Infrastructure.Extensions;
     using BrivoVia.Infrastructure.Interfaces;
     using BrivoVia.Infrastructure.Interfaces.Build;
-    using BrivoVia.Infrastructure.Types.Models;
     using BrivoVia.Infrastructure.Types.Output;
     using BrivoVia.Infrastructure.Types.Runtime;
 

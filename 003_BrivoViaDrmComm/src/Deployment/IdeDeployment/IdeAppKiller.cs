@@ -30,7 +30,6 @@ using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Interfaces.Build;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
 using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
-using BrivoVia.Infrastructure.Logging;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.Infrastructure.Utilities;

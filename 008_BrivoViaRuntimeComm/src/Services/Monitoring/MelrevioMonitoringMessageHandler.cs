@@ -15,7 +15,6 @@ using BrivoVia.Infrastructure.Types.MapMonitorService;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Events.MapMonitor;
 using BrivoVia.Infrastructure.Types.CommHandlerTypes;
-using BrivoVia.Infrastructure.Types.FzProject;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
 using BrivoVia.RuntimeComm.BaseClasses;

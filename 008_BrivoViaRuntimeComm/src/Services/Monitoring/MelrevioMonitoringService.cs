@@ -21,7 +21,6 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
-using BrivoVia.Infrastructure.Types.Runtime.HealthCheck;
 using BrivoVia.RuntimeComm.Exceptions;
 using BrivoVia.RuntimeComm.Messages.MelrevioMessages;
 using Prism.Events;
