@@ -162,7 +162,8 @@ namespace BrivoVia.Build.Services
             _outputMessageManager.PostOutputMessage(
                 excp.GetMessages(),
                 null,
-                type: OutputWindowMessageType.Error);
+                type: OutputWindowMessageType.Error,
+                sourceType: OutputWindowSourceType.Build);
         }
 
         #endregion

@@ -10,10 +10,10 @@ namespace BrivoVia.Infrastructure.Interfaces
         /// <summary>
         /// id may be null; level sets how far the message is indented.
         /// </summary>
-        void PostOutputMessage(string message, int? id, int level, OutputWindowMessageType type,
-            OutputWindowSourceType source);
+        void PostOutputMessage(string message, int? id = null, int level = 0, OutputWindowMessageType type = OutputWindowMessageType.Info,
+            OutputWindowSourceType sourceType = OutputWindowSourceType.Project);
 
-        void PostOutputMessage(string message, OutputWindowMessageType type, OutputWindowSourceType source);
+        void PostOutputMessage(string message, OutputWindowMessageType type, OutputWindowSourceType outputWindowSourceType);
         /// <summary>
         /// Switches which source the output window shows.
         /// </summary>

@@ -885,7 +885,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             string message = excp.GetMessages();
 
             _outputMessageManager.PostOutputMessage(
-                message, null, errorLevel: 0,
+                message, null, level: 0,
                 OutputWindowMessageType.Error,
                 OutputWindowSourceType.Deploy);
         }

@@ -228,7 +228,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       message = message.Replace("\n", "");
       message = message.Replace("\n\r", "");
       _outputMessageManager.PostOutputMessage(message,
-        messageType: type,
+        type: type,
         sourceType: OutputWindowSourceType.Stop);
     }
 
