@@ -285,7 +285,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                         ApplicationName = runtimeDetail.DeviceName + "." + runtimeDetail.RuntimeName + "." + splitPortName[0],
                         FunctionBlockName = splitPortName[1],
                         PortName = splitPortName[2],
-                        RequestResult = melrevioMonitoringResponse.ResponseHeader.ResponseId                        
+                        RequestResult = (RuntimeRequestResult)melrevioMonitoringResponse.ResponseHeader.ResponseId                        
                     };
             monitoringResponses.Add(monitoringResponse);
 

@@ -18,6 +18,6 @@ namespace BrivoVia.Infrastructure.Interfaces.Comm.Management
         /// <summary>
         /// Posts a message to the output window for the start step.
         /// </summary>
-        void PostStartOutputMessage(string message, OutputWindowMessageType type);
+        void PostStartOutputMessage(string message, OutputWindowMessageType type = OutputWindowMessageType.Info);
     }
 }

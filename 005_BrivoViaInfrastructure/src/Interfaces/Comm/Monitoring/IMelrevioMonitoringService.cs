@@ -34,6 +34,6 @@ namespace BrivoVia.Infrastructure.Interfaces.Comm.Monitoring
         /// </summary>
         Task StopMonitoring();
 
-        void PostMonitoringOutputMessage(string message, OutputWindowMessageType type);
+        void PostMonitoringOutputMessage(string message, OutputWindowMessageType type = OutputWindowMessageType.Info);
     }
 }
