@@ -84,6 +84,26 @@ namespace DevExpress.Mvvm
 
         public void Execute(object parameter) => _execute();
     }
+
+    public class DelegateCommand<T> : ICommand
+    {
+        private readonly Action<T> _execute;
+
+        public DelegateCommand(Action<T> execute)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute(parameter == null ? default(T) : (T)parameter);
+    }
 }
 
 namespace DevExpress.Mvvm.UI

@@ -218,6 +218,9 @@ namespace ActiproSoftware.Windows.Controls.Docking
             if (window is DocumentWindow document)
                 DocumentWindows.Remove(document);
             WindowClosed?.Invoke(this, new DockingWindowEventArgs(window));
+            // The document whose tab is now shown becomes the active window.
+            if (ActiveWindow == null && _documentPane.SelectedItem is TabItem tab && tab.Content is DockingWindow next)
+                ActivateWindow(next);
             return true;
         }
 

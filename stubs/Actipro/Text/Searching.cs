@@ -124,8 +124,8 @@ namespace ActiproSoftware.Text.Searching
         }
 
         /// <summary>
-        /// Replaces the given matches of the document's current snapshot, last first, skipping those
-        /// the filter refuses; each result then holds its replacement's range.
+        /// Replaces the given ranges of the document's current snapshot, last first, skipping those
+        /// the filter refuses; each result then holds its replacement's range in the final text.
         /// </summary>
         public static ISearchResultSet Replace(TextDocument document, SearchOptions options,
             IEnumerable<TextRange> ranges, SearchOperationType operationType, Func<TextRange, bool> canReplace = null)
@@ -152,9 +152,14 @@ namespace ActiproSoftware.Text.Searching
                     ReplaceSnapshotRange = new TextSnapshotRange(document.CurrentSnapshot, start, start + replacement.Length)
                 });
             }
+            // Each replacement range is given in the final text, past the replacements made after it.
             done.Reverse();
             foreach (var result in done)
+            {
+                result.ReplaceSnapshotRange = result.ReplaceSnapshotRange.TranslateTo(document.CurrentSnapshot,
+                    TextRangeTrackingModes.Default);
                 set.Results.Add(result);
+            }
             return set;
         }
 
