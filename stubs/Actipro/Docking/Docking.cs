@@ -178,6 +178,9 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public DockingWindow ActiveWindow { get; private set; }
 
+        /// <summary>The document activated last that is still open, whichever window is active now.</summary>
+        public DocumentWindow PrimaryDocument { get; private set; }
+
         public event EventHandler<DockingWindowEventArgs> WindowActivated;
 
         public event EventHandler<DockingWindowClosingEventArgs> WindowClosing;
@@ -191,6 +194,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
             if (ActiveWindow == window)
                 return;
             ActiveWindow = window;
+            if (window is DocumentWindow document)
+                PrimaryDocument = document;
             foreach (var other in AllWindows.Where(w => w != window).ToList())
                 other.IsActive = false;
             window.IsActive = true;
@@ -215,6 +220,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
                 return false;
             window.IsActive = false;
             window.IsOpen = false;
+            if (PrimaryDocument == window)
+                PrimaryDocument = null;
             if (window is DocumentWindow document)
                 DocumentWindows.Remove(document);
             WindowClosed?.Invoke(this, new DockingWindowEventArgs(window));
@@ -235,6 +242,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
                 gone.DockSite = null;
                 if (ActiveWindow == gone)
                     ActiveWindow = null;
+                if (PrimaryDocument == gone)
+                    PrimaryDocument = null;
             }
             foreach (var window in current)
                 window.DockSite = this;
