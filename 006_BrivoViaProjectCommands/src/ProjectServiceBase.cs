@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using BrivoVia.Infrastructure.Commands;
 using BrivoVia.Infrastructure.Exceptions;
 using BrivoVia.Infrastructure.Interfaces;
-using Messages = BrivoVia.ProjectCommands.Messages.StatusBar.Messages;
+using Messages_StatusBar = BrivoVia.ProjectCommands.Messages.StatusBar.Messages;
 using Prism.Commands;
 using Messages_MessageBox = BrivoVia.ProjectCommands.Messages.MessageBox.Messages;
 
@@ -63,7 +63,7 @@ namespace BrivoVia.ProjectCommands
         private async Task<CompletionState> BeginCommand(CancellationToken cToken)
         {
             StatusBarNotifier.RefreshStatusBar();
-            var status = string.Format(Messages.beginning, ServiceName);
+            var status = string.Format(Messages_StatusBar.beginning, ServiceName);
             StatusBarNotifier.PostBusyMessage(status);
             RegisterCancel();
             return await OnCommand(cToken);
@@ -85,19 +85,19 @@ namespace BrivoVia.ProjectCommands
             {
                 case CompletionState.Success:
                 {
-                    var msg = string.Format(Messages.complete, ServiceName);
+                    var msg = string.Format(Messages_StatusBar.complete, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);
                     break;
                 }
                 case CompletionState.Failed:
                 {
-                    var msg = string.Format(Messages.error_complete, ServiceName);
+                    var msg = string.Format(Messages_StatusBar.error_complete, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);
                     break;
                 }
                 case CompletionState.Cancelled:
                 {
-                    var msg = string.Format(Messages.cancelled, ServiceName);
+                    var msg = string.Format(Messages_StatusBar.cancelled, ServiceName);
                     StatusBarNotifier.PostReadyMessage(msg);
                     break;
                 }
@@ -129,7 +129,7 @@ namespace BrivoVia.ProjectCommands
             CancelProjectCommand.UnregisterCommand(AsyncCommand.CancelCommand);
             Logger.LogDebug($"Unregistered {ServiceName} Cancel Command.");
 
-            var stausMsg = string.Format(Messages.aborted, ServiceName);
+            var stausMsg = string.Format(Messages_StatusBar.aborted, ServiceName);
             StatusBarNotifier.PostReadyMessage(stausMsg);
 
             // Known project exceptions go to the output window and count as handled; any other one
