@@ -19,6 +19,10 @@ namespace JaldaVan
             // handlers see no container, modules or shell yet.
             base.OnStartup(e);
 
+            // The catalog scans ".", and logger.config and the Actipro language files are read
+            // from there: the program's own folder.
+            System.Environment.CurrentDirectory = System.AppContext.BaseDirectory;
+
 #pragma warning disable CA2000 // Dispose objects before losing scope
             // The bootstrapper is kept by no field; Run builds the container, loads the modules
             // and shows the shell before returning.

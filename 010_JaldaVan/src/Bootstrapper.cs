@@ -60,6 +60,8 @@ namespace JaldaVan
 
             // Determine which Views can be used for each registred Region.
             this.RegionViewRegistry.RegisterViewWithRegion( "ToolbarTrayRegion", typeof( ApplicationToolbar ) );
+            this.RegionViewRegistry.RegisterViewWithRegion( "MainRegion", typeof( OutputViewModel ) );
+            this.RegionViewRegistry.RegisterViewWithRegion( "StatusBarRegion", typeof( StatusBarView ) );
         }
     }
 

@@ -1,4 +1,3 @@
-using CommunicationProtocol;
 using JaldaVan.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
