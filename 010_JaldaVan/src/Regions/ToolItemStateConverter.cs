@@ -34,10 +34,10 @@ namespace JaldaVan.Regions
                     return ToolItemState.Docked;
                 case DockingWindowState.Document:
                     return ToolItemState.Document;
-                // Any other docking state comes back as AutoHidden, so every state maps to some
+                // Any other docking state comes back as AutoHide, so every state maps to some
                 // ToolItemState.
                 default:
-                    return ToolItemState.AutoHidden;
+                    return ToolItemState.AutoHide;
             }
         }
     }
