@@ -12,4 +12,9 @@ namespace BrivoVia.Infrastructure.Events.Output
     /// The output window switches to the given source.
     /// </summary>
     public class OutputWindowSourceChangedEvent : PubSubEvent<OutputWindowSourceType> { }
+
+    /// <summary>
+    /// The status bar shows the given progress, status and text.
+    /// </summary>
+    public class StatusBarMessageEvent : PubSubEvent<StatusBarMessage> { }
 }
