@@ -186,6 +186,9 @@ namespace JaldaVan
 
             // Export the MEF container for importing (when needed).
             AttributedModelServices.ComposeExportedValue( base.Container, base.Container );
+
+            // The logger CreateLogger made is the one every part imports.
+            AttributedModelServices.ComposeExportedValue( base.Container, (IBrivoViaLogger)base.Logger );
         }
 
         /// <summary>

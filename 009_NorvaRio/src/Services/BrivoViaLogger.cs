@@ -12,9 +12,8 @@ using System.Runtime.CompilerServices;
 namespace NorvaRio.Services
 {
     /// <summary>
-    /// Created using log4net
+    /// Created using log4net. Not a catalog part: the bootstrapper exports the one it creates.
     /// </summary>
-    [Export(typeof(IBrivoViaLogger))]
     public class BrivoViaLogger : IBrivoViaLogger
     {
         public BrivoViaLogger()
@@ -26,7 +25,7 @@ namespace NorvaRio.Services
             // Entries logged here through Log carry this file, the constructor and these lines as
             // their caller tags, not the code that created the logger.
             Log(string.Format("{0}", SystemInformation.WindowsVersion()), Category.Info, Priority.Medium);
-            Log(string.Format("FZStudioVseroin: {0}", SystemInformation.BrivoViaVersion()), Category.Info, Priority.Medium);
+            Log(string.Format("BrivoVia version: {0}", SystemInformation.BrivoViaVersion()), Category.Info, Priority.Medium);
         }
 
         private FileInfo GetConfigFile()
