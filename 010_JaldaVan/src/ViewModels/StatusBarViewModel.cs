@@ -1,5 +1,7 @@
 using System.ComponentModel.Composition;
+using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Types.Output;
+using Prism.Events;
 using Prism.Mvvm;
 
 namespace JaldaVan.ViewModels
@@ -13,6 +15,13 @@ namespace JaldaVan.ViewModels
         private string _message = "Ready";
         private int _progressValue;
         private StatusBarStatus _status = StatusBarStatus.Ready;
+
+        [ImportingConstructor]
+        public StatusBarViewModel(IEventAggregator eventAggregator)
+        {
+            // Services post from their worker threads; the bar is changed on the UI thread.
+            eventAggregator.GetEvent<StatusBarMessageEvent>().Subscribe(OnStatusBarMessage, ThreadOption.UIThread);
+        }
 
         public string Message
         {
@@ -30,6 +39,13 @@ namespace JaldaVan.ViewModels
         {
             get => _status;
             private set => SetProperty(ref _status, value);
+        }
+
+        private void OnStatusBarMessage(StatusBarMessage message)
+        {
+            Message = message.Message;
+            ProgressValue = message.ProgressValue;
+            Status = message.Status;
         }
     }
 }
