@@ -69,7 +69,7 @@ namespace BrivoVia.EditorsModule
 
             // The file is looked up before the switch because both the open and close branches
             // need the same document path.
-            var fileName = ComponentResolver.GetFileForType(runEnvName, ProjectElementType.TextEditor);
+            var fileName = ComponentResolver.GetFileForType(runEnvName, ProjectElementType.RunEnvironment);
 
             switch (state)
             {
@@ -77,7 +77,7 @@ namespace BrivoVia.EditorsModule
                     EventAggregator.GetEvent<OpenMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.ApplicationBlockMonitor,
+                            Type = MonitorDocumentType.RunEnvironment,
                             DocumentPath = fileName
                         });
                     break;
@@ -88,7 +88,7 @@ namespace BrivoVia.EditorsModule
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.ApplicationBlockMonitor,
+                            Type = MonitorDocumentType.RunEnvironment,
                             DocumentPath = fileName
                         });
                     EventAggregator.GetEvent<CloseMonitor>().Publish(

@@ -259,7 +259,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 {
                     if (ElementType == AppElementType.Block)
                         EventAggregator.GetEvent<OpenMonitorRequest>()
-                            .Publish(new MonitorInfo() { DocumentPath = testFile, InstanceName = Name, InstancePath = Id.ToString(), Type = MonitorDocumentType.Block });
+                            .Publish(new MonitorInfo() { DocumentPath = testFile, InstanceName = Name, InstancePath = Id.ToString(), Type = MonitorDocumentType.ApplicationBlock });
                 }
                 else
                 {
