@@ -23,8 +23,11 @@ namespace NorvaRio.Services
     public class UpdateDocumentService : IUpdateDocumentService
     {
         /// <summary>
-        /// Gets or sets Wixh Interface Dependency
+        /// Gets or sets Wixh Interface Dependency. A property import: the project manager imports
+        /// the document manager, which imports this service, so MEF can't hand it to the
+        /// constructor.
         /// </summary>
+        [Import]
         IProjectManagerService ProjectManager { get;  set; }
 
         /// <summary>
@@ -41,12 +44,10 @@ namespace NorvaRio.Services
         ///  MEF constructor
         /// </summary>
         /// <param name="modelProvider">Model Provider Object</param>
-        /// <param name="projectManager">Project Manager Object</param>
         /// <param name="componentResolver">Component Resolver</param>
         [ImportingConstructor]
-        public UpdateDocumentService(IModelProvider modelProvider, IProjectManagerService projectManager, IComponentResolver componentResolver)
+        public UpdateDocumentService(IModelProvider modelProvider, IComponentResolver componentResolver)
         {
-            this.ProjectManager = projectManager;
             this.ModelProvider = modelProvider;
             this.ComponentResolver = componentResolver;
         }
