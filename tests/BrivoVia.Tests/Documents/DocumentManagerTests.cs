@@ -1,0 +1,310 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using BrivoVia.Infrastructure.BrivoViaCommands;
+using BrivoVia.Infrastructure.Common;
+using BrivoVia.Infrastructure.Events;
+using BrivoVia.Infrastructure.Events.Editors;
+using BrivoVia.Infrastructure.Events.ProjectExplorer;
+using BrivoVia.Infrastructure.Interfaces;
+using NorvaRio.Interfaces;
+using NorvaRio.Services;
+using NorvaRio.ViewModels;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Regions;
+using Xunit;
+
+namespace BrivoVia.Tests.Documents
+{
+    /// <summary>
+    /// The document manager composed as the shell composes it, with editor factories of every
+    /// document type that 004 exports; the documents are plain test editors.
+    /// </summary>
+    public class DocumentManagerTests
+    {
+        private readonly EventAggregator _events = new EventAggregator();
+        private readonly TestCommands _commands = new TestCommands();
+        private readonly TestRegions _regions = new TestRegions();
+        private readonly UpdateLog _updates = new UpdateLog();
+        private readonly Dictionary<DocumentType, TestFactory> _factories = new Dictionary<DocumentType, TestFactory>();
+        private readonly DocumentManager _manager;
+
+        public DocumentManagerTests()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(DocumentManager)));
+            container.ComposeExportedValue<IEventAggregator>(_events);
+            container.ComposeExportedValue<ApplicationCommandsProxy>(_commands);
+            container.ComposeExportedValue<IRegionManager>(_regions);
+            container.ComposeExportedValue<IMessageService>(null);
+            container.ComposeExportedValue<IModelProvider>(null);
+            container.ComposeExportedValue<IUpdateDocumentService>(_updates);
+            foreach (var type in new[] { DocumentType.Mapping, DocumentType.RunEnvironment, DocumentType.Device, DocumentType.ApplicationBlock,
+                DocumentType.ApplicationBlockMonitor, DocumentType.FunctionBlock, DocumentType.ServiceInterface, DocumentType.Text })
+            {
+                _factories[type] = new TestFactory(type, _events);
+                container.ComposeExportedValue<IEditorFactory>("EditorFactory", _factories[type]);
+            }
+            _manager = container.GetExportedValue<DocumentManager>();
+        }
+
+        /// <summary>
+        /// Opens as the explorer does. Documents stay active until the test deactivates them, as
+        /// the shell's docking windows would.
+        /// </summary>
+        private TestDocument Open(string path, ProjectElementType type)
+        {
+            _events.GetEvent<DocumentOpen>().Publish(new DocumentInfo { DocumentPath = path, DocumentType = type });
+            return _factories.Values.SelectMany(factory => factory.Created).FirstOrDefault(document => document.FileName == path);
+        }
+
+        /// <summary>
+        /// Each element the explorer opens reaches the editor of its document type, which loads the
+        /// file and is shown in the main region and the window menu; opening it again shows the same
+        /// editor, and a folder opens nothing.
+        /// </summary>
+        [Fact]
+        public void OpeningAnElementLoadsItInTheEditorOfItsType()
+        {
+            var elements = new Dictionary<ProjectElementType, DocumentType>
+            {
+                [ProjectElementType.DataMap] = DocumentType.Mapping,
+                [ProjectElementType.FunctionBlock] = DocumentType.FunctionBlock,
+                [ProjectElementType.ServiceContract] = DocumentType.ServiceInterface,
+                [ProjectElementType.ApplicationBlock] = DocumentType.ApplicationBlock,
+                [ProjectElementType.Device] = DocumentType.Device,
+                [ProjectElementType.RunEnvironment] = DocumentType.RunEnvironment,
+                [ProjectElementType.LuaLibrary] = DocumentType.Text,
+                [ProjectElementType.Description] = DocumentType.Text,
+            };
+            foreach (var element in elements)
+            {
+                var path = "/p/" + element.Key;
+                var document = Open(path, element.Key);
+
+                Assert.Same(_factories[element.Value].Created.Last(), document);
+                Assert.Same(document, _manager.GetActiveDocument());
+                Assert.Equal(element.Value, document.DocumentType);
+                Assert.True(document.Initialized);
+                Assert.Contains(document, _regions["MainRegion"].Views);
+                Assert.Contains(document, _regions["WindowMenuRegion"].Views);
+                document.IsActive = false;
+            }
+
+            Assert.Same(_factories[DocumentType.Text].Created[0], Open("/p/LuaLibrary", ProjectElementType.LuaLibrary));
+            Open("/p/maps", ProjectElementType.DataMaps);
+            Assert.Equal(elements.Count, _manager.NumberofDoucmentsOpened);
+        }
+
+        /// <summary>
+        /// Save, allowed while the active document has changes, saves every changed document and
+        /// then lets the update service bring the environments in step.
+        /// </summary>
+        [Fact]
+        public void SaveWritesEveryChangedDocument()
+        {
+            var map = Open("/p/a.map", ProjectElementType.DataMap);
+            var lua = Open("/p/b.lua", ProjectElementType.LuaLibrary);
+            var app = Open("/p/c.fza", ProjectElementType.ApplicationBlock);
+            map.IsActive = lua.IsActive = false;
+            map.IsDirty = true;
+            lua.IsDirty = true;
+            Assert.False(_commands.SaveCommand.CanExecute(null));
+            app.IsActive = false;
+            lua.IsActive = true;
+            Assert.Equal("b.lua*", lua.Title);
+            Assert.True(_commands.SaveCommand.CanExecute(null));
+
+            _commands.SaveCommand.Execute(null);
+
+            Assert.Equal(new[] { 1, 1, 0 }, new[] { map.Saves, lua.Saves, app.Saves });
+            Assert.False(map.IsDirty || lua.IsDirty);
+            Assert.Equal("b.lua", lua.Title);
+            Assert.Equal(1, _updates.AllDocumentsUpdates);
+            Assert.False(_commands.SaveCommand.CanExecute(null));
+        }
+
+        /// <summary>
+        /// Renaming a function block in the explorer: its open document follows the file, the
+        /// update service rewrites the files that use it, and every open document renames its
+        /// references.
+        /// </summary>
+        [Fact]
+        public void ARenameReachesTheOpenDocuments()
+        {
+            var block = Open("/p/Motor.fbt", ProjectElementType.FunctionBlock);
+            block.IsActive = false;
+            var app = Open("/p/App.fza", ProjectElementType.ApplicationBlock);
+
+            _events.GetEvent<DocumentRenamed>().Publish(new DocumentInfo { DocumentPath = "/p/Motor.fbt", NewPath = "/p/Pump.fbt", DocumentType = ProjectElementType.FunctionBlock });
+            _events.GetEvent<ProjectReName>().Publish(new ProjectElementInfo { OldFilePath = "/p/Motor.fbt", NewFilePath = "/p/Pump.fbt", DocumentType = ProjectElementType.FunctionBlock });
+
+            Assert.Equal("/p/Pump.fbt", block.FileName);
+            Assert.Equal("Pump.fbt", block.Title);
+            Assert.Equal("/p/Pump.fbt", _updates.Renamed.NewFilePath);
+            foreach (var document in new[] { block, app })
+            {
+                var rename = Assert.Single(document.Renames);
+                Assert.Equal(RenamedElementType.FunctionBlock, rename.ElementType);
+                Assert.Equal(("/p/Motor.fbt", "/p/Pump.fbt"), (rename.OldName, rename.NewName));
+            }
+            Assert.Equal(2, _manager.NumberofDoucmentsOpened);
+        }
+
+        /// <summary>
+        /// An instance monitor opens the application block it names, one view per instance; an
+        /// environment monitor turns the open environment read-only until monitoring ends.
+        /// </summary>
+        [Fact]
+        public void MonitorsOpenTheFilesTheyName()
+        {
+            string wentBack = null;
+            _events.GetEvent<RunEnvironmentGoBackNavigation>().Subscribe(name => wentBack = name, true);
+            var environment = Open("/p/Line.fze", ProjectElementType.RunEnvironment);
+
+            var instance = new MonitorInfo { Type = MonitorDocumentType.ApplicationBlock, DocumentPath = "/p/App.fza", InstancePath = "Dev.Main.Blk" };
+            _events.GetEvent<OpenMonitor>().Publish(instance);
+            _events.GetEvent<OpenMonitor>().Publish(instance);
+            _events.GetEvent<OpenMonitor>().Publish(new MonitorInfo { Type = MonitorDocumentType.RunEnvironment, DocumentPath = "/p/Line.fze" });
+
+            var monitor = Assert.Single(_factories[DocumentType.ApplicationBlockMonitor].Created);
+            Assert.Equal(("/p/App.fza", "Dev.Main.Blk", "Dev.Main.Blk", EditType.Monitor), (monitor.FileName, monitor.SerializationId, monitor.Title, monitor.EditType));
+            Assert.Equal((EditType.Monitor, true, "Line"), (environment.EditType, environment.IsReadOnly, wentBack));
+
+            _events.GetEvent<CloseMonitor>().Publish(new MonitorInfo { Type = MonitorDocumentType.RunEnvironment, DocumentPath = "/p/Line.fze" });
+
+            Assert.Equal((EditType.Editor, false), (environment.EditType, environment.IsReadOnly));
+        }
+
+        /// <summary>
+        /// Copy and delete act on the active document's selection; undo is offered once the editor
+        /// reports an undo step.
+        /// </summary>
+        [Fact]
+        public void EditCommandsActOnTheActiveDocument()
+        {
+            var other = Open("/p/a.fza", ProjectElementType.ApplicationBlock);
+            other.IsActive = false;
+            var document = Open("/p/b.fza", ProjectElementType.ApplicationBlock);
+            DocumentType copied = DocumentType.Unknown;
+            _events.GetEvent<EDocumentCopy>().Subscribe(type => copied = type, true);
+            Assert.False(_commands.CopySelection.CanExecute(null) || _commands.DeleteSelection.CanExecute(null));
+
+            document.HasSelection = true;
+            Assert.True(_commands.CopySelection.CanExecute(null) && _commands.DeleteSelection.CanExecute(null));
+            _commands.CopySelection.Execute(null);
+            _commands.DeleteSelection.Execute(null);
+            Assert.Equal((DocumentType.ApplicationBlock, 1, 0), (copied, document.Deletes, other.Deletes));
+
+            Assert.False(_commands.UndoSelection.CanExecute(null));
+            _events.GetEvent<EDocumentEnableUndoCommand>().Publish(new UndoRedoEventCounter { UndoCounter = 1 });
+            Assert.True(_commands.UndoSelection.CanExecute(null));
+            Assert.False(_commands.RedoSelection.CanExecute(null));
+        }
+
+        private sealed class TestDocument : DocumentItemViewModel
+        {
+            public TestDocument(IEventAggregator eventAggregator) : base(eventAggregator)
+            {
+            }
+
+            public bool Initialized;
+            public int Saves;
+            public int Deletes;
+            public readonly List<ApplicationElementInfo> Renames = new List<ApplicationElementInfo>();
+
+            public override void Initialize() => Initialized = true;
+
+            public override void OnSave()
+            {
+                Saves++;
+                base.OnSave();
+            }
+
+            public override void OnDeleteSelection() => Deletes++;
+
+            public override void RenameElements(string doucmentFileName, ApplicationElementInfo aeInfo) => Renames.Add(aeInfo);
+        }
+
+        private sealed class TestFactory : IEditorFactory
+        {
+            private readonly IEventAggregator _events;
+
+            public TestFactory(DocumentType type, IEventAggregator events)
+            {
+                FactoryType = type;
+                _events = events;
+            }
+
+            public List<TestDocument> Created { get; } = new List<TestDocument>();
+
+            public DocumentType FactoryType { get; }
+
+            public DocumentItemViewModel CreateDocumentEditor()
+            {
+                var document = new TestDocument(_events);
+                document.Initialize();
+                Created.Add(document);
+                return document;
+            }
+        }
+
+        /// <summary>
+        /// The application commands of one test: the static ones are shared by every composed part.
+        /// </summary>
+        private sealed class TestCommands : ApplicationCommandsProxy
+        {
+            public override CompositeCommand SaveCommand { get; } = new CompositeCommand();
+            public override CompositeCommand SaveAllCommand { get; } = new CompositeCommand();
+            public override CompositeCommand DeleteSelection { get; } = new CompositeCommand();
+            public override CompositeCommand CopySelection { get; } = new CompositeCommand();
+            public override CompositeCommand PasteSelection { get; } = new CompositeCommand();
+            public override CompositeCommand UndoSelection { get; } = new CompositeCommand();
+            public override CompositeCommand RedoSelection { get; } = new CompositeCommand();
+        }
+
+        /// <summary>
+        /// The shell's regions, without the controls they stand on.
+        /// </summary>
+        private sealed class TestRegions : IRegionManager, IRegionCollection
+        {
+            private readonly Dictionary<string, IRegion> _regions = new[] { "MainRegion", "WindowMenuRegion", "ViewMenuRegion" }
+                .ToDictionary(name => name, name => (IRegion)new Region { Name = name });
+
+            public IRegionCollection Regions => this;
+
+            public IRegion this[string regionName] => _regions[regionName];
+
+            public event NotifyCollectionChangedEventHandler CollectionChanged { add { } remove { } }
+
+            public void Add(IRegion region) => _regions.Add(region.Name, region);
+
+            public bool Remove(string regionName) => _regions.Remove(regionName);
+
+            public bool ContainsRegionWithName(string regionName) => _regions.ContainsKey(regionName);
+
+            public IEnumerator<IRegion> GetEnumerator() => _regions.Values.GetEnumerator();
+
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        private sealed class UpdateLog : IUpdateDocumentService
+        {
+            public int AllDocumentsUpdates;
+            public ProjectElementInfo Renamed;
+
+            public void AppBlockConnectorsUpdate(ApplicationElementInfo aeInfo) { }
+
+            public void DeviceConnectorUpdate(ApplicationElementInfo aeInfo, bool deleteConnections) { }
+
+            public void UpdateAfterDeleteEvent(ModifiedElementInfo aeInfo) { }
+
+            public void RenameProjectElementAutoUpdate(ProjectElementInfo peInfo) => Renamed = peInfo;
+
+            public void AllDocumentsUpdate() => AllDocumentsUpdates++;
+        }
+    }
+}
