@@ -193,7 +193,8 @@ namespace BrivoVia.Infrastructure.Common
     public enum MonitorDocumentType
     {
         ApplicationBlock,
-        RunEnvironment
+        RunEnvironment,
+        DebugOutputMonitor
     }
 
     /// <summary>

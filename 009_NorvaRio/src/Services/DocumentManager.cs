@@ -721,6 +721,10 @@ namespace NorvaRio.Services
                         }
                     }
                     break;
+                case MonitorDocumentType.DebugOutputMonitor:
+                    // Sent when monitoring stops; no document opens as a debug output monitor, so
+                    // there is nothing to close.
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
