@@ -3,7 +3,6 @@ using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Types.Runtime;
 using Prism.Events;
 using BrivoVia.Infrastructure.Interfaces.Comm.Communication;
-using BrivoVia.RuntimeComm.ForteRequestInvokers;
 using BrivoVia.Infrastructure;
 using BrivoVia.RuntimeComm.Properties;
 
@@ -37,6 +36,15 @@ namespace BrivoVia.RuntimeComm.BaseClasses
             CommHandler.Disconnect();
             return CommHandler.Connect(runtimeDetail);
         }
+        /// <summary>
+        /// Whether a reply is the error text the provider formats from the given template: it
+        /// starts with the template's text before its first placeholder.
+        /// </summary>
+        protected static bool IsErrorReply(string response, string template)
+        {
+            return response.StartsWith(template.Substring(0, template.IndexOf('{')), StringComparison.Ordinal);
+        }
+
         public void Disconnect(RuntimeDetail runtimeDetail)
         {
             string instanceName = Dependency.GetInstanceName(runtimeDetail);

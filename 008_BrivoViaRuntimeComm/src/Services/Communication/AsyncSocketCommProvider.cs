@@ -460,6 +460,13 @@ namespace BrivoVia.RuntimeComm.Services.Communication
                 _logger.LogError($"Receiving data from <{_runtimeDetail}> failed.", socketEx);
                 string.Format(MelrevioSocketMessages.receive_error, _runtimeDetail);
             }
+            catch (RuntimeCommException invalidHeaderEx)
+            {
+                // A header with a wrong start tag ends this connection; the next request connects
+                // again.
+                _logger.LogError(invalidHeaderEx.Message, invalidHeaderEx);
+                Disconnect();
+            }
         }
 
         private void ValidateStartTag(byte[] headerBuffer)

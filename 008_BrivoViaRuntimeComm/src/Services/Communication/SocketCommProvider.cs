@@ -47,6 +47,9 @@ namespace BrivoVia.RuntimeComm.Services.Communication
     [ImportingConstructor]
     public SocketCommProvider(IDependency dependency)
     {
+      // Requests are written in Windows-1252, which .NET serves only once the code-page provider is
+      // registered.
+      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
       _messageService = dependency.Resolve<IMessageService>();
     }
 

@@ -54,7 +54,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       destination = RuntimeDetail.Ip + ":" + destination;
       string message;
       // A connection failure stops the request before any success line is posted.
-      if (response == Properties.Commands.Default.Error_ConnectionFailed)
+      if (IsErrorReply(response, Properties.Commands.Default.Error_ConnectionFailed))
       {
         message = string.Format(ForteCleanMessages.Default.download_mode_fail, downloadedForteObject.DownloadMode, downloadedForteObject.Type, downloadedForteObject.Name, response);
         PostOutputMessage(message, requestId, true);
@@ -65,7 +65,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       message = string.Format(ForteCleanMessages.Default.download_mode_success, downloadedForteObject.DownloadMode, downloadedForteObject.Type, downloadedForteObject.Name);
       PostOutputMessage(message, requestId);
 
-      if (response == Commands.Error_RequestSendingFailed)
+      if (IsErrorReply(response, Commands.Error_RequestSendingFailed))
       {
         message = string.Format(ForteCleanMessages.Default.clean_send_fail, request, response);
         PostOutputMessage(message, requestId, true);
@@ -74,7 +74,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
       message = string.Format(ForteCleanMessages.Default.clean_send_success, request, destination);
       PostOutputMessage(message, requestId);
 
-      if (response == Commands.Error_ResponseReadingFailed)
+      if (IsErrorReply(response, Commands.Error_ResponseReadingFailed))
       {
         message = string.Format(ForteCleanMessages.Default.clean_read, response);
         PostOutputMessage(message, requestId, true);

@@ -126,10 +126,10 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             var sw = Stopwatch.StartNew();
             destination = RuntimeDetail.Ip + "." + destination;
-            // Newlines are removed before comparing against the fixed error strings, so a trailing
-            // newline still matches.
+            // Newlines are removed, then the reply is matched against the error texts the provider
+            // formats from these templates.
             response = response.Replace("\n", "");
-            if (response == Properties.Commands.Default.Error_ConnectionFailed )
+            if (IsErrorReply(response, Properties.Commands.Default.Error_ConnectionFailed))
             {
                 var failString = string.Format(ForteDownloadMessages.Default.download_mode_fail, downloadedForteObject.DownloadMode,
                     downloadedForteObject.Type, downloadedForteObject.Name, response);
@@ -140,7 +140,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             string successString = string.Format(ForteDownloadMessages.Default.download_mode_success, downloadedForteObject.DownloadMode, downloadedForteObject.Type, downloadedForteObject.Name);
             PostOutputMessage(successString, requestId, false);
 
-            if (response == Properties.Commands.Default.Error_RequestSendingFailed )
+            if (IsErrorReply(response, Properties.Commands.Default.Error_RequestSendingFailed))
             {
                 var sendFailString = string.Format(ForteDownloadMessages.Default.download_send_fail, request, response);
                 PostOutputMessage(sendFailString, requestId, true);
@@ -150,7 +150,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             string sendString = string.Format(ForteDownloadMessages.Default.download_send_success, request, destination);
             PostOutputMessage(sendString, requestId, false);
 
-            if (response == Infrastructure.Types.Runtime.Forte.Commands.Error_ResponseReadingFailed)
+            if (IsErrorReply(response, Properties.Commands.Default.Error_ResponseReadingFailed))
             {
                 var readFailString = string.Format(ForteDownloadMessages.Default.download_read_fail, response, request);
                 PostOutputMessage(readFailString, requestId, true);

@@ -28,7 +28,6 @@ using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Management;
 using BrivoVia.Infrastructure.Types.Runtime.Resource;
 using BrivoVia.RuntimeComm.Messages.MelrevioMessages;
-using BrivoVia.RuntimeComm.Services.Address;
 using Prism.Events;
 using Block = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.Block;
 

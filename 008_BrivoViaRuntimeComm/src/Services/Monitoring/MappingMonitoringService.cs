@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks.Dataflow;
-using BrivoVia.Infrastructure.Events.Comm;
 using BrivoVia.Infrastructure.Events.Mapping;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
@@ -64,31 +63,26 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          _dependency.Resolve<IAsyncSocketCommProvider<MappingCommHandler>>()
                   .VerifyAndRegisterCommHandler(request.RuntimeDetail);
 
+         // Each handler method connects before it sends and reports a failed connection itself.
          switch (request.MapRequestType)
          {
             case MapRequestType.CreateMap:
-               // Each case connects here, and the handler method connects again before it sends.
-               _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
                var createMapRequest = ConstructMelrevioRequest(MappingMessageId.CreateMap, request);
                _mappingRequestResponseHandler.CreateMap(createMapRequest);
                break;
             case MapRequestType.CreateTags:
-               _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
                var createTagRequest = ConstructMelrevioRequest(MappingMessageId.CreateTags, request);
                _mappingRequestResponseHandler.CreateTag(createTagRequest);
                break;
             case MapRequestType.UpdateTags:
-               _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
                var updateTagRequest = ConstructMelrevioRequest(MappingMessageId.UpdateTags, request);
                _mappingRequestResponseHandler.UpdateTag(updateTagRequest);
                break;
             case MapRequestType.EndMap:
-               _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
                var endMappingRequest = ConstructMelrevioRequest(MappingMessageId.EndMap, request);
                _mappingRequestResponseHandler.EndMap(endMappingRequest);
                break;
             case MapRequestType.DeleteTags:
-               _mappingRequestResponseHandler.Connect(request.RuntimeDetail);
                var deleteTagRequest = ConstructMelrevioRequest(MappingMessageId.DeleteTags, request);
                _mappingRequestResponseHandler.DeleteTag(deleteTagRequest);             
                break;
@@ -169,7 +163,8 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
                                ? RuntimeRequestResult.RequestAccepted
                                : RuntimeRequestResult.RequestDeclined,
             Tags = response.Header.DataType == DataType.Xml ? response.MappingData.Tags : null,
-            MapName = response.MappingData.Name
+            // An ack carries no mapping data.
+            MapName = response.MappingData?.Name
          };
 
          // Only monitor responses reach MappingResponseReceivedEvent; other responses are just

@@ -20,6 +20,7 @@ using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Management;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
 using BrivoVia.RuntimeComm.BaseClasses;
+using BrivoVia.RuntimeComm.Exceptions;
 using MelrevioObject = BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping.MelrevioObject;
 using RequestMode = BrivoVia.Infrastructure.Types.Runtime.Melrevio.Mapping.RequestMode;
 using BrivoVia.RuntimeComm.Messages.MelrevioMessages;
@@ -119,7 +120,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
       /// <summary>
       /// Sends a create-map request. Returns false if connecting or sending throws a
-      /// SocketException; the error is logged and not rethrown.
+      /// RuntimeCommException; the error is logged and not rethrown.
       /// </summary>
       public bool CreateMap(MelrevioMappingRequest request)
       {
@@ -138,7 +139,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //open a connection to the runtime at the given ip and port
             Connect(request.RuntimeDetail);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             // If the connection fails, nothing was sent, so only the connect error is logged.
             HandleConnectException(ex);
@@ -152,7 +153,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // only the send-failure line in the output.
             CreateAndPublishRequestMessage(requestDetails);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HanldeRequestException(ex, request.Header.SequenceNumber);
             return false;
@@ -182,7 +183,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //open a connection to the runtime at the given ip and port
             Connect(request.RuntimeDetail);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HandleConnectException(ex);
             return false;
@@ -193,7 +194,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             CommHandler.SendRequest(requestBytes);
             CreateAndPublishRequestMessage(requestDetails);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HanldeRequestException(ex,request.Header.SequenceNumber);
             return false;
@@ -223,7 +224,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //open a connection to the runtime at the given ip and port
             Connect(request.RuntimeDetail);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HandleConnectException(ex);
             return false;
@@ -234,7 +235,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             CommHandler.SendRequest(requestBytes);
             CreateAndPublishRequestMessage(requestDetails);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HanldeRequestException(ex, request.Header.SequenceNumber);
             return false;
@@ -263,7 +264,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //open a connection to the runtime at the given ip and port
             Connect(request.RuntimeDetail);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HandleConnectException(ex);
             return false;
@@ -274,7 +275,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             CommHandler.SendRequest(requestBytes);
             CreateAndPublishRequestMessage(requestDetails);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HanldeRequestException(ex, request.Header.SequenceNumber);
             return false;
@@ -303,7 +304,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //open a connection to the runtime at the given ip and port
             Connect(request.RuntimeDetail);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HandleConnectException(ex);
             return false;
@@ -314,7 +315,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             CommHandler.SendRequest(requestBytes);
             CreateAndPublishRequestMessage(requestDetails);
          }
-         catch (SocketException ex)
+         catch (RuntimeCommException ex)
          {
             HanldeRequestException(ex, request.Header.SequenceNumber);
             return false;
@@ -375,9 +376,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          monitoringService.PostMappingOutputMessage(beginMessage, OutputWindowMessageType.Info);
 
          var serHeader = new MemoryStream();
-         // The JSON serializer is built for MelrevioManagementHeader even though the header passed in
-         // is a mapping header.
-         var ser = new DataContractJsonSerializer(typeof(MelrevioManagementHeader));
+         var ser = new DataContractJsonSerializer(typeof(MelrevioMappingHeader));
          ser.WriteObject(serHeader, requestDetails.MappingRequest.Header);
 
          string requestBefore = string.Format(
@@ -413,7 +412,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       private void CreateAndPublishResponseMessage(MelrevioMappingResponse response)
       {
          var serHeader = new MemoryStream();
-         var ser = new DataContractJsonSerializer(typeof(MelrevioMonitoringHeader));
+         var ser = new DataContractJsonSerializer(typeof(MelrevioMappingHeader));
          ser.WriteObject(serHeader, response.Header);
 
          string message;

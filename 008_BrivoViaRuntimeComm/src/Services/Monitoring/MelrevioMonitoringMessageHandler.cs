@@ -13,11 +13,11 @@ using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
 using BrivoVia.Infrastructure.Schemas.Monitoring;
 using BrivoVia.Infrastructure.Types.MapMonitorService;
 using BrivoVia.Infrastructure.Types.Output;
-using BrivoVia.Infrastructure.Events.MapMonitor;
 using BrivoVia.Infrastructure.Types.CommHandlerTypes;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Common;
 using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
 using BrivoVia.RuntimeComm.BaseClasses;
+using BrivoVia.RuntimeComm.Exceptions;
 using BrivoVia.RuntimeComm.Messages.MelrevioMessages;
 using Prism.Events;
 
@@ -194,7 +194,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             {
                 CommHandler.SendRequest(requestBytes);
             }
-            catch (SocketException e)
+            catch (RuntimeCommException e)
             {
                 // A failed send is still logged with its request details, and is marked as an
                 // error with the exception text.

@@ -174,10 +174,10 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
             try
             {
-                _monitoringRequestExecutor.SendRequest(monitoringRequestData);
-                // The request is added only after SendRequest returns, so if it throws it was
-                // never added, and the Remove below finds nothing.
+                // The request is recorded before it is sent, so an ack that arrives before
+                // SendRequest returns still finds it; a send that throws removes it again below.
                 _sentMelrevioMonitoringRequests.Add(monitoringRequestData);
+                _monitoringRequestExecutor.SendRequest(monitoringRequestData);
             }
             catch (SocketException ex)
             {

@@ -11,9 +11,10 @@ namespace BrivoVia.Infrastructure.Interfaces.Comm.Communication
         RuntimeDetail RuntimeDetail { get; }
         void Disconnect();
         /// <summary>
-        /// With waitResponse set to false, the returned string may not contain a reply.
+        /// With waitResponse set to false, the returned string may not contain a reply; the
+        /// callers that leave it out wait for the reply.
         /// </summary>
-        string SendRequest(string destination, string request, bool waitResponse);
+        string SendRequest(string destination, string request, bool waitResponse = true);
         bool Connected { get; }
         Exception Connect(RuntimeDetail runtimeAddress);
         void RegisterCommHandler(string uniqueRuntimeName);
