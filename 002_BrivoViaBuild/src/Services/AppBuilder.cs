@@ -21,7 +21,6 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.ProjectCommands;
 using BrivoVia.ProjectCommands.Commands;
-using BrivoVia.ProjectCommands.Services;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using Prism.Events;
 using NorvaRio.Interfaces;
