@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using BrivoVia.Editors.Infrastructure.FBDefinition;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Constants;
 using BrivoVia.Infrastructure.Events;
@@ -18,6 +19,7 @@ using BrivoVia.ProjectExplorer.ViewModels;
 using BrivoVia.ProjectExplorer.Views;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using NorvaRio.Interfaces;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -93,7 +95,7 @@ namespace BrivoVia.ProjectExplorer.Services
         /// Provides ability to save all opened documents.
         /// </summary>
         [Import]
-        private DocumentManager DocumentManager { get; set; }
+        private IDocumentManager DocumentManager { get; set; }
 
         /// <summary>
         /// Provides possibility to show message boxes.
@@ -124,14 +126,16 @@ namespace BrivoVia.ProjectExplorer.Services
         }
 
 
+        /// <summary>
+        /// Gives the dialogs (ExportProject, SelectSource), a new window each time they are shown.
+        /// They are taken when shown rather than imported, so that composing this service needs
+        /// no view.
+        /// </summary>
         [Import]
-        ExportFactory<ExportProject> ExportProjectFactory { get; set; }
+        private IDependency Dependency { get; set; }
 
         [Import]
         ExportFactory<IProjectItemViewModel> RootItemFactory { get; set; }
-
-        [Import]
-        ExportFactory<SelectSource> SelectSourceViewFactory { get; set; }
 
         [Import]
         ExportProjectViewModel ExportProjectViewModel { get; set; }
@@ -291,8 +295,10 @@ namespace BrivoVia.ProjectExplorer.Services
 
             ModelProvider.DeInitialize();
 
+            // The name is taken before unloading, which replaces the project with an empty one.
+            string projectName = _currentProject.Name;
             UnloadProject();
-            EventAggregator.GetEvent<ProjectClosedEvent>().Publish(_currentProject.Name);
+            EventAggregator.GetEvent<ProjectClosedEvent>().Publish(projectName);
             // The forced collection after close releases objects of the closed documents before
             // another project is opened.
             GC.Collect();
@@ -305,17 +311,27 @@ namespace BrivoVia.ProjectExplorer.Services
 
             FileInfo fileInfo = new FileInfo(_currentProjectFileName);
             var projectFolder = fileInfo.Directory;
-            var projectDirFullName = projectFolder.FullName;
             var currentProjectFolderParent = projectFolder.Parent.FullName;
             ExportProjectViewModel.BrowsedPath = currentProjectFolderParent;
 
-            ExportProject dialog = this.ExportProjectFactory.CreateExport().Value;
+            ExportProject dialog = Dependency.Resolve<ExportProject>();
             dialog.ShowDialog();
 
             // Closing the dialog without a result counts as cancel, the same as an explicit false.
             if (dialog.DialogResult == null || dialog.DialogResult == false)
                 return;
 
+            ExportCurrentProject();
+        }
+
+        /// <summary>
+        /// Copies the open project's files into ExportPath\TemplateName, as the export dialog
+        /// answered (ExportProjectViewModel); the copy's project file is named after TemplateName.
+        /// A template export then opens the copy.
+        /// </summary>
+        public void ExportCurrentProject()
+        {
+            var projectDirFullName = GetProjectDirectory();
             var exportPath = Path.Combine(ExportProjectViewModel.ExportPath, ExportProjectViewModel.TemplateName);
             // Exporting onto the project's own folder is skipped, because the overwrite step below
             // would delete the project itself.
@@ -326,8 +342,8 @@ namespace BrivoVia.ProjectExplorer.Services
                 DirectoryInfo dirInfo = new DirectoryInfo(exportPath);
                 if (dirInfo.GetFiles().Length != 0 || dirInfo.GetDirectories().Length != 0)
                 {
-                    if (MessageBox.Show("Project with specified name already exist. Do you want to overwrite ?",
-                        "Template exists", MessageBoxButton.YesNo) == MessageBoxResult.No)
+                    if (!MessageService.AskYesNoQuestion("Project with specified name already exist. Do you want to overwrite ?",
+                        "Template exists"))
                     {
                         return;
                     }
@@ -416,7 +432,8 @@ namespace BrivoVia.ProjectExplorer.Services
 
 
 
-            _currentProject = EntityBase<BrivoViaProject>.LoadFromFile(projectFileName);
+            // A file that cannot be read or parsed gives null here, not an exception.
+            EntityBase<BrivoViaProject>.LoadFromFile(projectFileName, out _currentProject);
             if (_currentProject == null)
             {
                 // The field is never left null after a failed load; the other methods dereference
@@ -707,7 +724,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 return;
 
             }
-            MessageBox.Show($"Fail to paste [{type.ToString()}] element to [{parent.ElementType.ToString()}] Folder","Error",MessageBoxButton.OK,MessageBoxImage.Hand);
+            MessageService.ShowError($"Fail to paste [{type.ToString()}] element to [{parent.ElementType.ToString()}] Folder");
         }
         private void AddProjectBasicElement(IProjectItemViewModel parent, string filePath, ProjectElementType type)
         {
@@ -736,7 +753,7 @@ namespace BrivoVia.ProjectExplorer.Services
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, "Fail to add existing element to project");
+                MessageService.ShowError(ex.Message);
                 return;
             }
 
@@ -783,16 +800,11 @@ namespace BrivoVia.ProjectExplorer.Services
             string selectedFileName = string.Empty;
             if (!bNew)
             {
-                OpenFileDialog oDialog = new OpenFileDialog();
-                oDialog.InitialDirectory = SelectTargetFolder(type);
-                oDialog.Filter = SelectOpenFilter(type);
-                oDialog.FilterIndex = 1;
-                oDialog.RestoreDirectory = true;
-                oDialog.Multiselect = true;
-                if (oDialog.ShowDialog() == false)
+                string[] fileNames = SelectExistingFiles(type);
+                if (fileNames == null)
                     return;
 
-                foreach (var selectedfilename in oDialog.FileNames)
+                foreach (var selectedfilename in fileNames)
                 {
                     desiredName = Path.GetFileName(selectedfilename);
                     selectedFileName = selectedfilename;
@@ -817,6 +829,21 @@ namespace BrivoVia.ProjectExplorer.Services
             {
                 AddProjectBasicElements(parent, type, bNew, selectedFileName, desiredName, template);
             }
+        }
+
+        /// <summary>
+        /// Asks for the existing files of an element type to add; null when cancelled. The file
+        /// dialog (WPF) stands apart from the methods that add, so that those run without it.
+        /// </summary>
+        private string[] SelectExistingFiles(ProjectElementType type)
+        {
+            OpenFileDialog oDialog = new OpenFileDialog();
+            oDialog.InitialDirectory = SelectTargetFolder(type);
+            oDialog.Filter = SelectOpenFilter(type);
+            oDialog.FilterIndex = 1;
+            oDialog.RestoreDirectory = true;
+            oDialog.Multiselect = true;
+            return oDialog.ShowDialog() == false ? null : oDialog.FileNames;
         }
 
         private void ImportApplicationblockElements(IProjectItemViewModel parent, string fileName, string newDesiredFileName)
@@ -921,7 +948,7 @@ namespace BrivoVia.ProjectExplorer.Services
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, !bNew ? "Fail to add existing element to project" : "Fail to create project element from template");
+                MessageService.ShowError(ex.Message);
                 return;
             }
 
@@ -1164,9 +1191,8 @@ namespace BrivoVia.ProjectExplorer.Services
 
 
             // Create devices
-            IProjectItemViewModel vmDevices = _rootItem.CreateChild(ProjectElementType.Devices, false);
-            // This folder is typed Devices but named after RunEnvironmentF. Lookups elsewhere find
-            // it by that name.
+            IProjectItemViewModel vmDevices = _rootItem.CreateChild(ProjectElementType.RunEnvironments, false);
+            // The run environment folder; lookups elsewhere find it by its name, RunEnvironmentF.
             vmDevices.Name = RunEnvironmentF;
             vmDevices.Tooltip = RunEnvironmentT;
 
@@ -1494,7 +1520,7 @@ namespace BrivoVia.ProjectExplorer.Services
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message, "Fail to delete project element" + element.FilePath);
+                MessageService.ShowError(e.Message);
             }
         }
 
@@ -1545,10 +1571,12 @@ namespace BrivoVia.ProjectExplorer.Services
         public bool RenameProjectElement(ProjectElementType type, string filePath, string value, ref string outPath)
         {
             string parentName = SelectParentName(type);
-            // The parent folder is found by name directly under Project Library, so types whose
-            // folder sits deeper or elsewhere yield no parent and false.
+            // The parent folder is found by name under Project Library or under its Scripts
+            // folder (function blocks, Lua libraries); types whose folder sits elsewhere yield no
+            // parent and false.
             var projectlibrary = _rootItem.ChildItems.FirstOrDefault(item => item.Name == ProgramF);
-            var parent = projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == parentName);
+            var parent = projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == parentName)
+                ?? projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == ScriptsF)?.ChildItems.FirstOrDefault(item => item.Name == parentName);
 
             if (parent == null)
                 return false;
@@ -1577,7 +1605,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 // function block and service names must be unique beyond this project folder.
                 if (ComponentResolver.GetFileForType(value, type) != string.Empty)
                 {
-                    MessageBox.Show("Element with name - " + value + " already defined.", "Naming error");
+                    MessageService.ShowError("Element with name - " + value + " already defined.");
                     return false;
                 }
             }
@@ -1587,7 +1615,7 @@ namespace BrivoVia.ProjectExplorer.Services
                     parent.ChildItems.Where(sibling => sibling.ElementType == type)
                     .Any(sibling => string.Equals(sibling.Name, value, StringComparison.OrdinalIgnoreCase)))
             {
-                MessageBox.Show("Element with name - " + value + " already exist in project.", "Naming error");
+                MessageService.ShowError("Element with name - " + value + " already exist in project.");
 
                 return false;
 
@@ -1613,7 +1641,7 @@ namespace BrivoVia.ProjectExplorer.Services
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, "Rename failed.");
+                MessageService.ShowError(ex.Message);
 
                 return false;
             }
@@ -1634,7 +1662,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(ex.Message, "Rename failed.");
+                    MessageService.ShowError(ex.Message);
 
                     return false;
                 }
@@ -1650,9 +1678,10 @@ namespace BrivoVia.ProjectExplorer.Services
                 {
                     UpdateChildPathName(serviceitem, newdirectory);
                 }
-                // Items under Project Library are rewritten one level down only.
-                // UpdateChildPathName keeps just the last folder name and the file name, so each
-                // path must sit directly inside a folder of the project directory.
+                // Items under Project Library are rewritten from one level down, the folders under
+                // Scripts through their elements. UpdateChildPathName keeps just the last folder
+                // name and the file name, so each path must sit directly inside a folder of the
+                // project directory.
                 foreach (var programitem in _rootItem.ChildItems[1].ChildItems)
                 {
                     foreach (var childitem in programitem.ChildItems)
@@ -1662,6 +1691,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 }
 
                 EventAggregator?.GetEvent<DocumentRenamed>().Publish(new DocumentInfo { DocumentPath = filePath, DocumentType = type, NewPath = newFilePath });
+                outPath = newFilePath;
                 return true;
             }
 
@@ -1690,10 +1720,15 @@ namespace BrivoVia.ProjectExplorer.Services
         /// <summary>
         /// Rebases a tree item onto a new project directory while keeping its immediate folder.
         /// Example: C:\P\Old\Data Maps\a.map with new directory C:\P\New gives C:\P\New\Data
-        /// Maps\a.map.
+        /// Maps\a.map. The item's children (a folder's elements, a run environment's devices) are
+        /// rebased too; a folder has no file of its own.
         /// </summary>
         private void UpdateChildPathName(IProjectItemViewModel item, string newDirectory)
         {
+            foreach (var child in item.ChildItems)
+                UpdateChildPathName(child, newDirectory);
+            if (item.FilePath == null)
+                return;
 
             FileInfo fileInfo = new FileInfo(item.FilePath);
             string fileName = fileInfo.Name;
@@ -2076,7 +2111,7 @@ namespace BrivoVia.ProjectExplorer.Services
         private void RunNewProjectDialog()
         {
             SelectSourceViewModel.Setup(ProjectElementType.Project);
-            var dialog = SelectSourceViewFactory.CreateExport().Value;
+            var dialog = Dependency.Resolve<SelectSource>();
 
 
             dialog.ShowDialog();
@@ -2084,8 +2119,16 @@ namespace BrivoVia.ProjectExplorer.Services
             if (dialog.DialogResult == null || dialog.DialogResult == false)
                 return;
 
-            string filename = SelectSourceViewModel.GetProjectFileName();
+            NewProject(SelectSourceViewModel.TemplatePath, SelectSourceViewModel.GetProjectFileName());
+        }
 
+        /// <summary>
+        /// Creates a project from a template folder and opens it, as the new-project dialog
+        /// answered: a folder that already holds a project is refused, the open documents are
+        /// closed first, then the folder is emptied and filled from the template.
+        /// </summary>
+        public void NewProject(string templatePath, string filename)
+        {
             try
             {
                 string projectdirname = Path.GetDirectoryName(filename);
@@ -2114,7 +2157,7 @@ namespace BrivoVia.ProjectExplorer.Services
                 return;
             }
 
-            if (CreateFromTemplate(SelectSourceViewModel.TemplatePath, filename))
+            if (CreateFromTemplate(templatePath, filename))
             {
                 LoadProject(filename);
             }
@@ -2127,7 +2170,7 @@ namespace BrivoVia.ProjectExplorer.Services
         private void RunNewApplicationDialog()
         {
             SelectSourceViewModel.Setup(ProjectElementType.ApplicationBlock);
-            var dialog = SelectSourceViewFactory.CreateExport().Value;
+            var dialog = Dependency.Resolve<SelectSource>();
 
             dialog.ShowDialog();
 
@@ -2167,32 +2210,44 @@ namespace BrivoVia.ProjectExplorer.Services
             }
             else
             {
-                OpenFileDialog openFileDialog = new OpenFileDialog();
-                openFileDialog.Filter = "BrivoVia project file (*.fz)|*.fz|All files (*.*)|*.*";
-                openFileDialog.FilterIndex = 1;
-                openFileDialog.RestoreDirectory = true;
-
-                string projectFolder = GetProjectFolder(string.Empty);
-                // With no project loaded, the folder is just the separator, and the dialog then
-                // keeps its own initial directory.
-                if (projectFolder != new string(Path.DirectorySeparatorChar, 1))
-                {
-                    openFileDialog.InitialDirectory = projectFolder;
-                }
-
-                if (openFileDialog.ShowDialog() == false)
+                string projectFile = SelectProjectFile();
+                if (projectFile == null)
                     return;
 
-                OpenProject(openFileDialog.FileName);
+                OpenProject(projectFile);
             }
 
 
 
         }
 
+        /// <summary>
+        /// Asks for the project file to open; null when cancelled. The file dialog (WPF) stands
+        /// apart from the open handler, so that opening a given file runs without it.
+        /// </summary>
+        private string SelectProjectFile()
+        {
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "BrivoVia project file (*.fz)|*.fz|All files (*.*)|*.*";
+            openFileDialog.FilterIndex = 1;
+            openFileDialog.RestoreDirectory = true;
+
+            string projectFolder = GetProjectFolder(string.Empty);
+            // With no project loaded, the folder is just the separator, and the dialog then
+            // keeps its own initial directory.
+            if (projectFolder != new string(Path.DirectorySeparatorChar, 1))
+            {
+                openFileDialog.InitialDirectory = projectFolder;
+            }
+
+            return openFileDialog.ShowDialog() == false ? null : openFileDialog.FileName;
+        }
+
         private void OpenProject(string projectFile)
         {
-            DocumentManager.CloseAllDocuments();
+            // A cancelled close of the open documents keeps the current project.
+            if (!DocumentManager.CloseAllDocuments())
+                return;
 
             LoadProject(projectFile);
         }

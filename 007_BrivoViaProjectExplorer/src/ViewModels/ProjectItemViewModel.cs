@@ -365,6 +365,9 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.RunEnvironments:
                     ProjectManagerService.AddProjectElement(this, ProjectElementType.RunEnvironment, true);
                     break;
+                case ProjectElementType.LuaLibraries:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.LuaLibrary, true);
+                    break;
                 case ProjectElementType.References:
                     ProjectManagerService.AddProjectElement(this, ProjectElementType.Reference, true);
                     break;
@@ -389,6 +392,9 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                     break;
                 case ProjectElementType.RunEnvironments:
                     ProjectManagerService.AddProjectElement(this, ProjectElementType.RunEnvironment, false);
+                    break;
+                case ProjectElementType.LuaLibraries:
+                    ProjectManagerService.AddProjectElement(this, ProjectElementType.LuaLibrary, false);
                     break;
                 case ProjectElementType.References:
                     ProjectManagerService.AddProjectElement(this, ProjectElementType.Reference, false);
@@ -437,6 +443,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.Reference:
                 case ProjectElementType.DataMap:
                 case ProjectElementType.RunEnvironment:
+                case ProjectElementType.LuaLibrary:
                     EventAggregator.GetEvent<DocumentOpen>().Publish(new DocumentInfo {DocumentPath = FilePath, DocumentType = ElementType});
                     break;
                 case ProjectElementType.Description:
@@ -464,6 +471,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.LuaLibraries:
                 case ProjectElementType.DataMaps:
                 case ProjectElementType.References:
+                case ProjectElementType.Scripts:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -646,6 +654,8 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.DataMaps:
                 case ProjectElementType.LuaLibraries:
                 case ProjectElementType.RunEnvironments:
+                case ProjectElementType.Scripts:
+                case ProjectElementType.LuaLibrary:
                 case ProjectElementType.Empty:
                     return ApplicationToolType.None;
                 default:
