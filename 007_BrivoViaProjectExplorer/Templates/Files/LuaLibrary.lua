@@ -1,0 +1,1 @@
+-- Lua library: functions the project's function blocks can call.
