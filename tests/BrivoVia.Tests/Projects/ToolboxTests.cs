@@ -1,0 +1,107 @@
+using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using BrivoVia.Infrastructure.Common;
+using BrivoVia.Infrastructure.Events;
+using BrivoVia.Infrastructure.Events.Toolbox;
+using BrivoVia.Infrastructure.Interfaces;
+using BrivoVia.Infrastructure.Services;
+using BrivoVia.ProjectExplorer.Services;
+using BrivoVia.ProjectExplorer.ViewModels;
+using BrivoVia.Tests.Support;
+using NorvaRio.Interfaces;
+using Prism.Events;
+using Xunit;
+
+namespace BrivoVia.Tests.Projects
+{
+    /// <summary>
+    /// The toolbox composed as the shell composes it: the BrivoVia runtime's standard library
+    /// beside the program, the extensions in the folder of the MelrevioPath setting.
+    /// </summary>
+    [Collection("Settings")]
+    public class ToolboxTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "toolbox-" + Guid.NewGuid().ToString("N"));
+        private string _motor;
+
+        public void Dispose()
+        {
+            Settings.Remove("MelrevioPath");
+            File.Delete(_motor);
+            File.Delete(Path.ChangeExtension(_motor, "html"));
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// The library's function blocks and the extensions' contracts are read from their folders
+        /// when opened, and dragged as the editors expect; a selected one shows its description. An
+        /// options change reads the extensions from the setting again, and a function block editor
+        /// shows the standard library only.
+        /// </summary>
+        [Fact]
+        public void TheToolboxOffersTheLibraryAndTheExtensions()
+        {
+            var events = new EventAggregator();
+            var container = new CompositionContainer(new TypeCatalog(typeof(ToolBoxViewModel), typeof(ToolboxManagerService),
+                typeof(ComponentResolver), typeof(Dependency), typeof(SettingsProvider)), true);
+            container.ComposeExportedValue(container);
+            container.ComposeExportedValue<IEventAggregator>(events);
+            container.ComposeExportedValue(Stand.Of<IExtensionsService>(out _));
+            container.ComposeExportedValue(Stand.Of<IModelProvider>(out _));
+            container.ComposeExportedValue(Stand.Of<IDocumentManager>(out _));
+            var resolver = container.GetExportedValue<IComponentResolver>();
+            _motor = Path.Combine(Directory.CreateDirectory(resolver.FzFbFolder).FullName, "Motor.fbt");
+            File.WriteAllText(_motor, "<FBType />");
+            File.WriteAllText(Path.ChangeExtension(_motor, "html"), "<html />");
+            Settings.Set("MelrevioPath", Extension("Modbus"));
+            var toolbox = container.GetExportedValue<ToolBoxViewModel>();
+
+            var runtime = toolbox.ToolBoxes.Single(entry => entry.Name == "Runtimes").SubFoldersAndFiles.Single();
+            var library = Open(runtime, "Standard Library");
+            var motor = Open(library, "Function Blocks").SubFoldersAndFiles.Single(entry => entry.Name == "Motor");
+            motor.IsSelected = true;
+
+            Assert.Equal(ApplicationToolType.FunctionBlock, motor.ToolType);
+            Assert.Equal(Path.ChangeExtension(_motor, "html"), toolbox.DescriptionFile);
+            Assert.Equal("Function Block : Motor", toolbox.DescriptionTitle);
+
+            var extensions = Open(runtime, "Extensions");
+            var contract = Open(extensions, "Modbus").SubFoldersAndFiles.Single();
+            contract.IsSelected = true;
+
+            Assert.Equal(ApplicationToolType.ServiceProvider, contract.ToolType);
+            Assert.Equal("Service Interface : Modbus", toolbox.DescriptionTitle);
+            Assert.Equal(toolbox.DescriptionFile, Path.ChangeExtension(contract.Path, "html"));
+
+            Settings.Set("MelrevioPath", Extension("Profinet"));
+            events.GetEvent<OptionsChangedEvent>().Publish();
+            events.GetEvent<ToolBoxSelectionOnActiveEditor>().Publish(new EditorInfo { IsActive = true, EditorName = ActiveEditorType.FunctionBlockEditor });
+
+            Assert.Equal(new[] { "Profinet" }, extensions.SubFoldersAndFiles.Select(entry => entry.Name));
+            Assert.False(extensions.IsVisible);
+            Assert.True(library.IsVisible);
+        }
+
+        private static ToolBoxEntryViewModel Open(ToolBoxEntryViewModel folder, string name)
+        {
+            var entry = folder.SubFoldersAndFiles.Single(item => item.Name == name);
+            entry.IsExpanded = true;
+            return entry;
+        }
+
+        /// <summary>
+        /// An extensions folder holding one extension with its contract and description.
+        /// </summary>
+        private string Extension(string name)
+        {
+            string folder = Path.Combine(_root, name);
+            Directory.CreateDirectory(Path.Combine(folder, name));
+            File.WriteAllText(Path.Combine(folder, name, name + ".fzc"), "<BrivoViaServiceContract />");
+            File.WriteAllText(Path.Combine(folder, name, name + ".html"), "<html />");
+            return folder;
+        }
+    }
+}
