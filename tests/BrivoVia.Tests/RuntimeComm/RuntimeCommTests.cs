@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using BrivoVia.Editors.Infrastructure.ABDefinition;
+using BrivoVia.Editors.Infrastructure.MappingDefinition;
+using BrivoVia.Infrastructure.Commands;
+using BrivoVia.Infrastructure.Common;
+using BrivoVia.Infrastructure.Events.Management;
+using BrivoVia.Infrastructure.Events.Mapping;
+using BrivoVia.Infrastructure.Events.Monitoring;
+using BrivoVia.Infrastructure.Events.Output;
+using BrivoVia.Infrastructure.Interfaces.Comm.Communication;
+using BrivoVia.Infrastructure.Interfaces.Comm.Management;
+using BrivoVia.Infrastructure.Types.CommHandlerTypes;
+using BrivoVia.Infrastructure.Types.MapMonitorService;
+using BrivoVia.Infrastructure.Types.MonitorService;
+using BrivoVia.Infrastructure.Types.Output;
+using BrivoVia.Infrastructure.Types.Runtime;
+using BrivoVia.RuntimeComm.Exceptions;
+using Xunit;
+using Commands = BrivoVia.ProjectCommands.Commands.Commands;
+
+namespace BrivoVia.Tests.RuntimeComm
+{
+    /// <summary>
+    /// The runtime jobs from their command or event to the answer published back, against the
+    /// stand-in runtime on loopback. Devices are raspbian, the platform whose licence answer the
+    /// start does not show in a window (the stand-in's answer is never the licensed one).
+    /// </summary>
+    [Collection("RuntimeComm")]
+    public class RuntimeCommTests
+    {
+        private readonly RuntimeCommFixture _f;
+
+        public RuntimeCommTests(RuntimeCommFixture fixture)
+        {
+            _f = fixture;
+        }
+
+        /// <summary>
+        /// Start asks the licence status, has the runtime load App.fzb and polls its status: the
+        /// blocks the runtime read from the boot file are published as running.
+        /// </summary>
+        [Fact]
+        public async Task StartRunsTheBootFileBlocksOnTheRuntime()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump", "Valve");
+            var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Count == 2 && b.All(x => x.Running));
+
+            await Commands.Start.ExecuteAsync();
+
+            Assert.Equal(new[] { "Pump", "Valve" }, (await running).Select(b => b.Name));
+            Assert.All(await running, b => Assert.Equal(session.Detail, b.RuntimeDetail));
+        }
+
+        /// <summary>
+        /// An app targeting the user interface is downloaded as IEC 61499 requests: resource,
+        /// function blocks, connection, parameter, start; the runtime accepts each by its id.
+        /// </summary>
+        [Fact]
+        public async Task StartDownloadsAnIec61499AppAndStartsItsResource()
+        {
+            using var session = _f.Session("win64", "UserInterface", "Panel");
+            _f.ApplicationBlock = new ApplicationBlock();
+            _f.ApplicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Clock", Path = "lib/E_CYCLE.fbt" });
+            _f.ApplicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Count", Path = "lib/E_CTU.fbt" });
+            _f.ApplicationBlock.Connectors.Add(new Connector
+            {
+                Terminal = new Terminal { Type = TerminalType.Destination, FunctionBlock = "Count", InterfaceElement = "CU" },
+                Terminal1 = new Terminal { Type = TerminalType.Source, FunctionBlock = "Clock", InterfaceElement = "EO" }
+            });
+            _f.ApplicationBlock.Settings.Add(new Setting { FunctionBlock = "Clock", InterfaceElement = "DT", Value = "T#1s" });
+            var started = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Panel"));
+
+            await Commands.Start.ExecuteAsync();
+
+            var panel = (await started).Single(b => b.Name == "Panel");
+            Assert.True(panel.Running);
+            Assert.Equal("Panel_PANEL_RESOURCE", panel.Resource.Name);
+            Assert.DoesNotContain(_f.Output, m => m.MessageType == OutputWindowMessageType.Error && m.SourceType == OutputWindowSourceType.Start);
+        }
+
+        /// <summary>
+        /// Stop runs the kill command; here a plain handler stands for the launcher's killer and
+        /// sends the stop request as it does. The runtime accepts, the app counts as stopped and
+        /// the runtime ends.
+        /// </summary>
+        [Fact]
+        public async Task StopSendsTheStopRequestAndTheRuntimeEnds()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Running));
+            await Commands.Start.ExecuteAsync();
+            await running;
+            var kill = AsyncCommand.Create<CompletionState>(async token =>
+            {
+                session.Starter.Disconnect(session.Detail);
+                Assert.True(session.Starter.QueryStopRuntime(session.Detail));
+                while (!session.Starter.IsAppStopped)
+                {
+                    await Task.Delay(50, token);
+                }
+                return CompletionState.Success;
+            }, () => true, r => { }, e => { });
+            Commands.KillLaunchedApps.RegisterCommand(kill);
+            var off = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.Off);
+            try
+            {
+                Commands.StopApplications.Execute(null);
+                await off;
+            }
+            finally
+            {
+                Commands.KillLaunchedApps.UnregisterCommand(kill);
+            }
+
+            Assert.True(session.Runtime.Stopped.Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        /// <summary>
+        /// Monitoring mode starts the apps like Start and turns monitoring on; stopping it marks
+        /// the runtime's blocks not running and turns monitoring off.
+        /// </summary>
+        [Fact]
+        public async Task MonitoringModeStartsAndStopsTheApps()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            var on = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.On);
+            var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Pump" && x.Running));
+            Commands.MonitoringStart.Execute(null);
+            await on;
+            await running;
+
+            var stopped = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Pump" && !x.Running));
+            var off = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.Off);
+            Commands.MonitoringStop.Execute(null);
+
+            await stopped;
+            await off;
+        }
+
+        /// <summary>
+        /// A watch is acknowledged and the runtime sends the port's value; a forced value comes
+        /// back as the watched value, marked forced; a trigger (a force without value) is
+        /// acknowledged.
+        /// </summary>
+        [Fact]
+        public async Task WatchForceAndTriggerAreAnswered()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            var app = session.Detail.DeviceName + ".App.Pump";
+
+            var watched = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.Read));
+            var ack = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.AddWatch));
+            Publish(new MonitoringRequest { MonitorType = MonitorType.AddWatch, ApplicationName = app, FunctionBlockName = "Count", PortName = "CV" });
+            Assert.Equal(RuntimeRequestResult.RequestAccepted, (await ack).Single().RequestResult);
+            var read = (await watched).Single();
+            Assert.Equal((app, "Count", "CV", "0", false), (read.ApplicationName, read.FunctionBlockName, read.PortName, read.Value, read.Forced));
+
+            var forced = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.Read));
+            Publish(new MonitoringRequest { MonitorType = MonitorType.Force, ApplicationName = app, FunctionBlockName = "Count", PortName = "CV", Value = "42" });
+            read = (await forced).Single();
+            Assert.Equal(("42", true), (read.Value, read.Forced));
+
+            var triggered = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.PortName == "CU"));
+            Publish(new MonitoringRequest { MonitorType = MonitorType.Trigger, ApplicationName = app, FunctionBlockName = "Count", PortName = "CU" });
+            Assert.Equal((MonitorType.Force, RuntimeRequestResult.RequestAccepted), ((await triggered).Single().RequestType, (await triggered).Single().RequestResult));
+        }
+
+        /// <summary>
+        /// A map sent to a port where nothing listens is reported, and the mapping queue goes on:
+        /// once the runtime is there, a map and then added tags are confirmed with the map's tags.
+        /// </summary>
+        [Fact]
+        public async Task MappingIsConfirmedWithItsTagsAndSurvivesAMissingRuntime()
+        {
+            var port = FreePort();
+            var detail = new RuntimeDetail { Ip = "127.0.0.1", Port = port - 2, DeviceName = "MapDev", RuntimeName = "App" };
+            var mapping = new BrivoViaMapping { Name = "Tank" };
+            mapping.Tags.Add(new Tag { Name = "Level", DataType = "INT", Offset = "0" });
+            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Mapping && m.MessageType == OutputWindowMessageType.Error);
+            Publish(new MappingRequest { RuntimeDetail = detail, MapRequestType = MapRequestType.CreateMap, XmlData = mapping.Serialize() });
+            await reported;
+
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            var confirmed = _f.Next<MappingResponseReceivedEvent, MappingResponse>(r => r.MapName == "Tank");
+            Publish(new MappingRequest { RuntimeDetail = session.Detail, MapRequestType = MapRequestType.CreateMap, XmlData = mapping.Serialize() });
+
+            Assert.Equal(RuntimeRequestResult.RequestAccepted, (await confirmed).RequestResult);
+            Assert.Equal("Level", (await confirmed).Tags.Single().Name);
+
+            var added = new BrivoViaMapping { Name = "Tank" };
+            added.Tags.Add(new Tag { Name = "Volume", DataType = "INT", Offset = "2" });
+            confirmed = _f.Next<MappingResponseReceivedEvent, MappingResponse>(r => r.MapName == "Tank");
+            Publish(new MappingRequest { RuntimeDetail = session.Detail, MapRequestType = MapRequestType.CreateTags, XmlData = added.Serialize() });
+            Assert.Equal(new[] { "Level", "Volume" }, (await confirmed).Tags.Select(t => t.Name));
+        }
+
+        /// <summary>
+        /// The launcher's connection test succeeds on a runtime and throws RuntimeCommException
+        /// where nothing listens.
+        /// </summary>
+        [Fact]
+        public void ConnectionTestFindsTheRuntimeOrThrows()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            var provider = _f.Dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>();
+            provider.Connect(session.Detail, true);
+            Assert.True(provider.Connected);
+
+            var nobody = new RuntimeDetail { Ip = "127.0.0.1", Port = FreePort(), DeviceName = "None", RuntimeName = "App" };
+            Assert.Throws<RuntimeCommException>(() => _f.Dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>().Connect(nobody, true));
+        }
+
+        /// <summary>
+        /// Start against a device where no runtime listens reports the failed connection in the
+        /// start output instead of failing silently.
+        /// </summary>
+        [Fact]
+        public async Task StartWithoutARuntimeReportsTheConnectionFailure()
+        {
+            using (_f.Session("raspbian", "BrivoVia", "Pump"))
+            {
+            }
+            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
+
+            await Commands.Start.ExecuteAsync();
+
+            Assert.Contains(_f.RunEnvironment.BrivoViaDevice[0].IP, (await reported).Message);
+        }
+
+        /// <summary>
+        /// A runtime that declines loading the boot file (it has none) gets the decline reported,
+        /// and no block of it is tracked as started.
+        /// </summary>
+        [Fact]
+        public async Task ADeclinedBootFileIsReported()
+        {
+            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            File.Delete(Path.Combine(session.Folder, "App.fzb"));
+            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
+
+            await Commands.Start.ExecuteAsync();
+
+            await reported;
+            Assert.Empty(_f.Dependency.Resolve<IApplicationStartManager>().StartedAppBlocks);
+        }
+
+        /// <summary>
+        /// A reply whose header has a wrong start tag ends the connection; it does not escape the
+        /// receiving thread.
+        /// </summary>
+        [Fact]
+        public async Task AMalformedHeaderClosesTheConnection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var detail = new RuntimeDetail { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, DeviceName = "Bad", RuntimeName = "App" };
+            var provider = _f.Dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>();
+            var accepted = listener.AcceptTcpClientAsync();
+            provider.Connect(detail);
+            using (var client = await accepted)
+            {
+                client.GetStream().Write(new byte[] { 0x51, 0, 10, 0, 0x38, 0, 0, 0, 0, 0, 0, 1, 1, 0 });
+                for (var i = 0; i < 100 && provider.Connected; i++)
+                {
+                    await Task.Delay(50);
+                }
+            }
+            listener.Stop();
+
+            Assert.False(provider.Connected);
+        }
+
+        private void Publish(MonitoringRequest request)
+        {
+            _f.Events.GetEvent<MonitoringRequestGeneratedEvent>().Publish(new List<MonitoringRequest> { request });
+        }
+
+        private void Publish(MappingRequest request)
+        {
+            _f.Events.GetEvent<MappingRequestGeneratedEvent>().Publish(request);
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
