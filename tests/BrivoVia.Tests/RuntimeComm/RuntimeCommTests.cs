@@ -23,7 +23,7 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.RuntimeComm.Exceptions;
 using Xunit;
-using Commands = BrivoVia.ProjectCommands.Commands.Commands;
+using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
 
 namespace BrivoVia.Tests.RuntimeComm
 {
@@ -52,7 +52,7 @@ namespace BrivoVia.Tests.RuntimeComm
             using var session = _f.Session("raspbian", "BrivoVia", "Pump", "Valve");
             var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Count == 2 && b.All(x => x.Running));
 
-            await Commands.Start.ExecuteAsync();
+            await AppCommands.Start.ExecuteAsync();
 
             Assert.Equal(new[] { "Pump", "Valve" }, (await running).Select(b => b.Name));
             Assert.All(await running, b => Assert.Equal(session.Detail, b.RuntimeDetail));
@@ -77,7 +77,7 @@ namespace BrivoVia.Tests.RuntimeComm
             _f.ApplicationBlock.Settings.Add(new Setting { FunctionBlock = "Clock", InterfaceElement = "DT", Value = "T#1s" });
             var started = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Panel"));
 
-            await Commands.Start.ExecuteAsync();
+            await AppCommands.Start.ExecuteAsync();
 
             var panel = (await started).Single(b => b.Name == "Panel");
             Assert.True(panel.Running);
@@ -95,7 +95,7 @@ namespace BrivoVia.Tests.RuntimeComm
         {
             using var session = _f.Session("raspbian", "BrivoVia", "Pump");
             var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Running));
-            await Commands.Start.ExecuteAsync();
+            await AppCommands.Start.ExecuteAsync();
             await running;
             var kill = AsyncCommand.Create<CompletionState>(async token =>
             {
@@ -107,16 +107,16 @@ namespace BrivoVia.Tests.RuntimeComm
                 }
                 return CompletionState.Success;
             }, () => true, r => { }, e => { });
-            Commands.KillLaunchedApps.RegisterCommand(kill);
+            AppCommands.KillLaunchedApps.RegisterCommand(kill);
             var off = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.Off);
             try
             {
-                Commands.StopApplications.Execute(null);
+                AppCommands.StopApplications.Execute(null);
                 await off;
             }
             finally
             {
-                Commands.KillLaunchedApps.UnregisterCommand(kill);
+                AppCommands.KillLaunchedApps.UnregisterCommand(kill);
             }
 
             Assert.True(session.Runtime.Stopped.Wait(TimeSpan.FromSeconds(5)));
@@ -132,13 +132,13 @@ namespace BrivoVia.Tests.RuntimeComm
             using var session = _f.Session("raspbian", "BrivoVia", "Pump");
             var on = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.On);
             var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Pump" && x.Running));
-            Commands.MonitoringStart.Execute(null);
+            AppCommands.MonitoringStart.Execute(null);
             await on;
             await running;
 
             var stopped = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Name == "Pump" && !x.Running));
             var off = _f.Next<MonitoringStateChangedEvent, MonitoringState>(s => s == MonitoringState.Off);
-            Commands.MonitoringStop.Execute(null);
+            AppCommands.MonitoringStop.Execute(null);
 
             await stopped;
             await off;
@@ -229,7 +229,7 @@ namespace BrivoVia.Tests.RuntimeComm
             }
             var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
 
-            await Commands.Start.ExecuteAsync();
+            await AppCommands.Start.ExecuteAsync();
 
             Assert.Contains(_f.RunEnvironment.BrivoViaDevice[0].IP, (await reported).Message);
         }
@@ -245,7 +245,7 @@ namespace BrivoVia.Tests.RuntimeComm
             File.Delete(Path.Combine(session.Folder, "App.fzb"));
             var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
 
-            await Commands.Start.ExecuteAsync();
+            await AppCommands.Start.ExecuteAsync();
 
             await reported;
             Assert.Empty(_f.Dependency.Resolve<IApplicationStartManager>().StartedAppBlocks);
