@@ -58,7 +58,7 @@ namespace BrivoVia.EditorsModule
     {
         [Import] private ExportFactory<DeviceEditorExViewModel> Factory { get; set; }
 
-        public DocumentType FactoryType => DocumentType.Devices;
+        public DocumentType FactoryType => DocumentType.Device;
 
         public DocumentItemViewModel CreateDocumentEditor()
         {
@@ -247,9 +247,9 @@ namespace BrivoVia.EditorsModule
         [Import] private ExportFactory<CodeEditorViewModel> Factory { get; set; }
         
         /// <summary>
-        /// The plain text editor is registered under the XmlEditor document type.
+        /// The plain text editor is registered under the Text document type.
         /// </summary>
-        public DocumentType FactoryType => DocumentType.XmlEditor;
+        public DocumentType FactoryType => DocumentType.Text;
         
         public DocumentItemViewModel CreateDocumentEditor()
         {

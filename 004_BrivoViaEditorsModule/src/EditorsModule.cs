@@ -68,38 +68,38 @@ namespace BrivoVia.EditorsModule
             var runEnvName = runEnv.Name;
 
             // The file is looked up before the switch because both the open and close branches
-            // need the same document path.
-            var fileName = ComponentResolver.GetFileForType(runEnvName, ProjectElementType.TextEditor);
+            // need the same run environment document path.
+            var fileName = ComponentResolver.GetFileForType(runEnvName, ProjectElementType.RunEnvironment);
 
             switch (state)
             {
-                case MonitoringState.Running:
+                case MonitoringState.On:
                     EventAggregator.GetEvent<OpenMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.ApplicationBlockMonitor,
+                            Type = MonitorDocumentType.RunEnvironment,
                             DocumentPath = fileName
                         });
                     break;
 
-                // Alive means monitoring has stopped: the application monitor for this file is
-                // closed, and then the debug output monitor, which is identified by type only.
-                case MonitoringState.Alive:
+                // Off means monitoring has stopped: the run environment leaves monitor mode, and
+                // then every application block monitor, identified by type only, is closed.
+                case MonitoringState.Off:
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.ApplicationBlockMonitor,
+                            Type = MonitorDocumentType.RunEnvironment,
                             DocumentPath = fileName
                         });
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.DebugOutputMonitor
+                            Type = MonitorDocumentType.ApplicationBlock
                         });
                     break;
 
                 default:
-                    // Any state other than Running or Alive throws, so adding a new
+                    // Any state other than On or Off throws, so adding a new
                     // MonitoringState value requires a case here.
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);
             }

@@ -40,12 +40,12 @@ namespace BrivoVia.EditorsModule.Behaviours
                     var elmType = e.Data.GetData("40ApplicationBlock") as IToolInfo;
 
 
-                    if (elmType == null || elmType.ToolType != ApplicationToolType.AppBlock)
+                    if (elmType == null || elmType.ToolType != ApplicationToolType.ApplicationBlock)
                         return;
 
                     // Application blocks carry an empty element name; only services pass their
                     // ToolName.
-                    AddAppElement(e, AppEventType.AppAction, elmType.SourceFile , string.Empty);
+                    AddAppElement(e, AppEventType.Add, elmType.SourceFile , string.Empty);
                 }
                 else
                 if (e.Data.GetDataPresent("40Service"))

@@ -41,7 +41,7 @@ namespace BrivoVia.EditorsModule.Behaviours
 
                     // The format name alone is not enough; the payload must also carry the
                     // matching tool type, otherwise the drop is ignored.
-                    if (elmType == null || elmType.ToolType != ApplicationToolType.AppBlock)
+                    if (elmType == null || elmType.ToolType != ApplicationToolType.ApplicationBlock)
                         return;
 
                     AddAppElement(e, elmType.SourceFile);

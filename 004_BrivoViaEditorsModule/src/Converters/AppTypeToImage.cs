@@ -27,8 +27,8 @@ namespace BrivoVia.EditorsModule.Converters {
             // instead of reaching the default case.
             var appType = (EidtorTarget)value;
             switch(appType) {
-                case EidtorTarget.Fz: return this.AppFzIcon;
-                case EidtorTarget.Ui: return this.AppUiIcon;
+                case EidtorTarget.App: return this.AppFzIcon;
+                case EidtorTarget.Service: return this.AppUiIcon;
                 // Unlisted targets reuse the Fz icon rather than returning null.
                 default: return this.AppFzIcon;
             }

@@ -36,11 +36,11 @@ namespace BrivoVia.EditorsModule.Converters {
             // A null or non-EditorType value becomes null here. It is then treated as Interface,
             // so bindings that are not ready yet still show the interface menu.
             var editorType = value as EditorType?;
-            switch(editorType ?? EditorType.Interface) {
-                case EditorType.Interface: return this.InterfaceEditorCtxMenu;
-                case EditorType.Application: return this.ApplicationEditorCtxMenu;
+            switch(editorType ?? EditorType.InterfaceEditor) {
+                case EditorType.InterfaceEditor: return this.InterfaceEditorCtxMenu;
+                case EditorType.ApplicationEditor: return this.ApplicationEditorCtxMenu;
                 case EditorType.ApplicationMonitor: return this.ApplicationMonitorCtxMenu;
-                case EditorType.Configuration: return this.ConfigurationEditorCtxMenu;
+                case EditorType.ConfigurationEditor: return this.ConfigurationEditorCtxMenu;
                 case EditorType.ConfigurationMonitor: return this.ConfigurationMonitorCtxMenu;
 
                 // Returning null leaves the element without a context menu.

@@ -43,13 +43,13 @@ namespace BrivoVia.EditorsModule.Converters {
 
             var editorType =  value as EditorType?;
             // A null or non-EditorType value falls back to the Interface template.
-            switch(editorType ?? EditorType.Interface) {
-                case EditorType.Interface: return this.InterfaceEditorTemplate;
-                case EditorType.Application: return this.ApplicationEditorTemplate;
+            switch(editorType ?? EditorType.InterfaceEditor) {
+                case EditorType.InterfaceEditor: return this.InterfaceEditorTemplate;
+                case EditorType.ApplicationEditor: return this.ApplicationEditorTemplate;
                 case EditorType.ApplicationMonitor: return this.ApplicationMonitorTemplate;
-                case EditorType.Configuration: return this.ConfigurationEditorTemplate;
+                case EditorType.ConfigurationEditor: return this.ConfigurationEditorTemplate;
                 case EditorType.ConfigurationMonitor: return this.ConfigurationMonitorTemplate;
-                case EditorType.Device: return this.DeviceEditorTemplate;
+                case EditorType.DeviceEditor: return this.DeviceEditorTemplate;
                 case EditorType.DeviceMonitor: return this.DeviceMonitorTemplate;
                 // Unknown kinds return null, which leaves the control without a template.
                 default: return null;

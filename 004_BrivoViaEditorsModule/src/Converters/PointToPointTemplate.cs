@@ -21,18 +21,18 @@ namespace BrivoVia.EditorsModule.Converters {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
             if(value is ConnectorPointType) {
                 switch((ConnectorPointType)value) {
-                    case ConnectorPointType.Mouse: return "Mouse";
+                    case ConnectorPointType.FloatingPoint: return "Mouse";
                     // The returned key is spelled this way on purpose. It has to stay identical to
                     // the resource it selects.
-                    case ConnectorPointType.Interrrupt: return "Intrerrupt";
+                    case ConnectorPointType.EndPoint: return "Intrerrupt";
                 }
             }
 
             if(value is ConnectorPointBehaviour) {
                 switch((ConnectorPointBehaviour)value) {
-                    case ConnectorPointBehaviour.Free: return "Free";
-                    case ConnectorPointBehaviour.Left: return "LeftPoint";
-                    case ConnectorPointBehaviour.Right: return "RightPoint";
+                    case ConnectorPointBehaviour.Movable: return "Free";
+                    case ConnectorPointBehaviour.MarginalMin: return "LeftPoint";
+                    case ConnectorPointBehaviour.MarginalMax: return "RightPoint";
                 }
             }
 

@@ -35,7 +35,7 @@ namespace BrivoVia.EditorsModule.ModelProperties
                 // Managed apps get the management port plus the window Bounds and Grid rows. Every
                 // other target gets three ports, ShowWindow and AppEvents instead. Port1 appears
                 // in both branches.
-                if (deviceAppVm.Target == AppTarget.Managed)
+                if (deviceAppVm.Target == AppTarget.UserInterface)
                 {
                     propertyModels.Add(new CustomPropertyModel(deviceAppVm, props["Port1"], "Management Port", "Definition", "Port used for app management."){CustomIsValueReadOnly = deviceAppVm.ReadOnly, CustomValueTemplateKey = PropertyEditorKeys.ManagementPortValueTemplateKey});
                     // Bounds is entered as four comma-separated numbers, Left,Top,Width,Height,

@@ -38,7 +38,7 @@ namespace BrivoVia.EditorsModule.ModelProperties
                 };
                 // Platform is editable, but this choice is made once when the list is built.
                 // Changing Platform does not swap the note in models already created.
-                if (diagram.Platform == BrivoViaDevicePlatform.Lx64 || diagram.Platform == BrivoViaDevicePlatform.ARM64)
+                if (diagram.Platform == BrivoViaDevicePlatform.raspbian || diagram.Platform == BrivoViaDevicePlatform.pixtend_v2)
                 {
                     // The note says the home prefix is added automatically. Entering BrivoVia or
                     // /home/userName/BrivoVia both end up at /home/userName/BrivoVia.

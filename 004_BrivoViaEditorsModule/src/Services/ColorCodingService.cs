@@ -27,18 +27,18 @@ namespace BrivoVia.EditorsModule.Services
 
             switch (source)
             {
-                case FunctionBlockTypeSource.Basic:
+                case FunctionBlockTypeSource.Fbrt:
                     return Brushes.Peru;
-                case FunctionBlockTypeSource.Service:
+                case FunctionBlockTypeSource.BrivoVia:
                     return Brushes.SlateGray;
-                case FunctionBlockTypeSource.Composite:
+                case FunctionBlockTypeSource.Project:
                     return Brushes.SteelBlue;
-                case FunctionBlockTypeSource.SubApplication:
+                case FunctionBlockTypeSource.Module:
                     return Brushes.ForestGreen;
-                case FunctionBlockTypeSource.Adapter:
+                case FunctionBlockTypeSource.Unknown:
                     return Brushes.IndianRed;
                 default:
-                    // An unknown source throws, unlike value colors, which fall back to gray.
+                    // A value outside the enum throws, unlike value colors, which fall back to gray.
                     throw new ArgumentOutOfRangeException(nameof(source), source, null);
             }
         }
@@ -48,13 +48,13 @@ namespace BrivoVia.EditorsModule.Services
             // Color depends only on the value source. Unknown sources are gray.
             switch (valueSourceType)
             {
-                case ValueSourceType.Local:
+                case ValueSourceType.Default:
                     return Brushes.LightYellow;
-                case ValueSourceType.Global:
+                case ValueSourceType.Configuration:
                     return Brushes.Yellow;
-                case ValueSourceType.ConnectionInput:
+                case ValueSourceType.Monitor:
                     return Brushes.LightGreen;
-                case ValueSourceType.ConnectionOutput:
+                case ValueSourceType.Forced:
                     return Brushes.LightBlue;
                 default:
                     return Brushes.Gray;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using BrivoVia.Infrastructure.Events;
 using BrivoVia.Infrastructure.Interfaces;
-using Infrastructure.Schemas.ProjectExtension;
+using BrivoVia.Infrastructure.Schemas.ProjectExtension;
 using Path = System.IO.Path;
 using Prism.Events;
 

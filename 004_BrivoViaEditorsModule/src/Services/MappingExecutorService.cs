@@ -67,7 +67,7 @@ namespace BrivoVia.EditorsModule.Services
             var record = _registeredMappings[name];
             EventAggregator.GetEvent<MappingEvent>().Publish(new MappingEventInfo
                                                              {
-                                                                 Type      = Infrastructure.Common.MappingEventType.Running,
+                                                                 Type      = Infrastructure.Common.MappingEventType.DataUpdated,
                                                                  MappingId = record.MappingId,
                                                                  NewData   = data
                                                              });
@@ -85,7 +85,7 @@ namespace BrivoVia.EditorsModule.Services
                                                          {
                                                              MappingId = record.MappingId,
                                                              TagId = id,
-                                                             Type = Infrastructure.Common.TagEventType.ValueChange,
+                                                             Type = Infrastructure.Common.TagEventType.TagValueUpdate,
                                                              NewValue = value
                                                          });
         }

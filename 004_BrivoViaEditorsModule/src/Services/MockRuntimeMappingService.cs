@@ -87,7 +87,7 @@ namespace BrivoVia.EditorsModule.Services
                     var byteData = new byte[uint.Parse(keyValuePair.Value.Memory.Size,NumberFormatInfo.InvariantInfo)];
                     random.NextBytes(byteData);
                     Mex.DataReceived(keyValuePair.Key, byteData);
-                    foreach (var tag in keyValuePair.Value.Tags.Where(t => t.ValueSource == TagValueSource.Memory))
+                    foreach (var tag in keyValuePair.Value.Tags.Where(t => t.ValueSource == TagValueSource.InternalMemory))
                     {
                         var isValidOffset = int.TryParse(tag.Offset, out var intOffset);
                         // An offset that does not parse reads from byte 0.

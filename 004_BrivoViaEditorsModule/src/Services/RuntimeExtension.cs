@@ -1,5 +1,5 @@
 using BrivoVia.Infrastructure.Interfaces;
-using Infrastructure.Schemas.ProjectExtension;
+using BrivoVia.Infrastructure.Schemas.ProjectExtension;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 
 namespace BrivoVia.EditorsModule.Utils
 {
-    public class HelperTools
+    public static class HelperTools
     {
         /// <summary>
         /// The starting element counts as a match. Returns null at the top of the visual tree.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current)
+        public static T FindAnchestor<T>(this DependencyObject current)
             where T : DependencyObject
         {
             do
@@ -43,7 +43,7 @@ namespace BrivoVia.EditorsModule.Utils
         /// <summary>
         /// Both type and name must match, and the starting element is included.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current, string name)
+        public static T FindAnchestor<T>(this DependencyObject current, string name)
             where T : DependencyObject
         {
             do
@@ -62,7 +62,7 @@ namespace BrivoVia.EditorsModule.Utils
         /// level 1 returns the nearest match, level 2 the next one up. A level of 0 or less never
         /// reaches zero, so it returns null.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current, int level)
+        public static T FindAnchestor<T>(this DependencyObject current, int level)
             where T : DependencyObject
         {
             var levelCounter = level;

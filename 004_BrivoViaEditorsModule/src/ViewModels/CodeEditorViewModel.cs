@@ -58,7 +58,7 @@ namespace BrivoVia.EditorsModule.ViewModels
 
                 if (Path.GetExtension(documentPath) == ".lua")
                 {
-                    CodeDocument.Language = SelectLanguageForType(AlgorithmType.General);
+                    CodeDocument.Language = SelectLanguageForType(AlgorithmType.Lua);
                 }
 
                 CodeDocument.LoadFile(documentPath);

@@ -59,7 +59,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                 // The backing buffer is resized to the new size, keeping the bytes that still fit;
                 // shrinking truncates and growing pads with zeros.
                 var memorySpace = new byte[value];
-                Array.Copy(_memorySpace, memorySpace, Math.Min(value, _memorySize));
+                Array.Copy(_memorySpace, memorySpace, (long)Math.Min(value, _memorySize));
                 _memorySpace = memorySpace;
 
                 // The size field must be updated before the units are rebuilt, because
@@ -360,18 +360,18 @@ namespace BrivoVia.EditorsModule.ViewModels
 
             switch (tagEventInfo.Type)
             {
-                case TagEventType.ValueChanged:
+                case TagEventType.TagRenamed:
                     IsDirty = true;
                     break;
-                case TagEventType.Selected:
+                case TagEventType.TagSelected:
                     ShowSelectionProperties(false);
                     UpdateTagsLayout();
                     break;
-                case TagEventType.SizeChanged:
-                case TagEventType.OffsetChanged:
-                case TagEventType.DataTypeChanged:
-                case TagEventType.ArraySizeChanged:
-                    if (tagEventInfo.Type == TagEventType.ArraySizeChanged)
+                case TagEventType.TagBitOffsetChanged:
+                case TagEventType.TagOffsetChanged:
+                case TagEventType.TagDataTypeChanged:
+                case TagEventType.TagArraySizeChanged:
+                    if (tagEventInfo.Type == TagEventType.TagArraySizeChanged)
                     {
                         UpdateTagChilds(tag);
                     }
@@ -379,11 +379,11 @@ namespace BrivoVia.EditorsModule.ViewModels
                     UpdateTagsLayout();
                     IsDirty = true;
                     break;
-                case TagEventType.ColorChanged:
+                case TagEventType.TagSourceChanged:
                     UpdateTagsLayout();
                     IsDirty = true;
                     break;
-                case TagEventType.ValueUpdate:
+                case TagEventType.TagValueUpdate:
                     //update tag value
                     var tagToUpdate = Tags.FirstOrDefault(entry => entry.TagId == tagEventInfo.TagId);
                     if (tagToUpdate != null)
@@ -391,7 +391,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                         tagToUpdate.MappingValue = tagEventInfo.NewValue;
                     }
                     break;
-                case TagEventType.ArrayElementValueUpdate:
+                case TagEventType.TagValueProvided:
                     if (tag.ItemType == TagItemType.TagArrayElement)
                     {
                         // Locate the array tag that owns this element, then rebuild its
@@ -421,6 +421,8 @@ namespace BrivoVia.EditorsModule.ViewModels
                         }
                     }
 
+                    // A provided value is saved with its tag, so the edit marks the mapping dirty.
+                    IsDirty = true;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -432,9 +434,9 @@ namespace BrivoVia.EditorsModule.ViewModels
             var tagModifiedInfo = new ModifiedElementInfo();
             tagModifiedInfo.parentElementName = tag.ParentElement;
             tagModifiedInfo.OldName = tag.Name;
-            tagModifiedInfo.EventType = ModifiedEventType.Deleted;
-            tagModifiedInfo.EditorType = ModifiedEditorType.MappingEditor;
-            tagModifiedInfo.ElementType = ModifiedElementType.VariableTag;
+            tagModifiedInfo.EventType = ModifiedEventType.Delete;
+            tagModifiedInfo.EditorType = ModifiedEditorType.Mapping;
+            tagModifiedInfo.ElementType = ModifiedElementType.Tag;
 
             _eventAggregator.GetEvent<ElementModified>().Publish(tagModifiedInfo);
             UpdateDoucment.UpdateAfterDeleteEvent(tagModifiedInfo);
@@ -474,7 +476,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         private void CheckTagMapping(TagViewModel tag)
         {
             //check mapping error
-            var length = (ulong)tag.ArraySize * tag.DataType.SizeOf();
+            var length = (ulong)tag.ArraySize * (ulong)tag.DataType.SizeOf();
             // Offset is converted to long before adding the byte length, then the sum is compared
             // as unsigned. Example: offset 10, ArraySize 2, 4-byte type gives 10 + 8 = 18, so with
             // a memory size of 16 the tag is flagged.
@@ -499,7 +501,7 @@ namespace BrivoVia.EditorsModule.ViewModels
 
             switch (ViewType)
             {
-                case MappingMemoryViewType.Bit:
+                case MappingMemoryViewType.BitView:
                     // Bit view: each byte becomes 8 units, with the most significant bit first, so
                     // unit 8*n+k holds bit 7-k of byte n.
                     for (uint i = 0; i < _memorySize; i++)
@@ -513,7 +515,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                         }
                     }
                     break;
-                case MappingMemoryViewType.Byte:
+                case MappingMemoryViewType.ByteView:
                     for (uint i = 0; i < _memorySize; i++)
                     {
                         Units.Add(new MemoryUnitVm { ByteValue = GetByteAt(i) });
@@ -551,7 +553,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             switch (ViewType)
             {
-                case MappingMemoryViewType.Bit:
+                case MappingMemoryViewType.BitView:
                     byte mask = 0x80;
                     uint index = 0;
                     // Walks the units in the same order ReCreateUnits created them, moving to the
@@ -570,7 +572,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                         }
                     }
                     break;
-                case MappingMemoryViewType.Byte:
+                case MappingMemoryViewType.ByteView:
                     {
                         uint byteIndex = 0;
                         foreach (var unit in Units)
@@ -609,7 +611,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             // Only selected tags that map onto memory are highlighted; colors from the previous
             // pass were cleared above.
             foreach (var tag in Tags.Where(tag => tag.Selected 
-                                                  && tag.ValueSource == TagValueSource.Mapping))
+                                                  && tag.ValueSource == TagValueSource.Mapper))
             {
                 var length = tag.DataType.SizeOf();
 
@@ -620,7 +622,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                 }
 
                 var offset = tag.Offset;
-                if (ViewType == MappingMemoryViewType.Bit)
+                if (ViewType == MappingMemoryViewType.BitView)
                 {
                     // In bit view each byte covers 8 units, so both the offset and the length are
                     // scaled. Example: offset 2 with a 2-byte type colors units 16 to 31.
@@ -690,12 +692,12 @@ namespace BrivoVia.EditorsModule.ViewModels
             switch (viewType)
             {
                 case MemoryViewType.Bit:
-                    return MappingMemoryViewType.Bit;
+                    return MappingMemoryViewType.BitView;
                 case MemoryViewType.Byte:
-                    return MappingMemoryViewType.Byte;
+                    return MappingMemoryViewType.ByteView;
                 // Unknown stored view types fall back to the byte view.
                 default:
-                    return MappingMemoryViewType.Byte;
+                    return MappingMemoryViewType.ByteView;
             }
         }
 
@@ -703,9 +705,9 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             switch (viewType)
             {
-                case MappingMemoryViewType.Bit:
+                case MappingMemoryViewType.BitView:
                     return MemoryViewType.Bit;
-                case MappingMemoryViewType.Byte:
+                case MappingMemoryViewType.ByteView:
                     return MemoryViewType.Byte;
                 default:
                     return MemoryViewType.Byte;

@@ -5,7 +5,6 @@ using DevExpress.Mvvm;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.EditorsModule.ViewModels.Controls;
 using BrivoVia.Infrastructure.Common;
-using BrivoVia.Infrastructure.Controls;
 using BrivoVia.Infrastructure.Events;
 using BrivoVia.Infrastructure.Events.Editors;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
@@ -14,6 +13,7 @@ using NorvaRio.Interfaces;
 using NorvaRio.ViewModels;
 using Prism.Events;
 using System.ComponentModel.Composition;
+using DeviceInfo = BrivoVia.Infrastructure.Events.DeviceInfo;
 
 namespace BrivoVia.EditorsModule.ViewModels
 {
@@ -307,11 +307,11 @@ namespace BrivoVia.EditorsModule.ViewModels
             base.OnEditTypeChanged();
             switch (EditType)
             {
-                case EditType.Configuration:
-                    EnvironmentVm.RunMode = RunMode.Configure;
+                case EditType.Editor:
+                    EnvironmentVm.RunMode = RunMode.Editor;
                     break;
-                case EditType.Simulation:
-                    EnvironmentVm.RunMode = RunMode.Simulate;
+                case EditType.Monitor:
+                    EnvironmentVm.RunMode = RunMode.Monitor;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -49,7 +49,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         [ImportingConstructor]
         public ServiceContractViewModel(IEventAggregator eventAggregator) : base(eventAggregator)
         {
-            DocumentType = DocumentType.ServiceContract;
+            DocumentType = DocumentType.InterfaceSi;
             IsSubDocument = true;
             Title = "Contract";
             Services = new ObservableCollection<ServiceVm>();
@@ -65,7 +65,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             if (obj.ServiceContractId != _contractId)
                 return;
 
-            ContractDefinitionChanged(ServiceContractEventType.ServiceChanged);
+            ContractDefinitionChanged(ServiceContractEventType.ActionsChanged);
         }
 
         private void ParameterEventHandler(ParameterInfo obj)
@@ -73,7 +73,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             if (obj.ParentId != _contractId)
                 return;
 
-            ContractDefinitionChanged(ServiceContractEventType.ParameterChanged);
+            ContractDefinitionChanged(ServiceContractEventType.ParametersChanged);
         }
 
         private void Services_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -90,10 +90,10 @@ namespace BrivoVia.EditorsModule.ViewModels
                         item.ModuleId = _contractId;
                     }
 
-                    ContractDefinitionChanged(ServiceContractEventType.ServiceChanged);
+                    ContractDefinitionChanged(ServiceContractEventType.ActionsChanged);
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                    ContractDefinitionChanged(ServiceContractEventType.ServiceChanged);
+                    ContractDefinitionChanged(ServiceContractEventType.ActionsChanged);
                     break;
                 // Replace, Move and Reset raise no contract change, so clearing the collection
                 // does not mark the contract as changed.
@@ -116,10 +116,10 @@ namespace BrivoVia.EditorsModule.ViewModels
                         item.Initialize(EventAggregator, _contractId);
                     }
 
-                    ContractDefinitionChanged(ServiceContractEventType.ParameterChanged);
+                    ContractDefinitionChanged(ServiceContractEventType.ParametersChanged);
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                    ContractDefinitionChanged(ServiceContractEventType.ParameterChanged);
+                    ContractDefinitionChanged(ServiceContractEventType.ParametersChanged);
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:

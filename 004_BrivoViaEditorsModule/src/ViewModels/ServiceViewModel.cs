@@ -26,7 +26,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         [ImportingConstructor]
         public ServiceViewModel(IEventAggregator eventAggregator) : base(eventAggregator)
         {
-            DocumentType = DocumentType.Package;
+            DocumentType = DocumentType.ServiceInterface;
             
             // Any change published by a contract with the same id marks this package dirty,
             // including changes from its contract sub-editor.

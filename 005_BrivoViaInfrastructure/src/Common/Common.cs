@@ -485,4 +485,93 @@ namespace BrivoVia.Infrastructure.Common
         /// </summary>
         DeviceMonitor
     }
+
+    /// <summary>
+    /// What an app composer drop asks of the app it lands on; a dropped application block is Add.
+    /// </summary>
+    public enum AppEventType
+    {
+        Add,
+        Delete,
+        Service
+    }
+
+    /// <summary>
+    /// Which element an AppElementRename names. Element is first, so a name check sent without a
+    /// type reaches the element and provider checks; the others follow a finished rename.
+    /// </summary>
+    public enum AppElementName
+    {
+        Element,
+        Block,
+        ServiceProvider,
+        Service,
+        ProviderServices
+    }
+
+    /// <summary>
+    /// Kind of element placed in an app. AppProvider is first, the zero value that opens no editor.
+    /// </summary>
+    public enum AppElementType
+    {
+        AppProvider,
+        AppBlock,
+        Device
+    }
+
+    public enum AppConnectorType
+    {
+        BothDirection,
+        SourceToDestination
+    }
+
+    /// <summary>
+    /// Sent by connector points and segments to the connector that owns them.
+    /// </summary>
+    public enum AppConnectorEventType
+    {
+        Move,
+        EndMove,
+        SegmentMove,
+        SegmentSplit
+    }
+
+    public enum ApplicationEventType
+    {
+        Loaded,
+        PositionChanged,
+        AddCommentType,
+        RemoveCommentType
+    }
+
+    /// <summary>
+    /// FixedPoint is first, so points read back from a file are path points and are saved again.
+    /// </summary>
+    public enum ConnectorPointType
+    {
+        FixedPoint,
+        EndPoint,
+        ClampedPoint,
+        FreePoint,
+        FloatingPoint,
+        IntermediaryPoint
+    }
+
+    public enum ConnectorPointBehaviour
+    {
+        Movable,
+        MarginalMin,
+        MarginalMax,
+        ClampedSource,
+        NoBehaviour
+    }
+
+    public enum AlgorithmType
+    {
+        Lua
+    }
+
+    public enum ConfigurationElementEventType
+    {
+    }
 }

@@ -91,7 +91,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             int tempInt;
             // A missing or non-numeric priority falls back to 0.
             Priority = int.TryParse(item.InitPriority, out tempInt) ? tempInt : 0;
-            ElementType = AppElementType.Block;
+            ElementType = AppElementType.AppBlock;
 
             var type = ComponentResolver.GetFileForType(TypeName, ProjectElementType.ApplicationBlock);
             LoadTypeDefaults(type);
@@ -135,7 +135,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public void LoadTypeDefaults(string sourceFile)
         {
-            ElementType = AppElementType.Block;
+            ElementType = AppElementType.AppBlock;
 
             var fileId = _modelProvider.LoadApplicationBlock(sourceFile);
             var abModel = _modelProvider.GetApplicationBlockModel(fileId);
@@ -146,8 +146,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 // Input and output blocks become points named "Name.block"; other targets produce
                 // no point.
-                if (block.Target == IOBlockTarget.Input)
-                    InPoints.Add(new DeviceAppBindingPointVm(true, EventAggregator, BindingTargetType.app, EditorType.State)
+                if (block.Target == IOBlockTarget.IN)
+                    InPoints.Add(new DeviceAppBindingPointVm(true, EventAggregator, BindingTargetType.app, EditorType.DeviceEditor)
                     {
                         PointQualifiedName = string.Format("{0}.{1}", Name, block.Name),
                         PointName = block.Name,
@@ -157,10 +157,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         Y = Top,
                         MapType = Path.GetFileNameWithoutExtension(block.Path),
                         BindedService = new DeviceServiceVm(EventAggregator) { Loading = true, Name = block.Name },
-                        EditorType = EditorType.State
+                        EditorType = EditorType.DeviceEditor
                     });
-                if (block.Target == IOBlockTarget.Output)
-                    OutPoints.Add(new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.app, EditorType.State)
+                if (block.Target == IOBlockTarget.OUT)
+                    OutPoints.Add(new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.app, EditorType.DeviceEditor)
                     {
                         PointQualifiedName = string.Format("{0}.{1}", Name, block.Name),
                         PointName = block.Name,
@@ -170,14 +170,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         Y = Top,
                         MapType = Path.GetFileNameWithoutExtension(block.Path),
                         BindedService = new DeviceServiceVm(EventAggregator) { Loading = true, Name = block.Name },
-                        EditorType = EditorType.State
+                        EditorType = EditorType.DeviceEditor
                     });
             }
 
             // Only InputElement settings are exposed, named "FunctionBlock.InterfaceElement".
             foreach (var setting in abModel.Settings)
             {
-                if (setting.Type == SettingType.InputElement)
+                if (setting.Type == SettingType.Set)
                 {
                     BlockSettings.Add(new BlockSetting(this.AppId,EventAggregator)
                     {

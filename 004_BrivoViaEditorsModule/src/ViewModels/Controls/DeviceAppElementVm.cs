@@ -232,16 +232,16 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void OpenElementCommandHandler()
         {
-            var editor = ProjectElementType.None;
+            var editor = ProjectElementType.Empty;
             bool readOnly = false;
 
             switch (ElementType)
             {
-                case AppElementType.Block:
+                case AppElementType.AppBlock:
                     editor = ProjectElementType.ApplicationBlock;
                     break;
                 case AppElementType.Device:
-                    editor = ProjectElementType.DeviceDefinition;
+                    editor = ProjectElementType.Device;
                     readOnly = true;
                     break;
                 // Matches the enum's zero value; editor stays None, so the resolver is asked for a
@@ -257,9 +257,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // While running, only blocks open a monitor view; other element types do nothing.
                 if (Running)
                 {
-                    if (ElementType == AppElementType.Block)
+                    if (ElementType == AppElementType.AppBlock)
                         EventAggregator.GetEvent<OpenMonitorRequest>()
-                            .Publish(new MonitorInfo() { DocumentPath = testFile, InstanceName = Name, InstancePath = Id.ToString(), Type = MonitorDocumentType.Block });
+                            .Publish(new MonitorInfo() { DocumentPath = testFile, InstanceName = Name, InstancePath = Id.ToString(), Type = MonitorDocumentType.ApplicationBlock });
                 }
                 else
                 {

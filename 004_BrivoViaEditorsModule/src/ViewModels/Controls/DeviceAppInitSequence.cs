@@ -1,4 +1,3 @@
-using BrivoVia.FastCore.Application;
 using System.Collections.Generic;
 using System.Linq;
 

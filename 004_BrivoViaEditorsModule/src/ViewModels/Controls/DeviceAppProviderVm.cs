@@ -4,7 +4,6 @@ using System.Linq;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.Infrastructure;
 using BrivoVia.Infrastructure.Common;
-using BrivoVia.Infrastructure.Interfaces.DeviceDefinition;
 
 namespace BrivoVia.EditorsModule.ViewModels.Controls
 {
@@ -58,14 +57,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             TypeName = provider.Contract;
             foreach (var deviceService in provider.Services)
             {
-                var bindingPointVm = new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.service, EditorType.State)
+                var bindingPointVm = new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.service, EditorType.DeviceEditor)
                 {
                     PointQualifiedName = deviceService.QualifiedName,
                     PointName = deviceService.Name,
                     AppId = AppId,
                     IsInput = !deviceService.IsInput,
                     BindedService = deviceService,
-                    EditorType = EditorType.State
+                    EditorType = EditorType.DeviceEditor
                 };
                 if (deviceService.IsInput)
                     OutPoints.Add(bindingPointVm);
@@ -104,14 +103,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (!BindedProvider.Services.Contains(service))
                 return null;
 
-            var bindingPointVm = new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.service, EditorType.State)
+            var bindingPointVm = new DeviceAppBindingPointVm(false, EventAggregator, BindingTargetType.service, EditorType.DeviceEditor)
             {
                 PointQualifiedName = service.QualifiedName,
                 PointName = service.Name,
                 AppId = AppId,
                 IsInput = !service.IsInput,
                 BindedService = service,
-                EditorType = EditorType.State
+                EditorType = EditorType.DeviceEditor
             };
             if (service.IsInput)
                 OutPoints.Add(bindingPointVm);

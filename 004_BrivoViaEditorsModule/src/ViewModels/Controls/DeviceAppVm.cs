@@ -2,7 +2,6 @@ using DevExpress.Mvvm.Native;
 using BrivoVia.EditorsModule.Commands;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.EditorsModule.Interfaces;
-using BrivoVia.EditorsModule.Properties;
 using BrivoVia.EditorsModule.Utils;
 using BrivoVia.Editors.Infrastructure.Interfaces;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
@@ -14,7 +13,6 @@ using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.Infrastructure.Utilities;
-using NorvaRio.Data.Entities;
 using NorvaRio.Interfaces;
 using Newtonsoft.Json;
 using Prism.Commands;
@@ -281,10 +279,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _appName, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
-        public EidtorTarget EditorTarget => EidtorTarget.Flink;
+        public EidtorTarget EditorTarget => EidtorTarget.App;
 
         public bool PlcNextReadOnly { get; set; }
 
@@ -295,7 +293,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _target, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -306,7 +304,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _port1, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
 
                 // Port2 and Port3 always follow Port1. For example, Port1 = 61499 gives 61500 and
                 // 61501. Setting them directly is overwritten on the next Port1 change.
@@ -334,7 +332,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _comment, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -345,7 +343,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _bounds, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -356,7 +354,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _grid, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -366,7 +364,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _enabled, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -386,11 +384,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             // Reads as false for any target other than Core, whatever value is stored, and that
             // false value is what SaveToModel writes.
-            get { return Target == AppTarget.Core && _showWindow; }
+            get { return Target == AppTarget.BrivoVia && _showWindow; }
             set
             {
                 SetProperty(ref _showWindow, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -400,7 +398,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _logToFile, value);
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -453,7 +451,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 }
 
                 foreach (DeviceConnectorVm dagConnector in Connectors)
-                    dagConnector.EditorType = _readOnly ? EditorType.ReadOnly : EditorType.Editor;
+                    dagConnector.EditorType = _readOnly ? EditorType.DeviceMonitor : EditorType.DeviceEditor;
 
                 DeviceServiceProvidersVm.ReadOnly = _readOnly;
             }
@@ -575,7 +573,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _port1 = 61499;
             _port2 = _port1 + 1;
             _port3 = _port2 + 1;
-            _target = AppTarget.Core;
+            _target = AppTarget.BrivoVia;
 
             _bindingPoints = new ObservableCollection<DeviceAppBindingPointVm>();
             _bindingPointsDictionary = new Dictionary<string, DeviceAppBindingPointVm>();
@@ -719,7 +717,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 switch (obj.ElementType)
                 {
-                    case AppElementName.Provider:
+                    case AppElementName.ServiceProvider:
                         {
                             // _loading suppresses dirty notifications while endpoints are re-keyed
                             // after a rename.
@@ -801,13 +799,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _loading = true;
             switch (meInfo.EventType)
             {
-                case ModifiedEventType.Deleted:
+                case ModifiedEventType.Delete:
                     DeleteBlockElement(meInfo);
                     break;
-                case ModifiedEventType.Renamed:
+                case ModifiedEventType.Rename:
                     RenameBlockElement(meInfo);
                     break;
-                case ModifiedEventType.Move:
+                case ModifiedEventType.Add:
                     break;
                 default:
                     break;
@@ -820,11 +818,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (meInfo.EditorType)
             {
-                case ModifiedEditorType.FBType:
+                case ModifiedEditorType.FunctionBlock:
                     {
                         break;
                     }
-                case ModifiedEditorType.ModifiedElement:
+                case ModifiedEditorType.ApplicationBlock:
                     break;
             }
         }
@@ -834,11 +832,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             ClearSelectionImpl();
             switch (meInfo.EditorType)
             {
-                case ModifiedEditorType.FBType:
+                case ModifiedEditorType.FunctionBlock:
                     {
                         break;
                     }
-                case ModifiedEditorType.ModifiedElement:
+                case ModifiedEditorType.ApplicationBlock:
                     // A member removed from a block type removes the matching points from every
                     // block of that type, along with their connectors.
                     foreach (DeviceAppElementVm block in AppElements.Where(x => x.ElementType == AppElementType.AppBlock && x.TypeName == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
@@ -859,8 +857,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         }
                     }
                     break;
-                case ModifiedEditorType.Project_Device:
-                    if (meInfo.ElementType == ModifiedElementType.BlockType)
+                case ModifiedEditorType.ProjectItems:
+                    if (meInfo.ElementType == ModifiedElementType.DataMap)
                     {
                         // A deleted block type removes every point mapped to it across the app.
                         var blockPoints = _bindingPoints.Where(x => x.MapType == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList();
@@ -878,7 +876,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         DeleteConnectors();
                         break;
                     }
-                    if (meInfo.ElementType == ModifiedElementType.AppBlock)
+                    if (meInfo.ElementType == ModifiedElementType.ApplicationBlock)
                     {
                         // A deleted block file selects every block of that type and removes them
                         // through the normal delete path.
@@ -895,7 +893,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _loading = true;
             switch (aeInfo.EditorType)
             {
-                case RenameEditorType.FBApplicationEditor:
+                case RenameEditorType.ApplicationBlock:
                     foreach (DeviceAppElementVm block in AppElements.Where(x => x.ElementType == AppElementType.AppBlock && x.TypeName == Path.GetFileNameWithoutExtension(aeInfo.parentElementName)).ToList())
                     {
                         foreach (DeviceAppBindingPointVm bindingPoint in block.InPoints)
@@ -923,15 +921,15 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         }
                     }
                     break;
-                case RenameEditorType.Project_Device:
+                case RenameEditorType.ProjectItems:
                     var oldblockName = Path.GetFileNameWithoutExtension(aeInfo.OldName);
                     var newblockName = Path.GetFileNameWithoutExtension(aeInfo.NewName);
                     switch (aeInfo.ElementType)
                     {
-                        case RenamedElementType.AppBlock:
+                        case RenamedElementType.ApplicationBlock:
                             AppElements.Where(x => x.ElementType == AppElementType.AppBlock && x.TypeName == oldblockName).ToList().ForEach(x => x.TypeName = newblockName);
                             break;
-                        case RenamedElementType.BlockType:
+                        case RenamedElementType.DataMap:
                             AppEvents.Where(x => x.MapType == oldblockName).ToList().ForEach(x => x.MapType = newblockName);
                             break;
                     }
@@ -942,7 +940,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void ConnecotrsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         private void MouseMoveHandler(object obj)
@@ -970,24 +968,24 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             switch (obj)
             {
-                case BrivoViaDevicePlatform.Flexblock:
+                case BrivoViaDevicePlatform.win64:
                     ShowBootUpEnabled = false;
                     PlcNextReadOnly = false;
                     break;
-                case BrivoViaDevicePlatform.Zero:
+                case BrivoViaDevicePlatform.win32:
                     ShowBootUpEnabled = false;
                     PlcNextReadOnly = false;
                     break;
-                case BrivoViaDevicePlatform.RoboBlock:
+                case BrivoViaDevicePlatform.raspbian:
                     ShowBootUpEnabled = true;
                     PlcNextReadOnly = false;
                     break;
-                case BrivoViaDevicePlatform.AppHT:
+                case BrivoViaDevicePlatform.pixtend_v2:
                     ShowBootUpEnabled = true;
                     PlcNextReadOnly = false;
                     break;
                 // Only this platform forces boot-up on and sets PlcNextReadOnly.
-                case BrivoViaDevicePlatform.PowerBlock:
+                case BrivoViaDevicePlatform.plcnext:
                     ShowBootUpEnabled = true;
                     BootUpEnabled = true;
                     PlcNextReadOnly = true;
@@ -1019,7 +1017,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var newIndex = oldIndex + 1;
             InitSequence.Move(oldIndex, newIndex);
             InitSequence.Update();
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
 
         }
         private void SequenceUpCmdHandler(object obj)
@@ -1045,7 +1043,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var newIndex = oldIndex - 1;
             InitSequence.Move(oldIndex, newIndex);
             InitSequence.Update();
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         private void ClearSelectionCmdHandler(object obj)
@@ -1166,7 +1164,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            if (this.Target != AppTarget.Core)
+            if (this.Target != AppTarget.BrivoVia)
             {
                 return;
             }
@@ -1225,7 +1223,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            if (this.Target != AppTarget.Core)
+            if (this.Target != AppTarget.BrivoVia)
             {
                 return;
             }
@@ -1311,7 +1309,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void ElementsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         private void EventsChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -1331,7 +1329,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     break;
             }
 
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         private void AppEventHandler(AppEventPayload obj)
@@ -1357,7 +1355,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     var blocktype = Path.GetFileNameWithoutExtension(obj.SourceFile);
                     // Only a Core block in a Core app is accepted. Any other combination is
                     // reported to the output window and logged.
-                    if (Target == AppTarget.Core && blockTarget == ApplicationBlockTarget.Core)
+                    if (Target == AppTarget.BrivoVia && blockTarget == ApplicationBlockTarget.Core)
                     {
                         DeviceAppBlockVm app = AbFactory.CreateExport().Value;
                         app.AppId = Id;
@@ -1435,7 +1433,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 bp.BindToEvent(aev);
             }
 
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         private void AppEventUpdateHandler(DeviceAppEventVm obj)
@@ -1447,7 +1445,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 if (ep.EventId == obj.EventId)
                     ep.BindToEvent(obj);
 
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
 
         public void RunningBlocksChanged(List<StartedAppBlocks> appBlocks)
@@ -1467,7 +1465,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (Id == obj)
             {
-                NotifyAppChanged(DeviceChangeType.Modified);
+                NotifyAppChanged(DeviceChangeType.AppDefinition);
             }
         }
 
@@ -1637,7 +1635,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 DeviceConnectorVm dagConnector = _connectorFactory.CreateExport().Value;
                 dagConnector.Initialize(connector, this, Id);
-                dagConnector.EditorType = EditorType.Editor;
+                dagConnector.EditorType = EditorType.DeviceEditor;
                 Connectors.Add(dagConnector);
             }
 
@@ -1791,7 +1789,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     var src = dagConnector.Source.Split('.');
                     connector.Terminal.AppBlock = src[0];
                     connector.Terminal.Element = src[1];
-                    connector.Terminal.MinLength = dagConnector.GetSegmentLen(SegmentBehaviour.SourceTrunk).ToString(CultureInfo.InvariantCulture);
+                    connector.Terminal.MinLength = dagConnector.GetSegmentLen(SegmentBehaviour.Source).ToString(CultureInfo.InvariantCulture);
                     connector.Terminal.Type = TerminalType.Source;
                     connector.Terminal.BindingType = dagConnector.SourceBindingType;
                 }
@@ -1800,12 +1798,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     var dest = dagConnector.Destination.Split('.');
                     connector.Terminal1.AppBlock = dest[0];
                     connector.Terminal1.Element = dest[1];
-                    connector.Terminal1.MinLength = dagConnector.GetSegmentLen(SegmentBehaviour.DestinationTrunk).ToString(CultureInfo.InvariantCulture);
+                    connector.Terminal1.MinLength = dagConnector.GetSegmentLen(SegmentBehaviour.Destination).ToString(CultureInfo.InvariantCulture);
                     connector.Terminal1.Type = TerminalType.Destination;
                     connector.Terminal1.BindingType = dagConnector.DestinationBindingType;
                 }
 
-                foreach (ConnectorPointVm point in dagConnector.Points.Where(point => point.PointType == ConnectorPointType.Corner || point.PointType == ConnectorPointType.Split))
+                foreach (ConnectorPointVm point in dagConnector.Points.Where(point => point.PointType == ConnectorPointType.FixedPoint))
                 {
                     connector.Points.Add(new Location()
                     {
@@ -1814,12 +1812,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     });
                 }
 
-                // A connector with no corner or split points gets one midpoint when exactly two
-                // horizontal trunk points exist. For example, X values 10 and 31 give centerX 20,
+                // A connector with no fixed path points gets one midpoint when exactly two
+                // clamped trunk points exist. For example, X values 10 and 31 give centerX 20,
                 // truncated, at the first point's Y.
                 if (!connector.Points.Any())
                 {
-                    List<ConnectorPointVm> points = dagConnector.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.HorizontalTrunk).ToList();
+                    List<ConnectorPointVm> points = dagConnector.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.ClampedSource).ToList();
                     if (points.Count == 2)
                     {
                         ConnectorPointVm p1 = points[0];
@@ -2001,7 +1999,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             }
 
             // Entering tool mode marks the editor dirty even when no connector is completed.
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
             ToolCursor = Cursors.Pen;
             if (_editedConnector != null)
             {
@@ -2062,7 +2060,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 TempAppEvent = AppEvents.FirstOrDefault(x => x.Name == point.EventName);
                 _editedConnector = _connectorFactory.CreateExport().Value;
                 _editedConnector.Initialize(null, this, this.Id);
-                _editedConnector.EditorType = EditorType.Editor;
+                _editedConnector.EditorType = EditorType.DeviceEditor;
                 _editedConnector.EventName = point.EventName;
                 _editedConnector.ConnectToEndPoint(point.PointQualifiedName);
                 // Filters every endpoint against the map type and direction of the starting point,
@@ -2132,7 +2130,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (obj.AppId != this.Id)
                 return;
-            NotifyAppChanged(DeviceChangeType.Modified);
+            NotifyAppChanged(DeviceChangeType.AppDefinition);
         }
         private void EnableAllEndpoints()
         {

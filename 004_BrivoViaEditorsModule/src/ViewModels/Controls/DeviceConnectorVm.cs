@@ -327,7 +327,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 var firstPoint = Points.FirstOrDefault();
                 if (firstPoint != null)
                 {
-                    firstPoint.PointType = ConnectorPointType.ConnectionPoint;
+                    firstPoint.PointType = ConnectorPointType.EndPoint;
                 }
             }
             if (string.IsNullOrEmpty(Destination))
@@ -335,7 +335,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 var lastPoint = Points.LastOrDefault();
                 if (lastPoint != null)
                 {
-                    lastPoint.PointType = ConnectorPointType.ConnectionPoint;
+                    lastPoint.PointType = ConnectorPointType.EndPoint;
                 }
             }
         }
@@ -355,7 +355,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     break;
                 // Both checks run, so a connector whose source and destination are the same
                 // element is attached at both ends.
-                case ApplicationEventType.AddBindingConnection:
+                case ApplicationEventType.Loaded:
                     if (Source == aep.ElementQualifiedName)
                     {
                         ConnectToSource(_endPoints.GetEndPointConnectionPoint(aep.ElementQualifiedName));
@@ -366,9 +366,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         ConnectToDestination(_endPoints.GetEndPointConnectionPoint(aep.ElementQualifiedName));
                     }
                     break;
-                case ApplicationEventType.CloseApplication:
+                case ApplicationEventType.PositionChanged:
                     // Reconnecting both ends sets ConnectorType, which would otherwise publish
-                    // change events while the application is closing.
+                    // change events while the connector follows the moved element.
                     _loading = true;
                     if (Source == aep.ElementQualifiedName)
                     {
@@ -408,20 +408,20 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             }
             switch (obj.Type)
             {
-                case AppConnectorEventType.RemovePoint:
+                case AppConnectorEventType.EndMove:
                     ApplicationChanged();
                     RemoveAllPointDuplicates();
                     RegenerateSegments();
                     JoinSegments();
                     break;
-                case AppConnectorEventType.AddPoint:
+                case AppConnectorEventType.SegmentSplit:
                     ApplicationChanged();
                     SplitSegment(obj.SegmentId, obj.PointValue);
                     break;
-                case AppConnectorEventType.AlignSegments:
+                case AppConnectorEventType.Move:
                     AlignSegments(obj.PointId);
                     break;
-                case AppConnectorEventType.ConnectorTypeChaned:
+                case AppConnectorEventType.SegmentMove:
                     ApplicationChanged();
                     RemoveAllPointDuplicates();
                     RegenerateSegments();
@@ -476,7 +476,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // point.
             permPoint.MinX = sourcePoint.X + MinConnectorLen;
             permPoint.PointType = ConnectorPointType.ClampedPoint;
-            permPoint.Behaviour = ConnectorPointBehaviour.SourcePermissive;
+            permPoint.Behaviour = ConnectorPointBehaviour.MarginalMin;
             Points.Insert(0, permPoint);
 
             var sourcePointP = PointFactory.CreateExport().Value;
@@ -520,7 +520,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // MaxX keeps the permissive point at least 24 units left of the destination point.
             permPoint.MaxX = destinationPoint.X - 24;
             permPoint.PointType = ConnectorPointType.FreePoint;
-            permPoint.Behaviour = ConnectorPointBehaviour.DestinationPermissive;
+            permPoint.Behaviour = ConnectorPointBehaviour.MarginalMax;
             Points.Add(permPoint);
 
             var sourcePointP = PointFactory.CreateExport().Value;
@@ -572,7 +572,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             }
             switch (point.Behaviour)
             {
-                case ConnectorPointBehaviour.SourcePermissive:
+                case ConnectorPointBehaviour.MarginalMin:
                     // The first ClampedSource point is the one at the source end, since
                     // ConnectToSource puts it right after the permissive point. It follows the
                     // permissive point's X, keeping the stub's vertical leg upright.
@@ -582,7 +582,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         nextPoint.X = point.X;
                     }
                     break;
-                case ConnectorPointBehaviour.DestinationPermissive:
+                case ConnectorPointBehaviour.MarginalMax:
                     // ConnectToDestination also gives its clamped point ClampedSource behaviour,
                     // so the last such point is the destination-side one.
                     var previousPoint = Points.LastOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.ClampedSource);
@@ -591,14 +591,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         previousPoint.X = point.X;
                     }
                     break;
-                case ConnectorPointBehaviour.Floating:
+                case ConnectorPointBehaviour.Movable:
                     foreach (var seg in Segments)
                     {
                         if (seg.StartPoint.Id == pointId)
                         {
                             // Only floating or clamped neighbours are moved. Permissive and
                             // terminal points keep their positions.
-                            if (seg.EndPoint.Behaviour == ConnectorPointBehaviour.Floating
+                            if (seg.EndPoint.Behaviour == ConnectorPointBehaviour.Movable
                                 || seg.EndPoint.Behaviour == ConnectorPointBehaviour.ClampedSource)
                             {
                                 if (seg.Behaviour == SegmentBehaviour.Horizontal)
@@ -613,7 +613,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         }
                         if (seg.EndPoint.Id == pointId)
                         {
-                            if (seg.StartPoint.Behaviour == ConnectorPointBehaviour.Floating
+                            if (seg.StartPoint.Behaviour == ConnectorPointBehaviour.Movable
                                 || seg.StartPoint.Behaviour == ConnectorPointBehaviour.ClampedSource)
                             {
                                 if (seg.Behaviour == SegmentBehaviour.Horizontal)
@@ -718,8 +718,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 {
                     continue;
                 }
-                if (!(seg.StartPoint.Behaviour == ConnectorPointBehaviour.Floating
-                      || seg.EndPoint.Behaviour == ConnectorPointBehaviour.Floating ||
+                if (!(seg.StartPoint.Behaviour == ConnectorPointBehaviour.Movable
+                      || seg.EndPoint.Behaviour == ConnectorPointBehaviour.Movable ||
                       (seg.StartPoint.Behaviour == ConnectorPointBehaviour.ClampedSource &&
                        seg.EndPoint.Behaviour == ConnectorPointBehaviour.ClampedSource)))
                 {
@@ -746,7 +746,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     p1.Initialize(Id, _appId);
                     p1.X = splitPoint.X;
                     p1.Y = splitPoint.Y;
-                    p1.Behaviour = ConnectorPointBehaviour.Floating;
+                    p1.Behaviour = ConnectorPointBehaviour.Movable;
                     p1.PointType = ConnectorPointType.FixedPoint;
                     // Two points are inserted so the dragged point gets a joining segment on each
                     // side, keeping the path right-angled.
@@ -755,7 +755,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     p2.Initialize(Id, _appId);
                     p2.X = splitPoint.X;
                     p2.Y = splitPoint.Y;
-                    p2.Behaviour = ConnectorPointBehaviour.Floating;
+                    p2.Behaviour = ConnectorPointBehaviour.Movable;
                     p2.PointType = ConnectorPointType.FixedPoint;
                     Points.Insert(Points.IndexOf(conn), p2);
                     RegenerateSegments();
@@ -792,11 +792,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             foreach (var seg in Segments)
             {
-                if (seg.EndPoint.Behaviour == ConnectorPointBehaviour.SourcePermissive)
+                if (seg.EndPoint.Behaviour == ConnectorPointBehaviour.MarginalMin)
                 {
                     seg.Behaviour = SegmentBehaviour.Source;
                 }
-                if (seg.StartPoint.Behaviour == ConnectorPointBehaviour.DestinationPermissive)
+                if (seg.StartPoint.Behaviour == ConnectorPointBehaviour.MarginalMax)
                 {
                     seg.Behaviour = SegmentBehaviour.Destination;
                 }
@@ -892,7 +892,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var lastPoint = _sourceToDestination ? Points.LastOrDefault() : Points.FirstOrDefault();
             if (lastPoint != null)
             {
-                lastPoint.PointType = ConnectorPointType.ConnectionPoint;
+                lastPoint.PointType = ConnectorPointType.EndPoint;
             }
         }
 

@@ -582,16 +582,16 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            // A target that cannot be parsed counts as Generic. Any other parsed target throws
+            // A target that cannot be parsed counts as Core. Any other parsed target throws
             // before the app is added.
             var targetParse = Enum.TryParse(abDefinition.Target, true, out ApplicationBlockTarget appTarget);
-            var abTarget = targetParse == false ? ApplicationBlockTarget.Generic : appTarget;
+            var abTarget = targetParse == false ? ApplicationBlockTarget.Core : appTarget;
 
             var newApp = AppFactory.CreateExport().Value;
             switch (abTarget)
             {
-                case ApplicationBlockTarget.Generic:
-                    newApp.Target = AppTarget.Generic;
+                case ApplicationBlockTarget.Core:
+                    newApp.Target = AppTarget.BrivoVia;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -195,7 +195,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             TypeName = service.Name;
             Comment = service.Comment;
             Provider = providerName;
-            IsInput = service.Type == ServiceType.Input;
+            IsInput = service.Type == ServiceType.In;
 
             foreach (var p in service.Parameters)
             {

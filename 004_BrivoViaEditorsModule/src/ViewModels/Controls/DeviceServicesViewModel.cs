@@ -131,7 +131,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         public ObservableCollection<BrivoVia.Infrastructure.Interfaces.IContract> ContractTypes { get; set; }
         public ICommand EditorActiveCommand { get; private set; }
         public string DeviceEditorType => "Service Editor";
-        public EidtorTarget EditorTarget => EidtorTarget.DeviceServiceEditor;
+        public EidtorTarget EditorTarget => EidtorTarget.Service;
 
         [Import]
         private IPropertyGrid PropertyGrid { get; set; }
@@ -206,7 +206,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (DeviceId != obj.DeviceId)
                 return;
 
-            if (obj.ElementType == AppElementName.Provider)
+            if (obj.ElementType == AppElementName.Element)
             {
                 var parent = ServiceProviders.FirstOrDefault(x => x.Id == obj.ElementId);
                 if (parent == null)

@@ -356,7 +356,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
 		private void DocumentRemovedEventHandler(DocumentInfo obj)
 		{
-			if (obj.DocumentType != ProjectElementType.BrivoViaDevice)
+			if (obj.DocumentType != ProjectElementType.Device)
 				return;
 			// Device documents are matched by file name without extension, the same string used as
 			// DeviceType when a device is dropped in from a file.
@@ -366,12 +366,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
 		private void DocumentAddedEventHandler(DocumentInfo obj)
 		{
-			if (obj.DocumentType != ProjectElementType.BrivoViaDevice) return;
+			if (obj.DocumentType != ProjectElementType.Device) return;
 		}
 
 		private void DocumentRenamedEventHandler(DocumentInfo obj)
 		{
-			if (obj.DocumentType != ProjectElementType.BrivoViaDevice) return;
+			if (obj.DocumentType != ProjectElementType.Device) return;
 		}
 
 		private void RunningBlocksChangedHandler(List<StartedAppBlocks> environmentBlocks)
@@ -713,14 +713,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
 		private void ChangeRunMode()
 		{
-			// RunMode drives ReadOnly, which is pushed to every device; a value other than Design
-			// or Runtime throws.
+			// RunMode drives ReadOnly, which is pushed to every device; a value other than Editor
+			// or Monitor throws.
 			switch (RunMode)
 			{
-				case RunMode.Design:
+				case RunMode.Editor:
 					ReadOnly = false;
 					break;
-				case RunMode.Runtime:
+				case RunMode.Monitor:
 					ReadOnly = true;
 					break;
 				default:

@@ -64,7 +64,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // first assignment from null is not a rename.
                 _oldName = _name;
                 SetProperty(ref _name, value);
-                TagUpdated(TagEventType.Name);
+                TagUpdated(TagEventType.TagRenamed);
 
                 // The rename is pushed to documents even while loading, since this check does not
                 // look at _loading.
@@ -75,7 +75,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         OldName = _oldName,
                         NewName = value,
                         parentElementName = ParentElement,
-                        EditorType = RenameEditorType.Rename
+                        EditorType = RenameEditorType.Mapping
                     };
                     UpdateDoucment.AppBlockConnectorsUpdate(info);
                 }
@@ -92,9 +92,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _comment, value);
-                // Comment changes are reported as a Name event, which also renames array elements
+                // Comment changes are reported as a TagRenamed event, which also renames array elements
                 // to the same names.
-                TagUpdated(TagEventType.Name);
+                TagUpdated(TagEventType.TagRenamed);
             }
         }
 
@@ -108,7 +108,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _offset, value);
-                TagUpdated(TagEventType.Offset);
+                TagUpdated(TagEventType.TagOffsetChanged);
             }
         }
 
@@ -118,7 +118,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _bitOffset, value);
-                TagUpdated(TagEventType.BitOffset);
+                TagUpdated(TagEventType.TagBitOffsetChanged);
             }
         }
 
@@ -134,7 +134,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
 
                 SetProperty(ref _dataType, value);
-                TagUpdated(TagEventType.DataType);
+                TagUpdated(TagEventType.TagDataTypeChanged);
             }
         }
 
@@ -148,7 +148,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _arraySize, value);
-                TagUpdated(TagEventType.ArraySize);
+                TagUpdated(TagEventType.TagArraySizeChanged);
                 // Elements stay TagArrayElement whatever size they are given; other tags switch
                 // between Tag and TagArray on zero versus non-zero size.
                 if (ItemType != TagItemType.TagArrayElement)
@@ -174,7 +174,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _selected, value);
-                TagUpdated(TagEventType.Selected);
+                TagUpdated(TagEventType.TagSelected);
             }
         }
 
@@ -218,7 +218,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _valueSource, value);
-                TagUpdated(TagEventType.ValueSource);
+                TagUpdated(TagEventType.TagSourceChanged);
             }
         }
 
@@ -234,7 +234,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _providedValue, value);
-                TagUpdated(TagEventType.ProvidedValue);
+                TagUpdated(TagEventType.TagValueProvided);
             }
         }
 
@@ -314,7 +314,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             switch (tagEventType)
             {
-                case TagEventType.Name:
+                case TagEventType.TagRenamed:
                     if (_itemType == TagItemType.TagArray)
                     {
                         var index = 0;
@@ -329,10 +329,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                     break;
 
-                case TagEventType.Offset:
+                case TagEventType.TagOffsetChanged:
                 // Elements are laid out back to back from the parent offset, e.g. Offset 100 with
                 // a 4-byte type gives 100, 104, 108.
-                case TagEventType.DataType:
+                case TagEventType.TagDataTypeChanged:
                     //update array elements if any
                     var offset = Offset;
 
@@ -345,7 +345,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     break;
 
-                case TagEventType.ValueSource:
+                case TagEventType.TagSourceChanged:
                     //update array elements if any
                     foreach (var item in ArrayValues)
                     {
@@ -353,7 +353,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     break;
 
-                case TagEventType.ArraySize:
+                case TagEventType.TagArraySizeChanged:
                     // Growing appends elements continuing the same layout; shrinking marks the
                     // tail and removes it, so existing elements keep their values.
                     if (ArrayValues.Count < ArraySize)
@@ -390,10 +390,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     break;
 
-                case TagEventType.Selected:
-                case TagEventType.BitOffset:
-                case TagEventType.Comment:
-                case TagEventType.ProvidedValue:
+                case TagEventType.TagSelected:
+                case TagEventType.TagBitOffsetChanged:
+                case TagEventType.TagValueProvided:
                     break;
 
                 default:
