@@ -38,7 +38,7 @@ namespace BrivoVia.EditorsModule.Services
             _mappings.Add(name,data);
             var message = new Infrastructure.Types.MapMonitorService.MappingRequest
             {
-                MapRequestType = Infrastructure.Types.MapMonitorService.MapRequestType.Update,
+                MapRequestType = Infrastructure.Types.MapMonitorService.MapRequestType.UpdateTags,
                 ProcessInterfaceName = "",
                 RuntimeDetail = new Infrastructure.Types.Runtime.RuntimeDetail
                 {

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Collections.Generic;
@@ -80,6 +82,31 @@ namespace BrivoVia.EditorsModule.Utils
             }
             while (current != null);
             return null;
+        }
+
+        /// <summary>
+        /// Removes every item that matches, one at a time, so an observable collection reports
+        /// each removal; returns how many were removed.
+        /// </summary>
+        public static int RemoveAll<T>(this ICollection<T> collection, Func<T, bool> match)
+        {
+            var removed = collection.Where(match).ToList();
+            foreach (var item in removed)
+            {
+                collection.Remove(item);
+            }
+            return removed.Count;
+        }
+
+        /// <summary>
+        /// Adds the items in order, one at a time, so an observable collection reports each one.
+        /// </summary>
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                collection.Add(item);
+            }
         }
 
         /// <summary>

@@ -232,8 +232,9 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             // The model is written first and saved to the file next. base.OnSave runs only after
             // the file write succeeds, so a failed write leaves the document still marked as
-            // changed.
-            var device = ModelProvider.GetDeviceModel(DeviceVm.DeviceId);
+            // changed. The model is found by the id it was loaded under, since the device view
+            // model takes a fresh DeviceId when it loads.
+            var device = ModelProvider.GetDeviceModel(_editorId);
             if (device == null) return;
             DeviceVm.SaveToModel(device);
             try

@@ -33,7 +33,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             DefaultDockSide = ToolItemDockSide.Center;
             SerializationId = SerializationIdText;
-            State = ToolItemState.DockableFloating;
+            State = ToolItemState.Floating;
             Title = "Search";
 
             eventAggregator.GetEvent<ActivateSyntaxEditorEvent>().Subscribe(NewActiveSyntaxEditorHandler); 

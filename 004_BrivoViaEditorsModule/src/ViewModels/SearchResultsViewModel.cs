@@ -40,7 +40,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             _eventAggregator = eventAggregator;
 
             Title = "Search Results";
-            DefaultDockSide = ToolItemDockSide.DockableRight;
+            DefaultDockSide = ToolItemDockSide.Right;
             SerializationId = SerializationIdText;
 
             _eventAggregator.GetEvent<Infrastructure.Events.Editors.ActivateSyntaxEditorEvent>().Subscribe(NewActiveSyntaxEditorHandler);

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Common;
 
@@ -57,6 +58,30 @@ namespace BrivoVia.Infrastructure.Utilities
         public static bool ParseAppShowWindow(this App app)
         {
             return ParseFlag(app.ShowWindow, false);
+        }
+
+        /// <summary>
+        /// An app writes its runtime log to a file only when its LogToFile text says True.
+        /// </summary>
+        public static bool ParseLogToFile(this App app)
+        {
+            return ParseFlag(app.LogToFile, false);
+        }
+
+        /// <summary>
+        /// The app composer canvas size kept in DesignSize as "width,height" (invariant culture);
+        /// missing or unreadable text gives an empty size.
+        /// </summary>
+        public static Size ParseCanvasSize(this App app)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(app.DesignSize) ? new Size() : Size.Parse(app.DesignSize);
+            }
+            catch (FormatException)
+            {
+                return new Size();
+            }
         }
 
         private static bool ParseFlag(string text, bool valueWhenUnset)

@@ -34,7 +34,10 @@ namespace NorvaRio.ViewModels
             EventAggregator.GetEvent<DocumentRenamed>().Subscribe(DocumentRenamedHandler);
         }
 
-        protected IEventAggregator EventAggregator { get; }
+        /// <summary>
+        /// Public, since a view's behaviour publishes on the aggregator of the document it shows.
+        /// </summary>
+        public IEventAggregator EventAggregator { get; }
 
         /// <summary>
         /// True while the document loads or reloads; editors ignore their own change events then.

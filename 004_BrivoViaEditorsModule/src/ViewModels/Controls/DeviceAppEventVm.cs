@@ -103,7 +103,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// <param name="appId">The application identifier.</param>
         /// <param name="eventId">The event identifier.</param>
         /// <param name="name">The name.</param>
-        public void Initialize(IEventAggregator eventAggregator, IComponentResolver componentResolver, Guid appId, Guid eventId, string name)
+        public void Initialize(IEventAggregator eventAggregator, IComponentResolver componentResolver, Guid appId, Guid eventId, string name = null)
         {
             _eventAggregator = eventAggregator;
             _componentResolver = componentResolver;

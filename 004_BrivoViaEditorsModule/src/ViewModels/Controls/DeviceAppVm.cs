@@ -1347,7 +1347,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                     if (!ModelProvider.GetApplicationBlockTarget(obj.SourceFile, ref blockTarget))
                     {
-                        OutputMessage.PostOutputMessage("Failed to determine Application Block target", 0, 0, OutputWindowMessageType.Error, OutputWindowSourceType.Devices);
+                        OutputMessage.PostOutputMessage("Failed to determine Application Block target", 0, 0, OutputWindowMessageType.Error, OutputWindowSourceType.Project);
                         Logger.LogWarn("Failed to determine Application Block target");
                         return;
                     }
@@ -1394,7 +1394,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     else
                     {
                         var msg = String.Format("{0} application block not supported by target {1} app", blockTarget, Target);
-                        OutputMessage.PostOutputMessage(msg, 0, 0, OutputWindowMessageType.Error, OutputWindowSourceType.Devices);
+                        OutputMessage.PostOutputMessage(msg, 0, 0, OutputWindowMessageType.Error, OutputWindowSourceType.Project);
                         Logger.LogWarn(msg);
                     }
 

@@ -270,7 +270,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void IsValidName(string value)
         {
-            _eventAggregator.GetEvent<DeviceRenamedEvent>().Publish(new DeviceInfo() { DeviceId = DeviceId, Name = value });
+            _eventAggregator.GetEvent<DeviceRenamedEvent>().Publish(new Events.DeviceInfo() { DeviceId = DeviceId, Name = value });
         }
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             _componentResolver = componentResolver;
             _eventAggregator = eventAggregator;
-            foreach (var custMapType in _componentResolver.GetTypesForElement(ProjectElementType.Mapping))
+            foreach (var custMapType in _componentResolver.GetTypesForElement(ProjectElementType.DataMap))
             {
                 if (!MapTypes.Contains(custMapType))
                 {

@@ -15,7 +15,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
-using StandardDataTypes = BrivoVia.Editors.Infrastructure.IEC61499.StandardDataTypes;
+using BrivoVia.Editors.Infrastructure.IEC61499;
 
 namespace BrivoVia.EditorsModule.ViewModels.Controls
 {

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using BrivoVia.EditorsModule.ViewModels.Controls;
 using DevExpress.Xpf.WindowsUI;
 using DevExpress.Xpf.WindowsUI.Navigation;
 
@@ -51,6 +53,24 @@ namespace BrivoVia.EditorsModule.Views.Controls
             // Shared by the outer grid and the resizable content, so the canvas refits when either
             // changes size.
             ZoomControl.ZoomToFit(true);
+        }
+
+        /// <summary>
+        /// Hands a press on a placed block or provider to its view model, which selects it.
+        /// </summary>
+        private void OnElementMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as DeviceAppElementVm)?.SelectElementCommand(sender, e);
+        }
+
+        private void OnPointLoaded(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as DeviceAppBindingPointVm)?.Loaded(sender, e);
+        }
+
+        private void OnPointMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as DeviceAppBindingPointVm)?.Connect(sender, e);
         }
     }
 }
