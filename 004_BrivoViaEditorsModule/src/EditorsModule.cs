@@ -68,7 +68,7 @@ namespace BrivoVia.EditorsModule
             var runEnvName = runEnv.Name;
 
             // The file is looked up before the switch because both the open and close branches
-            // need the same run environment document path.
+            // need the same document path.
             var fileName = ComponentResolver.GetFileForType(runEnvName, ProjectElementType.RunEnvironment);
 
             switch (state)
@@ -83,7 +83,7 @@ namespace BrivoVia.EditorsModule
                     break;
 
                 // Off means monitoring has stopped: the run environment leaves monitor mode, and
-                // then every application block monitor, identified by type only, is closed.
+                // then the debug output monitor, which is identified by type only, is closed.
                 case MonitoringState.Off:
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
@@ -94,7 +94,7 @@ namespace BrivoVia.EditorsModule
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
                         {
-                            Type = MonitorDocumentType.ApplicationBlock
+                            Type = MonitorDocumentType.DebugOutputMonitor
                         });
                     break;
 
