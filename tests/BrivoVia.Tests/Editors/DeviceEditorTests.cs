@@ -1,8 +1,10 @@
 using System;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using BrivoVia.Editors.Infrastructure.Interfaces;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.EditorsModule.Services;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
@@ -31,14 +33,15 @@ namespace BrivoVia.Tests.Editors
         public void Dispose() => Directory.Delete(_folder, true);
 
         /// <summary>
-        /// The model provider composed as the program composes it, with a logger that drops what
-        /// it is given and the parts named.
+        /// The parts named, composed as the program composes them, with a logger and a property
+        /// grid that drop what they are given.
         /// </summary>
         internal static CompositionContainer Compose(IEventAggregator events, params Type[] parts)
         {
             var container = new CompositionContainer(new TypeCatalog(parts), true);
             container.ComposeExportedValue(events);
             container.ComposeExportedValue(Nothing<IBrivoViaLogger>());
+            container.ComposeExportedValue(Nothing<IPropertyGrid>());
             return container;
         }
 

@@ -70,12 +70,13 @@ namespace BrivoVia.Tests.Editors
             _events.GetEvent<TagEvent>().Subscribe(values.Add, true);
 
             Assert.True(_executor.RegisterMapping("m", mappingId, "127.0.0.1", 61501, "pi"));
-            _executor.DataReceived("m", new byte[] { 1, 2 });
+            var data = new byte[] { 1, 2 };
+            _executor.DataReceived("m", data);
             _executor.TagUpdated("m", "Speed", "42");
             _executor.TagUpdated("m", "Unknown", "1");
 
             var frame = Assert.Single(frames);
-            Assert.Equal((MappingEventType.DataUpdated, mappingId, new byte[] { 1, 2 }), (frame.Type, frame.MappingId, frame.NewData));
+            Assert.Equal((MappingEventType.DataUpdated, mappingId, data), (frame.Type, frame.MappingId, frame.NewData));
             Assert.Equal(new[] { (TagEventType.TagValueUpdate, speed.ID, "42"), (TagEventType.TagValueUpdate, Guid.Empty, "1") },
                 values.Select(v => (v.Type, v.TagId, v.NewValue)));
 

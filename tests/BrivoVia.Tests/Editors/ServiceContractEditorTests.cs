@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using BrivoVia.EditorsModule;
@@ -44,7 +45,12 @@ namespace BrivoVia.Tests.Editors
             Assert.False(document.IsDirty);
 
             contract.Version = "1.1";
-            contract.Services.Add(new ServiceVm { Name = "Receive", ServiceType = ServiceType.In, MapType = "BOOL" });
+            // A new row is added to the table first and then filled in, as the editor's grid does.
+            var added = new ServiceVm();
+            contract.Services.Add(added);
+            added.Name = "Receive";
+            added.ServiceType = ServiceType.In;
+            added.MapType = "BOOL";
             Assert.True(document.IsDirty);
             document.OnSave();
 
