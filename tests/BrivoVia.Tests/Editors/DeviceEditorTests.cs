@@ -45,15 +45,30 @@ namespace BrivoVia.Tests.Editors
             return container;
         }
 
-        /// <summary>An implementation whose members do nothing and return their defaults.</summary>
-        internal static T Nothing<T>() => DispatchProxy.Create<T, NothingProxy>();
+        /// <summary>
+        /// An implementation whose members do nothing: text members answer the given text, lists
+        /// are empty and everything else takes its default.
+        /// </summary>
+        internal static T Nothing<T>(string text = null)
+        {
+            var proxy = DispatchProxy.Create<T, NothingProxy>();
+            ((NothingProxy)(object)proxy).Text = text;
+            return proxy;
+        }
 
         public class NothingProxy : DispatchProxy
         {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
-                    ? Activator.CreateInstance(targetMethod.ReturnType)
-                    : targetMethod.ReturnType == typeof(System.Collections.Generic.List<string>) ? new System.Collections.Generic.List<string>() : null;
+            public string Text;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                var type = targetMethod.ReturnType;
+                if (type == typeof(string))
+                    return Text;
+                if (type == typeof(System.Collections.Generic.List<string>))
+                    return new System.Collections.Generic.List<string>();
+                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
         }
 
         private string Write(string name, string xml)
