@@ -92,8 +92,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             set
             {
                 SetProperty(ref _comment, value);
-                // Comment changes are reported as a TagRenamed event, which also renames array elements
-                // to the same names.
+                // Comment changes are reported as a TagRenamed event, which also renames array
+                // elements to the same names.
                 TagUpdated(TagEventType.TagRenamed);
             }
         }
