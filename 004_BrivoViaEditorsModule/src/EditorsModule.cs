@@ -73,7 +73,7 @@ namespace BrivoVia.EditorsModule
 
             switch (state)
             {
-                case MonitoringState.Running:
+                case MonitoringState.On:
                     EventAggregator.GetEvent<OpenMonitor>().Publish(
                         new MonitorInfo
                         {
@@ -82,9 +82,9 @@ namespace BrivoVia.EditorsModule
                         });
                     break;
 
-                // Alive means monitoring has stopped: the application monitor for this file is
-                // closed, and then the debug output monitor, which is identified by type only.
-                case MonitoringState.Alive:
+                // Off means monitoring has stopped: the run environment leaves monitor mode, and
+                // then the debug output monitor, which is identified by type only, is closed.
+                case MonitoringState.Off:
                     EventAggregator.GetEvent<CloseMonitor>().Publish(
                         new MonitorInfo
                         {
@@ -99,7 +99,7 @@ namespace BrivoVia.EditorsModule
                     break;
 
                 default:
-                    // Any state other than Running or Alive throws, so adding a new
+                    // Any state other than On or Off throws, so adding a new
                     // MonitoringState value requires a case here.
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);
             }
