@@ -14,7 +14,6 @@ using BrivoVia.DrmComm.Messages.Kill;
 using BrivoVia.DrmComm.Messages.Kill.MessageBox;
 using BrivoVia.DrmComm.Messages.Kill.OutputWindow;
 using BrivoVia.DrmComm.Messages.Kill.StatusBar;
-using BrivoVia.DrmComm.Messages.Launch;
 using BrivoVia.DrmComm.ViewsModels;
 using BrivoVia.DrmComm.Views;
 using Renci.SshNet;

@@ -1,5 +1,5 @@
 using BrivoVia.DrmComm.Exceptions;
-using BrivoVia.DrmComm.Messages.Deploy;
+using Transfer = BrivoVia.DrmComm.Messages.Deploy.Transfer;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Commands;
 using BrivoVia.Infrastructure.Common;

@@ -20,6 +20,7 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.Infrastructure.Utilities;
 using BrivoVia.ProjectCommands;
+using Commands = BrivoVia.ProjectCommands.Commands;
 using Renci.SshNet;
 using IFileSystem = BrivoVia.Infrastructure.Interfaces.IFileSystem;
 
