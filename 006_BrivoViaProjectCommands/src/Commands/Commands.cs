@@ -66,7 +66,11 @@ namespace BrivoVia.ProjectCommands.Commands
         public virtual AsyncCompositeCommand<CompletionState> DeleteApps => Commands.DeleteApps;
         public virtual CompositeCommand CancelDeleteApps => Commands.CancelDeleteApps;
 
-        public virtual AsyncCompositeCommand<CompletionState> DeployApps => Commands.DeployApps;
+        /// <summary>
+        /// Deploy runs the launch, which transfers (and builds) first when needed; nothing
+        /// registers on Commands.DeployApps.
+        /// </summary>
+        public virtual AsyncCompositeCommand<CompletionState> DeployApps => Commands.LaunchApps;
 
         public virtual AsyncCompositeCommand<CompletionState> CleanDeploy => Commands.CleanDeploy;
         public virtual CompositeCommand CancelCleanDeploy => Commands.CancelCleanDeploy;
@@ -77,8 +81,8 @@ namespace BrivoVia.ProjectCommands.Commands
         /// </summary>
         public virtual AsyncCompositeCommand<CompletionState> KillDeployedApps => Commands.KillLaunchedApps;
         /// <summary>
-        /// Sits among the kill entries but returns the deploy cancel command; TransferApps,
-        /// LaunchApps and their cancels have no property here.
+        /// Sits among the kill entries but returns the deploy cancel command; TransferApps and the
+        /// transfer and launch cancels have no property here.
         /// </summary>
         public virtual CompositeCommand CancelDeployApps => Commands.CancelDeployApps;
 

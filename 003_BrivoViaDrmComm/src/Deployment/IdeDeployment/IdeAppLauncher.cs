@@ -390,6 +390,27 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             }
         }
 
+        /// <summary>
+        /// A runtime opens its management port a moment after its process starts. Windows retries
+        /// a refused loopback connect for about a second, other systems refuse at once, so the
+        /// check is repeated, for up to five seconds, while the process runs.
+        /// </summary>
+        private void WaitForRuntimeSocket(string port, Process process)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    SocketWasInitialized(port);
+                    return;
+                }
+                catch (RuntimeConnectException) when (attempt < 25 && !process.HasExited)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
         private async Task<bool> LaunchApps(CancellationToken cToken)
         {
             cToken.ThrowIfCancellationRequested();
@@ -534,9 +555,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                         // Credentials are looked up per runtime and kept in properties, because
                         // RunCommandRemotely, the log path and the PLCnext password prompt all
-                        // read them from there.
-                        UserName = _userNamePassword.GetUserNamePassword(runtimeDetail).UserName;
-                        Password = _userNamePassword.GetUserNamePassword(runtimeDetail).Password;
+                        // read them from there. Without a login stored by a transfer they stay
+                        // null and the SSH connection below fails with a message.
+                        UserName = _userNamePassword.GetUserNamePassword(runtimeDetail)?.UserName;
+                        Password = _userNamePassword.GetUserNamePassword(runtimeDetail)?.Password;
 
                         var result = RunCommandRemotely(device, app, cToken);
 
@@ -928,9 +950,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
                             try
                             {
-                                // The return value is not needed; a failed connection is signalled
-                                // by the exception caught below.
-                                SocketWasInitialized(app.ManagementPort);
+                                // A failed connection is signalled by the exception caught below.
+                                WaitForRuntimeSocket(app.ManagementPort, process);
                             }
                             catch (RuntimeConnectException excp)
                             {
