@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BrivoVia.DrmComm.Deployment.IdeDeployment;
+using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
+using BrivoVia.Infrastructure.Types.Output;
+using BrivoVia.Infrastructure.Utilities;
+using BrivoVia.Tests.Support;
+using Eramake;
+using Renci.SshNet;
+using Xunit;
+using Xunit.Abstractions;
+using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
+
+namespace BrivoVia.Tests.Deploy
+{
+    /// <summary>
+    /// Transfer to a remote raspbian device over SSH. The device is the OpenSSH server that
+    /// .ci/run starts on 127.0.0.2:22 with user brivovia; without it these tests return early.
+    /// The login is stored beforehand in DVM.Config through the transferer's own store, so no
+    /// prompt opens.
+    /// </summary>
+    [Collection("Settings")]
+    public class RemoteDeployTests : IDisposable
+    {
+        private const string Device = "127.0.0.2";
+        private const string User = "brivovia";
+        private const string Password = "brivovia-test";
+        private readonly ITestOutputHelper _log;
+        private readonly DeployJob _job = DeployJob.Instance;
+        private readonly string _root = Directory.CreateTempSubdirectory("brivovia-remote-").FullName;
+        private readonly string _deployPath = "deploy-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly int _outputBefore = DeployJob.Instance.Output.Count;
+        private BrivoViaDevice _device;
+        private static string DvmConfig => Path.Combine(SystemInformation.DVMDirectoryPath, "DVM.Config");
+        private string Project => Path.Combine(_root, "Plant");
+        private string Remote => $"/home/{User}/{_deployPath}/Pi/Mixer";
+
+        public RemoteDeployTests(ITestOutputHelper log)
+        {
+            _log = log;
+            DeployJob.WriteRuntimes(Path.Combine(_root, "Runtimes"));
+            Settings.Set("MelrevioPath", Path.Combine(_root, "Runtimes"));
+        }
+
+        public void Dispose()
+        {
+            if (_device != null && File.Exists(DvmConfig))
+            {
+                new DeviceManagerConfig().DeteleWrongUserNameAndPassword(DvmConfig, _device, "Plant");
+            }
+            if (SshdRuns())
+            {
+                using (var client = new SshClient(Device, User, Password))
+                {
+                    client.Connect();
+                    client.RunCommand($"rm -rf ~/{_deployPath}");
+                }
+            }
+            _job.Active = false;
+            Settings.Remove("MelrevioPath");
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// The built app, its systemd unit file and its executable bits reach the device's deploy
+        /// folder under the user's home. (The unit is moved to /etc/systemd/system with sudo on a
+        /// device; here, without sudo, it stays beside the app.)
+        /// </summary>
+        [Fact]
+        public async Task TransferUploadsTheAppToTheRemoteDeviceOverSsh()
+        {
+            if (!SshdRuns())
+            {
+                return;
+            }
+            Open(Device, Password);
+
+            await AppCommands.TransferApps.ExecuteAsync();
+
+            using (var sftp = new SftpClient(Device, User, Password))
+            {
+                sftp.Connect();
+                var built = Path.Combine(Project, "Apps", "Line", Device, "Pi", "Mixer");
+                Assert.Equal(File.ReadAllBytes(Path.Combine(built, "Mixer.fzb")), sftp.ReadAllBytes(Remote + "/Mixer.fzb"));
+                Assert.True(sftp.GetAttributes(Remote + "/brivovia").OwnerCanExecute);
+                Assert.Contains($"ExecStart= /home/{User}/{_deployPath}/Pi/Mixer/brivovia 61499 61500 61501 Mixer.fzb",
+                    sftp.ReadAllLines(Remote + "/BrivoVia_Pi_Mixer.service"));
+            }
+            Assert.DoesNotContain(Errors(), m => m.StartsWith("Error in Device:Pi"));
+        }
+
+        /// <summary>
+        /// A stored login the device refuses fails the transfer, and is dropped from DVM.Config.
+        /// </summary>
+        [Fact]
+        public async Task AWrongLoginFailsTheTransferAndIsDropped()
+        {
+            if (!SshdRuns())
+            {
+                return;
+            }
+            Open(Device, "wrong");
+
+            await AppCommands.TransferApps.ExecuteAsync();
+
+            Assert.Contains($"Error in Device:Pi, Ip:{Device}, Permission denied (password).", Errors());
+            Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DvmConfig, _device, "Plant"));
+        }
+
+        [Fact]
+        public async Task AnUnreachableDeviceFailsTheTransfer()
+        {
+            Open("127.0.0.3", Password);
+
+            await AppCommands.TransferApps.ExecuteAsync();
+
+            Assert.Contains(Errors(), m => m.StartsWith("Error in Device:Pi, Ip:127.0.0.3, "));
+        }
+
+        private void Open(string ip, string password)
+        {
+            _device = DeployJob.Device("Pi", ip, "raspbian", _deployPath, 61499);
+            _job.Open(Project, _device);
+            new DeviceManagerConfig().WriteDeviceManagerCofigFile(DvmConfig, _device, "Plant", eCryptography.Encrypt(User), eCryptography.Encrypt(password));
+        }
+
+        private string[] Errors()
+        {
+            return _job.Output.Skip(_outputBefore)
+                .Where(m => m.SourceType == OutputWindowSourceType.Deploy && m.MessageType == OutputWindowMessageType.Error)
+                .Select(m => m.Message).ToArray();
+        }
+
+        private bool SshdRuns()
+        {
+            var runs = DeployJob.Answers(Device, 22);
+            if (!runs)
+            {
+                _log.WriteLine($"No SSH server on {Device}:22 (.ci/run starts one): the remote transfer is not tried.");
+            }
+            return runs;
+        }
+    }
+}
