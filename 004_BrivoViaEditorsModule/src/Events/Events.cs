@@ -3,10 +3,7 @@ using BrivoVia.Editors.Infrastructure.FBDefinition;
 using ActiproSoftware.Text.Implementation;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;
 using Prism.Events;
-using BrivoVia.EditorsModule.Models;
-using BrivoVia.EditorsModule.Models.Utils;
 using BrivoVia.Infrastructure.Common;
-using BrivoVia.Infrastructure.Models.AppConfig;
 using BrivoVia.Infrastructure.Models.SC;
 
 namespace BrivoVia.EditorsModule.Events

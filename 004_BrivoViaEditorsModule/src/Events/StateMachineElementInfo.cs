@@ -2,6 +2,7 @@ using BrivoVia.Infrastructure.Common;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using Prism.Events;
 
 namespace BrivoVia.EditorsModule.Events {
     /// <summary>
@@ -28,4 +29,8 @@ namespace BrivoVia.EditorsModule.Events {
         /// </summary>
         public KeyValuePair<Guid, Guid> SwitchTransitions;
     }
+
+    public class UpdateStateMachineElement : PubSubEvent<StateMachineElementInfo> { }
+    public class AddStateMachineElement : PubSubEvent<StateMachineElementInfo> { }
+    public class StateMachineDelete : PubSubEvent<StateMachineElementInfo> { }
 }

@@ -1,6 +1,5 @@
 using BrivoVia.Editors.Infrastructure.FBDefinition;
 using BrivoVia.EditorsModule.Events;
-using BrivoVia.EditorsModule.Models;
 using BrivoVia.Infrastructure.Common;
 using System;
 

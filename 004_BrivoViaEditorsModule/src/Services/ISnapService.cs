@@ -1,5 +1,4 @@
 using BrivoVia.Editors.Infrastructure.ABDefinition;
-using BrivoVia.EditorsModule.Models;
 using BrivoVia.EditorsModule.ViewModels.Controls;
 
 namespace BrivoVia.EditorsModule.Services

@@ -1,15 +1,17 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Collections.Generic;
 
 namespace BrivoVia.EditorsModule.Utils
 {
-    public class HelperTools
+    public static class HelperTools
     {
         /// <summary>
         /// The starting element counts as a match. Returns null at the top of the visual tree.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current)
+        public static T FindAnchestor<T>(this DependencyObject current)
             where T : DependencyObject
         {
             do
@@ -43,7 +45,7 @@ namespace BrivoVia.EditorsModule.Utils
         /// <summary>
         /// Both type and name must match, and the starting element is included.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current, string name)
+        public static T FindAnchestor<T>(this DependencyObject current, string name)
             where T : DependencyObject
         {
             do
@@ -62,7 +64,7 @@ namespace BrivoVia.EditorsModule.Utils
         /// level 1 returns the nearest match, level 2 the next one up. A level of 0 or less never
         /// reaches zero, so it returns null.
         /// </summary>
-        public static T FindAnchestor<T>(DependencyObject current, int level)
+        public static T FindAnchestor<T>(this DependencyObject current, int level)
             where T : DependencyObject
         {
             var levelCounter = level;
@@ -80,6 +82,20 @@ namespace BrivoVia.EditorsModule.Utils
             }
             while (current != null);
             return null;
+        }
+
+        /// <summary>
+        /// Removes every item that matches, one at a time, so an observable collection reports
+        /// each removal; returns how many were removed.
+        /// </summary>
+        public static int RemoveAll<T>(this ICollection<T> collection, Func<T, bool> match)
+        {
+            var removed = collection.Where(match).ToList();
+            foreach (var item in removed)
+            {
+                collection.Remove(item);
+            }
+            return removed.Count;
         }
 
         /// <summary>

@@ -485,4 +485,114 @@ namespace BrivoVia.Infrastructure.Common
         /// </summary>
         DeviceMonitor
     }
+
+    /// <summary>
+    /// What happened in an application block editor; the application manager of every open
+    /// application editor receives each one.
+    /// </summary>
+    public enum ApplicationEventType
+    {
+        AddFunctionBlock,
+        AddDataMapBlock,
+        Changed,
+        Undo,
+        SelectionChanged,
+        SelectNoneFunctionBlock,
+        RenameFunctionBlock,
+        RenameIoBlock,
+        ChangeTypeOfIOBlock,
+        EndPointMoved,
+        EndPointAdded,
+        Validate
+    }
+
+    /// <summary>
+    /// FixedPoint is first, so points read back from a file are path points and are saved again.
+    /// </summary>
+    public enum ConnectorPointType
+    {
+        FixedPoint,
+        EndPoint,
+        ClampedPoint,
+        FreePoint,
+        FloatingPoint,
+        IntermediaryPoint
+    }
+
+    public enum ConnectorPointBehaviour
+    {
+        Movable,
+        MarginalMin,
+        MarginalMax,
+        ClampedSource,
+        NoBehaviour
+    }
+
+    /// <summary>
+    /// Sent by connector points and segments to the connector that owns them.
+    /// </summary>
+    public enum AppConnectorEventType
+    {
+        Move,
+        EndMove,
+        SegmentMove,
+        SegmentSplit
+    }
+
+    public enum AppConnectorType
+    {
+        Event,
+        DataFlow,
+        FunctionFlow,
+        Invalid,
+        Unknow
+    }
+
+    /// <summary>
+    /// The language of an algorithm's code. FBD stands for the graphical languages, which have no
+    /// text language in the code editor.
+    /// </summary>
+    public enum AlgorithmType
+    {
+        ST,
+        FBD,
+        CPP,
+        Lua
+    }
+
+    public enum AlgorithmFieldType
+    {
+        Name,
+        Comment,
+        Code
+    }
+
+    /// <summary>
+    /// How a transition is joined to a state: a state becomes its source or its destination, a
+    /// transition is unlinked from both states, or a state drops all its transitions.
+    /// </summary>
+    public enum ConnectType
+    {
+        TransitionSource,
+        TransitionDestination,
+        UnlinkTransition,
+        Disconnect
+    }
+
+    /// <summary>
+    /// Where a state-machine anchor sits: on a side of a state, in the middle of a transition, at a
+    /// free end of a transition, or on the source or destination state of a transition.
+    /// </summary>
+    public enum AnchorTo
+    {
+        Top,
+        Left,
+        Right,
+        Bottom,
+        Center,
+        Begin,
+        End,
+        Transition,
+        StateFrom
+    }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using BrivoVia.Editors.Infrastructure.ABDefinition;
-using BrivoVia.EditorsModule.Services.AppConfig;
 using BrivoVia.EditorsModule.ViewModels.Controls;
 using Connector = BrivoVia.Editors.Infrastructure.ABDefinition.Connector;
 

@@ -16,7 +16,6 @@ using BrivoVia.EditorsModule.Services;
 using BrivoVia.EditorsModule.Services.Controls;
 using BrivoVia.Editors.Infrastructure.FBDefinition;
 using BrivoVia.Infrastructure.Common;
-using BrivoVia.Infrastructure.Intefaces;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;

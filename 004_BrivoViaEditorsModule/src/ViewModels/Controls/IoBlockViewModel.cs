@@ -9,7 +9,6 @@ using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.IEC61499;
 using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.EditorsModule.Events;
-using BrivoVia.EditorsModule.ViewModels.Documents;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
