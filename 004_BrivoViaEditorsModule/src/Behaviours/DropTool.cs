@@ -51,11 +51,11 @@ namespace BrivoVia.EditorsModule.Behaviours
                     IToolInfo item = e.Data.GetData("40FunctionBlock") as IToolInfo;
                     // The data must also be an IToolInfo of the matching tool type, otherwise the
                     // drop is ignored.
-                    if (item?.ToolType != ApplicationToolType.Function)
+                    if (item?.ToolType != ApplicationToolType.FunctionBlock)
                     {
                         return;
                     }
-                    AddApplicationElement(e,ApplicationEventType.FunctionTool, item.SourceFile);
+                    AddApplicationElement(e,ApplicationEventType.AddFunctionBlock, item.SourceFile);
                 }
                 else if (e.Data.GetDataPresent("40Map"))
                 {
@@ -64,7 +64,7 @@ namespace BrivoVia.EditorsModule.Behaviours
                     {
                         return;
                     }
-                    AddApplicationElement(e, ApplicationEventType.MapTool, item.SourceFile);
+                    AddApplicationElement(e, ApplicationEventType.AddDataMapBlock, item.SourceFile);
                 }
             };
         }

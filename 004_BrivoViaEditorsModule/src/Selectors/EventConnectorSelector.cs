@@ -21,7 +21,7 @@ namespace BrivoVia.EditorsModule.Selectors
 
             switch (((InterfaceEventConnectorVm)item).ConnectorType)
             {
-                case EConnectorType.EmptyEvent:
+                case EConnectorType.Empty:
                     // FindResource searches upward from the container and throws if the key is
                     // missing, so these three keys must be defined in reachable resources.
                     return el.FindResource("EDEventEmptyTemplate") as DataTemplate;

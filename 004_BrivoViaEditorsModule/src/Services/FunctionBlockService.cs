@@ -173,35 +173,35 @@ namespace BrivoVia.EditorsModule.Services
             // another list. A type not listed here leaves NewValue unset.
             switch (type)
             {
-                case InterfaceEntryType.EventInput:
+                case InterfaceEntryType.InEvent:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.EventInputs.Select(entry => entry.Name).ToList(),
                                                                      "InEvent"); 
                     break;
                 }
 
-                    case InterfaceEntryType.InputData:
+                    case InterfaceEntryType.InputVariable:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.InputVars.Select(entry => entry.Name).ToList(), 
                                                                      "InData");
                     break;
                 }
 
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.OutEvent:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.EventOutputs.Select(entry => entry.Name).ToList(),
                                                                      "OutEvent");
                     break;
                 }
 
-                case InterfaceEntryType.OutputData:
+                case InterfaceEntryType.OutputVariable:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.OutputVars.Select(entry => entry.Name).ToList(), 
                                                                      "OutData");
                     break;
                 }
 
-                case InterfaceEntryType.InSocket:
+                case InterfaceEntryType.Socket:
                 {
                     // The "Soket" prefix is used as it stands for new sockets.
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.Sockets.Select(entry => entry.Name).ToList(),
@@ -209,7 +209,7 @@ namespace BrivoVia.EditorsModule.Services
                     break;
                 }
 
-                case InterfaceEntryType.OutPlug:
+                case InterfaceEntryType.Plug:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(functionBlock.InterfaceList.Plugs.Select(entry => entry.Name).ToList(),
                                                                      "Plug");
@@ -218,7 +218,7 @@ namespace BrivoVia.EditorsModule.Services
 
                 // Internal variables are generated through this same method but are added by
                 // AddInternalVarHandler, not by AddInterfaceElementHandler.
-                case InterfaceEntryType.InternalVar:
+                case InterfaceEntryType.InternalVariable:
                 {
                     obj.NewValue = HelperTools.GenerateUniqueName(basicFB.InternalVars.Select(entry => entry.Name).ToList(), 
                                                                      "Variable");
@@ -296,7 +296,7 @@ namespace BrivoVia.EditorsModule.Services
             {
                 Id = Guid.NewGuid(),
                 FunctionBlockId = functionBlockId,
-                Type = AlgorithmType.Other,
+                Type = AlgorithmType.Lua,
                 FieldType = AlgorithmFieldType.Name,
                 NewValue = HelperTools.GenerateUniqueName(basicFb.Algorithm.Select(entry => entry.Name).ToList(), "Algorithm")
             };
@@ -478,37 +478,37 @@ namespace BrivoVia.EditorsModule.Services
 
             switch (obj.EntryType)
             {
-                case InterfaceEntryType.EventInput:
+                case InterfaceEntryType.InEvent:
                 {
                     fb.InterfaceList.EventInputs.Add(new Event {Name = obj.NewValue, ID = obj.EntryId});
                     break;
                 }
 
-                case InterfaceEntryType.InputData:
+                case InterfaceEntryType.InputVariable:
                 {
                     fb.InterfaceList.InputVars.Add(new VarDeclaration {Name = obj.NewValue, ID = obj.EntryId, Type = AllDataTypes.STRING.ToString()});
                     break;
                 }
 
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.OutEvent:
                 {
                     fb.InterfaceList.EventOutputs.Add(new Event {Name = obj.NewValue, ID = obj.EntryId});
                     break;
                 }
 
-                case InterfaceEntryType.OutputData:
+                case InterfaceEntryType.OutputVariable:
                 {
                     fb.InterfaceList.OutputVars.Add(new VarDeclaration { Name = obj.NewValue, ID = obj.EntryId, Type = AllDataTypes.STRING.ToString() });
                     break;
                 }
 
-                case InterfaceEntryType.InSocket:
+                case InterfaceEntryType.Socket:
                 {
                     fb.InterfaceList.Sockets.Add(new AdapterDeclaration { Name = obj.NewValue, ID = obj.EntryId });
                     break;
                 }
 
-                case InterfaceEntryType.OutPlug:
+                case InterfaceEntryType.Plug:
                 {
                     fb.InterfaceList.Plugs.Add(new AdapterDeclaration { Name = obj.NewValue, ID = obj.EntryId });
                     break;
@@ -529,21 +529,21 @@ namespace BrivoVia.EditorsModule.Services
 
             switch (obj.EntryType)
             {
-                case InterfaceEntryType.EventInput:
+                case InterfaceEntryType.InEvent:
                 {
                     var inputEvent = fb.InterfaceList.EventInputs.FirstOrDefault(item => item.ID == obj.EntryId);
                     UpdateInterfaceEvent(obj, inputEvent);
                     break;
                 }
 
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.OutEvent:
                 {
                     var outputEvent = fb.InterfaceList.EventOutputs.FirstOrDefault(item => item.ID == obj.EntryId);
                     UpdateInterfaceEvent(obj, outputEvent);
                     break;
                 }
 
-                case InterfaceEntryType.InputData:
+                case InterfaceEntryType.InputVariable:
                 {
                     var inputData = fb.InterfaceList.InputVars.FirstOrDefault(item => item.ID == obj.EntryId);
                     // This must run before UpdateVariable: it finds event links by the variable's
@@ -554,7 +554,7 @@ namespace BrivoVia.EditorsModule.Services
                     break;
                 }
 
-                case InterfaceEntryType.OutputData:
+                case InterfaceEntryType.OutputVariable:
                 {
                     var outputData = fb.InterfaceList.OutputVars.FirstOrDefault(item => item.ID == obj.EntryId);
                     UpdateEventWith(obj, outputData, fb.InterfaceList.EventOutputs);
@@ -562,21 +562,21 @@ namespace BrivoVia.EditorsModule.Services
                     break;
                 }
 
-                case InterfaceEntryType.InSocket:
+                case InterfaceEntryType.Socket:
                 {
                     var socket = fb.InterfaceList.Sockets.FirstOrDefault(item => item.ID == obj.EntryId);
                     UpdateInterfaceAdapter(obj, socket);
                     break;
                 }
 
-                case InterfaceEntryType.OutPlug:
+                case InterfaceEntryType.Plug:
                 {
                     var plug = fb.InterfaceList.Plugs.FirstOrDefault(item => item.ID == obj.EntryId);
                     UpdateInterfaceAdapter(obj, plug);
                     break;
                 }
 
-                case InterfaceEntryType.InternalVar:
+                case InterfaceEntryType.InternalVariable:
                 {
                     // Exact type match: a subclass of BasicFB is skipped here, although the cast
                     // below would accept it.
@@ -678,7 +678,7 @@ namespace BrivoVia.EditorsModule.Services
                     data.ArraySize = obj.NewValue;
                     break;
                 }
-                case InterfaceEntryFieldType.InitValue:
+                case InterfaceEntryFieldType.InitialValue:
                 {
                     data.InitialValue = obj.NewValue;
                     break;
@@ -770,13 +770,13 @@ namespace BrivoVia.EditorsModule.Services
 
             switch (obj.EntryType)
             {
-                case InterfaceEntryType.EventInput:
+                case InterfaceEntryType.InEvent:
                 {
                     fb.InterfaceList.EventInputs.RemoveAll(interfaceEvent => interfaceEvent.ID == obj.EntryId);
                     break;
                 }
 
-                case InterfaceEntryType.InputData:
+                case InterfaceEntryType.InputVariable:
                 {
                     var variable = fb.InterfaceList.InputVars.FirstOrDefault(record => record.ID == obj.EntryId);
                     if (variable == null)
@@ -795,19 +795,19 @@ namespace BrivoVia.EditorsModule.Services
                     break;
                 }
 
-                case InterfaceEntryType.InSocket:
+                case InterfaceEntryType.Socket:
                 {
                     fb.InterfaceList.Sockets.RemoveAll(socket => socket.ID == obj.EntryId);
                     break;
                 }
 
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.OutEvent:
                 {
                     fb.InterfaceList.EventOutputs.RemoveAll(interfaceEvent => interfaceEvent.ID == obj.EntryId);
                     break;
                 }
 
-                case InterfaceEntryType.OutputData:
+                case InterfaceEntryType.OutputVariable:
                 {
                     var variable = fb.InterfaceList.OutputVars.FirstOrDefault(record => record.ID == obj.EntryId);
                     if (variable == null)
@@ -824,7 +824,7 @@ namespace BrivoVia.EditorsModule.Services
                     break;
                 }
 
-                case InterfaceEntryType.OutPlug:
+                case InterfaceEntryType.Plug:
                 {
                     fb.InterfaceList.Plugs.RemoveAll(plug => plug.ID == obj.EntryId);
                     break;
@@ -890,14 +890,14 @@ namespace BrivoVia.EditorsModule.Services
                                     state.y = (Convert.ToInt32(obj.NewPosition.Y * 6)).ToString(CultureInfo.InvariantCulture);
                                     break;
                                 }
-                            case StateMachineElementPropertyType.Action:
+                            case StateMachineElementPropertyType.EntryActions:
                                 {
                                     state.ECAction = obj.NewStateActions;
                                     break;
                                 }
                             // Moves the state to index 0 of the list, shifting the others down by
                             // one; it is the only state property that changes the order.
-                            case StateMachineElementPropertyType.StartState:
+                            case StateMachineElementPropertyType.SetStartState:
                                 {
                                     basicFB.ECC.ECState.Remove(state);
                                     basicFB.ECC.ECState.Insert(0, state);
@@ -906,7 +906,7 @@ namespace BrivoVia.EditorsModule.Services
                             // Swaps the list positions of two transitions given by ID. If either
                             // one is missing nothing changes, so a pair with the same ID is a
                             // no-op swap.
-                            case StateMachineElementPropertyType.SwitchTransitions:
+                            case StateMachineElementPropertyType.OutTransitions:
                                 {
                                     var transitionUp = basicFB.ECC.ECTransition.FirstOrDefault(item => item.ID == obj.SwitchTransitions.Key);
                                     var transitionDown = basicFB.ECC.ECTransition.FirstOrDefault(item => item.ID == obj.SwitchTransitions.Value);
@@ -1034,7 +1034,7 @@ namespace BrivoVia.EditorsModule.Services
 
             switch (smci.ConnectType)
             {
-                case ConnectType.InConnector:
+                case ConnectType.TransitionSource:
                     {
                         var ecState = basicFB.ECC.ECState.Find(obj => obj.ID == smci.IdState);
                         var ecTransition = basicFB.ECC.ECTransition.Find(obj => obj.ID == smci.IdTransition);
@@ -1048,7 +1048,7 @@ namespace BrivoVia.EditorsModule.Services
 
                         break;
                     }
-                case ConnectType.OutConnector:
+                case ConnectType.TransitionDestination:
                     {
                         var ecState = basicFB.ECC.ECState.Find(obj => obj.ID == smci.IdState);
                         var ecTransition = basicFB.ECC.ECTransition.Find(obj => obj.ID == smci.IdTransition);
@@ -1062,7 +1062,7 @@ namespace BrivoVia.EditorsModule.Services
 
                         break;
                     }
-                case ConnectType.TransitionSourceDestinationRemove:
+                case ConnectType.UnlinkTransition:
                     {
                         var ecTransition = basicFB.ECC.ECTransition.Find(obj => obj.ID == smci.IdTransition);
                         if (ecTransition == null)
@@ -1077,7 +1077,7 @@ namespace BrivoVia.EditorsModule.Services
                     }
                 // Detaches every transition that starts or ends at the state; the state itself
                 // stays.
-                case ConnectType.SourceDestinationRemove:
+                case ConnectType.Disconnect:
                     {
                         var ecState = basicFB.ECC.ECState.Find(obj => obj.ID == smci.IdState);
                         if (ecState == null)
@@ -1241,7 +1241,7 @@ namespace BrivoVia.EditorsModule.Services
         /// </summary>
         private void AddInternalVarHandler(InterfaceElementInfo obj)
         {
-            if (obj.EntryType != InterfaceEntryType.InternalVar)
+            if (obj.EntryType != InterfaceEntryType.InternalVariable)
             {
                 return;
             }
@@ -1270,7 +1270,7 @@ namespace BrivoVia.EditorsModule.Services
         /// </summary>
         private void DeleteInternalVarHandler(InterfaceElementInfo obj)
         {
-            if (obj.EntryType != InterfaceEntryType.InternalVar)
+            if (obj.EntryType != InterfaceEntryType.InternalVariable)
             {
                 return;
             }

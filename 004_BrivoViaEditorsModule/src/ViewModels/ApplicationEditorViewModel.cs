@@ -146,7 +146,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             List < BrivoVia.Editors.Infrastructure.ABDefinition.IOBlock > IO = new List<BrivoVia.Editors.Infrastructure.ABDefinition.IOBlock>();
             string FBJson = "";
             string IOJson = "";
-            if (docType == DocumentType.ApplicationEditor && ApplicationBlock.IsActive)
+            if (docType == DocumentType.ApplicationBlock && ApplicationBlock.IsActive)
             {
                 // The clipboard is cleared first so entries from an earlier copy do not linger
                 // when a kind of block has no selection now.
@@ -181,7 +181,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                             Name = x.Name,
                             Comment = x.Comment,
                             Location = new BrivoVia.Editors.Infrastructure.ABDefinition.Location() { X = x.Left.ToString(), Y = x.Top.ToString() },
-                            Path = x.MapType == DataMapType.Default ? x.ElementDetails.MapTypes + ".map" : x.RelativePath
+                            Path = x.MapType == DataMapType.BrivoVia ? x.ElementDetails.MapTypes + ".map" : x.RelativePath
                         });
                         IOJson = JsonConvert.SerializeObject(IO);
                         System.Windows.Clipboard.SetData("<FzDataMapData>", IOJson);
@@ -194,7 +194,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             base.Initialize();
             ApplicationBlock.Initialize();
-            ApplicationBlock.EditorType = EditorType.FunctionBlockEditor;
+            ApplicationBlock.EditorType = EditorType.ApplicationEditor;
         }
 
         /// <summary>
@@ -288,12 +288,12 @@ namespace BrivoVia.EditorsModule.ViewModels
                 case ApplicationEventType.SelectNoneFunctionBlock:
                     break;
 
-                case ApplicationEventType.SelectNoneIOMap:
+                case ApplicationEventType.SelectionChanged:
                     HasSelection = ApplicationBlock.HasSelection();
                     break;
 
                 case ApplicationEventType.Undo:
-                case ApplicationEventType.ModifiedFunctionBlock:
+                case ApplicationEventType.Changed:
                     IsDirty = true;
                     break;
             }

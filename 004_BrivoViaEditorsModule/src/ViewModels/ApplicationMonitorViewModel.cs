@@ -59,7 +59,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             base.Initialize();
             ApplicationBlock.Initialize();
-            ApplicationBlock.EditorType = EditorType.Monitor;
+            ApplicationBlock.EditorType = EditorType.ApplicationMonitor;
         }
 
         public override void LoadFromFile(string documentPath)
@@ -92,7 +92,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             {
                 if (!(obj is MonitorRequestType)) return;
                 var type = (MonitorRequestType)obj;
-                if (type == MonitorRequestType.Application)
+                if (type == MonitorRequestType.ResetAllWatch)
                 {
                     // An application-level request carries only the application name; no function
                     // block or port is set.
@@ -101,7 +101,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                          {
                              new MonitoringRequest
                              {
-                                 MonitorType = MonitorType.Application,
+                                 MonitorType = MonitorType.ClearAll,
                                  ApplicationName = SerializationId,
                              }
                          });
@@ -140,7 +140,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                         FunctionBlockId = fb.ElementDetails.Id,
                         EntryName = response.PortName,
                         RequestType = FromMonitorType(response.RequestType),
-                        Succeded = response.RequestResult == RuntimeRequestResult.Success,
+                        Succeded = response.RequestResult == RuntimeRequestResult.RequestAccepted,
                         Value = response.Value,
                         Forced = response.Forced
                     });
@@ -184,24 +184,25 @@ namespace BrivoVia.EditorsModule.ViewModels
         #region 
 
         /// <summary>
-        /// Reverse of FromMonitorType. TestAll has no case here, so a TestAll request throws.
+        /// Reverse of FromMonitorType. ResetAllWatch has no case here: the command handler sends it
+        /// as an application-level request before reaching this, and a list carrying it throws.
         /// </summary>
         private static MonitorType FromMonitorRequestType(MonitorRequestType requestType)
         {
             switch (requestType)
             {
-                case MonitorRequestType.EntriesReset:
-                    return MonitorType.Reset;
-                case MonitorRequestType.EntriesOn:
-                    return MonitorType.TurnOn;
-                case MonitorRequestType.EntriesForce:
+                case MonitorRequestType.RemoveWatch:
+                    return MonitorType.RemoveWatch;
+                case MonitorRequestType.AddWatch:
+                    return MonitorType.AddWatch;
+                case MonitorRequestType.ForceValue:
                     return MonitorType.Force;
-                case MonitorRequestType.EntriesSet:
-                    // EntriesSet maps to GetSet; FromMonitorType maps it back, so both directions
+                case MonitorRequestType.RemoveValue:
+                    // RemoveValue maps to RemoveForce; FromMonitorType maps it back, so both directions
                     // must change together.
-                    return MonitorType.GetSet;
-                case MonitorRequestType.EntriesGet:
-                    return MonitorType.Get;
+                    return MonitorType.RemoveForce;
+                case MonitorRequestType.ValueReceived:
+                    return MonitorType.Read;
                 default:
                     throw new ArgumentOutOfRangeException(@"requestType");
             }
@@ -211,18 +212,18 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             switch (requestType)
             {
-                case MonitorType.Get:
-                    return MonitorRequestType.EntriesGet;
-                case MonitorType.Reset:
-                    return MonitorRequestType.EntriesReset;
-                case MonitorType.GetSet:
-                    return MonitorRequestType.EntriesSet;
-                case MonitorType.TurnOn:
-                    return MonitorRequestType.EntriesOn;
+                case MonitorType.Read:
+                    return MonitorRequestType.ValueReceived;
+                case MonitorType.RemoveWatch:
+                    return MonitorRequestType.RemoveWatch;
+                case MonitorType.RemoveForce:
+                    return MonitorRequestType.RemoveValue;
+                case MonitorType.AddWatch:
+                    return MonitorRequestType.AddWatch;
                 case MonitorType.Force:
-                    return MonitorRequestType.EntriesForce;
-                case MonitorType.TestAll:
-                    return MonitorRequestType.TestAll;
+                    return MonitorRequestType.ForceValue;
+                case MonitorType.ClearAll:
+                    return MonitorRequestType.ResetAllWatch;
                 default:
                     throw new ArgumentOutOfRangeException(@"requestType");
             }

@@ -29,7 +29,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         [ImportingConstructor]
         public FunctionBlockCodeEditorViewModel(IEventAggregator eventAggregator) : base(eventAggregator)
         {
-            DocumentType = DocumentType.FunctionBlockCodeEditor;
+            DocumentType = DocumentType.Code;
             IsSubDocument = true;
 
             Title = "Code";

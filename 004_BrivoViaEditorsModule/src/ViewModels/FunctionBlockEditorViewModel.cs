@@ -48,7 +48,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             , FunctionBlockCommandsProxy fbCommandsProxy)
             : base(eventAggregator)
         {
-            DocumentType = DocumentType.FunctionBlockEditor;
+            DocumentType = DocumentType.FunctionBlock;
 
             // Every editor instance receives every published event; the handlers filter by file
             // name or function block id so only the owning document reacts.
@@ -85,11 +85,11 @@ namespace BrivoVia.EditorsModule.ViewModels
             functionBlockCommandsProxy.AddOutEvent.RegisterCommand(_addOutEventCommand);
 
             // InData
-            _addInDataCommand = new DelegateCommand(() => AddElementHandler(InterfaceEntryType.InData), () => CanAddInterfaceElement(InterfaceEntryType.InData));
+            _addInDataCommand = new DelegateCommand(() => AddElementHandler(InterfaceEntryType.InputVariable), () => CanAddInterfaceElement(InterfaceEntryType.InputVariable));
             functionBlockCommandsProxy.AddInData.RegisterCommand(_addInDataCommand);
 
             // OutData
-            _addOutDataCommand = new DelegateCommand(() => AddElementHandler(InterfaceEntryType.OutData), () => CanAddInterfaceElement(InterfaceEntryType.OutData));
+            _addOutDataCommand = new DelegateCommand(() => AddElementHandler(InterfaceEntryType.OutputVariable), () => CanAddInterfaceElement(InterfaceEntryType.OutputVariable));
             functionBlockCommandsProxy.AddOutData.RegisterCommand(_addOutDataCommand);
 
             // Plug
@@ -326,7 +326,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             {
                 return;
             }
-            var ipInfo = FunctionBlockService.GenerateInterfaceElement(InterfaceEntryType.InternalVar, FunctionBlockId);
+            var ipInfo = FunctionBlockService.GenerateInterfaceElement(InterfaceEntryType.InternalVariable, FunctionBlockId);
             if (ipInfo == null)
             {
                 return;

@@ -33,7 +33,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         public FunctionBlockInterfaceEditorViewModel(IEventAggregator eventAggregator)
             : base(eventAggregator)
         {
-            DocumentType = DocumentType.FunctionBlockInterface;
+            DocumentType = DocumentType.InterfaceFb;
             IsSubDocument = true;
 
             Title = "Interface";
@@ -48,7 +48,7 @@ namespace BrivoVia.EditorsModule.ViewModels
             var fb = FunctionBlockService.LoadFunctionBlock(documentPath, IsReadOnly);
             if (fb != Guid.Empty)
             {
-                InterfaceVm.Setup(fb, fb, EditorType.FunctionBlock);
+                InterfaceVm.Setup(fb, fb, EditorType.InterfaceEditor);
             }
             Loading = false;
         }

@@ -28,7 +28,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         [ImportingConstructor]
         public FunctionBlockStateMachineEditorViewModel(IEventAggregator eventAggregator) : base(eventAggregator)
         {
-            DocumentType = DocumentType.FunctionBlockStateMachine;
+            DocumentType = DocumentType.StateMachine;
             IsSubDocument = true;
 
             Title = "State Machine";

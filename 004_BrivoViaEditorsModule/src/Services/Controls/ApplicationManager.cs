@@ -13,6 +13,7 @@ using BrivoVia.Editors.Infrastructure.FBDefinition;
 using BrivoVia.Editors.Infrastructure.Interfaces;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.EditorsModule.Interfaces;
+using BrivoVia.EditorsModule.Utils;
 using BrivoVia.EditorsModule.ViewModels.Controls;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events;
@@ -189,13 +190,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         /// <summary>
         /// Removes every block whose file name matches the removed document, together with its
-        /// endpoints and any connectors touching those endpoints. Only composite and basic IEC
+        /// endpoints and any connectors touching those endpoints. Only function block and data map
         /// documents are handled. The match uses the file name only, so same-named files in
         /// different folders are removed together.
         /// </summary>
         private void DocumentRemovedHandler(DocumentInfo obj)
         {
-            if (obj.DocumentType != ProjectElementType.Composite && obj.DocumentType != ProjectElementType.BasicIec)
+            if (obj.DocumentType != ProjectElementType.FunctionBlock && obj.DocumentType != ProjectElementType.DataMap)
             {
                 return;
             }
@@ -278,28 +279,28 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     switch (ste)
                     {
                         // These types are never replayed. Popping them simply discards them.
-                        case UndoRedoEventType.ApplicationEdited:
-                        case UndoRedoEventType.ApplicationAdded:
+                        case UndoRedoEventType.RemoveEndPoint:
+                        case UndoRedoEventType.AddEndPoint:
                             break;
 
-                        case UndoRedoEventType.FbAdded:
+                        case UndoRedoEventType.AddFunctionBlock:
                             RedoAddFunctionBlock(RedoAction);
                             break;
-                        case UndoRedoEventType.FbRemoved:
+                        case UndoRedoEventType.RemoveFunctionBlock:
                             RedoRemoveFunctionBlock(RedoAction);
                             break;
 
-                        case UndoRedoEventType.PortAdded:
+                        case UndoRedoEventType.AddIoBlock:
                             RedoAddIoBlock(RedoAction);
                             break;
-                        case UndoRedoEventType.PortRemoved:
+                        case UndoRedoEventType.RemoveIoBlock:
                             RedoRemoveIoBlock(RedoAction);
                             break;
 
-                        case UndoRedoEventType.ConnectorAdded:
+                        case UndoRedoEventType.AddConnector:
                             RedoAddConnector(RedoAction);
                             break;
-                        case UndoRedoEventType.ConnectorRemoved:
+                        case UndoRedoEventType.RemoveConnector:
                             RedoRemoveConnector(RedoAction);
                             break;
                     }
@@ -314,7 +315,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void RedoRemoveConnector(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.ConnectorRemoved);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveConnector);
             var _Connector = _RedoAction.ConnectorsRedoStack.Pop();
 
             // Matches on Source alone, so every connector starting at the same endpoint is
@@ -339,7 +340,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void RedoAddConnector(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.ConnectorAdded);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.AddConnector);
             var _Connector = _RedoAction.ConnectorsRedoStack.Pop();
 
             // Rebuilds the connector through the same path as interactive drawing. EditMode and
@@ -366,7 +367,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void RedoRemoveIoBlock(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.PortRemoved);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveIoBlock);
             var remove = _RedoAction.IoBlockRedoStack.Pop();
             _ioBlocks.Remove(remove);
             _RedoAction.IoBlockUndoStack.Push(remove);
@@ -374,7 +375,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void RedoAddIoBlock(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.PortAdded);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.AddIoBlock);
             var fun = _RedoAction.IoBlockRedoStack.Pop();
             _ioBlocks.Add(fun);
             _RedoAction.IoBlockUndoStack.Push(fun);
@@ -386,7 +387,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         /// </summary>
         private void RedoRemoveFunctionBlock(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.FbRemoved);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);
             var RedoRemovestack = _RedoAction.FunctionBlockRedoStack.Pop();
             _functionBlocks.Remove(RedoRemovestack);
 
@@ -405,7 +406,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void RedoAddFunctionBlock(UndoRedoItems _RedoAction)
         {
-            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.FbAdded);
+            _RedoAction.UndoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
             var fun = _RedoAction.FunctionBlockRedoStack.Pop();
             _functionBlocks.Add(fun);
 
@@ -417,7 +418,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 var model = GetEntryDataModel(ep.ElementId, ep.Id, ep.ElementType);
                 // A data input with a non-empty default value counts as connected even when no
                 // connector is attached.
-                if ((model != null) && (ep.ElementType == InterfaceEntryType.DataInput))
+                if ((model != null) && (ep.ElementType == InterfaceEntryType.InputVariable))
                 {
                     ep.Connected = !string.IsNullOrEmpty(model.DataValue);
                 }
@@ -444,28 +445,28 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     var ste = UndoAction.UndoStackEvent.Pop();
                     switch (ste)
                     {
-                        case UndoRedoEventType.ApplicationEdited:
-                        case UndoRedoEventType.ApplicationAdded:
+                        case UndoRedoEventType.RemoveEndPoint:
+                        case UndoRedoEventType.AddEndPoint:
                             break;
 
-                        case UndoRedoEventType.FbAdded:
+                        case UndoRedoEventType.AddFunctionBlock:
                             UndoAddFunctionBlock(UndoAction);
                             break;
-                        case UndoRedoEventType.FbRemoved:
+                        case UndoRedoEventType.RemoveFunctionBlock:
                             UndoRemoveFunctionBlock(UndoAction);
                             break;
 
-                        case UndoRedoEventType.PortAdded:
+                        case UndoRedoEventType.AddIoBlock:
                             UndoAddIoBlock(UndoAction);
                             break;
-                        case UndoRedoEventType.PortRemoved:
+                        case UndoRedoEventType.RemoveIoBlock:
                             UndoRemoveIoBlock(UndoAction);
                             break;
 
-                        case UndoRedoEventType.ConnectorAdded:
+                        case UndoRedoEventType.AddConnector:
                             UndoAddConnector(UndoAction);
                             break;
-                        case UndoRedoEventType.ConnectorRemoved:
+                        case UndoRedoEventType.RemoveConnector:
                             UndoRemoveConnector(UndoAction);
                             break;
                     }
@@ -484,7 +485,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         /// </summary>
         private void UndoRemoveConnector(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.ConnectorRemoved);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveConnector);
             var connector = _UndoAction.ConnectorsUndoStack.Pop();
             EditMode = true;
             _editedConnector = _connectorFactory.CreateExport().Value;
@@ -503,7 +504,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void UndoAddConnector(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.ConnectorAdded);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.AddConnector);
             var _Connector = _UndoAction.ConnectorsUndoStack.Pop();
 
             // Removes by Source, so all connectors sharing that source endpoint go, not only the
@@ -528,7 +529,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void UndoRemoveIoBlock(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.PortRemoved);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveIoBlock);
             var fun = _UndoAction.IoBlockUndoStack.Pop();
             _ioBlocks.Add(fun);
             _UndoAction.IoBlockRedoStack.Push(fun);
@@ -536,7 +537,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void UndoAddIoBlock(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.PortAdded);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.AddIoBlock);
             var remove = _UndoAction.IoBlockUndoStack.Pop();
             _ioBlocks.Remove(remove);
             _UndoAction.IoBlockRedoStack.Push(remove);
@@ -544,7 +545,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void UndoRemoveFunctionBlock(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.FbRemoved);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);
             var fun = _UndoAction.FunctionBlockUndoStack.Pop();
             _functionBlocks.Add(fun);
             // The guard is needed because DeleteSelection pushes FbRemoved without an endpoint
@@ -555,7 +556,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 foreach (ApplicationBlockEndPointVm ep in _UndoAction.EndPointUndoStack.Pop())
                 {
                     var model = GetEntryDataModel(ep.ElementId, ep.Id, ep.ElementType);
-                    if ((model != null) && (ep.ElementType == InterfaceEntryType.DataInput))
+                    if ((model != null) && (ep.ElementType == InterfaceEntryType.InputVariable))
                     {
                         ep.Connected = !string.IsNullOrEmpty(model.DataValue);
                     }
@@ -568,7 +569,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         private void UndoAddFunctionBlock(UndoRedoItems _UndoAction)
         {
-            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.FbAdded);
+            _UndoAction.RedoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
             var fun = _UndoAction.FunctionBlockUndoStack.Pop();
             _functionBlocks.Remove(fun);           
 
@@ -603,13 +604,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
             {
                 return;
             }
-            if (obj.EntryType == InterfaceEntryType.DataInput)
+            if (obj.EntryType == InterfaceEntryType.InputVariable)
             {
                 _eventAggregator.GetEvent<ApplicationEvent>().Publish(
                     new ApplicationEventPayload
                     {
                         AppId = AppId,
-                        Type = ApplicationEventType.Save
+                        Type = ApplicationEventType.Changed
                     });
             }
         }
@@ -621,11 +622,11 @@ namespace BrivoVia.EditorsModule.Services.Controls
         {
             switch (obj.Type)
             {
-                case ApplicationEventType.AddDraggedFunctionBlock:
+                case ApplicationEventType.AddFunctionBlock:
                     OnAddFunctionBlock(obj);
                     break;
 
-                case ApplicationEventType.AddDraggedFunctionMap:
+                case ApplicationEventType.AddDataMapBlock:
                     OnAddMap(obj);
                     break;
 
@@ -633,7 +634,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 case ApplicationEventType.EndPointAdded:
                     break;
 
-                case ApplicationEventType.Save:
+                case ApplicationEventType.Changed:
                     break;
 
                 case ApplicationEventType.RenameFunctionBlock:
@@ -807,7 +808,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     else
                     {
-                        connector.ConnectorType = AppConnectorType.Data;
+                        connector.ConnectorType = AppConnectorType.DataFlow;
                     }
                 }
                 if (connector.Destination != null && connector.Destination.StartsWith(oldName))
@@ -820,7 +821,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     else
                     {
-                        connector.ConnectorType = AppConnectorType.Data;
+                        connector.ConnectorType = AppConnectorType.DataFlow;
                     }
                 }
             }
@@ -849,7 +850,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             // order matters if one folder is nested inside another.
             if (obj.SourceFile.StartsWith(ComponentResolver.FzFbFolder))
             {
-                functionBlockTypeSource = FunctionBlockTypeSource.System;
+                functionBlockTypeSource = FunctionBlockTypeSource.BrivoVia;
                 localFunctionBlockFilePath = obj.SourceFile.Substring(ComponentResolver.FzFbFolder.Length);
                 isSystem = true;
             }
@@ -865,7 +866,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 if (obj.SourceFile.StartsWith(siDirectory))
                 {
                     localFunctionBlockFilePath = obj.SourceFile.Substring(siDirectory.Length);
-                    functionBlockTypeSource = FunctionBlockTypeSource.SharedProject;
+                    functionBlockTypeSource = FunctionBlockTypeSource.Module;
                 }
                 else
                 {
@@ -885,7 +886,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     new int?(0),
                     0,
                     OutputWindowMessageType.Error,
-                    OutputWindowSourceType.CompilerAb);
+                    OutputWindowSourceType.Project);
                 return;
             }
             // Removes the separator left behind by the root folder, so the stored path is
@@ -900,14 +901,14 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     new int?(0),
                     0,
                     OutputWindowMessageType.Error,
-                    OutputWindowSourceType.CompilerAb);
+                    OutputWindowSourceType.Project);
                 return;
             }
             String shortname = (Path.GetFileNameWithoutExtension(obj.SourceFile));
             var desiredName = GenerateUniqueName(shortname);
             //Store the functionblock
             var functionBlockModel = _fbFactoryM.CreateExport().Value;
-            functionBlockModel.Setup(fbGuid, Guid.NewGuid(), EditorType.Edit);
+            functionBlockModel.Setup(fbGuid, Guid.NewGuid(), EditorType.ApplicationEditor);
             functionBlockModel.Color = ColorCodingService.GetFunctionBlockColor(functionBlockTypeSource, functionBlockModel.FunctionBlockType);
            
             //Only one E_RESTART element is allowed.
@@ -938,7 +939,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
             _UndoAction.FunctionBlockUndoStack.Push(undoAction);
-            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.FbAdded);
+            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
 
         }
 
@@ -950,21 +951,21 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 return;
             }
        
-            if (Target != ApplicationBlockTarget.Core_FzApplication_Rt)
+            if (Target != ApplicationBlockTarget.Core)
             {
                 OutputMessage.PostOutputMessage(
                     "IO Blocks not supported by User Interface runtime",
                     new int?(0),
                     0,
                     OutputWindowMessageType.Error,
-                    OutputWindowSourceType.CompilerAb);
+                    OutputWindowSourceType.Project);
                 return;
             }
             DataMapType dataMapType;
             string localMapFilePath;
             if (obj.SourceFile.StartsWith(ComponentResolver.FzFbFolder))
             {
-                dataMapType = DataMapType.System;
+                dataMapType = DataMapType.BrivoVia;
                 localMapFilePath = obj.SourceFile.Substring(ComponentResolver.FzFbFolder.Length);
             }
             else
@@ -985,7 +986,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             var desiredName = GenerateUniqueName(shortname);
 
             var ioBlockModel = _iobFactoryM.CreateExport().Value;
-            ioBlockModel.Setup(iob, Guid.NewGuid(), EditorType.Edit);
+            ioBlockModel.Setup(iob, Guid.NewGuid(), EditorType.ApplicationEditor);
             ioBlockModel.Color = ColorCodingService.GetMapColor();
             ioBlockModel.DataMapTypeEditor = dataMapType;
             ioBlockModel.OpactiyInitailValue = 1;
@@ -1014,7 +1015,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
             _UndoAction.IoBlockUndoStack.Push(appElement);
-            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.PortAdded);
+            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddIoBlock);
         }
 
         private void EnterToolModeHandler(ToolEventInfo tei)
@@ -1063,7 +1064,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }            
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);                
             _UndoAction.ConnectorsUndoStack.Push(_editedConnector);
-            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.ConnectorAdded);
+            _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddConnector);
 
         }
 
@@ -1285,7 +1286,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     {
                         foreach (var point in con.Points)
                         {
-                            if (point.PointType != ConnectorPointType.Destination)
+                            if (point.PointType != ConnectorPointType.FreePoint)
                             {
                                 point.X = point.X + moveVector.X;
                                 point.Y = point.Y + moveVector.Y;
@@ -1296,7 +1297,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     {
                         foreach (var point in con.Points)
                         {
-                            if (point.PointType == ConnectorPointType.Destination)
+                            if (point.PointType == ConnectorPointType.FreePoint)
                             {
                                 point.X = point.X + moveVector.X;
                                 point.Y = point.Y + moveVector.Y;
@@ -1352,12 +1353,12 @@ namespace BrivoVia.EditorsModule.Services.Controls
             // Only E_RESTART endpoints allow fan-in.
             ep.CanFanIn = isRestart;
 
-            if (info.EntryType == InterfaceEntryType.DataInput || info.EntryType == InterfaceEntryType.DataOutput)
+            if (info.EntryType == InterfaceEntryType.InputVariable || info.EntryType == InterfaceEntryType.OutputVariable)
             {
                 var dataEntry = GetEntryDataModel(info.ParentId, info.EntryId, info.EntryType);
                 if (dataEntry != null)
                 {
-                    if (info.EntryType == InterfaceEntryType.DataInput)
+                    if (info.EntryType == InterfaceEntryType.InputVariable)
                     {
                         ep.Connected = !string.IsNullOrEmpty(dataEntry.DataValue);
                     }
@@ -1446,7 +1447,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     new int?(0),
                     0,
                     OutputWindowMessageType.Error,
-                    OutputWindowSourceType.CompilerAb);
+                    OutputWindowSourceType.Project);
                 return;
             }
             var isSystem = false;
@@ -1457,7 +1458,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     path = ComponentResolver.FbrtFbFolder;
                     break;
                
-                case FunctionBlockTypeSource.System:
+                case FunctionBlockTypeSource.BrivoVia:
                     isSystem = true;
                     path =  ComponentResolver.FzFbFolder;
                     break;
@@ -1466,7 +1467,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     path = ProjectManager.GetFunctionBlocksDirectory();
                     break;
 
-                case FunctionBlockTypeSource.SharedProject:
+                case FunctionBlockTypeSource.Module:
                     path = ProjectManager.GetSiDirectory();
                     break;
 
@@ -1510,10 +1511,10 @@ namespace BrivoVia.EditorsModule.Services.Controls
             switch (entryType)
             {
                 case FunctionBlockTypeSource.Project:
-                case FunctionBlockTypeSource.System:
-                    return Target == ApplicationBlockTarget.Core_FzApplication_Rt;
+                case FunctionBlockTypeSource.BrivoVia:
+                    return Target == ApplicationBlockTarget.Core;
 
-                case FunctionBlockTypeSource.SharedProject:
+                case FunctionBlockTypeSource.Module:
                 case FunctionBlockTypeSource.Unknown:
                     return false;
                 default:
@@ -1574,7 +1575,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             switch (type)
             {
-                case InterfaceEntryType.EventInput:
+                case InterfaceEntryType.InEvent:
                     var i = functionBlock.ElementDetails.EventInModels.FirstOrDefault(item => item.Id == entryId);
                     if (i != null)
                     {
@@ -1582,7 +1583,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.DataInput:
+                case InterfaceEntryType.InputVariable:
                     var j = functionBlock.ElementDetails.DataInModels.FirstOrDefault(item => item.Id == entryId);
                     if (j != null)
                     {
@@ -1590,7 +1591,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.OutEvent:
                     var k = functionBlock.ElementDetails.EventOutModels.FirstOrDefault(item => item.Id == entryId);
                     if (k != null)
                     {
@@ -1598,7 +1599,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.DataOutput:
+                case InterfaceEntryType.OutputVariable:
                     var l = functionBlock.ElementDetails.DataOutModels.FirstOrDefault(item => item.Id == entryId);
                     if (l != null)
                     {
@@ -1606,7 +1607,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.AdapterSocket:
+                case InterfaceEntryType.Socket:
                     var m = functionBlock.ElementDetails.AdapterSockets.FirstOrDefault(item => item.Id == entryId);
                     if (m != null)
                     {
@@ -1614,7 +1615,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.AdapterPlug:
+                case InterfaceEntryType.Plug:
                     var n = functionBlock.ElementDetails.AdapterPlugs.FirstOrDefault(item => item.Id == entryId);
                     if (n != null)
                     {
@@ -1637,8 +1638,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             switch (type)
             {
-                case InterfaceEntryType.EventInput:
-                case InterfaceEntryType.EventOutput:
+                case InterfaceEntryType.InEvent:
+                case InterfaceEntryType.OutEvent:
                     var i = port.ElementDetails.EventModels.FirstOrDefault(item => item.Id == entryId);
                     if (i != null)
                     {
@@ -1646,8 +1647,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case InterfaceEntryType.DataInput:
-                case InterfaceEntryType.DataOutput:
+                case InterfaceEntryType.InputVariable:
+                case InterfaceEntryType.OutputVariable:
                     var j = port.ElementDetails.DataModels.FirstOrDefault(item => item.Id == entryId);
                     if (j != null)
                     {
@@ -1669,17 +1670,17 @@ namespace BrivoVia.EditorsModule.Services.Controls
             {
                 switch (type)
                 {
-                    case InterfaceEntryType.DataInput:
+                    case InterfaceEntryType.InputVariable:
                        return functionBlock.ElementDetails.DataInModels.FirstOrDefault(item => item.Id == elementId);
 
-                    case InterfaceEntryType.DataOutput:
+                    case InterfaceEntryType.OutputVariable:
                         return functionBlock.ElementDetails.DataOutModels.FirstOrDefault(item => item.Id == elementId);
 
-                    case InterfaceEntryType.EventInput:
-                    case InterfaceEntryType.EventOutput:
-                    case InterfaceEntryType.AdapterSocket:
-                    case InterfaceEntryType.AdapterPlug:
-                    case InterfaceEntryType.ExpertDataInput:
+                    case InterfaceEntryType.InEvent:
+                    case InterfaceEntryType.OutEvent:
+                    case InterfaceEntryType.Socket:
+                    case InterfaceEntryType.Plug:
+                    case InterfaceEntryType.InternalVariable:
                         return null;
 
                     default:
@@ -1693,15 +1694,15 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             switch (type)
             {
-                case InterfaceEntryType.DataInput:
-                case InterfaceEntryType.DataOutput:
+                case InterfaceEntryType.InputVariable:
+                case InterfaceEntryType.OutputVariable:
                     return element.ElementDetails.DataModels.FirstOrDefault(item => item.Id == elementId);
 
-                case InterfaceEntryType.EventInput:
-                case InterfaceEntryType.EventOutput:
-                case InterfaceEntryType.AdapterSocket:
-                case InterfaceEntryType.AdapterPlug:
-                case InterfaceEntryType.ExpertDataInput:
+                case InterfaceEntryType.InEvent:
+                case InterfaceEntryType.OutEvent:
+                case InterfaceEntryType.Socket:
+                case InterfaceEntryType.Plug:
+                case InterfaceEntryType.InternalVariable:
                     return null;
 
                 default:
@@ -1719,7 +1720,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 return;
             }
             data.SetDefaultValue(value, sourceType);
-            data.Sealed = (type == SettingType.Locked);
+            data.Sealed = (type == SettingType.Seal);
         }
 
         #endregion
@@ -1737,14 +1738,14 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         public void AddIoBlock(IOBlock port, EditorType editorType)
         {
-            if (Target != ApplicationBlockTarget.Core_FzApplication_Rt)
+            if (Target != ApplicationBlockTarget.Core)
             {
                 OutputMessage.PostOutputMessage(
                     "IO Blocks not supported by User Interface runtime",
                     new int?(0),
                     0,
                     OutputWindowMessageType.Error,
-                    OutputWindowSourceType.CompilerAb);
+                    OutputWindowSourceType.Project);
                 return;
             }
             if (!Enum.TryParse(port.TypeSource, true, out DataMapType dataMapType))
@@ -1869,25 +1870,25 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 case RenameEditorType.ApplicationBlock:
                     break;
 
-                case RenameEditorType.ActiveProject:
+                case RenameEditorType.ProjectItems:
                     var oldPath = Path.GetFileName(aeInfo.OldName);
                     var newPath = Path.GetFileName(aeInfo.NewName);
                     var newName = Path.GetFileNameWithoutExtension(aeInfo.NewName);
 
-                    if (aeInfo.ElementType == RenamedElementType.SourceElement)
+                    if (aeInfo.ElementType == RenamedElementType.FunctionBlock)
                     {
                         // ChangeType is applied only to function blocks, and only for source
                         // elements. For local copies, only the I/O block map type is updated.
                         FunctionBlocks.Where(x => x.RelativePath == oldPath).ToList().ForEach(x => { x.RelativePath = newPath; x.ElementDetails.ChangeType(newName); });
 
                     }
-                    if (aeInfo.ElementType == RenamedElementType.LocalCopyElement)
+                    if (aeInfo.ElementType == RenamedElementType.DataMap)
                     {
                         IoBlocks.Where(x => x.RelativePath == oldPath).ToList().ForEach(x => { x.RelativePath = newPath; x.ElementDetails.MapType = newName; });
                     }
                     break;
 
-                case RenameEditorType.IO_Block:
+                case RenameEditorType.Mapping:
                     foreach (var port in IoBlocks.Where(x => Path.GetFileNameWithoutExtension(x.RelativePath) == aeInfo.parentElementName).ToList())
                     {
                         // Loading is set around the rename so the name change is not treated as a
@@ -1897,15 +1898,15 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
 
-                case RenameEditorType.FB:
+                case RenameEditorType.FunctionBlock:
                     foreach (var fb in FunctionBlocks.Where(x => Path.GetFileNameWithoutExtension(x.RelativePath) == aeInfo.parentElementName).ToList())
                     {
-                        if (aeInfo.ElementType == RenamedElementType.DataInput)
+                        if (aeInfo.ElementType == RenamedElementType.DataIn)
                         {
                             fb.ElementDetails.DataInModels.Where(x => x.DataName == aeInfo.OldName).ToList().ForEach(x => { x.Loading = true; x.DataName = aeInfo.NewName; x.Loading = false; });
                             fb.ElementDetails.DataOutModels.Where(x => x.DataName == aeInfo.OldName).ToList().ForEach(x => { x.Loading = true; x.DataName = aeInfo.NewName; x.Loading = false; });
                         }
-                        if (aeInfo.ElementType == RenamedElementType.EventInput)
+                        if (aeInfo.ElementType == RenamedElementType.EventIn)
                         {
                             fb.ElementDetails.EventInModels.Where(x => x.EventName == aeInfo.OldName).ToList().ForEach(x => { x.Loading = true; x.EventName = aeInfo.NewName; x.Loading = false; });
                             fb.ElementDetails.EventOutModels.Where(x => x.EventName == aeInfo.OldName).ToList().ForEach(x => { x.Loading = true; x.EventName = aeInfo.NewName; x.Loading = false; });
@@ -1966,22 +1967,22 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
             switch (meInfo.EditorType)
             {
-                case ModifiedEditorType.ActiveProject:
+                case ModifiedEditorType.ProjectItems:
                     // Clears the selection first, so that DeleteSelection removes only the
                     // elements picked here.
                     ClearSelection();
-                    if (meInfo.ElementType == ModifiedElementType.Composite)
+                    if (meInfo.ElementType == ModifiedElementType.FunctionBlock)
                     {
                         FunctionBlocks.Where(x => x.RelativePath == Path.GetFileName(meInfo.parentElementName)).ToList().ForEach(x => x.ElementDetails.Selected = true);
                         DeleteSelection();
                     }
-                    if (meInfo.ElementType == ModifiedElementType.OutputMap)
+                    if (meInfo.ElementType == ModifiedElementType.DataMap)
                     {
                         IoBlocks.Where(x => x.RelativePath == Path.GetFileName(meInfo.parentElementName)).ToList().ForEach(x => x.ElementDetails.Selected = true);
                         DeleteSelection();
                     }
                     break;
-                case ModifiedEditorType.IO_Block:
+                case ModifiedEditorType.Mapping:
                     ClearSelection();
                     foreach (var ab in IoBlocks.Where(x => Path.GetFileNameWithoutExtension(x.RelativePath) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
                     {
@@ -1992,22 +1993,22 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     }
                     break;
                     
-                case ModifiedEditorType.FB:
+                case ModifiedEditorType.InternalVariable:
                     ClearSelection();
                     foreach (var ab in FunctionBlocks.Where(x => Path.GetFileNameWithoutExtension(x.RelativePath) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
                     {
                         switch (meInfo.ElementType)
                         {
-                            case ModifiedElementType.DataInput:
+                            case ModifiedElementType.DataIn:
                                 ab.ElementDetails.DataInModels.RemoveAll(x => x.DataName == meInfo.OldName);
                                 break;
-                            case ModifiedElementType.DataOutput:
+                            case ModifiedElementType.DataOut:
                                 ab.ElementDetails.DataOutModels.RemoveAll(x => x.DataName == meInfo.OldName);
                                 break;
-                            case ModifiedElementType.EventInput:
+                            case ModifiedElementType.EventIn:
                                 ab.ElementDetails.EventInModels.RemoveAll(x => x.EventName == meInfo.OldName);
                                 break;
-                            case ModifiedElementType.EventOutput:
+                            case ModifiedElementType.EventOut:
                                 ab.ElementDetails.EventOutModels.RemoveAll(x => x.EventName == meInfo.OldName);
                                 break;
                         }
@@ -2048,13 +2049,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 case ModifiedEditorType.ApplicationBlock:
 
                     break;
-                case ModifiedEditorType.IO_Block:
+                case ModifiedEditorType.Mapping:
 
                     break;
-                case ModifiedEditorType.FB:
+                case ModifiedEditorType.InternalVariable:
 
                     break;
-                case ModifiedEditorType.ActiveProject:
+                case ModifiedEditorType.ProjectItems:
 
                     break;
             }
@@ -2106,13 +2107,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
             foreach (var con in abcb)
             {
                 _UndoAction.ConnectorsUndoStack.Push(con);                
-                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.ConnectorRemoved);                
+                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveConnector);                
             }
 
             foreach (var ab in tempFbs)
             {
                 _UndoAction.FunctionBlockUndoStack.Push(ab);                
-                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.FbRemoved);               
+                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);               
             }
 
             var tempIoBlocks = IoBlocks.Where(entry => entry.ElementDetails.Selected).ToList();
@@ -2127,13 +2128,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     EventType = ModifiedEventType.Delete,
                     parentElementName = instanceName,
                     EditorType = ModifiedEditorType.ApplicationBlock,
-                    ElementType = ModifiedElementType.OutputMap
+                    ElementType = ModifiedElementType.DataMap
 
                 };
                 _eventAggregator.GetEvent<ElementModified>().Publish(newEntry);
                 DocumentUpdate.UpdateAfterDeleteEvent(newEntry);
                 _UndoAction.IoBlockUndoStack.Push(port);
-                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.PortRemoved);                
+                _UndoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveIoBlock);                
             }
 
             FunctionBlocks.RemoveAll(entry => entry.ElementDetails.Selected);

@@ -187,13 +187,13 @@ namespace BrivoVia.EditorsModule.Services.Controls
         {
             switch (source)
             {
-                case VariableSource.All:
+                case VariableSource.AllVariables:
                     return _allVariables;
-                case VariableSource.Input:
+                case VariableSource.InputVariables:
                     return _inputVariables;
-                case VariableSource.Output:
+                case VariableSource.OutputVariables:
                     return _outputVariables;
-                case VariableSource.Internal:
+                case VariableSource.InternalVariables:
                     return _internalVariables;
                 default:
                     return null;
@@ -218,7 +218,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             _eventAggregator.GetEvent<DeleteInternalVariable>().Publish(new InterfaceElementInfo{
                 ParentId = deletedLines.FunctionBlockId,
                 EntryId = deletedLines.Id,
-                EntryType = InterfaceEntryType.InterfaceEntry
+                EntryType = InterfaceEntryType.InternalVariable
             });
 
             //Clear the propertygrid
@@ -234,7 +234,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         /// </summary>
         private void VariableChanged(InterfaceElementInfo obj)
         {
-            if(obj.EntryType == InterfaceEntryType.Input || obj.EntryType == InterfaceEntryType.Output)
+            if(obj.EntryType == InterfaceEntryType.InputVariable || obj.EntryType == InterfaceEntryType.OutputVariable)
             {
                 var entry = _allVariables.FirstOrDefault(v => v.Id == obj.EntryId);
                 if (entry == null)
@@ -281,7 +281,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         {
             var internalVar = _variableFactory.CreateExport().Value;
 
-            internalVar.EntryType = InterfaceEntryType.InterfaceEntry;
+            internalVar.EntryType = InterfaceEntryType.InternalVariable;
             internalVar.FunctionBlockId = obj.ParentId;
             internalVar.DataName = obj.NewValue;
             internalVar.DataType = AllDataTypes.NONE;
@@ -295,25 +295,25 @@ namespace BrivoVia.EditorsModule.Services.Controls
         {
             // Other entry types are ignored, so internal variables arrive only through
             // AddInternalVariable.
-            if (obj.EntryType != InterfaceEntryType.Input && obj.EntryType != InterfaceEntryType.Output)
+            if (obj.EntryType != InterfaceEntryType.InputVariable && obj.EntryType != InterfaceEntryType.OutputVariable)
                 return;
 
             var internalVar = _variableFactory.CreateExport().Value;
 
             // Stored as InterfaceEntry whatever the incoming type. The Input or Output distinction
             // is kept only by which list holds the variable.
-            internalVar.EntryType = InterfaceEntryType.InterfaceEntry;
+            internalVar.EntryType = InterfaceEntryType.InternalVariable;
             internalVar.FunctionBlockId = obj.ParentId;
             internalVar.DataName = obj.NewValue;
             internalVar.DataType = AllDataTypes.NONE;
             internalVar.Id = obj.EntryId;
 
-            if (obj.EntryType == InterfaceEntryType.Input)
+            if (obj.EntryType == InterfaceEntryType.InputVariable)
             {
                 _inputVariables.Add(internalVar);
             }
 
-            if (obj.EntryType == InterfaceEntryType.Output)
+            if (obj.EntryType == InterfaceEntryType.OutputVariable)
             {
                 _outputVariables.Add(internalVar);
             }
@@ -333,7 +333,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             foreach (var variable in variablesSource)
             {
                 var newVar = _variableFactory.CreateExport().Value;
-                newVar.EntryType = InterfaceEntryType.InterfaceEntry;
+                newVar.EntryType = InterfaceEntryType.InternalVariable;
                 newVar.FunctionBlockId = functionBlockId;
                 newVar.LoadData(variable);
 
@@ -347,7 +347,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             foreach (var variable in variablesSource)
             {
                 var newVar = _variableFactory.CreateExport().Value;
-                newVar.EntryType = InterfaceEntryType.InterfaceEntry;
+                newVar.EntryType = InterfaceEntryType.InternalVariable;
                 newVar.FunctionBlockId = functionBlockId;
                 newVar.LoadData(variable);
 
@@ -361,7 +361,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             foreach (var variable in variablesSource)
             {
                 var newVar = _variableFactory.CreateExport().Value;
-                newVar.EntryType = InterfaceEntryType.InterfaceEntry;
+                newVar.EntryType = InterfaceEntryType.InternalVariable;
                 newVar.FunctionBlockId = functionBlockId;
                 newVar.LoadData(variable);
 

@@ -67,7 +67,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private void ElementChangedHandler(StateMachineElementInfo obj)
         {
             // Start state changed
-            if (obj.EntryType == StateMachineElementType.State && obj.PropertyType == StateMachineElementPropertyType.StartState &&
+            if (obj.EntryType == StateMachineElementType.State && obj.PropertyType == StateMachineElementPropertyType.SetStartState &&
                 obj.NewValue == bool.TrueString)
             {
                 // The originating state is excluded by id, so it keeps its new true value.

@@ -201,11 +201,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             Terminal sourceTerminal = null;
             // Whichever of the two terminals is the Output becomes the source; if neither is,
             // Source stays unset and the first point becomes a loose end in LoadPoints.
-            if (connector.Terminal.Type == TerminalType.Output)
+            if (connector.Terminal.Type == TerminalType.Source)
             {
                 sourceTerminal = connector.Terminal;
             }
-            else if (connector.Terminal1.Type == TerminalType.Output)
+            else if (connector.Terminal1.Type == TerminalType.Source)
             {
                 sourceTerminal = connector.Terminal1;
             }
@@ -227,11 +227,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             }
 
             Terminal destinationTerminal = null;
-            if (connector.Terminal.Type == TerminalType.Input)
+            if (connector.Terminal.Type == TerminalType.Destination)
             {
                 destinationTerminal = connector.Terminal;
             }
-            else if (connector.Terminal1.Type == TerminalType.Input)
+            else if (connector.Terminal1.Type == TerminalType.Destination)
             {
                 destinationTerminal = connector.Terminal1;
             }
@@ -310,7 +310,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             switch (aep.Type)
             {
-                case ApplicationEventType.ChangeElementQName:
+                case ApplicationEventType.EndPointMoved:
                     // Qualified names are only unique within one application, so renames from
                     // other applications are ignored.
                     if (_appId != aep.AppId)
@@ -330,7 +330,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         ConnectToDestination(_endPoints.GetEndPointConnectionPoint(aep.ElementQualifiedName), true);
                     }
                     break;
-                case ApplicationEventType.ElementMoved:
+                case ApplicationEventType.EndPointAdded:
                     // Suppresses change notifications while this connector follows a moved
                     // element; the move itself is the reported change.
                     _loading = true;
@@ -397,20 +397,20 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (obj.Type)
             {
-                case AppConnectorEventType.PointChanged:
+                case AppConnectorEventType.EndMove:
                     // Duplicates are removed first so that regenerated segments have no
                     // zero-length pieces, then collinear neighbours are merged.
                     RemoveAllPointDuplicates();
                     RegenerateSegments();
                     JoinSegments();
                     break;
-                case AppConnectorEventType.SplitSegment:
+                case AppConnectorEventType.SegmentSplit:
                     SplitSegment(obj.SegmentId, obj.PointValue);
                     break;
-                case AppConnectorEventType.AlignSegment:
+                case AppConnectorEventType.Move:
                     AlignSegments(obj.PointId);
                     break;
-                case AppConnectorEventType.CleanSegments:
+                case AppConnectorEventType.SegmentMove:
                     RemoveAllPointDuplicates();
                     RegenerateSegments();
                     JoinSegments();
@@ -438,8 +438,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // survives reattachment.
             var sourceLen = GetSegmentLen(SegmentBehaviour.Source);
 
-            RemovePathPoints(ConnectorPointType.FloatingMouse);
-            RemovePathPoints(ConnectorPointType.StartPoint);
+            RemovePathPoints(ConnectorPointType.FloatingPoint);
+            RemovePathPoints(ConnectorPointType.ClampedPoint);
 
             var firstPoint = Points.FirstOrDefault();
 
@@ -455,8 +455,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 destinationPoint.Y = firstPoint?.Y ?? sourcePoint.Y;
             }
 
-            destinationPoint.PointType = ConnectorPointType.StartPoint;
-            destinationPoint.Behaviour = ConnectorPointBehaviour.Source;
+            destinationPoint.PointType = ConnectorPointType.ClampedPoint;
+            destinationPoint.Behaviour = ConnectorPointBehaviour.ClampedSource;
 
             Points.Insert(0, destinationPoint);
             var secondPoint = PointFactory.CreateExport().Value;
@@ -465,8 +465,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             secondPoint.Y = sourcePoint.Y;
             // Stops the stub corner from being dragged closer than MinConnectorLen to the element.
             secondPoint.MinX = sourcePoint.X + MinConnectorLen;
-            secondPoint.PointType = ConnectorPointType.StartPoint;
-            secondPoint.Behaviour = ConnectorPointBehaviour.ElementSource;
+            secondPoint.PointType = ConnectorPointType.ClampedPoint;
+            secondPoint.Behaviour = ConnectorPointBehaviour.MarginalMin;
 
             // Each Insert(0, …) pushes the previous one right, so the final order is anchor, stub
             // corner, path point.
@@ -477,8 +477,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             firstPointSource.Initialize(Id, _appId);
             firstPointSource.X = sourcePoint.X;
             firstPointSource.Y = sourcePoint.Y;
-            firstPointSource.PointType = ConnectorPointType.StartPoint;
-            firstPointSource.Behaviour = ConnectorPointBehaviour.Fixed;
+            firstPointSource.PointType = ConnectorPointType.ClampedPoint;
+            firstPointSource.Behaviour = ConnectorPointBehaviour.NoBehaviour;
             Points.Insert(0, firstPointSource);
 
             // Any diagonal step left between the new start and the old path is replaced by an
@@ -495,8 +495,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             var destinationLen = GetSegmentLen(SegmentBehaviour.Destination);
 
-            RemovePathPoints(ConnectorPointType.FloatingMouse);
-            RemovePathPoints(ConnectorPointType.End);
+            RemovePathPoints(ConnectorPointType.FloatingPoint);
+            RemovePathPoints(ConnectorPointType.FreePoint);
 
             var lastPoint = Points.LastOrDefault();
             var destinationEndPoint = PointFactory.CreateExport().Value;
@@ -511,8 +511,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 destinationEndPoint.Y = lastPoint?.Y ?? destinationPoint.Y;
             }
 
-            destinationEndPoint.PointType = ConnectorPointType.End;
-            destinationEndPoint.Behaviour = ConnectorPointBehaviour.Source;
+            destinationEndPoint.PointType = ConnectorPointType.FreePoint;
+            destinationEndPoint.Behaviour = ConnectorPointBehaviour.ClampedSource;
 
             Points.Add(destinationEndPoint);
 
@@ -523,16 +523,16 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // Stops the stub corner from being dragged closer than MinConnectorLen to the
             // destination element.
             secondPointDestination.MaxX = destinationPoint.X - MinConnectorLen;
-            secondPointDestination.PointType = ConnectorPointType.End;
-            secondPointDestination.Behaviour = ConnectorPointBehaviour.ElementDestination;
+            secondPointDestination.PointType = ConnectorPointType.FreePoint;
+            secondPointDestination.Behaviour = ConnectorPointBehaviour.MarginalMax;
             Points.Add(secondPointDestination);
 
             var firstPointSource = PointFactory.CreateExport().Value;
             firstPointSource.Initialize(Id, _appId);
             firstPointSource.X = destinationPoint.X;
             firstPointSource.Y = destinationPoint.Y;
-            firstPointSource.PointType = ConnectorPointType.End;
-            firstPointSource.Behaviour = ConnectorPointBehaviour.Fixed;
+            firstPointSource.PointType = ConnectorPointType.FreePoint;
+            firstPointSource.Behaviour = ConnectorPointBehaviour.NoBehaviour;
             Points.Add(firstPointSource);
 
             RegenerateIntermediarPoints();
@@ -588,39 +588,39 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (dragPoint.Behaviour)
             {
-                case ConnectorPointBehaviour.ElementSource:
+                case ConnectorPointBehaviour.MarginalMin:
                     // Dragging the source stub corner moves the first Source-behaviour point to
                     // the same X, keeping the segment between them vertical.
-                    var element = Points.FirstOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.Source);
+                    var element = Points.FirstOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.ClampedSource);
                     if (element != null)
                     {
                         element.X = dragPoint.X; 
                     }
                     break;
-                case ConnectorPointBehaviour.ElementDestination:
+                case ConnectorPointBehaviour.MarginalMax:
                     // LastOrDefault because the destination-side Source point is the one nearest
                     // the end of Points.
-                    var element1 = Points.LastOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.Source);
+                    var element1 = Points.LastOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.ClampedSource);
                     if (element1 != null)
                     {
                         element1.X = dragPoint.X;
                     }
                     break;
-                case ConnectorPointBehaviour.No:
+                case ConnectorPointBehaviour.Movable:
                     foreach (var segment in Segments)
                     {
                         if (segment.StartPoint.Id == pointId)
                         {
                             // Only free or Source neighbours are moved; fixed anchors and stub
                             // corners keep their position.
-                            if (segment.EndPoint.Behaviour == ConnectorPointBehaviour.No || segment.EndPoint.Behaviour == ConnectorPointBehaviour.Source)
+                            if (segment.EndPoint.Behaviour == ConnectorPointBehaviour.Movable || segment.EndPoint.Behaviour == ConnectorPointBehaviour.ClampedSource)
                             {
-                                if (segment.Behaviour == SegmentBehaviour.VerticalSegment)
+                                if (segment.Behaviour == SegmentBehaviour.Horizontal)
                                 {
                                     segment.EndPoint.Y = segment.StartPoint.Y;
                                 }
 
-                                if (segment.Behaviour == SegmentBehaviour.HorizontalSegment)
+                                if (segment.Behaviour == SegmentBehaviour.Vertical)
                                 {
                                     segment.EndPoint.X = segment.StartPoint.X;
                                 }
@@ -629,14 +629,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                         if (segment.EndPoint.Id == pointId)
                         {
-                            if (segment.StartPoint.Behaviour == ConnectorPointBehaviour.No || segment.StartPoint.Behaviour == ConnectorPointBehaviour.Source)
+                            if (segment.StartPoint.Behaviour == ConnectorPointBehaviour.Movable || segment.StartPoint.Behaviour == ConnectorPointBehaviour.ClampedSource)
                             {
-                                if (segment.Behaviour == SegmentBehaviour.VerticalSegment)
+                                if (segment.Behaviour == SegmentBehaviour.Horizontal)
                                 {
                                     segment.StartPoint.Y = segment.EndPoint.Y;
                                 }
 
-                                if (segment.Behaviour == SegmentBehaviour.HorizontalSegment)
+                                if (segment.Behaviour == SegmentBehaviour.Vertical)
                                 {
                                     segment.StartPoint.X = segment.EndPoint.X;
                                 }
@@ -671,7 +671,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                     if (previous.Behaviour == segment.Behaviour)
                     {
-                        if (previous.Behaviour == SegmentBehaviour.HorizontalSegment || previous.Behaviour == SegmentBehaviour.VerticalSegment)
+                        if (previous.Behaviour == SegmentBehaviour.Vertical || previous.Behaviour == SegmentBehaviour.Horizontal)
                         {
                             // The shared point is removed from Points as well, so a later
                             // RegenerateSegments does not split the segment again.
@@ -709,7 +709,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                     // Only points of type No are merged; start, end and intermediary points stay
                     // even when they coincide.
-                    if (previous.PointType == point.PointType && previous.PointType == ConnectorPointType.No && Math.Abs(previous.X - point.X) < Tolerance && Math.Abs(previous.Y - point.Y) < Tolerance)
+                    if (previous.PointType == point.PointType && previous.PointType == ConnectorPointType.FixedPoint && Math.Abs(previous.X - point.X) < Tolerance && Math.Abs(previous.Y - point.Y) < Tolerance)
                     {
                         Points.Remove(point);
                         RegenerateSegments();
@@ -734,21 +734,21 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                     // Segments whose ends are both fixed, stubs or anchors are not split, except a
                     // segment between two Source points.
-                    if (segment.StartPoint.Behaviour != ConnectorPointBehaviour.No && segment.EndPoint.Behaviour != ConnectorPointBehaviour.No && (segment.StartPoint.Behaviour != ConnectorPointBehaviour.Source || segment.EndPoint.Behaviour != ConnectorPointBehaviour.Source)) return;
+                    if (segment.StartPoint.Behaviour != ConnectorPointBehaviour.Movable && segment.EndPoint.Behaviour != ConnectorPointBehaviour.Movable && (segment.StartPoint.Behaviour != ConnectorPointBehaviour.ClampedSource || segment.EndPoint.Behaviour != ConnectorPointBehaviour.ClampedSource)) return;
                     switch (segment.Behaviour)
                     {
-                        case SegmentBehaviour.VerticalSegment:
+                        case SegmentBehaviour.Horizontal:
                             // The split point is projected onto the segment's line so that both
                             // halves stay orthogonal.
                             splitPoint.Y = segment.StartPoint.Y;
                             break;
-                        case SegmentBehaviour.HorizontalSegment:
+                        case SegmentBehaviour.Vertical:
                             splitPoint.X = segment.StartPoint.X;
                             break;
                         case SegmentBehaviour.Source:
                         case SegmentBehaviour.Destination:
-                        case SegmentBehaviour.Invalid:
-                        case SegmentBehaviour.NoBehaviour:
+                        case SegmentBehaviour.Wrong:
+                        case SegmentBehaviour.Dot:
                             return;
                     }
 
@@ -763,8 +763,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         nextPoint.Initialize(Id, _appId);
                         nextPoint.X = splitPoint.X;
                         nextPoint.Y = splitPoint.Y;
-                        nextPoint.Behaviour = ConnectorPointBehaviour.No;
-                        nextPoint.PointType = ConnectorPointType.No;
+                        nextPoint.Behaviour = ConnectorPointBehaviour.Movable;
+                        nextPoint.PointType = ConnectorPointType.FixedPoint;
 
                         // Two identical free points are inserted before the segment's end point;
                         // dragging one apart from the other then creates a new bend.
@@ -774,8 +774,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         nextPoint.Initialize(Id, _appId);
                         nextPoint.X = splitPoint.X;
                         nextPoint.Y = splitPoint.Y;
-                        nextPoint.Behaviour = ConnectorPointBehaviour.No;
-                        nextPoint.PointType = ConnectorPointType.No;
+                        nextPoint.Behaviour = ConnectorPointBehaviour.Movable;
+                        nextPoint.PointType = ConnectorPointType.FixedPoint;
                         Points.Insert(Points.IndexOf(point), nextPoint);
 
                         // Returns right after inserting, because enumerating Segments or the Where
@@ -816,12 +816,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // A segment ending at the source stub corner is the source stub, and one starting
                 // at the destination stub corner is the destination stub; GetSegmentLen finds stub
                 // lengths by these behaviours.
-                if (segment.EndPoint.Behaviour == ConnectorPointBehaviour.ElementSource)
+                if (segment.EndPoint.Behaviour == ConnectorPointBehaviour.MarginalMin)
                 {
                     segment.Behaviour = SegmentBehaviour.Source;
                 }
 
-                if (segment.StartPoint.Behaviour == ConnectorPointBehaviour.ElementDestination)
+                if (segment.StartPoint.Behaviour == ConnectorPointBehaviour.MarginalMax)
                 {
                     segment.Behaviour = SegmentBehaviour.Destination;
                 }
@@ -854,7 +854,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private void RegenerateIntermediarPoints()
         {
             // Old corners are removed first so that they are recomputed for the current positions.
-            RemovePathPoints(ConnectorPointType.Intermediary);
+            RemovePathPoints(ConnectorPointType.IntermediaryPoint);
             var stop = true;
             while (stop)
             {
@@ -870,7 +870,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         newPoint.Initialize(Id, _appId);
                         newPoint.X = left.X;
                         newPoint.Y = right.Y;
-                        newPoint.PointType = ConnectorPointType.Intermediary;
+                        newPoint.PointType = ConnectorPointType.IntermediaryPoint;
 
                         Points.Insert(i, newPoint);
                         stop = true;
@@ -900,9 +900,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void MousePointsToFreePoints()
         {
-            foreach (var pointVm in Points.Where(pt => pt.PointType == ConnectorPointType.FloatingMouse))
+            foreach (var pointVm in Points.Where(pt => pt.PointType == ConnectorPointType.FloatingPoint))
             {
-                pointVm.PointType = ConnectorPointType.No;
+                pointVm.PointType = ConnectorPointType.FixedPoint;
             }
         }
 
@@ -944,7 +944,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             tei.MousePoint.X = _snapService.SnapHorizontalValue(tei.MousePoint.X);
             tei.MousePoint.Y = _snapService.SnapVerticalValue(tei.MousePoint.Y);
 
-            RemovePathPoints(ConnectorPointType.FloatingMouse);
+            RemovePathPoints(ConnectorPointType.FloatingPoint);
             var dragFloatingYAxis = Keyboard.IsKeyDown(Key.LeftShift);
 
             if (_sourceToDestination)
@@ -959,13 +959,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 {
                     // A Source point is a stub's path point and is not doubled; only its Y follows
                     // the mouse.
-                    if (lastPoint.Behaviour != ConnectorPointBehaviour.Source)
+                    if (lastPoint.Behaviour != ConnectorPointBehaviour.ClampedSource)
                     {
                         var newPoint = PointFactory.CreateExport().Value;
                         newPoint.Initialize(Id, _appId);
                         newPoint.X = dragFloatingYAxis ? lastPoint.X : tei.MousePoint.X;
                         newPoint.Y = dragFloatingYAxis ? tei.MousePoint.Y : lastPoint.Y;
-                        newPoint.PointType = ConnectorPointType.FloatingMouse;
+                        newPoint.PointType = ConnectorPointType.FloatingPoint;
                         Points.Add(newPoint);
                     }
                     else
@@ -978,7 +978,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 floatingPoint.Initialize(Id, _appId);
                 floatingPoint.X = tei.MousePoint.X;
                 floatingPoint.Y = tei.MousePoint.Y;
-                floatingPoint.PointType = ConnectorPointType.FloatingMouse;
+                floatingPoint.PointType = ConnectorPointType.FloatingPoint;
                 Points.Add(floatingPoint);
 
             }
@@ -992,13 +992,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                 if (firstPoint != null)
                 {
-                    if (firstPoint.Behaviour != ConnectorPointBehaviour.Source)
+                    if (firstPoint.Behaviour != ConnectorPointBehaviour.ClampedSource)
                     {
                         var newPoint = PointFactory.CreateExport().Value;
                         newPoint.Initialize(Id, _appId);
                         newPoint.X = dragFloatingYAxis ? firstPoint.X : tei.MousePoint.X;
                         newPoint.Y = dragFloatingYAxis ? tei.MousePoint.Y : firstPoint.Y;
-                        newPoint.PointType = ConnectorPointType.FloatingMouse;
+                        newPoint.PointType = ConnectorPointType.FloatingPoint;
                         // Preview points are put at the front because the path grows backwards
                         // from the destination.
                         Points.Insert(0, newPoint);
@@ -1013,7 +1013,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 floatingPoint.Initialize(Id, _appId);
                 floatingPoint.X = tei.MousePoint.X;
                 floatingPoint.Y = tei.MousePoint.Y;
-                floatingPoint.PointType = ConnectorPointType.FloatingMouse;
+                floatingPoint.PointType = ConnectorPointType.FloatingPoint;
                 Points.Insert(0, floatingPoint);
             }
 
@@ -1031,8 +1031,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             ReadConnectorType(ep);
             // These interface entry types attach the connector at its source end; all others
             // attach it at the destination end.
-            if (ep.ElementType == InterfaceEntryType.InputDataFlow || ep.ElementType == InterfaceEntryType.InputEvent ||
-                ep.ElementType == InterfaceEntryType.OutputFlowMultiplexer)
+            if (ep.ElementType == InterfaceEntryType.OutputVariable || ep.ElementType == InterfaceEntryType.OutEvent ||
+                ep.ElementType == InterfaceEntryType.Plug)
             {
                 Source = ep.QualifiedName;
                 SourceDataType = ep.DataType;
@@ -1053,7 +1053,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             IsConnected = !string.IsNullOrEmpty(Source) && !string.IsNullOrEmpty(Destination);
             if (_isConnected)
             {
-                RemovePathPoints(ConnectorPointType.FloatingMouse);
+                RemovePathPoints(ConnectorPointType.FloatingPoint);
                 _eventAggregator.GetEvent<ExitToolMode>().Publish(new ToolEventInfo(){ Type = ToolType.AddConnectionEndPoint});
             }
         }
@@ -1062,16 +1062,16 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             switch (ep.ElementType)
             {
-                case InterfaceEntryType.InputEvent:
-                case InterfaceEntryType.OutputEvent:
+                case InterfaceEntryType.OutEvent:
+                case InterfaceEntryType.InEvent:
                     ConnectorType = AppConnectorType.Event;
                     break;
-                case InterfaceEntryType.InputDataFlow:
-                case InterfaceEntryType.OutputDataFlow:
+                case InterfaceEntryType.OutputVariable:
+                case InterfaceEntryType.InputVariable:
                     ConnectorType = AppConnectorType.DataFlow;
                     break;
-                case InterfaceEntryType.InputFlowMultiplexer:
-                case InterfaceEntryType.OutputFlowMultiplexer:
+                case InterfaceEntryType.Socket:
+                case InterfaceEntryType.Plug:
                     ConnectorType = AppConnectorType.FunctionFlow;
                     break;
                 default:
@@ -1085,7 +1085,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var start = Points.FirstOrDefault(entry => entry.Id == pointId);
             if (start != null)
             {
-                start.PointType = ConnectorPointType.FloatingMouse;
+                start.PointType = ConnectorPointType.FloatingPoint;
             }
         }
 
@@ -1103,7 +1103,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload()
             {
                 AppId = _appId,
-                Type = ApplicationEventType.BlockChanged
+                Type = ApplicationEventType.Changed
             });
         }
     }

@@ -79,10 +79,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 switch (ElementType)
                 {
                     case InterfaceEntryType.InEvent:
-                    case InterfaceEntryType.InData:
+                    case InterfaceEntryType.InputVariable:
                         return HorizontalAlignment.Right;
                     case InterfaceEntryType.OutEvent:
-                    case InterfaceEntryType.OutData:
+                    case InterfaceEntryType.OutputVariable:
                         return HorizontalAlignment.Left;
                     default:
                         return HorizontalAlignment.Center;
@@ -126,13 +126,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     // source allows fan-in.
                     IsTarget = (ElementType == InterfaceEntryType.InEvent) && (sourceCanFanIn || !Connected);
                     break;
-                case InterfaceEntryType.InData:
-                    IsTarget = (ElementType == InterfaceEntryType.OutData) && ((DataType == sourceDataType) || IsValidConnection.IsValidConnectors(sourceDataType, DataType));
+                case InterfaceEntryType.InputVariable:
+                    IsTarget = (ElementType == InterfaceEntryType.OutputVariable) && ((DataType == sourceDataType) || IsValidConnection.IsValidConnectors(sourceDataType, DataType));
                     break;
-                case InterfaceEntryType.OutData:
+                case InterfaceEntryType.OutputVariable:
                     // A data input takes one link at most and needs the same type or a type the
                     // validity check allows; a data output has no such limit.
-                    IsTarget = (ElementType == InterfaceEntryType.InData) && (!Connected) &&
+                    IsTarget = (ElementType == InterfaceEntryType.InputVariable) && (!Connected) &&
                                (((DataType == sourceDataType)) || IsValidConnection.IsValidConnectors(sourceDataType, DataType));
                     break;
                 // Other kinds, such as adapters, leave IsTarget as it is.
@@ -151,7 +151,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public void SetupForAnything()
         {
-            bool isType = ElementType == InterfaceEntryType.InEvent || ElementType == InterfaceEntryType.InData;
+            bool isType = ElementType == InterfaceEntryType.InEvent || ElementType == InterfaceEntryType.InputVariable;
 
             IsSource = isType ? !Connected : true;
             IsTarget = false;

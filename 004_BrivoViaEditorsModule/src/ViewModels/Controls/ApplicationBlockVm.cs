@@ -307,18 +307,18 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 					var terminalSplit = conn.Source.Split('.');
 					entry.Terminal.FunctionBlock = terminalSplit[0];
 					entry.Terminal.InterfaceElement = terminalSplit[1];
-					entry.Terminal.MinLength = conn.GetSegmentLen(SegmentBehaviour.Terminal).ToString(CultureInfo.InvariantCulture);
-					entry.Terminal.Type = TerminalType.Out;
+					entry.Terminal.MinLength = conn.GetSegmentLen(SegmentBehaviour.Source).ToString(CultureInfo.InvariantCulture);
+					entry.Terminal.Type = TerminalType.Source;
 				}
 				if (!string.IsNullOrEmpty(conn.Destination))
 				{
 					var terminalSplit = conn.Destination.Split('.');
 					entry.Terminal1.FunctionBlock = terminalSplit[0];
 					entry.Terminal1.InterfaceElement = terminalSplit[1];
-					entry.Terminal1.MinLength = conn.GetSegmentLen(SegmentBehaviour.Terminal1).ToString(CultureInfo.InvariantCulture);
-					entry.Terminal1.Type = TerminalType.In;
+					entry.Terminal1.MinLength = conn.GetSegmentLen(SegmentBehaviour.Destination).ToString(CultureInfo.InvariantCulture);
+					entry.Terminal1.Type = TerminalType.Destination;
 				}
-				foreach (var point in conn.Points.Where(point => point.PointType == ConnectorPointType.StartLocation || point.PointType == ConnectorPointType.EndLocation))
+				foreach (var point in conn.Points.Where(point => point.PointType == ConnectorPointType.FixedPoint || point.PointType == ConnectorPointType.EndPoint))
 				{
 					entry.Points.Add(new Location {X = point.X.ToString(CultureInfo.InvariantCulture), Y = point.Y.ToString(CultureInfo.InvariantCulture)});
 				}
@@ -329,7 +329,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 				if (!entry.Points.Any())
 				{
 					//Some connectors doesn't have the start and end points defined!!!
-					var tempPoints = conn.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.Anchored).ToList();
+					var tempPoints = conn.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.ClampedSource).ToList();
 					if (tempPoints.Count == 2)
 					{
 						var ptone = tempPoints[0];
@@ -364,7 +364,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 				string path;
 				// For built-in maps the path is built from the map type plus ".map", and it is
 				// also written back to the view model.
-				if (port.MapType == DataMapType.BuiltIn)
+				if (port.MapType == DataMapType.BrivoVia)
 				{
 					path = port.ElementDetails.MapTypes.ToString() + ".map";
 					port.RelativePath = path;
@@ -448,7 +448,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			ApplicationType = appBlock.Name;
 			Comment = appBlock.Comment;
 			// An unknown or empty target string falls back to Software. The parse ignores case.
-			Target = Enum.TryParse<ApplicationBlockTarget>(appBlock.Target, true, out ApplicationBlockTarget value) ? value : ApplicationBlockTarget.Software;
+			Target = Enum.TryParse<ApplicationBlockTarget>(appBlock.Target, true, out ApplicationBlockTarget value) ? value : ApplicationBlockTarget.Core;
 			Manager.AppId = ApplicationId;
 			foreach (var fb in appBlock.FunctionBlocks)
 			{
@@ -466,7 +466,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			}
 			foreach (var ds in appBlock.Settings)
 			{
-				Manager.SetFunctionBlockDataValue(ds.FunctionBlock, ds.InterfaceElement, ds.Value, ds.Type, ValueSourceType.Set);
+				Manager.SetFunctionBlockDataValue(ds.FunctionBlock, ds.InterfaceElement, ds.Value, ds.Type, ValueSourceType.Configuration);
 			}
 
 			var selectFunctionBlock = FunctionBlocks.Select(fb => fb.Left);
@@ -580,7 +580,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			EventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
 			{
 				AppId = ApplicationId,
-				Type = ApplicationEventType.ABChanged
+				Type = ApplicationEventType.Changed
 			});
 		}
 
@@ -778,18 +778,18 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 					var terminalSplit = conn.Source.Split('.');
 					entry.Terminal.FunctionBlock = terminalSplit[0];
 					entry.Terminal.InterfaceElement = terminalSplit[1];
-					entry.Terminal.MinLength = conn.GetSegmentLen(SegmentBehaviour.Terminal).ToString(CultureInfo.InvariantCulture);
-					entry.Terminal.Type = TerminalType.Out;
+					entry.Terminal.MinLength = conn.GetSegmentLen(SegmentBehaviour.Source).ToString(CultureInfo.InvariantCulture);
+					entry.Terminal.Type = TerminalType.Source;
 				}
 				if (!string.IsNullOrEmpty(conn.Destination))
 				{
 					var terminalSplit = conn.Destination.Split('.');
 					entry.Terminal1.FunctionBlock = terminalSplit[0];
 					entry.Terminal1.InterfaceElement = terminalSplit[1];
-					entry.Terminal1.MinLength = conn.GetSegmentLen(SegmentBehaviour.Terminal1).ToString(CultureInfo.InvariantCulture);
-					entry.Terminal1.Type = TerminalType.In;
+					entry.Terminal1.MinLength = conn.GetSegmentLen(SegmentBehaviour.Destination).ToString(CultureInfo.InvariantCulture);
+					entry.Terminal1.Type = TerminalType.Destination;
 				}
-				foreach (var point in conn.Points.Where(point => point.PointType == ConnectorPointType.StartLocation || point.PointType == ConnectorPointType.EndLocation))
+				foreach (var point in conn.Points.Where(point => point.PointType == ConnectorPointType.FixedPoint || point.PointType == ConnectorPointType.EndPoint))
 				{
 					entry.Points.Add(new Location { X = point.X.ToString(CultureInfo.InvariantCulture), Y = point.Y.ToString(CultureInfo.InvariantCulture) });
 				}
@@ -797,7 +797,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 				if (!entry.Points.Any())
 				{
 					//Some connectors doesn't have the start and end points defined!!!
-					var tempPoints = conn.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.Anchored).ToList();
+					var tempPoints = conn.Points.Where(pt => pt.Behaviour == ConnectorPointBehaviour.ClampedSource).ToList();
 					if (tempPoints.Count == 2)
 					{
 						var ptone = tempPoints[0];
@@ -828,7 +828,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			foreach (var port in Manager.SelectedIoBlocks)
 			{
 				string path;
-				if (port.MapType == DataMapType.BuiltIn)
+				if (port.MapType == DataMapType.BrivoVia)
 				{
 					path = port.ElementDetails.MapTypes.ToString() + ".map";
 					port.RelativePath = path;
@@ -919,7 +919,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
 			foreach (var data in appData.Settings)
 			{
-				Manager.SetFunctionBlockDataValue(data.FunctionBlock, data.InterfaceElement, data.Value, data.Type, ValueSourceType.Set);
+				Manager.SetFunctionBlockDataValue(data.FunctionBlock, data.InterfaceElement, data.Value, data.Type, ValueSourceType.Configuration);
 			}
 
 			_isRectangleSelectionEnable = true;

@@ -24,12 +24,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         public ObservableCollection<StateMachineAlgorithmVm> Algorithms => _codeManager.Algorithms;
 
         public ObservableCollection<InterfaceVariableModel> InternalVariables =>
-            _codeManager.GetVariables(VariableSource.Internal);
+            _codeManager.GetVariables(VariableSource.InternalVariables);
 
         public ObservableCollection<InterfaceVariableModel> InputVariables =>
-            _codeManager.GetVariables(VariableSource.Input);
+            _codeManager.GetVariables(VariableSource.InputVariables);
         public ObservableCollection<InterfaceVariableModel> OutputVariables =>
-            _codeManager.GetVariables(VariableSource.Output);
+            _codeManager.GetVariables(VariableSource.OutputVariables);
 
         public Guid FuntionblockId => _functionBlockId;
 
@@ -44,7 +44,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     return;
 
                 //ensure algorithm variable items are deselected
-                foreach (var item in _codeManager.GetVariables(VariableSource.Algorithm))
+                foreach (var item in _codeManager.GetVariables(VariableSource.AllVariables))
                     item.Selected = false;
 
                 SetProperty(ref _selectedAlgorithm, value);
@@ -140,7 +140,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // Inactive views leave the property grid alone so they do not overwrite another view's
             // selection.
             if (!IsActive) return;
-            var selected = _codeManager.GetVariables(VariableSource.Algorithm).Where(item => item.Selected)
+            var selected = _codeManager.GetVariables(VariableSource.AllVariables).Where(item => item.Selected)
                 .ToList();
             // With several variables selected, only the first is shown in the property grid; with
             // none, the algorithm itself is shown.
@@ -160,7 +160,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // subscribed.
             if (!IsActive) return;
 
-            foreach (var variable in _codeManager.GetVariables(VariableSource.Algorithm))
+            foreach (var variable in _codeManager.GetVariables(VariableSource.AllVariables))
             {
                 // Without Ctrl the clicked variable becomes the only selection; with Ctrl it is
                 // added and others stay selected.
@@ -213,7 +213,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void OnAlgorithmActive()
         {
-            foreach (var variable in _codeManager.GetVariables(VariableSource.Algorithm))
+            foreach (var variable in _codeManager.GetVariables(VariableSource.AllVariables))
             {
                 variable.Selected = false;
             }

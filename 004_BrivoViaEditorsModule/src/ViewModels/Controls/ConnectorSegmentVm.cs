@@ -77,11 +77,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             // Exact equality decides the kind, so ends that differ by any fraction stay Diagonal
             // and cannot be dragged.
-            Behaviour = SegmentBehaviour.Diagonal;
+            Behaviour = SegmentBehaviour.Wrong;
 
             if (start.X.Equals(end.X) && start.Y.Equals(end.Y))
             {
-                Behaviour = SegmentBehaviour.Singularity;
+                Behaviour = SegmentBehaviour.Dot;
             }
             else if (start.X.Equals(end.X))
             {
@@ -107,7 +107,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void MoveEnded(object sender)
         {
-            if(Behaviour == SegmentBehaviour.WeirdLocked || Behaviour == SegmentBehaviour.WeirdUnlocked)
+            if(Behaviour == SegmentBehaviour.Source || Behaviour == SegmentBehaviour.Destination)
             {
                 return;
             }
@@ -130,7 +130,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void PozitionChanged(double x, double y)
         {
-            if (Behaviour == SegmentBehaviour.WeirdLocked || Behaviour == SegmentBehaviour.WeirdUnlocked)
+            if (Behaviour == SegmentBehaviour.Source || Behaviour == SegmentBehaviour.Destination)
             {
                 return;
             }

@@ -255,7 +255,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         public bool ElementClicked()
         {
             #region Preconditions
-            if (EditorType != EditorType.ConnectionEditor)
+            if (EditorType != EditorType.InterfaceEditor)
                 return false;
             #endregion
 
@@ -279,8 +279,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         #region Event handlers
         public void Loaded(object sender, RoutedEventArgs args)
         {
-            // Positions are reported only in the monitor editors.
-            if(EditorType != EditorType.Monitor && EditorType != EditorType.MonitorBig)
+            // Positions are reported only in the application editor and monitor, which draw
+            // connections between the reported end points.
+            if(EditorType != EditorType.ApplicationEditor && EditorType != EditorType.ApplicationMonitor)
                 return;
 
             // Deferred to Input priority so that layout has run and TranslatePoint gives final
@@ -315,7 +316,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var position = control.TranslatePoint(new Point(0, 0), canvas);
             // Input events report a point 16 units to the right of the control's origin; every
             // other entry type reports the origin itself.
-            if (EntryType == InterfaceEntryType.InputEvent)
+            if (EntryType == InterfaceEntryType.OutEvent)
                 position = control.TranslatePoint(new Point(16, 0), canvas);
             EndPointPosition = position;
 

@@ -114,13 +114,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 EventConnections.Add(new InterfaceEventConnectorVm (_functionBlockService, _eventAggregator)
                     {
-                        ConnectorType = EConnectorType.EventInput
+                        ConnectorType = EConnectorType.Empty
                     });
             }
 
             EventConnections.Add(new InterfaceEventConnectorVm(_functionBlockService, _eventAggregator)
             {
-                ConnectorType = EConnectorType.EventOutput
+                ConnectorType = EConnectorType.EventConnection
             });
         }
 
@@ -132,7 +132,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 InterfaceEventConnectorVm connector = new InterfaceEventConnectorVm(_functionBlockService, _eventAggregator) 
                     { 
-                        ConnectorType = EConnectorType.Data,
+                        ConnectorType = EConnectorType.DataConnection,
                         FunctionBlockId = FunctionBlockId,
                         EventId = eventModel.Id,
                         DataId = item.Id,

@@ -166,8 +166,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     OldName = _oldName,
                     NewName = _eventName,
                     parentElementName = ParentElement,
-                    EditorType = RenameEditorType.Interface,
-                    ElementType = RenamedElementType.InterfaceEvent
+                    EditorType = RenameEditorType.FunctionBlock,
+                    ElementType = RenamedElementType.EventIn
                 };
                 // Connector references in application blocks are updated before RenameElement is
                 // published to other listeners.
@@ -219,7 +219,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (obj.ParentId != FunctionBlockId)
                 return;
-            if ((obj.EntryType != InterfaceEntryType.InternalVariable) && (obj.EntryType != InterfaceEntryType.InputParameter))
+            if ((obj.EntryType != InterfaceEntryType.OutputVariable) && (obj.EntryType != InterfaceEntryType.InputVariable))
                 return;
             if (obj.FiedType != InterfaceEntryFieldType.Name)
                 return;
@@ -283,9 +283,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public InterfaceMonitorInfo BuildMonitorRequest(MonitorRequestType reqType)
         {
-            if (reqType == MonitorRequestType.Watch && WatchSet)
+            if (reqType == MonitorRequestType.AddWatch && WatchSet)
                 return null;
-            if (reqType == MonitorRequestType.Unwatch && !WatchSet)
+            if (reqType == MonitorRequestType.RemoveWatch && !WatchSet)
                 return null;
             return new InterfaceMonitorInfo()
             {
@@ -305,12 +305,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             switch (obj.RequestType)
             {
-                case MonitorRequestType.Watch:
+                case MonitorRequestType.AddWatch:
                     WatchSet = obj.Succeded;
                     break;
                 // A successful unwatch also clears the shown value and resets its source to
                 // Default.
-                case MonitorRequestType.Unwatch:
+                case MonitorRequestType.RemoveWatch:
                     if (obj.Succeded)
                     {
                         WatchSet = false;
@@ -318,10 +318,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         MonitorValue = string.Empty;
                     }
                     break;
-                case MonitorRequestType.Read:
+                case MonitorRequestType.ValueReceived:
                     if (obj.Succeded)
                     {
-                        ValueSourceType = ValueSourceType.Received;
+                        ValueSourceType = ValueSourceType.Monitor;
                         MonitorValue = obj.Value;
                     }
                     break;

@@ -136,7 +136,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 if (_arraySize == value)
                     return;
                 SetProperty(ref _arraySize, value);
-                UpdateInterfaceElement(InterfaceEntryFieldType.Size, value);
+                UpdateInterfaceElement(InterfaceEntryFieldType.ArraySize, value);
             }
         }
 
@@ -170,10 +170,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 if (_dataValue == value)
                     return;
                 SetProperty(ref _dataValue, value);
-                // The live value is pushed as an element update only in the Monitor editor; other
-                // editors keep it local.
-                if (EditorType == EditorType.Monitor)
-                    UpdateInterfaceElement(InterfaceEntryFieldType.Value, value);
+                // The value is pushed as an element update only in the application editor, which
+                // stores it as the input's setting; other editors keep it local.
+                if (EditorType == EditorType.ApplicationEditor)
+                    UpdateInterfaceElement(InterfaceEntryFieldType.DataValue, value);
             }
         }
 
@@ -189,10 +189,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     return;
                 SetProperty(ref _forcedValue, value);
 
-                // In the MonitorBig editor, changing the forced value sends a force request
+                // In the application monitor, changing the forced value sends a force request
                 // straight away.
-                if (EditorType == EditorType.MonitorBig)
-                    MonitorRequestHandler(MonitorRequestType.ForceSet);
+                if (EditorType == EditorType.ApplicationMonitor)
+                    MonitorRequestHandler(MonitorRequestType.ForceValue);
             }
         }
 
@@ -295,8 +295,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 info.OldName = _oldName;
                 info.NewName = _dataName;
                 info.parentElementName = ParentElement;
-                info.EditorType = RenameEditorType.Editor;
-                info.ElementType = RenamedElementType.AppBlockInstanceConnector;
+                info.EditorType = RenameEditorType.FunctionBlock;
+                info.ElementType = RenamedElementType.DataIn;
                 // The document is updated first, then the application view is notified through the
                 // RenameElement event.
                 UpdateDoucment.AppBlockConnectorsUpdate(info);
@@ -392,8 +392,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public InterfaceMonitorInfo BuildMonitorRequest(MonitorRequestType reqType)
         {
-            if ((reqType == MonitorRequestType.WactchSet && WatchSet) ||
-                (reqType == MonitorRequestType.WatchReset && !WatchSet))
+            if ((reqType == MonitorRequestType.AddWatch && WatchSet) ||
+                (reqType == MonitorRequestType.RemoveWatch && !WatchSet))
                 return null;
 
             InterfaceMonitorInfo info = new InterfaceMonitorInfo()
@@ -418,22 +418,22 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (obj.RequestType)
             {
-                case MonitorRequestType.WactchSet:
+                case MonitorRequestType.AddWatch:
                     WatchSet = obj.Succeded;
                     break;
-                case MonitorRequestType.WatchReset:
+                case MonitorRequestType.RemoveWatch:
                     if (obj.Succeded)
                     {
                         WatchSet = false;
                         // After the watch is removed, the displayed value falls back to the
                         // default, coloured as a configuration value or as an initial value
                         // depending on where it came from.
-                        ValueSourceType = _fromConfiguration ? ValueSourceType.CfgValue
-                                                             : ValueSourceType.InitValue;
+                        ValueSourceType = _fromConfiguration ? ValueSourceType.Configuration
+                                                             : ValueSourceType.Default;
                         MonitorValue = DataValue;
                     }
                     break;
-                case MonitorRequestType.ForceSet:
+                case MonitorRequestType.ForceValue:
                     if (!obj.Succeded)
                     {
                         // A rejected force clears the forced value. This runs through the setter,
@@ -441,18 +441,18 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         ForceValue = string.Empty;
                     }
                     break;
-                case MonitorRequestType.ForceReset:
+                case MonitorRequestType.RemoveValue:
                     if (obj.Succeded)
                     {
                         MonitorValue = DataValue;
                     }
                     break;
-                case MonitorRequestType.RequestMonitor:
+                case MonitorRequestType.ValueReceived:
                     if (obj.Succeded)
                     {
                         MonitorValue = obj.Value;
-                        ValueSourceType = obj.Forced ? ValueSourceType.UserValue
-                                                     : ValueSourceType.MonitorValue;
+                        ValueSourceType = obj.Forced ? ValueSourceType.Forced
+                                                     : ValueSourceType.Monitor;
                     }
                     break;
             }
@@ -465,9 +465,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         public void SetDefaultValue(string value, ValueSourceType sourceType)
         {
             // We want to preserve InitValue
-            if (sourceType == ValueSourceType.CfgValue && value == _dataValue)
+            if (sourceType == ValueSourceType.Configuration && value == _dataValue)
                 return;
-            _fromConfiguration = sourceType == ValueSourceType.CfgValue;
+            _fromConfiguration = sourceType == ValueSourceType.Configuration;
             SetProperty(ref _dataValue, value);
             MonitorValue = _dataValue;
             ValueSourceType = sourceType;

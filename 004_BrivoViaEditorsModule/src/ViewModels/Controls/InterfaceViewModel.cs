@@ -186,7 +186,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // Setting Color here runs UpdateColors over the collections, so they must already
             // exist above.
             Color = Brushes.Purple;
-            _editorType = EditorType.FunctionBlock;
+            _editorType = EditorType.InterfaceEditor;
 
             eventAggregator.GetEvent<AddInterfaceElement>().Subscribe(AddInterfaceElementHandler);
             eventAggregator.GetEvent<DeleteInterfaceEntry>().Subscribe(DeleteIEHandler);
@@ -248,8 +248,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void OpendocumentHandler(object obj)
         {
-            // An interface list has no block document of its own to open.
-            if (EditorType == EditorType.InterfaceList)
+            // The function block's own interface editor has no other block document to open.
+            if (EditorType == EditorType.InterfaceEditor)
             {
                 // can't open
                 return;
@@ -299,7 +299,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             LoadFromModel(model, fbType);
 
             // The color is applied after loading, so UpdateColors reaches every loaded entry.
-            Color = this._colorCodingService.GetFunctionBlockColor(FunctionBlockTypeSource.BasicFunctionBlock, string.Empty);
+            Color = this._colorCodingService.GetFunctionBlockColor(FunctionBlockTypeSource.Project, string.Empty);
         }
 
         #endregion
@@ -369,7 +369,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var dataModel = this._variableFactory.CreateExport().Value;
 
-                dataModel.EntryType = InterfaceEntryType.DataIn;
+                dataModel.EntryType = InterfaceEntryType.InputVariable;
                 dataModel.FunctionBlockId = Id;
                 dataModel.LoadData(data);
                 dataModel.EditorType = EditorType;
@@ -382,7 +382,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var dataModel = this._variableFactory.CreateExport().Value;
 
-                dataModel.EntryType = InterfaceEntryType.DataOut;
+                dataModel.EntryType = InterfaceEntryType.OutputVariable;
                 dataModel.FunctionBlockId = Id;
                 dataModel.LoadData(data);
                 dataModel.EditorType = EditorType;
@@ -395,7 +395,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var eventItem = this._eventFactory.CreateExport().Value;
                 eventItem.FunctionBlockId = Id;
-                eventItem.EntryType = InterfaceEntryType.EventIn;
+                eventItem.EntryType = InterfaceEntryType.InEvent;
                 eventItem.LoadEvent(eventModel, DataInModels);
                 eventItem.EditorType = EditorType;
                 EventInModels.Add(eventItem);
@@ -406,7 +406,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var eventItem = this._eventFactory.CreateExport().Value;
                 eventItem.FunctionBlockId = Id;
-                eventItem.EntryType = InterfaceEntryType.EventOut;
+                eventItem.EntryType = InterfaceEntryType.OutEvent;
                 eventItem.LoadEvent(eventModel, DataOutModels);
                 eventItem.EditorType = EditorType;
                 EventOutModels.Add(eventItem);
@@ -417,7 +417,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var adapterItem = this._adapterFactory.CreateExport().Value;
                 adapterItem.FunctionBlockId = Id;
-                adapterItem.EntryType = InterfaceEntryType.AdapterPlug;
+                adapterItem.EntryType = InterfaceEntryType.Plug;
                 adapterItem.LoadAdapter(adapterModel);
                 adapterItem.EditorType = EditorType;
                 AdapterPlugs.Add(adapterItem);
@@ -428,7 +428,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 var adapterItem = this._adapterFactory.CreateExport().Value;
                 adapterItem.FunctionBlockId = Id;
-                adapterItem.EntryType = InterfaceEntryType.AdapterSocket;
+                adapterItem.EntryType = InterfaceEntryType.Socket;
                 adapterItem.LoadAdapter(adapterModel);
                 adapterItem.EditorType = EditorType;
                 AdapterSockets.Add(adapterItem);
@@ -448,7 +448,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void UpdateEdInConnections()
         {
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.InterfaceEditor)
             {
                 return;
             }
@@ -482,7 +482,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void UpdateEdOutConnections()
         {
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.InterfaceEditor)
             {
                 return;
             }
@@ -521,7 +521,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (obj.EntryType)
             {
-                    case   InterfaceEntryType.EventIn:
+                    case   InterfaceEntryType.InEvent:
                     {
                         var eventItem = this._eventFactory.CreateExport().Value;
                         eventItem.FunctionBlockId = obj.ParentId;
@@ -542,7 +542,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         EventInModels.Add(eventItem);
                         break;
                     }
-                    case   InterfaceEntryType.DataIn:
+                    case   InterfaceEntryType.InputVariable:
                     {
                         var dataItem = this._variableFactory.CreateExport().Value;
                         dataItem.EntryType = obj.EntryType;
@@ -566,7 +566,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                             {
                                 connection.DataConnections.Add(new InterfaceEventConnectorVm(this._functionBlockService, this._eventAggregator)
                                 {
-                                    ConnectorType = EConnectorType.Data,
+                                    ConnectorType = EConnectorType.DataConnection,
                                     FunctionBlockId = Id,
                                     InConnector = true,
                                     EventId = connection.EventId,
@@ -577,7 +577,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         }
                         break;
                     }
-                    case   InterfaceEntryType.EventOut:
+                    case   InterfaceEntryType.OutEvent:
                     {
                         var eventItem = this._eventFactory.CreateExport().Value;
                         eventItem.FunctionBlockId = obj.ParentId;
@@ -594,7 +594,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         EventOutModels.Add(eventItem);
                         break;
                     }
-                    case   InterfaceEntryType.DataOut:
+                    case   InterfaceEntryType.OutputVariable:
                     {
                         var dataItem = this._variableFactory.CreateExport().Value;
                         dataItem.EntryType = obj.EntryType;
@@ -617,7 +617,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                             {
                                 connection.DataConnections.Add(new InterfaceEventConnectorVm(this._functionBlockService, this._eventAggregator)
                                 {
-                                    ConnectorType = EConnectorType.Data,
+                                    ConnectorType = EConnectorType.DataConnection,
                                     FunctionBlockId = Id,
                                     InConnector = false,
                                     EventId = connection.EventId,
@@ -628,22 +628,22 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         }
                         break;
                     }
-                    case   InterfaceEntryType.AdapterSocket:
+                    case   InterfaceEntryType.Socket:
                     {
                         var adapterItem = this._adapterFactory.CreateExport().Value;
                         adapterItem.FunctionBlockId = Id;
-                        adapterItem.EntryType = InterfaceEntryType.AdapterSocket;
+                        adapterItem.EntryType = InterfaceEntryType.Socket;
                         adapterItem.Id = obj.EntryId;
                         adapterItem.AdapterName = obj.NewValue;
                         adapterItem.BkgColor = Color;
                         AdapterSockets.Add(adapterItem);
                         break;
                     }
-                    case   InterfaceEntryType.AdapterPlug:
+                    case   InterfaceEntryType.Plug:
                     {
                         var adapterItem = this._adapterFactory.CreateExport().Value;
                         adapterItem.FunctionBlockId = Id;
-                        adapterItem.EntryType = InterfaceEntryType.AdapterPlug;
+                        adapterItem.EntryType = InterfaceEntryType.Plug;
                         adapterItem.Id = obj.EntryId;
                         adapterItem.AdapterName = obj.NewValue;
                         adapterItem.BkgColor = Color;
@@ -717,7 +717,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.InterfaceEditor)
             {
                 return;
             }
@@ -748,17 +748,17 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             switch (type)
             {
-                case InterfaceEntryType.EventIn:
+                case InterfaceEntryType.InEvent:
                     return EventInModels.FirstOrDefault(item => item.Id == id);
-                case InterfaceEntryType.DataIn:
+                case InterfaceEntryType.InputVariable:
                     return DataInModels.FirstOrDefault(item => item.Id == id);
-                case InterfaceEntryType.EventOut:
+                case InterfaceEntryType.OutEvent:
                     return EventOutModels.FirstOrDefault(item => item.Id == id);
-                case InterfaceEntryType.DataOut:
+                case InterfaceEntryType.OutputVariable:
                     return DataOutModels.FirstOrDefault(item => item.Id == id);
-                case InterfaceEntryType.AdapterSocket:
+                case InterfaceEntryType.Socket:
                     return AdapterSockets.FirstOrDefault(item => item.Id == id);
-                case InterfaceEntryType.AdapterPlug:
+                case InterfaceEntryType.Plug:
                     return AdapterPlugs.FirstOrDefault(item => item.Id == id);
             }
 
@@ -787,7 +787,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 if (obj.Connected)
                 {
-                    var interfaceElement = GetElement(obj.DataId, obj.InConnector ? InterfaceEntryType.DataIn : InterfaceEntryType.DataOut);
+                    var interfaceElement = GetElement(obj.DataId, obj.InConnector ? InterfaceEntryType.InputVariable : InterfaceEntryType.OutputVariable);
 
                     if (interfaceElement is InterfaceVariableModel dataModel)
                     {
@@ -807,22 +807,22 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // EntryId.
             switch (obj.EntryType)
             {
-                case InterfaceEntryType.EventIn:
+                case InterfaceEntryType.InEvent:
                     DeleteEventModel(obj.EntryId, true);
                     break;
-                case InterfaceEntryType.DataIn:
+                case InterfaceEntryType.InputVariable:
                     DeleteDataModel(obj.EntryId, true);
                     break;
-                case InterfaceEntryType.AdapterSocket:
+                case InterfaceEntryType.Socket:
                     DeleteAdapterModel(obj);
                     break;
-                case InterfaceEntryType.EventOut:
+                case InterfaceEntryType.OutEvent:
                     DeleteEventModel(obj.EntryId, false);
                     break;
-                case InterfaceEntryType.DataOut:
+                case InterfaceEntryType.OutputVariable:
                     DeleteDataModel(obj.EntryId, false);
                     break;
-                case InterfaceEntryType.AdapterPlug:
+                case InterfaceEntryType.Plug:
                     DeleteAdapterModel(obj);
                     break;
             }
@@ -831,7 +831,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void DeleteAdapterModel(InterfaceElementInfo obj)
         {
-            if (obj.EntryType == InterfaceEntryType.AdapterSocket)
+            if (obj.EntryType == InterfaceEntryType.Socket)
             {
                 var adapterModel = AdapterSockets.FirstOrDefault(socket => socket.Id == obj.EntryId);
                 if (adapterModel != null)
@@ -840,7 +840,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 }
             }
 
-            if (obj.EntryType == InterfaceEntryType.AdapterPlug)
+            if (obj.EntryType == InterfaceEntryType.Plug)
             {
                 var adapterModel = AdapterPlugs.FirstOrDefault(socket => socket.Id == obj.EntryId);
                 if (adapterModel != null)
@@ -863,12 +863,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 if (pbInData)
                 {
                     DataInModels.Remove(model);
-                    UpdateDeletedEvent(model.ParentElement, model.DataName, ModifiedElementType.InputDataRemoved);
+                    UpdateDeletedEvent(model.ParentElement, model.DataName, ModifiedElementType.DataIn);
                     break;
                 }
 
                 DataOutModels.Remove(model);
-                UpdateDeletedEvent(model.ParentElement, model.DataName, ModifiedElementType.OutputDataRemoved);
+                UpdateDeletedEvent(model.ParentElement, model.DataName, ModifiedElementType.DataOut);
                 break;
             }
 
@@ -902,12 +902,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 if (bInEvent)
                 {
                     EventInModels.Remove(model);
-                    UpdateDeletedEvent(model.ParentElement, model.EventName, ModifiedElementType.InputEventRemoved);
+                    UpdateDeletedEvent(model.ParentElement, model.EventName, ModifiedElementType.EventIn);
                     break;
                 }
 
                 EventOutModels.Remove(model);
-                UpdateDeletedEvent(model.ParentElement, model.EventName, ModifiedElementType.OutputEventRemoved);
+                UpdateDeletedEvent(model.ParentElement, model.EventName, ModifiedElementType.EventOut);
                 break;
             }
 
@@ -924,7 +924,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private void UpdateDeletedEvent(string parentName, string name, ModifiedElementType elementType)
         {
             // Listeners are notified first, and then the document is updated.
-            var info = new ModifiedElementInfo {parentElementName = parentName, OldName = name, EventType = ModifiedEventType.Deleted, EditorType = ModifiedEditorType.InterfaceEditor, ElementType = elementType};
+            var info = new ModifiedElementInfo {parentElementName = parentName, OldName = name, EventType = ModifiedEventType.Delete, EditorType = ModifiedEditorType.InternalVariable, ElementType = elementType};
             this._eventAggregator.GetEvent<ElementModified>().Publish(info);
             this.UpdateDoucment.UpdateAfterDeleteEvent(info);
         }
@@ -1018,14 +1018,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            if (EditorType != EditorType.MainInstance)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }
 
             this._eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
             {
-                Type = ApplicationEventType.FunctionBlockInstanceRename,
+                Type = ApplicationEventType.RenameFunctionBlock,
                 FunctionBlockId = Id,
                 FunctionBlockDesiredName =newname,
                 FunctionBlockOldName = oldname
@@ -1034,7 +1034,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void TriggerInstanceRename(string functionBlockOldName, string validName)
         {
-            if (EditorType != EditorType.MainInstance)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }

@@ -65,9 +65,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void UpdateInstanceName(string oldName, string newName)
         {
-            // Only function block editors publish renames; other editor types just keep the new
+            // Only the application editor publishes renames; other editor types just keep the new
             // name.
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }
@@ -80,7 +80,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             _eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
             {
-                Type = ApplicationEventType.FunctionBlockRenamed,
+                Type = ApplicationEventType.RenameIoBlock,
                 FunctionBlockId = Id,
                 FunctionBlockDesiredName = newName,
                 FunctionBlockOldName = oldName
@@ -93,7 +93,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public void TriggerInstanceRename(string functionBlockOldName, string validName)
         {
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }
@@ -170,7 +170,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 MapType = value.ToString();
                 var filename = MapType + ".map";
-                var MapsDir = ProjectManager.GetProjectFiles(ProjectElementType.Mapping);
+                var MapsDir = ProjectManager.GetProjectFiles(ProjectElementType.DataMap);
                 var existinginstance = Path.Combine(ProjectManager.GetMapsDirectory(), filename); ;
                 var standardMapFolder = Path.Combine(_componentResolver.StandardDataMapFolder, filename);
 
@@ -238,7 +238,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (obj is IoBlockViewModel selectd)
             {
-                var filepath = _componentResolver.GetFileForType(selectd.MapType, ProjectElementType.Mapping);
+                var filepath = _componentResolver.GetFileForType(selectd.MapType, ProjectElementType.DataMap);
                 if (string.IsNullOrEmpty(filepath))
                 {
                     return;
@@ -247,7 +247,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 {
                     DocumentPath = filepath,
                     ReadOnly = false,
-                    DocumentType = ProjectElementType.Mapping
+                    DocumentType = ProjectElementType.DataMap
                 });
             }
         }
@@ -280,17 +280,17 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            DataMapTypeEditor = DataMapType.Standard;
+            DataMapTypeEditor = DataMapType.BrivoVia;
 
             DataModels.Clear();
             // With Target None no rows are added.
             switch (Target)
             {
-                case IOBlockTarget.Consumer:
+                case IOBlockTarget.IN:
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.AData;
+                        variableModel.EntryType = InterfaceEntryType.OutputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -301,11 +301,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     break;
-                case IOBlockTarget.Publisher:
+                case IOBlockTarget.OUT:
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.IData;
+                        variableModel.EntryType = InterfaceEntryType.InputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -323,7 +323,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var endpointName = string.Format("{0}.{1}", InstanceName, DataModels[0]?.DataName);
             _eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
             {
-                Type = ApplicationEventType.UpdateABReference,
+                Type = ApplicationEventType.ChangeTypeOfIOBlock,
                 FunctionBlockId = Id,
                 SourceFile = MapType,
               FunctionBlockDesiredName = endpointName,
@@ -349,12 +349,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (Target)
             {
-                case IOBlockTarget.None:
+                case IOBlockTarget.NONE:
                     break;
-                case IOBlockTarget.Consumer:
+                case IOBlockTarget.IN:
                     var receiveEventModel = _eventFactory.CreateExport().Value;
                     receiveEventModel.FunctionBlockId = Id;
-                    receiveEventModel.EntryType = InterfaceEntryType.AEvent;
+                    receiveEventModel.EntryType = InterfaceEntryType.OutEvent;
                     receiveEventModel.EventName = "Received";
                     receiveEventModel.EditorType = EditorType;
                     receiveEventModel.BkgColor = Color;
@@ -363,7 +363,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.AData;
+                        variableModel.EntryType = InterfaceEntryType.OutputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -372,11 +372,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     break;
-                case IOBlockTarget.Publisher:
+                case IOBlockTarget.OUT:
 
                     var sendEventModel = _eventFactory.CreateExport().Value;
                     sendEventModel.FunctionBlockId = Id;
-                    sendEventModel.EntryType = InterfaceEntryType.IEvent;
+                    sendEventModel.EntryType = InterfaceEntryType.InEvent;
                     sendEventModel.EventName = "Send";
                     sendEventModel.EditorType = EditorType;
                     sendEventModel.BkgColor = Color;
@@ -385,7 +385,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.IData;
+                        variableModel.EntryType = InterfaceEntryType.InputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;

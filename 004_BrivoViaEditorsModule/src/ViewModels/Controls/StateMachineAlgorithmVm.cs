@@ -153,7 +153,7 @@ end                -- lua script
     {
       // Publishes the whole text, then clears IsModified so that the next edit raises the event
       // again.
-      UpdateField(AlgorithmFieldType.Text, AlgorithmDocument.Text);
+      UpdateField(AlgorithmFieldType.Code, AlgorithmDocument.Text);
       if (AlgorithmDocument.IsModified)
       {
         AlgorithmDocument.IsModified = false;
@@ -171,7 +171,7 @@ end                -- lua script
       {
         if (algorithm.Item.GetType() == typeof (ST))
         {
-          Type = AlgorithmType.St;
+          Type = AlgorithmType.ST;
           ST st = algorithm.Item as ST;
           if (st != null)
           {
@@ -180,7 +180,7 @@ end                -- lua script
         }
         else if (algorithm.Item.GetType() == typeof (LD))
         {
-          Type = AlgorithmType.Ld;
+          Type = AlgorithmType.FBD;
           LD ld = algorithm.Item as LD;
           if (ld != null)
           {
@@ -190,7 +190,7 @@ end                -- lua script
         else if (algorithm.Item.GetType() == typeof (FBD))
         {
           // FBD and unknown Other languages are also shown as Ld.
-          Type = AlgorithmType.Ld;
+          Type = AlgorithmType.FBD;
           FBD fbd = algorithm.Item as FBD;
           if (fbd != null)
           {
@@ -199,12 +199,12 @@ end                -- lua script
         }
         else if (algorithm.Item.GetType() == typeof (Other))
         {
-          Type = AlgorithmType.Ld;
+          Type = AlgorithmType.FBD;
           Other other = algorithm.Item as Other;
           if (other != null)
           {
               if (string.Compare(other.Language, "CXX", StringComparison.InvariantCultureIgnoreCase) == 0)
-                  Type = AlgorithmType.Cpp;
+                  Type = AlgorithmType.CPP;
               if (string.Compare(other.Language, "Lua", StringComparison.InvariantCultureIgnoreCase) == 0)
                   Type = AlgorithmType.Lua;
 
@@ -226,7 +226,7 @@ end                -- lua script
       AlgorithmDocument.Text += "\n";
       AlgorithmDocument.Text += FooterTemplate;
       SetReadOnlySections();
-      UpdateField(AlgorithmFieldType.Text, AlgorithmDocument.Text);
+      UpdateField(AlgorithmFieldType.Code, AlgorithmDocument.Text);
     }
 
     public void LoadFromText(string text)

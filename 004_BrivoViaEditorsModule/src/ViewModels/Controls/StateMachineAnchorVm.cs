@@ -128,7 +128,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
       StateMachineConnectInfo information = new StateMachineConnectInfo
       {
         FunctionBlockId = FunctionBlockId,
-        ConnectType = (connector.StartAnchorId == Id) ? ConnectType.Output : ConnectType.Input,
+        ConnectType = (connector.StartAnchorId == Id) ? ConnectType.TransitionSource : ConnectType.TransitionDestination,
         IdState = machineStateVm.Id,
         IdTransition = machineTransitionVm.Id
       };

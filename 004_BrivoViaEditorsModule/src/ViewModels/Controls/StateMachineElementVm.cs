@@ -205,7 +205,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 FunctionBlockId = FunctionBlockId,
                 EntryType = Type,
                 EntryId = Id,
-                PropertyType = StateMachineElementPropertyType.State_StartState
+                PropertyType = StateMachineElementPropertyType.SetStartState
             };
             _eventAggregator.GetEvent<UpdateStateMachineElement>().Publish(info);
         }

@@ -39,7 +39,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // and the binding shows the error through the indexer.
                 IsValidName(value);
                 SetProperty(ref _name, value);
-                UpdateStateMachineElement(StateMachineElementPropertyType.State_Name, value);
+                UpdateStateMachineElement(StateMachineElementPropertyType.Name, value);
             }
         }
 
@@ -59,7 +59,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // Only becoming the start state is published. Clearing the flag sends nothing,
                 // presumably because choosing another state as start clears this one.
                 if (_startState)
-                    UpdateStateMachineElement(StateMachineElementPropertyType.State_StartState, value.ToString());
+                    UpdateStateMachineElement(StateMachineElementPropertyType.SetStartState, value.ToString());
             }
         }
 
@@ -129,7 +129,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _startState = startState;
         }
 
-        public Guid CreateAnchor(AnchorTo location, Guid groupId, bool initCounter)
+        public Guid CreateAnchor(AnchorTo location, Guid groupId, bool initCounter = false)
         {
             if (_anchorsService == null)
                 return Guid.Empty;
@@ -159,7 +159,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 FunctionBlockId = FunctionBlockId,
                 EntryId = Id,
                 EntryType = StateMachineElementType.State,
-                PropertyType = StateMachineElementPropertyType.Transition_MapPoint,
+                PropertyType = StateMachineElementPropertyType.Position,
                 NewPosition = new Point(Left, Top)
             };
             EventAggregator.GetEvent<UpdateStateMachineElement>().Publish(info);

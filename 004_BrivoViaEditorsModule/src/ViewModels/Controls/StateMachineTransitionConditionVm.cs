@@ -127,7 +127,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // Placeholder for "no event", with an empty block id. While it is selected, the code
             // holds only the expression.
             _noEvent = _eventFactory.CreateExport().Value;
-            _noEvent.EntryType = InterfaceEntryType.EventInput;
+            _noEvent.EntryType = InterfaceEntryType.InEvent;
             _noEvent.FunctionBlockId = Guid.Empty;
             _noEvent.EventName = "None";
             _inputEvent = _noEvent;
@@ -153,7 +153,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private void EventDeletedHandler(InterfaceElementInfo obj)
         {
             if (obj.ParentId != _functionBlockId) return;
-            if (obj.EntryType != InterfaceEntryType.EventInput) return;
+            if (obj.EntryType != InterfaceEntryType.InEvent) return;
 
             // If the deleted event was selected, this falls back to None. That rewrites the code
             // without the event name and publishes it.
@@ -169,11 +169,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private void EventAddedHandler(InterfaceElementInfo obj)
         {
             if (obj.ParentId != _functionBlockId) return;
-            if (obj.EntryType != InterfaceEntryType.EventInput) return;
+            if (obj.EntryType != InterfaceEntryType.InEvent) return;
 
 
             var newEvent = _eventFactory.CreateExport().Value;
-            newEvent.EntryType = InterfaceEntryType.EventInput;
+            newEvent.EntryType = InterfaceEntryType.InEvent;
             newEvent.FunctionBlockId = _functionBlockId;
             newEvent.Id = obj.EntryId;
             newEvent.EventName = obj.NewValue;
@@ -184,7 +184,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private void EventRenamedHandler(InterfaceElementInfo obj)
         {
             if (obj.ParentId != _functionBlockId) return;
-            if (obj.EntryType != InterfaceEntryType.EventInput) return;
+            if (obj.EntryType != InterfaceEntryType.InEvent) return;
             if (obj.FiedType != InterfaceEntryFieldType.Name) return;
 
             var existingEvent = InputEventNames.FirstOrDefault(entry => entry.Id == obj.EntryId);
@@ -267,7 +267,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             foreach (var evt in fb.InterfaceList.EventInputs)
             {
                 var newItem = _eventFactory.CreateExport().Value;
-                newItem.EntryType = InterfaceEntryType.EventInput;
+                newItem.EntryType = InterfaceEntryType.InEvent;
                 newItem.FunctionBlockId = _functionBlockId;
                 newItem.LoadEvent(evt, null);
                 _inputEventNames.Add(newItem);
@@ -312,7 +312,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 FunctionBlockId = _functionBlockId,
                 EntryType = StateMachineElementType.Transition,
                 EntryId = _transitionId,
-                PropertyType = StateMachineElementPropertyType.TransitionCode,
+                PropertyType = StateMachineElementPropertyType.Condition,
                 NewValue = _code
             };
 

@@ -36,7 +36,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 IsValidName(value);
                 SetProperty(ref _name, value);
                 // The state name property type is reused for renaming transitions.
-                UpdateStateMachineElement(StateMachineElementPropertyType.State_Name, value);
+                UpdateStateMachineElement(StateMachineElementPropertyType.Name, value);
             }
         }
 
@@ -143,7 +143,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 FunctionBlockId = FunctionBlockId,
                 EntryId = Id,
                 EntryType = StateMachineElementType.Transition,
-                PropertyType = StateMachineElementPropertyType.Transition_MapPoint,
+                PropertyType = StateMachineElementPropertyType.Position,
                 NewPosition = new Point(Left, Top)
             };
             EventAggregator.GetEvent<UpdateStateMachineElement>().Publish(info);

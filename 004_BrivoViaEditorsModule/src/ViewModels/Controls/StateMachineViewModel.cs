@@ -160,7 +160,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             // A null element means none could be generated, and nothing is added. Otherwise the
             // new state lands at the current view center.
-            var smei = _functionBlockService.GenerateNewStateMachineElement(StateMachineElementType.StateElement, _functionBlockId);
+            var smei = _functionBlockService.GenerateNewStateMachineElement(StateMachineElementType.State, _functionBlockId);
             if (smei == null)
                 return;
             smei.NewPosition = Center;
@@ -190,7 +190,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (!IsActive)
                 return;
 
-            var smei = _functionBlockService.GenerateNewStateMachineElement(StateMachineElementType.TransitionElement, _functionBlockId);
+            var smei = _functionBlockService.GenerateNewStateMachineElement(StateMachineElementType.Transition, _functionBlockId);
             if (smei == null)
                 return;
             smei.NewPosition = Center;
@@ -384,14 +384,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (obj.EntryType)
             {
-                case StateMachineElementType.StateElement:
+                case StateMachineElementType.State:
                     {
                         var state = _manager.CreateState(obj.EntryId, _functionBlockId, false);
                         state.Name = obj.NewValue;
                         state.RelativePosition = new Vector(obj.NewPosition.X, obj.NewPosition.Y);
                     }
                     break;
-                case StateMachineElementType.TransitionElement:
+                case StateMachineElementType.Transition:
                     {
                         // A new transition starts unlinked: both connector ends sit on free
                         // anchors of the transition, and its condition is initialized to "1".
@@ -410,7 +410,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 // Unknown element types throw. SyncStateMachine is accepted but adds nothing here.
                 default:
                     throw new ArgumentOutOfRangeException();
-                case StateMachineElementType.SyncStateMachine:
+                case StateMachineElementType.Anchor:
                     break;
             }
         }
@@ -511,10 +511,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             switch (smei.EntryType)
             {
-                case StateMachineElementType.StateElement:
+                case StateMachineElementType.State:
                     _manager.DeleteState(smei.EntryId);
                     break;
-                case StateMachineElementType.TransitionElement:
+                case StateMachineElementType.Transition:
                     _manager.DeleteTransition(smei.EntryId);
                     break;
             }

@@ -64,10 +64,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void UpdateStateMachineElementHandler(StateMachineElementInfo obj)
         {
-            if (obj.EntryType != Infrastructure.Common.StateMachineElementType.TransitionElement)
+            if (obj.EntryType != Infrastructure.Common.StateMachineElementType.Transition)
                 return;
 
-            if (obj.PropertyType != Infrastructure.Common.StateMachineElementPropertyType.TransitionName)
+            if (obj.PropertyType != Infrastructure.Common.StateMachineElementPropertyType.Name)
                 return;
 
             var t = Transitions.FirstOrDefault(tr => tr.Id == obj.EntryId);
@@ -151,8 +151,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 FunctionBlockId = _functionBlockId,
                 EntryId = _stateId,
-                EntryType = Infrastructure.Common.StateMachineElementType.StateElement,
-                PropertyType = Infrastructure.Common.StateMachineElementPropertyType.StateSwitchTransitions,
+                EntryType = Infrastructure.Common.StateMachineElementType.State,
+                PropertyType = Infrastructure.Common.StateMachineElementPropertyType.OutTransitions,
                 SwitchTransitions = new System.Collections.Generic.KeyValuePair<Guid, Guid>(transition1, transition2)
             };
 

@@ -16,13 +16,13 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
             : base(null)
         {
             FunctionBlockId = Guid.Empty;
-            EntryType = InterfaceEntryType.InData;
-            EditorType = EditorType.ApplicationBlock;
+            EntryType = InterfaceEntryType.InputVariable;
+            EditorType = EditorType.ApplicationEditor;
         }
 
         public string DataName => "DataName";
 
-        public AllDataTypes DataType => AllDataTypes.Bool;
+        public AllDataTypes DataType => AllDataTypes.BOOL;
 
         public string Comment => "Data comment";
 

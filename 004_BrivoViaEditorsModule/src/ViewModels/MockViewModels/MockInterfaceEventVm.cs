@@ -20,7 +20,7 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
             // An empty Guid means the sample belongs to no real function block.
             FunctionBlockId = Guid.Empty;
             EntryType = InterfaceEntryType.InEvent;
-            EditorType = EditorType.EventInput;
+            EditorType = EditorType.InterfaceEditor;
 
         }
 

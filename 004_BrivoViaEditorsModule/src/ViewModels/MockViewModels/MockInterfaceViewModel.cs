@@ -20,7 +20,7 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
         // EventInput or EventOutput
         public EditorType EditorType
         {
-            get { return EditorType.EventInput; }
+            get { return EditorType.InterfaceEditor; }
         }
 
         public string FunctionBlockType
@@ -53,15 +53,15 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
         };
         public ObservableCollection<InterfaceVariableModel> DataInModels { get; } = new ObservableCollection<InterfaceVariableModel>()
         {
-            new InterfaceVariableModel(null){DataName = "IN_1", EntryType = InterfaceEntryType.InData},
-            new InterfaceVariableModel(null){DataName = "IN_2", EntryType = InterfaceEntryType.InData},
+            new InterfaceVariableModel(null){DataName = "IN_1", EntryType = InterfaceEntryType.InputVariable},
+            new InterfaceVariableModel(null){DataName = "IN_2", EntryType = InterfaceEntryType.InputVariable},
 
         };
         public ObservableCollection<InterfaceVariableModel> DataOutModels { get; } = new ObservableCollection<InterfaceVariableModel>()
         {
-            new InterfaceVariableModel(null){DataName = "OUT_1", EntryType = InterfaceEntryType.OutData},
-            new InterfaceVariableModel(null){DataName = "OUT_2", EntryType = InterfaceEntryType.OutData},
-            new InterfaceVariableModel(null){DataName = "OUT_3", EntryType = InterfaceEntryType.OutData}
+            new InterfaceVariableModel(null){DataName = "OUT_1", EntryType = InterfaceEntryType.OutputVariable},
+            new InterfaceVariableModel(null){DataName = "OUT_2", EntryType = InterfaceEntryType.OutputVariable},
+            new InterfaceVariableModel(null){DataName = "OUT_3", EntryType = InterfaceEntryType.OutputVariable}
         };
 
         /// <summary>
@@ -71,27 +71,27 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
         /// </summary>
         public ObservableCollection<InterfaceEventConnectionsVm> EdInConnections { get; } = new ObservableCollection<InterfaceEventConnectionsVm>()
         {
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.OutEventConnector} },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                            new InterfaceEventConnectorVm(null, null) {Connected = true, ConnectorType = EConnectorType.InDataConnector} } },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.EventConnection} },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                            new InterfaceEventConnectorVm(null, null) {Connected = true, ConnectorType = EConnectorType.DataConnection} } },
 
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.InEventConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.OutEventConnector} },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector} } },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.Empty},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.EventConnection} },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection} } },
 
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.InEventConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.InEventConnector},
-                                                    new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.OutEventConnector}                                         },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.InDataConnector} } },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){ new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.Empty},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.Empty},
+                                                    new InterfaceEventConnectorVm(null, null){   ConnectorType = EConnectorType.EventConnection}                                         },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.DataConnection} } },
 
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.InEventConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.InEventConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.InEventConnector},
-                                                    new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.OutEventConnector}            },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector} } },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){new InterfaceEventConnectorVm(null, null){  ConnectorType = EConnectorType.Empty},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.Empty},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.Empty},
+                                                    new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.EventConnection}            },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>(){  new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                            new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection} } },
         };
         /// <summary>
         /// Output side rows: the first has only an output event connector, the second adds an input
@@ -99,16 +99,16 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
         /// </summary>
         public ObservableCollection<InterfaceEventConnectionsVm> EdOutConnections { get; } = new ObservableCollection<InterfaceEventConnectionsVm>()
         {
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){   new InterfaceEventConnectorVm(null, null){ConnectorType = EConnectorType.OutEventConnector} },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>() { new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector },
-                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector }} },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){   new InterfaceEventConnectorVm(null, null){ConnectorType = EConnectorType.EventConnection} },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>() { new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection },
+                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection }} },
 
-            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){   new InterfaceEventConnectorVm(null, null){ConnectorType = EConnectorType.InEventConnector},
-                                                                                                                    new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.OutEventConnector} },
-                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>() { new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector},
-                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.InDataConnector },
-                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.InDataConnector }} },
+            new InterfaceEventConnectionsVm(null, null){EventConnections = new ObservableCollection<InterfaceEventConnectorVm>(){   new InterfaceEventConnectorVm(null, null){ConnectorType = EConnectorType.Empty},
+                                                                                                                    new InterfaceEventConnectorVm(null, null){    ConnectorType = EConnectorType.EventConnection} },
+                                                    DataConnections = new ObservableCollection<InterfaceEventConnectorVm>() { new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection},
+                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = true, ConnectorType = EConnectorType.DataConnection },
+                                                                                                                        new InterfaceEventConnectorVm(null, null){Connected = false, ConnectorType = EConnectorType.DataConnection }} },
         };
         public ObservableCollection<InterfaceAdapterModel> AdapterSockets { get; } = new ObservableCollection<InterfaceAdapterModel>()
         {

@@ -22,7 +22,7 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
             set { }
         }
 
-        public EditorType EditorType => EditorType.ApplicationBlock;
+        public EditorType EditorType => EditorType.ApplicationEditor;
 
         public string MapType
         {
@@ -47,11 +47,11 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
 
         public ObservableCollection<InterfaceVariableModel> DataModels { get; } = new ObservableCollection<InterfaceVariableModel>
         {
-            new InterfaceVariableModel(null) { DataName = "IN_1", EntryType = InterfaceEntryType.InData },
-            new InterfaceVariableModel(null) { DataName = "IN_2", EntryType = InterfaceEntryType.InData },
-            new InterfaceVariableModel(null) { DataName = "IN_3", EntryType = InterfaceEntryType.InData },
-            new InterfaceVariableModel(null) { DataName = "IN_4", EntryType = InterfaceEntryType.InData },
-            new InterfaceVariableModel(null) { DataName = "IN_5", EntryType = InterfaceEntryType.InData },
+            new InterfaceVariableModel(null) { DataName = "IN_1", EntryType = InterfaceEntryType.InputVariable },
+            new InterfaceVariableModel(null) { DataName = "IN_2", EntryType = InterfaceEntryType.InputVariable },
+            new InterfaceVariableModel(null) { DataName = "IN_3", EntryType = InterfaceEntryType.InputVariable },
+            new InterfaceVariableModel(null) { DataName = "IN_4", EntryType = InterfaceEntryType.InputVariable },
+            new InterfaceVariableModel(null) { DataName = "IN_5", EntryType = InterfaceEntryType.InputVariable },
         };
     }
 }

@@ -92,12 +92,12 @@ namespace BrivoVia.EditorsModule.ViewModels.MockViewModels
             // Names repeat on purpose to show how duplicates and long names lay out.
             Tags = new ObservableCollection<TagViewModel>
             {
-                new TagViewModel(){ Name = "Tag1", DataType = StandardDataTypes.Int, ValueSource = TagValueSource.InternalMemory},
-                new TagViewModel(){ Name = "Tag long long", DataType = StandardDataTypes.String, ValueSource = TagValueSource.InternalMemory},
-                new TagViewModel(){ Name = "Tag4", DataType = StandardDataTypes.Real, ValueSource = TagValueSource.Mapper},
-                new TagViewModel(){ Name = "Tag4", DataType = StandardDataTypes.Bool, ValueSource = TagValueSource.Mapper},
-                new TagViewModel(){ Name = "Tag long data type", DataType = StandardDataTypes.Time, ValueSource = TagValueSource.Mapper},
-                new TagViewModel(){ Name = "Tag long data type", DataType = StandardDataTypes.Byte, ValueSource = TagValueSource.Mapper}
+                new TagViewModel(){ Name = "Tag1", DataType = StandardDataTypes.INT, ValueSource = TagValueSource.InternalMemory},
+                new TagViewModel(){ Name = "Tag long long", DataType = StandardDataTypes.STRING, ValueSource = TagValueSource.InternalMemory},
+                new TagViewModel(){ Name = "Tag4", DataType = StandardDataTypes.REAL, ValueSource = TagValueSource.Mapper},
+                new TagViewModel(){ Name = "Tag4", DataType = StandardDataTypes.BOOL, ValueSource = TagValueSource.Mapper},
+                new TagViewModel(){ Name = "Tag long data type", DataType = StandardDataTypes.TIME, ValueSource = TagValueSource.Mapper},
+                new TagViewModel(){ Name = "Tag long data type", DataType = StandardDataTypes.BYTE, ValueSource = TagValueSource.Mapper}
             };
         } 
     } 
