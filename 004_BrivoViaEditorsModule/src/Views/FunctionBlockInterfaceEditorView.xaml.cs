@@ -2,6 +2,8 @@ namespace BrivoVia.EditorsModule.Views {
 	using System.ComponentModel.Composition;
 	using System.Windows;
 	using System.Windows.Controls;
+	using System.Windows.Input;
+	using BrivoVia.EditorsModule.ViewModels;
 
 	/// <summary>
 	/// Interaction logic for FunctionBlockInterfaceEditorView.xaml
@@ -33,6 +35,13 @@ namespace BrivoVia.EditorsModule.Views {
 			// Fitting waits for Loaded because the control has no measured size in the
 			// constructor.
 			this.ZoomControl.ZoomToFit(true);
+		}
+
+		/// <summary>
+		/// A click outside the function block clears the interface selection.
+		/// </summary>
+		private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+			(this.DataContext as FunctionBlockInterfaceEditorViewModel)?.ClearSelection(sender, e);
 		}
 
 		#endregion

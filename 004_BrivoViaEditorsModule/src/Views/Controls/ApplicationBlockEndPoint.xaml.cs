@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using System.Windows.Input;
+using BrivoVia.EditorsModule.ViewModels.Controls;
 
 namespace BrivoVia.EditorsModule.Views.Controls
 {
@@ -11,6 +13,11 @@ namespace BrivoVia.EditorsModule.Views.Controls
     {
       // Must run first; named XAML elements stay null until then.
       this.InitializeComponent();
+    }
+
+    private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+    {
+      (DataContext as ApplicationBlockEndPointVm)?.Connect(sender, e);
     }
   }
 }

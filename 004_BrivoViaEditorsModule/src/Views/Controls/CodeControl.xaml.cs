@@ -1,5 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using ActiproSoftware.Windows.Controls.SyntaxEditor;
+using BrivoVia.EditorsModule.ViewModels.Controls;
 
 namespace BrivoVia.EditorsModule.Views.Controls
 {
@@ -20,5 +23,26 @@ namespace BrivoVia.EditorsModule.Views.Controls
         }
 
         #endregion // Constructor
+
+        /// <summary>
+        /// A click on a variable selects it, which shows it in the properties window.
+        /// </summary>
+        private void OnVariableMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as InterfaceElementVm)?.ElementClicked();
+        }
+
+        /// <summary>
+        /// Working on the algorithms again drops the variable selection.
+        /// </summary>
+        private void OnAlgorithmsGotFocus(object sender, RoutedEventArgs e)
+        {
+            (DataContext as CodeViewModel)?.OnAlgorithmActive();
+        }
+
+        private void OnViewSearch(object sender, EditorViewSearchEventArgs e)
+        {
+            (DataContext as CodeViewModel)?.OnViewSearch(sender, e);
+        }
     }
 }

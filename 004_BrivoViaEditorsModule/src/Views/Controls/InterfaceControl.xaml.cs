@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using BrivoVia.EditorsModule.ViewModels.Controls;
 
 namespace BrivoVia.EditorsModule.Views.Controls
 {
@@ -11,6 +13,14 @@ namespace BrivoVia.EditorsModule.Views.Controls
     {
       // Loads the markup; later setup must come after this call.
       this.InitializeComponent();
+    }
+
+    /// <summary>
+    /// A socket or plug end point reports where it sits on the application canvas.
+    /// </summary>
+    private void OnAdapterEndPointLoaded(object sender, RoutedEventArgs e)
+    {
+      ((sender as FrameworkElement)?.DataContext as InterfaceElementVm)?.Loaded(sender, e);
     }
   }
 }

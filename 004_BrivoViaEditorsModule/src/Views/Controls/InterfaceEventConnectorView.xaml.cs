@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using System.Windows.Input;
+using BrivoVia.EditorsModule.ViewModels.Controls;
 
 namespace BrivoVia.EditorsModule.Views.Controls
 {
@@ -16,5 +18,10 @@ namespace BrivoVia.EditorsModule.Views.Controls
         }
 
     #endregion
+
+        private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as InterfaceEventConnectorVm)?.SwitchConnection();
+        }
     }
 }
