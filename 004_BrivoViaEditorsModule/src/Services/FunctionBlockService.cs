@@ -467,7 +467,7 @@ namespace BrivoVia.EditorsModule.Services
         /// <summary>
         /// Adds the entry proposed by GenerateInterfaceElement. Data entries start with type
         /// STRING. The name and ID are taken as given and are not checked for uniqueness here.
-        /// InternalVar is handled by its own event.
+        /// InternalVariable is handled by its own event.
         /// </summary>
         private void AddInterfaceElementHandler(InterfaceElementInfo obj)
         {

@@ -1503,7 +1503,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         }
 
         /// <summary>
-        /// Project and System blocks need the Core_FzApplication_Rt target. Fbrt and any other
+        /// Project and BrivoVia blocks need the Core target. Fbrt and any other
         /// value fall to the default case and throw.
         /// </summary>
         private bool IsFbSupported(FunctionBlockTypeSource entryType)

@@ -129,7 +129,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private ExportFactory<ConnectorPointVm> PointFactory { get; set; }
         /// <summary>
         /// While true, ApplicationChanged publishes nothing, so bulk loading and reacting to
-        /// element moves do not raise a BlockChanged per property set or collection edit.
+        /// element moves do not raise a Changed per property set or collection edit.
         /// </summary>
         public bool _loading;
         /// <summary>
@@ -589,7 +589,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             switch (dragPoint.Behaviour)
             {
                 case ConnectorPointBehaviour.MarginalMin:
-                    // Dragging the source stub corner moves the first Source-behaviour point to
+                    // Dragging the source stub corner moves the first ClampedSource point to
                     // the same X, keeping the segment between them vertical.
                     var element = Points.FirstOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.ClampedSource);
                     if (element != null)
@@ -598,7 +598,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     break;
                 case ConnectorPointBehaviour.MarginalMax:
-                    // LastOrDefault because the destination-side Source point is the one nearest
+                    // LastOrDefault because the destination-side ClampedSource point is the one nearest
                     // the end of Points.
                     var element1 = Points.LastOrDefault(entry => entry.Behaviour == ConnectorPointBehaviour.ClampedSource);
                     if (element1 != null)
@@ -707,7 +707,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         continue;
                     }
 
-                    // Only points of type No are merged; start, end and intermediary points stay
+                    // Only FixedPoint points are merged; start, end and intermediary points stay
                     // even when they coincide.
                     if (previous.PointType == point.PointType && previous.PointType == ConnectorPointType.FixedPoint && Math.Abs(previous.X - point.X) < Tolerance && Math.Abs(previous.Y - point.Y) < Tolerance)
                     {
@@ -733,7 +733,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     // Segments whose ends are both fixed, stubs or anchors are not split, except a
-                    // segment between two Source points.
+                    // segment between two ClampedSource points.
                     if (segment.StartPoint.Behaviour != ConnectorPointBehaviour.Movable && segment.EndPoint.Behaviour != ConnectorPointBehaviour.Movable && (segment.StartPoint.Behaviour != ConnectorPointBehaviour.ClampedSource || segment.EndPoint.Behaviour != ConnectorPointBehaviour.ClampedSource)) return;
                     switch (segment.Behaviour)
                     {
@@ -957,7 +957,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
                 if (lastPoint != null)
                 {
-                    // A Source point is a stub's path point and is not doubled; only its Y follows
+                    // A ClampedSource point is a stub's path point and is not doubled; only its Y follows
                     // the mouse.
                     if (lastPoint.Behaviour != ConnectorPointBehaviour.ClampedSource)
                     {
@@ -1090,7 +1090,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// Any change publishes BlockChanged for this application unless loading or following an
+        /// Any change publishes Changed for this application unless loading or following an
         /// element move.
         /// </summary>
         private void ApplicationChanged()

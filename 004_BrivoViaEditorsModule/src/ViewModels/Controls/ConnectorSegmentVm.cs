@@ -75,7 +75,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void Initialize(Guid parentId, ConnectorPointVm start, ConnectorPointVm end, Guid appId)
         {
-            // Exact equality decides the kind, so ends that differ by any fraction stay Diagonal
+            // Exact equality decides the kind, so ends that differ by any fraction stay Wrong
             // and cannot be dragged.
             Behaviour = SegmentBehaviour.Wrong;
 

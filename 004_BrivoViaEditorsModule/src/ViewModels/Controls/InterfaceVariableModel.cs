@@ -437,7 +437,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     if (!obj.Succeded)
                     {
                         // A rejected force clears the forced value. This runs through the setter,
-                        // so in MonitorBig it sends a new force request carrying the empty value.
+                        // so in the application monitor it sends a new force request carrying the empty value.
                         ForceValue = string.Empty;
                     }
                     break;

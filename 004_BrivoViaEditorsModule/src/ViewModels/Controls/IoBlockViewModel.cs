@@ -136,7 +136,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// Changing the standard type rebuilds the data rows and publishes an UpdateABReference
+        /// Changing the standard type rebuilds the data rows and publishes a ChangeTypeOfIOBlock
         /// event carrying the previous endpoint name.
         /// </summary>
         public StandardDataTypes MapTypes

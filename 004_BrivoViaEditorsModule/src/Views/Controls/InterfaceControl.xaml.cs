@@ -7,7 +7,7 @@ namespace BrivoVia.EditorsModule.Views.Controls
   public partial class InterfaceControl : UserControl
   {
     /// <summary>
-    /// The control's layout and bindings are defined in XAML only.
+    /// The control's layout and bindings are defined in XAML.
     /// </summary>
     public InterfaceControl()
     {
