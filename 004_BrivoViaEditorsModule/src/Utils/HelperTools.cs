@@ -99,6 +99,17 @@ namespace BrivoVia.EditorsModule.Utils
         }
 
         /// <summary>
+        /// Adds the items in order, one at a time, so an observable collection reports each one.
+        /// </summary>
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                collection.Add(item);
+            }
+        }
+
+        /// <summary>
         /// Suffixes start at 1. Example: with {"A","A_1"} and desired "A", the result is "A_2".
         /// Matching uses the collection's own Contains.
         /// </summary>

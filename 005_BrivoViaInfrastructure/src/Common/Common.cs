@@ -504,7 +504,11 @@ namespace BrivoVia.Infrastructure.Common
         ChangeTypeOfIOBlock,
         EndPointMoved,
         EndPointAdded,
-        Validate
+        Validate,
+        Loaded,
+        PositionChanged,
+        AddCommentType,
+        RemoveCommentType
     }
 
     /// <summary>
@@ -546,7 +550,9 @@ namespace BrivoVia.Infrastructure.Common
         DataFlow,
         FunctionFlow,
         Invalid,
-        Unknow
+        Unknow,
+        BothDirection,
+        SourceToDestination
     }
 
     /// <summary>
@@ -595,5 +601,42 @@ namespace BrivoVia.Infrastructure.Common
         End,
         Transition,
         StateFrom
+    }
+
+    /// <summary>
+    /// What an app composer drop asks of the app it lands on; a dropped application block is Add.
+    /// </summary>
+    public enum AppEventType
+    {
+        Add,
+        Delete,
+        Service
+    }
+
+    /// <summary>
+    /// Which element an AppElementRename names. Element is first, so a name check sent without a
+    /// type reaches the element and provider checks; the others follow a finished rename.
+    /// </summary>
+    public enum AppElementName
+    {
+        Element,
+        Block,
+        ServiceProvider,
+        Service,
+        ProviderServices
+    }
+
+    /// <summary>
+    /// Kind of element placed in an app. AppProvider is first, the zero value that opens no editor.
+    /// </summary>
+    public enum AppElementType
+    {
+        AppProvider,
+        AppBlock,
+        Device
+    }
+
+    public enum ConfigurationElementEventType
+    {
     }
 }
