@@ -9,7 +9,6 @@ using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.IEC61499;
 using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.EditorsModule.Events;
-using BrivoVia.EditorsModule.ViewModels.Documents;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
@@ -66,9 +65,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         private void UpdateInstanceName(string oldName, string newName)
         {
-            // Only function block editors publish renames; other editor types just keep the new
+            // Only the application editor publishes renames; other editor types just keep the new
             // name.
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }
@@ -81,7 +80,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             _eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
             {
-                Type = ApplicationEventType.FunctionBlockRenamed,
+                Type = ApplicationEventType.RenameIoBlock,
                 FunctionBlockId = Id,
                 FunctionBlockDesiredName = newName,
                 FunctionBlockOldName = oldName
@@ -94,7 +93,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         public void TriggerInstanceRename(string functionBlockOldName, string validName)
         {
-            if (EditorType != EditorType.FunctionBlock)
+            if (EditorType != EditorType.ApplicationEditor)
             {
                 return;
             }
@@ -137,7 +136,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// Changing the standard type rebuilds the data rows and publishes an UpdateABReference
+        /// Changing the standard type rebuilds the data rows and publishes a ChangeTypeOfIOBlock
         /// event carrying the previous endpoint name.
         /// </summary>
         public StandardDataTypes MapTypes
@@ -171,7 +170,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             {
                 MapType = value.ToString();
                 var filename = MapType + ".map";
-                var MapsDir = ProjectManager.GetProjectFiles(ProjectElementType.Mapping);
+                var MapsDir = ProjectManager.GetProjectFiles(ProjectElementType.DataMap);
                 var existinginstance = Path.Combine(ProjectManager.GetMapsDirectory(), filename); ;
                 var standardMapFolder = Path.Combine(_componentResolver.StandardDataMapFolder, filename);
 
@@ -239,7 +238,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (obj is IoBlockViewModel selectd)
             {
-                var filepath = _componentResolver.GetFileForType(selectd.MapType, ProjectElementType.Mapping);
+                var filepath = _componentResolver.GetFileForType(selectd.MapType, ProjectElementType.DataMap);
                 if (string.IsNullOrEmpty(filepath))
                 {
                     return;
@@ -248,7 +247,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 {
                     DocumentPath = filepath,
                     ReadOnly = false,
-                    DocumentType = ProjectElementType.Mapping
+                    DocumentType = ProjectElementType.DataMap
                 });
             }
         }
@@ -281,17 +280,17 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
             }
 
-            DataMapTypeEditor = DataMapType.Standard;
+            DataMapTypeEditor = DataMapType.BrivoVia;
 
             DataModels.Clear();
             // With Target None no rows are added.
             switch (Target)
             {
-                case IOBlockTarget.Consumer:
+                case IOBlockTarget.IN:
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.AData;
+                        variableModel.EntryType = InterfaceEntryType.OutputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -302,11 +301,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     break;
-                case IOBlockTarget.Publisher:
+                case IOBlockTarget.OUT:
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.IData;
+                        variableModel.EntryType = InterfaceEntryType.InputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -324,7 +323,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var endpointName = string.Format("{0}.{1}", InstanceName, DataModels[0]?.DataName);
             _eventAggregator.GetEvent<ApplicationEvent>().Publish(new ApplicationEventPayload
             {
-                Type = ApplicationEventType.UpdateABReference,
+                Type = ApplicationEventType.ChangeTypeOfIOBlock,
                 FunctionBlockId = Id,
                 SourceFile = MapType,
               FunctionBlockDesiredName = endpointName,
@@ -350,12 +349,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             switch (Target)
             {
-                case IOBlockTarget.None:
+                case IOBlockTarget.NONE:
                     break;
-                case IOBlockTarget.Consumer:
+                case IOBlockTarget.IN:
                     var receiveEventModel = _eventFactory.CreateExport().Value;
                     receiveEventModel.FunctionBlockId = Id;
-                    receiveEventModel.EntryType = InterfaceEntryType.AEvent;
+                    receiveEventModel.EntryType = InterfaceEntryType.OutEvent;
                     receiveEventModel.EventName = "Received";
                     receiveEventModel.EditorType = EditorType;
                     receiveEventModel.BkgColor = Color;
@@ -364,7 +363,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.AData;
+                        variableModel.EntryType = InterfaceEntryType.OutputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
@@ -373,11 +372,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     break;
-                case IOBlockTarget.Publisher:
+                case IOBlockTarget.OUT:
 
                     var sendEventModel = _eventFactory.CreateExport().Value;
                     sendEventModel.FunctionBlockId = Id;
-                    sendEventModel.EntryType = InterfaceEntryType.IEvent;
+                    sendEventModel.EntryType = InterfaceEntryType.InEvent;
                     sendEventModel.EventName = "Send";
                     sendEventModel.EditorType = EditorType;
                     sendEventModel.BkgColor = Color;
@@ -386,7 +385,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     foreach (var tag in mapping.Tags)
                     {
                         var variableModel = _variableFactory.CreateExport().Value;
-                        variableModel.EntryType = InterfaceEntryType.IData;
+                        variableModel.EntryType = InterfaceEntryType.InputVariable;
                         variableModel.FunctionBlockId = Id;
                         variableModel.EditorType = EditorType;
                         variableModel.BkgColor = Color;
