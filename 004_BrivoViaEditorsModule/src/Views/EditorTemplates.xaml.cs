@@ -1,6 +1,8 @@
 using System.ComponentModel.Composition;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
+using BrivoVia.EditorsModule.ModelProperties;
 using BrivoVia.EditorsModule.ViewModels;
 
 namespace BrivoVia.EditorsModule.Views
@@ -25,6 +27,17 @@ namespace BrivoVia.EditorsModule.Views
             if ((sender as FrameworkElement)?.DataContext is MappingEditorViewModel mapping)
             {
                 mapping.MemoryFocus = true;
+            }
+        }
+
+        /// <summary>
+        /// Leaving an element name in the properties window hands the name to the row's command.
+        /// </summary>
+        private void OnElementNameLostFocus(object sender, RoutedEventArgs e)
+        {
+            if (sender is TextBox box && box.DataContext is CustomPropertyModel model && model.Command?.CanExecute(box.Text) == true)
+            {
+                model.Command.Execute(box.Text);
             }
         }
 
