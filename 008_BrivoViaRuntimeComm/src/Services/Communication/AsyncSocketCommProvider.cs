@@ -485,13 +485,13 @@ namespace BrivoVia.RuntimeComm.Services.Communication
             if (!timedOut) return;            
             var asyncResult = state as IAsyncResult;
             var asyncState = asyncResult.AsyncState as AsyncTcpSocketResponse;
-            _logger.LogError($"Timeout for receiving response from <{_runtimeDetail}>.",null);            
+            // This runs on a thread-pool wait callback, where an exception would end the program:
+            // the timeout is logged and the connection closed instead.
+            _logger.LogError(string.Format(MelrevioSocketMessages.receive_timeout, _runtimeDetail), null);
             if (asyncState.ReadSocket.Connected)
             {
                 asyncState.ReadSocket.Close();
             }
-            throw new RuntimeCommException(string.Format(
-                MelrevioSocketMessages.receive_timeout, _runtimeDetail));
         }
 
         // Send/Raise the received response data 
