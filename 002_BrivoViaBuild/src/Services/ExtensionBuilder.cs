@@ -186,12 +186,12 @@ namespace BrivoVia.Build.Services
         {
             switch(platform)
             {
-                //...LP && ...P => .dll
+                //win64 && win32 => .dll
                 case BrivoViaDevicePlatform.win64 :
                 case BrivoViaDevicePlatform.win32:
                     return "fzsp_intrf.dll";
 
-                //...HB70 && ...B10 => .so
+                //raspbian, pixtend_v2 && plcnext => .so
                 case BrivoViaDevicePlatform.raspbian:
                 case BrivoViaDevicePlatform.pixtend_v2:
                 case BrivoViaDevicePlatform.plcnext:

@@ -32,7 +32,7 @@ namespace BrivoVia.EditorsModule.ModelProperties
                     propertyModels.Add(new CustomPropertyModel(deviceAppVm, props["BootUpEnabled"], "BootUpEnabled", "Definition", "When disabled applications will not run at startup")
                         { CustomIsValueReadOnly = deviceAppVm.ReadOnly || deviceAppVm.PlcNextReadOnly });
 
-                // Managed apps get the management port plus the window Bounds and Grid rows. Every
+                // UserInterface apps get the management port plus the window Bounds and Grid rows. Every
                 // other target gets three ports, ShowWindow and AppEvents instead. Port1 appears
                 // in both branches.
                 if (deviceAppVm.Target == AppTarget.UserInterface)

@@ -62,7 +62,7 @@ namespace BrivoVia.EditorsModule.Services
         public ModelProvider(IEventAggregator eventAggregator)
         {
             // Empty rather than null, so GetActiveRunEnvironment passes its null check and
-            // LoadEnvironment returns Guid.Empty until an EnvironmentActiveChanged event arrives.
+            // LoadEnvironment returns Guid.Empty until an ActiveConfiguration event arrives.
             _activeRunEnvironment = string.Empty;
              
             _loadedDevices = new Dictionary<string, BrivoViaDevice>();

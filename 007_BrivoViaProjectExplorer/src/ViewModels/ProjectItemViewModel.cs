@@ -209,7 +209,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             _lazyLoaded = lazyLoaded;
             ElementType = type;
 
-            // A lazily loaded node gets one Dummy child so the tree shows an expander before any
+            // A lazily loaded node gets one Empty child so the tree shows an expander before any
             // real content exists. It starts collapsed and not loaded.
             if (_lazyLoaded)
             {
@@ -499,7 +499,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 case ProjectElementType.DataMap:
                 case ProjectElementType.RunEnvironment:
                     // Leaf documents and the explorer root show this node in the property grid.
-                    // Containers, folders and Dummy clear it.
+                    // Containers, folders and Empty clear it.
                     PropertyGrid.AttachToObject(this);
                     break;
                 case ProjectElementType.Device:

@@ -299,7 +299,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
                 //Now read the interface details of the item.
                 string sbName = Path.GetFileNameWithoutExtension(htmlPath);
 
-                // Language entries are labelled as function blocks; both service kinds share the
+                // Basic entries are labelled as function blocks; both service kinds share the
                 // service interface label.
                 string itemType = (info.ItemType == ToolBoxEntryType.Basic)
                     ? FunctionBlock

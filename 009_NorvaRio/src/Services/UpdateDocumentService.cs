@@ -261,7 +261,7 @@ namespace NorvaRio.Services
                             {
                                 foreach (var block in blocks)
                                 {
-                                    // An EventInput deletion removes the whole block from the app,
+                                    // An EventIn deletion removes the whole block from the app,
                                     // together with all of its connectors and the bindings and
                                     // events for each of its IO maps.
                                     var connectorsToBeRemoved = app.DeviceConnectors.Where(x => x.Terminal.AppBlock == block.Name).ToList();
@@ -346,7 +346,7 @@ namespace NorvaRio.Services
                 if (applicationModel != null)
                 {
                     // The function block branch only removes connectors inside the application
-                    // block. Device-level cleanup happens only in the IOMap branch.
+                    // block. Device-level cleanup happens only in the DataMap branch.
                     if (meInfo.ElementType == ModifiedElementType.FunctionBlock)
                     {
                         foreach (var functionBlockObj in applicationModel.FunctionBlocks.Where(x => Path.GetFileNameWithoutExtension(x.Path) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())

@@ -548,7 +548,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);
             var fun = _UndoAction.FunctionBlockUndoStack.Pop();
             _functionBlocks.Add(fun);
-            // The guard is needed because DeleteSelection pushes FbRemoved without an endpoint
+            // The guard is needed because DeleteSelection pushes RemoveFunctionBlock without an endpoint
             // snapshot. In that case the block comes back without endpoints until AddEndPoint
             // registers them again.
             if (_UndoAction.EndPointUndoStack.Count > 0)
@@ -1038,7 +1038,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         /// <summary>
         /// A second endpoint click completes the connector being drawn. A first click starts one,
-        /// narrows the valid targets, and records ConnectorAdded for undo straight away, before the
+        /// narrows the valid targets, and records AddConnector for undo straight away, before the
         /// connector is finished.
         /// </summary>
         private void OnAddConnectionEndPoint(ToolEventInfo tei)

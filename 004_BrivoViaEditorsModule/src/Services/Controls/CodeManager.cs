@@ -300,7 +300,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
             var internalVar = _variableFactory.CreateExport().Value;
 
-            // Stored as InterfaceEntry whatever the incoming type. The Input or Output distinction
+            // Stored as InternalVariable whatever the incoming type. The Input or Output distinction
             // is kept only by which list holds the variable.
             internalVar.EntryType = InterfaceEntryType.InternalVariable;
             internalVar.FunctionBlockId = obj.ParentId;

@@ -303,15 +303,15 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// Reacts to other elements: a renamed element reattaches the matching end, and a moved
-        /// element drags the end along and re-evaluates the connector type.
+        /// Reacts to other elements: a moved end point drags the matching end along, and an added
+        /// end point attaches the matching end and re-evaluates the connector type.
         /// </summary>
         private void ApplicationEventHandler(ApplicationEventPayload aep)
         {
             switch (aep.Type)
             {
                 case ApplicationEventType.EndPointMoved:
-                    // Qualified names are only unique within one application, so renames from
+                    // Qualified names are only unique within one application, so moves from
                     // other applications are ignored.
                     if (_appId != aep.AppId)
                     {
@@ -331,8 +331,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     break;
                 case ApplicationEventType.EndPointAdded:
-                    // Suppresses change notifications while this connector follows a moved
-                    // element; the move itself is the reported change.
+                    // Suppresses change notifications while this connector attaches to an added
+                    // end point; attaching is not an edit.
                     _loading = true;
                     if (Source == aep.ElementQualifiedName)
                     {

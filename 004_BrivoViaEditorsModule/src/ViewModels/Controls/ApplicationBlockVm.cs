@@ -447,7 +447,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			// file by id. That path is skipped here only because _loading is set.
 			ApplicationType = appBlock.Name;
 			Comment = appBlock.Comment;
-			// An unknown or empty target string falls back to Software. The parse ignores case.
+			// An unknown or empty target string falls back to Core. The parse ignores case.
 			Target = Enum.TryParse<ApplicationBlockTarget>(appBlock.Target, true, out ApplicationBlockTarget value) ? value : ApplicationBlockTarget.Core;
 			Manager.AppId = ApplicationId;
 			foreach (var fb in appBlock.FunctionBlocks)

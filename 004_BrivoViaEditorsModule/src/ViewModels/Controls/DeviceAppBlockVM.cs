@@ -174,7 +174,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     });
             }
 
-            // Only InputElement settings are exposed, named "FunctionBlock.InterfaceElement".
+            // Only Set settings are exposed, named "FunctionBlock.InterfaceElement".
             foreach (var setting in abModel.Settings)
             {
                 if (setting.Type == SettingType.Set)

@@ -382,7 +382,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public bool ShowWindow
         {
-            // Reads as false for any target other than Core, whatever value is stored, and that
+            // Reads as false for any target other than BrivoVia, whatever value is stored, and that
             // false value is what SaveToModel writes.
             get { return Target == AppTarget.BrivoVia && _showWindow; }
             set
@@ -569,7 +569,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             _loading = false;
             _isRunning = false;
 
-            // Defaults before loading: port 61499 with 61500 and 61501, and a Core target.
+            // Defaults before loading: port 61499 with 61500 and 61501, and a BrivoVia target.
             _port1 = 61499;
             _port2 = _port1 + 1;
             _port3 = _port2 + 1;
@@ -1353,7 +1353,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
 
                     var blocktype = Path.GetFileNameWithoutExtension(obj.SourceFile);
-                    // Only a Core block in a Core app is accepted. Any other combination is
+                    // Only a Core block in a BrivoVia app is accepted. Any other combination is
                     // reported to the output window and logged.
                     if (Target == AppTarget.BrivoVia && blockTarget == ApplicationBlockTarget.Core)
                     {

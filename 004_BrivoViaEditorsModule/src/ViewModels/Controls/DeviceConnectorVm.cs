@@ -49,7 +49,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         private Guid _appId;
         /// <summary>
         /// While true, ApplicationChanged publishes nothing, so restoring a saved connector or
-        /// handling CloseApplication does not report the connector as edited.
+        /// handling PositionChanged does not report the connector as edited.
         /// </summary>
         private bool _loading;
 

@@ -314,7 +314,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             #region inform canvas on new clocation
             var position = control.TranslatePoint(new Point(0, 0), canvas);
-            // Input events report a point 16 units to the right of the control's origin; every
+            // Output events report a point 16 units to the right of the control's origin; every
             // other entry type reports the origin itself.
             if (EntryType == InterfaceEntryType.OutEvent)
                 position = control.TranslatePoint(new Point(16, 0), canvas);

@@ -212,8 +212,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// Keeps the With text in step when a linked internal variable or input parameter of the
-        /// same function block is renamed; other entries, fields and blocks are ignored.
+        /// Keeps the With text in step when a linked input or output variable of the same
+        /// function block is renamed; other entries, fields and blocks are ignored.
         /// </summary>
         private void DataNameChanged(InterfaceElementInfo obj)
         {

@@ -189,7 +189,7 @@ end                -- lua script
         }
         else if (algorithm.Item.GetType() == typeof (FBD))
         {
-          // FBD and unknown Other languages are also shown as Ld.
+          // FBD and unknown Other languages are also shown as FBD, like LD.
           Type = AlgorithmType.FBD;
           FBD fbd = algorithm.Item as FBD;
           if (fbd != null)

@@ -407,7 +407,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         connector.TransitionId = transition.Id;
                     }
                     break;
-                // Unknown element types throw. SyncStateMachine is accepted but adds nothing here.
+                // Unknown element types throw. Anchor is accepted but adds nothing here.
                 default:
                     throw new ArgumentOutOfRangeException();
                 case StateMachineElementType.Anchor:

@@ -114,7 +114,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
     private void PostOutputMessage(string message, int? id, bool error = false)
     {
       // The 1 passed here is an output window argument whose meaning is not shown; error messages
-      // are posted as the Error type and all others as Information.
+      // are posted as the Error type and all others as Info.
       OutputMessage.PostOutputMessage(message, id, 1, error ? OutputWindowMessageType.Error : OutputWindowMessageType.Info, OutputWindowSourceType.Kill);
     }
   }

@@ -245,7 +245,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         }
 
         /// <summary>
-        /// Every call uses up one sequence number. With no data the request is sent as NilData;
+        /// Every call uses up one sequence number. With no data the request is sent as None;
         /// otherwise the text is sent as UTF-8 character data.
         /// </summary>
         private MelrevioManagementRequest CreateMelrevioManagementRequest(

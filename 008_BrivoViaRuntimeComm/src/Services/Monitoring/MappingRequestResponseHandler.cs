@@ -72,7 +72,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             //get our xml if our header shows we have it.
             if (mappingResponseMessage.Header.DataType != DataType.None)
             {
-               // With NoData, ByteData is left unset, so the branches below only read it when
+               // With None, ByteData is left unset, so the branches below only read it when
                // DataType promises a payload.
                mappingResponseMessage.ByteData = rawResponse.DataBytes;
             }
@@ -90,7 +90,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             else if (mappingResponseMessage.Header.ResponseId == ResponseId.RequestDeclined &&
                      mappingResponseMessage.Header.DataType == DataType.Binary)
             {
-               // For a failed map with BData8 data, only the first byte is read, and it is taken
+               // For a declined map with Binary data, only the first byte is read, and it is taken
                // as the decline reason.
                mappingResponseMessage.RequestDeclinedErrorCode =
                   (RequestDeclinedErrorCodes)mappingResponseMessage.ByteData[0];
@@ -204,7 +204,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       }
 
       /// <summary>
-      /// Sends a tag update, which is logged as Replace mode. It follows the same steps as
+      /// Sends a tag update, which is logged as Updating mode. It follows the same steps as
       /// CreateMap.
       /// </summary>
       public bool UpdateTag(MelrevioMappingRequest request)
@@ -407,7 +407,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
       /// <summary>
       /// Writes a response to the monitoring output. Successes are Info and everything else is
-      /// Fatal.
+      /// Error.
       /// </summary>
       private void CreateAndPublishResponseMessage(MelrevioMappingResponse response)
       {
