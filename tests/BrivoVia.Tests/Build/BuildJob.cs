@@ -15,6 +15,7 @@ using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.ProjectCommands.Commands;
+using BrivoVia.Tests.Support;
 using NorvaRio.Interfaces;
 using NorvaRio.Services;
 using Prism.Events;
@@ -98,29 +99,4 @@ namespace BrivoVia.Tests.Build
         }
     }
 
-    /// <summary>
-    /// An implementation of T answering the named methods; the others return their default.
-    /// </summary>
-    public class Stand : DispatchProxy
-    {
-        private Dictionary<string, Func<object[], object>> _answers;
-
-        public static T In<T>(params (string Method, Func<object[], object> Answer)[] answers)
-        {
-            var proxy = Create<T, Stand>();
-            ((Stand)(object)proxy)._answers = new Dictionary<string, Func<object[], object>>();
-            foreach (var (method, answer) in answers)
-            {
-                ((Stand)(object)proxy)._answers[method] = answer;
-            }
-            return proxy;
-        }
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            if (_answers.TryGetValue(targetMethod.Name, out var answer)) return answer(args);
-            var type = targetMethod.ReturnType;
-            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-        }
-    }
 }

@@ -26,6 +26,7 @@ using BrivoVia.RuntimeComm.Services.Communication;
 using BrivoVia.RuntimeComm.Services.Management;
 using BrivoVia.RuntimeComm.Services.Monitoring;
 using BrivoVia.Tests.Build;
+using BrivoVia.Tests.Support;
 using NorvaRio.Interfaces;
 using Prism.Events;
 using Prism.Modularity;

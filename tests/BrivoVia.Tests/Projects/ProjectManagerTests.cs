@@ -20,6 +20,7 @@ using Prism.Events;
 using Xunit;
 using Environment = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.RunEnvironment;
 using Device = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.BrivoViaDevice;
+using BrivoVia.Tests.Support;
 
 namespace BrivoVia.Tests.Projects
 {

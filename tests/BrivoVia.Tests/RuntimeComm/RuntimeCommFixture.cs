@@ -21,6 +21,7 @@ using BrivoVia.RuntimeComm.Services.Management;
 using NorvaRio.Interfaces;
 using Prism.Events;
 using Prism.Modularity;
+using BrivoVia.Tests.Support;
 using StandInRuntime;
 using Xunit;
 
@@ -49,16 +50,16 @@ namespace BrivoVia.Tests.RuntimeComm
             var container = new CompositionContainer(new TypeCatalog(parts), true);
             container.ComposeExportedValue(container);
             container.ComposeExportedValue<IMessageService>(null);
-            container.ComposeExportedValue(Fake<IModelProvider>(("GetActiveRunEnvironment", a => RunEnvironment), ("GetApplicationBlockModel", a => ApplicationBlock)));
-            container.ComposeExportedValue(Fake<IAppLauncher>(("get_LaunchExists", a => true)));
-            container.ComposeExportedValue(Fake<IBootDirectoryBuilder>(("GetBootFileName", a => a[0] + ".fzb")));
-            container.ComposeExportedValue(Fake<IBrivoViaLogger>());
-            container.ComposeExportedValue(Fake<IProjectManagerService>());
-            container.ComposeExportedValue(Fake<IDocumentManager>());
-            container.ComposeExportedValue(Fake<IComponentResolver>());
-            container.ComposeExportedValue(Fake<IAppBuilder>());
-            container.ComposeExportedValue(Fake<IAppCleaner>());
-            container.ComposeExportedValue(Fake<IAppKiller>());
+            container.ComposeExportedValue(Stand.In<IModelProvider>(("GetActiveRunEnvironment", a => RunEnvironment), ("GetApplicationBlockModel", a => ApplicationBlock)));
+            container.ComposeExportedValue(Stand.In<IAppLauncher>(("get_LaunchExists", a => true)));
+            container.ComposeExportedValue(Stand.In<IBootDirectoryBuilder>(("GetBootFileName", a => a[0] + ".fzb")));
+            container.ComposeExportedValue(Stand.In<IBrivoViaLogger>());
+            container.ComposeExportedValue(Stand.In<IProjectManagerService>());
+            container.ComposeExportedValue(Stand.In<IDocumentManager>());
+            container.ComposeExportedValue(Stand.In<IComponentResolver>());
+            container.ComposeExportedValue(Stand.In<IAppBuilder>());
+            container.ComposeExportedValue(Stand.In<IAppCleaner>());
+            container.ComposeExportedValue(Stand.In<IAppKiller>());
             Dependency = container.GetExportedValue<IDependency>();
             Events = container.GetExportedValue<IEventAggregator>();
             Events.GetEvent<OutputPostedEvent>().Subscribe(Output.Enqueue, ThreadOption.PublisherThread, true);
@@ -126,27 +127,6 @@ namespace BrivoVia.Tests.RuntimeComm
             }
         }
 
-        private static T Fake<T>(params (string Name, Func<object[], object> Answer)[] answers)
-        {
-            var fake = DispatchProxy.Create<T, FakeProxy>();
-            ((FakeProxy)(object)fake).Answers = answers.ToDictionary(a => a.Name, a => a.Answer);
-            return fake;
-        }
-
-        public class FakeProxy : DispatchProxy
-        {
-            public Dictionary<string, Func<object[], object>> Answers { get; set; }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                if (Answers.TryGetValue(targetMethod.Name, out var answer))
-                {
-                    return answer(args);
-                }
-                var type = targetMethod.ReturnType;
-                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            }
-        }
     }
 
     /// <summary>

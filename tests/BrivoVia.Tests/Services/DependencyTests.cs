@@ -28,14 +28,14 @@ namespace BrivoVia.Tests.Services
         {
             Settings.Set("EnableDrm", enableDrm.ToString());
             var container = Compose(typeof(ProjectCommandsModule));
-            var ide = Fake<IIdeAppTransferer>();
-            var drm = Fake<IDrmAppTransferer>();
-            var launcher = Fake<IIdeAppLauncher>();
+            var ide = Stand.In<IIdeAppTransferer>();
+            var drm = Stand.In<IDrmAppTransferer>();
+            var launcher = Stand.In<IIdeAppLauncher>();
             container.ComposeExportedValue(ide);
             container.ComposeExportedValue(drm);
             container.ComposeExportedValue(launcher);
-            container.ComposeExportedValue(Fake<IAppKiller>());
-            container.ComposeExportedValue(Fake<ITransferCleaner>());
+            container.ComposeExportedValue(Stand.In<IAppKiller>());
+            container.ComposeExportedValue(Stand.In<ITransferCleaner>());
 
             container.GetExportedValue<IModule>().Initialize();
 
@@ -84,18 +84,6 @@ namespace BrivoVia.Tests.Services
             return container;
         }
 
-        private static T Fake<T>()
-        {
-            return DispatchProxy.Create<T, FakeProxy>();
-        }
-
-        public class FakeProxy : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                return null;
-            }
-        }
 
         public interface IProvider
         {
