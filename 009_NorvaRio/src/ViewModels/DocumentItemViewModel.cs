@@ -28,8 +28,8 @@ namespace NorvaRio.ViewModels
         protected DocumentItemViewModel(IEventAggregator eventAggregator)
         {
             EventAggregator = eventAggregator;
-            // Every document gets its own id, so the docking windows and the close prompt can tell
-            // two documents apart even when they show the same file.
+            // Every document gets its own id until it loads its file: a top-level document then
+            // takes the file's path, by which the search finds it again.
             _serializationId = Guid.NewGuid().ToString();
             EventAggregator.GetEvent<DocumentRenamed>().Subscribe(DocumentRenamedHandler);
         }
@@ -162,14 +162,15 @@ namespace NorvaRio.ViewModels
         }
 
         /// <summary>
-        /// Takes the file; a top-level document is titled by its file name, a sub-document keeps
-        /// the title its editor gave it.
+        /// Takes the file; a top-level document is identified by its path and titled by its file
+        /// name, a sub-document keeps the id and title its editor gave it.
         /// </summary>
         public virtual void LoadFromFile(string documentPath)
         {
             FileName = documentPath;
             if (!IsSubDocument)
             {
+                SerializationId = documentPath;
                 Title = Path.GetFileName(documentPath);
             }
         }

@@ -128,6 +128,23 @@ namespace BrivoVia.Tests.Documents
         }
 
         /// <summary>
+        /// A search result double-clicked names its document by the file path: that document is
+        /// brought to the front; a path with no open document activates nothing.
+        /// </summary>
+        [Fact]
+        public void TheSearchActivatesADocumentByItsFilePath()
+        {
+            var first = Open("/p/Helpers.lua", ProjectElementType.LuaLibrary);
+            first.IsActive = false;
+            var second = Open("/p/Tools.lua", ProjectElementType.LuaLibrary);
+            second.IsActive = false;
+
+            Assert.True(_manager.ActivateDocument("/p/Tools.lua"));
+            Assert.Same(second, _manager.GetActiveDocument());
+            Assert.False(_manager.ActivateDocument("/p/Other.lua"));
+        }
+
+        /// <summary>
         /// Renaming a function block in the explorer: its open document follows the file, the
         /// update service rewrites the files that use it, and every open document renames its
         /// references.
