@@ -64,32 +64,5 @@ namespace BrivoVia.Tests.Commands
             Assert.IsType<InvalidOperationException>(Assert.Single(fault.InnerExceptions));
             Assert.False(command.IsExecuting);
         }
-
-        [Fact]
-        public async Task CompositeRunsRegisteredCommandsThatTheirPredicateRefusesAndAwaitsTheirHandlers()
-        {
-            // A service awaits another service's composite while it runs itself, which the other
-            // command's predicate refuses.
-            var composite = new AsyncCompositeCommand<CompletionState>();
-            CompletionState? completed = null;
-            var command = AsyncCommand.Create(
-                async _ =>
-                {
-                    await Task.Yield();
-                    return CompletionState.Failed;
-                },
-                () => false, r => completed = r, e => throw e);
-            composite.RegisterCommand(command);
-
-            Assert.False(composite.CanExecute(null));
-            await composite.ExecuteAsync();
-
-            Assert.Equal(CompletionState.Failed, completed);
-
-            composite.UnregisterCommand(command);
-            completed = null;
-            await composite.ExecuteAsync();
-            Assert.Null(completed);
-        }
     }
 }

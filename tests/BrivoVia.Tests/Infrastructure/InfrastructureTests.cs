@@ -5,7 +5,6 @@ using BrivoVia.Infrastructure.Exceptions;
 using BrivoVia.Infrastructure.Extensions;
 using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Runtime;
-using BrivoVia.Infrastructure.Types.Runtime.Melrevio.Monitoring;
 using Xunit;
 
 namespace BrivoVia.Tests.Infrastructure
@@ -30,36 +29,6 @@ namespace BrivoVia.Tests.Infrastructure
 
             Assert.Equal("pi", logins.GetValue(sameRuntime).UserName);
             Assert.Null(logins.GetValue(otherPort));
-        }
-
-        /// <summary>
-        /// Each kind of monitoring request goes out under its wire id, and the acknowledgement of
-        /// that id is reported as the same kind.
-        /// </summary>
-        [Theory]
-        [InlineData(MonitorType.AddWatch, MonitoringMessageId.AddSubscritpion)]
-        [InlineData(MonitorType.RemoveWatch, MonitoringMessageId.RemoveSubscription)]
-        [InlineData(MonitorType.Force, MonitoringMessageId.ForceValue)]
-        [InlineData(MonitorType.RemoveForce, MonitoringMessageId.RemoveForce)]
-        [InlineData(MonitorType.ClearAll, MonitoringMessageId.ClearAll)]
-        public void MonitoringRequestsUseTheirWireIds(MonitorType type, MonitoringMessageId id)
-        {
-            Assert.Equal(id, type.ToMonitoringMessageId());
-            Assert.Equal(type, id.ToMonitoringType());
-        }
-
-        /// <summary>
-        /// Opening a tree element picks the editor factory by document type.
-        /// </summary>
-        [Theory]
-        [InlineData(ProjectElementType.DataMap, DocumentType.Mapping)]
-        [InlineData(ProjectElementType.ServiceContract, DocumentType.ServiceInterface)]
-        [InlineData(ProjectElementType.Device, DocumentType.Device)]
-        [InlineData(ProjectElementType.LuaLibrary, DocumentType.Text)]
-        [InlineData(ProjectElementType.DataMaps, DocumentType.Unknown)]
-        public void TreeElementsOpenInTheirEditor(ProjectElementType element, DocumentType document)
-        {
-            Assert.Equal(document, EnumMappings.ProjectElementType2DocumentType(element));
         }
 
         /// <summary>

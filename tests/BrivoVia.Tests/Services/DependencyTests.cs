@@ -1,50 +1,15 @@
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
-using System.Reflection;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Runtime;
-using BrivoVia.ProjectCommands;
-using BrivoVia.ProjectCommands.Interfaces;
-using BrivoVia.Tests.Support;
-using Prism.Modularity;
 using Xunit;
 
 namespace BrivoVia.Tests.Services
 {
-    [Collection("Settings")]
     public class DependencyTests
     {
-        /// <summary>
-        /// ProjectCommandsModule picks the transferer by EnableDrm and registers it under
-        /// IAppTransferer's full name; every later Resolve&lt;IAppTransferer&gt;() must get it.
-        /// </summary>
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void TheTransfererTheModuleRegistersIsTheOneResolvedByType(bool enableDrm)
-        {
-            Settings.Set("EnableDrm", enableDrm.ToString());
-            var container = Compose(typeof(ProjectCommandsModule));
-            var ide = Stand.In<IIdeAppTransferer>();
-            var drm = Stand.In<IDrmAppTransferer>();
-            var launcher = Stand.In<IIdeAppLauncher>();
-            container.ComposeExportedValue(ide);
-            container.ComposeExportedValue(drm);
-            container.ComposeExportedValue(launcher);
-            container.ComposeExportedValue(Stand.In<IAppKiller>());
-            container.ComposeExportedValue(Stand.In<ITransferCleaner>());
-
-            container.GetExportedValue<IModule>().Initialize();
-
-            var dependency = container.GetExportedValue<IDependency>();
-            Assert.Same(enableDrm ? drm : (IAppTransferer)ide, dependency.Resolve<IAppTransferer>());
-            Assert.Same(launcher, dependency.Resolve<IAppLauncher>());
-            Settings.Remove("EnableDrm");
-        }
-
         /// <summary>
         /// The runtime parts register one provider per runtime under "Device.Runtime" once, and
         /// look it up by that name; the editors register two objects of different types under

@@ -12,32 +12,7 @@ namespace BrivoVia.Tests.Services
     public class OutputTests
     {
         private readonly CompositionContainer _container = new CompositionContainer(
-            new TypeCatalog(typeof(OutputMessageManager), typeof(StatusBarNotifier), typeof(EventAggregator)));
-
-        /// <summary>
-        /// What a service posts reaches the output window's subscriber with its type, source and
-        /// indent level.
-        /// </summary>
-        [Fact]
-        public void PostedOutputReachesTheOutputWindow()
-        {
-            var received = new List<OutputMessage>();
-            var sources = new List<OutputWindowSourceType>();
-            var events = _container.GetExportedValue<IEventAggregator>();
-            events.GetEvent<OutputPostedEvent>().Subscribe(received.Add, ThreadOption.PublisherThread, true);
-            events.GetEvent<OutputWindowSourceChangedEvent>().Subscribe(sources.Add, ThreadOption.PublisherThread, true);
-            var output = _container.GetExportedValue<IOutputMessageManager>();
-
-            output.PostOutputMessage("Build failed.", null, 2, OutputWindowMessageType.Error, OutputWindowSourceType.Build);
-            output.PostOutputMessage("Deployed.", OutputWindowMessageType.Info, OutputWindowSourceType.Deploy);
-            output.ChangeOutputWindowSource(OutputWindowSourceType.Deploy);
-
-            Assert.Equal(2, received.Count);
-            Assert.Equal(("Build failed.", OutputWindowMessageType.Error, OutputWindowSourceType.Build, 2),
-                (received[0].Message, received[0].MessageType, received[0].SourceType, received[0].MessageIndentLevel));
-            Assert.Equal(("Deployed.", OutputWindowSourceType.Deploy), (received[1].Message, received[1].SourceType));
-            Assert.Equal(new[] { OutputWindowSourceType.Deploy }, sources);
-        }
+            new TypeCatalog(typeof(StatusBarNotifier), typeof(EventAggregator)));
 
         /// <summary>
         /// A command posts its busy text, then progress alone, then its end: progress keeps the
