@@ -1,15 +1,25 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
+using BrivoVia.Editors.Infrastructure.ABDefinition;
+using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
+using BrivoVia.EditorsModule.Services;
+using BrivoVia.EditorsModule.ViewModels;
 using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events;
 using BrivoVia.Infrastructure.Events.Editors;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
+using BrivoVia.Infrastructure.Services;
+using BrivoVia.ProjectExplorer.Models;
+using BrivoVia.ProjectExplorer.Services;
+using BrivoVia.ProjectExplorer.ViewModels;
 using NorvaRio.Interfaces;
 using NorvaRio.Services;
 using NorvaRio.ViewModels;
@@ -17,31 +27,39 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Xunit;
+using ApplicationBlock = BrivoVia.Editors.Infrastructure.ABDefinition.ApplicationBlock;
+using FunctionBlock = BrivoVia.Editors.Infrastructure.ABDefinition.FunctionBlock;
+using RunEnvironment = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.RunEnvironment;
+using Setting = BrivoVia.Editors.Infrastructure.ABDefinition.Setting;
 
 namespace BrivoVia.Tests.Documents
 {
     /// <summary>
-    /// The document manager composed as the shell composes it, with editor factories of every
-    /// document type that 004 exports; the documents are plain test editors.
+    /// The document manager composed as the shell composes it, with the update service, the
+    /// project manager and the model provider, over an open project (Plant: application block
+    /// Mixer, run environment Line); the editor factories, of every document type that 004
+    /// exports, make plain test editors.
     /// </summary>
-    public class DocumentManagerTests
+    public class DocumentManagerTests : IDisposable
     {
+        private readonly string _root = Directory.CreateTempSubdirectory("brivovia-documents-").FullName;
         private readonly EventAggregator _events = new EventAggregator();
         private readonly TestCommands _commands = new TestCommands();
         private readonly TestRegions _regions = new TestRegions();
-        private readonly UpdateLog _updates = new UpdateLog();
         private readonly Dictionary<DocumentType, TestFactory> _factories = new Dictionary<DocumentType, TestFactory>();
         private readonly DocumentManager _manager;
 
         public DocumentManagerTests()
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(DocumentManager)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(DocumentManager), typeof(UpdateDocumentService), typeof(ProjectManagerService),
+                typeof(ProjectItemViewModel), typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(PropertiesViewModel),
+                typeof(ModelProvider), typeof(ComponentResolver), typeof(Dependency)), true);
+            container.ComposeExportedValue(container);
             container.ComposeExportedValue<IEventAggregator>(_events);
             container.ComposeExportedValue<ApplicationCommandsProxy>(_commands);
             container.ComposeExportedValue<IRegionManager>(_regions);
             container.ComposeExportedValue<IMessageService>(null);
-            container.ComposeExportedValue<IModelProvider>(null);
-            container.ComposeExportedValue<IUpdateDocumentService>(_updates);
+            container.ComposeExportedValue<IBrivoViaLogger>(new BrivoViaLogger());
             foreach (var type in new[] { DocumentType.Mapping, DocumentType.RunEnvironment, DocumentType.Device, DocumentType.ApplicationBlock,
                 DocumentType.ApplicationBlockMonitor, DocumentType.FunctionBlock, DocumentType.ServiceInterface, DocumentType.Text })
             {
@@ -49,6 +67,36 @@ namespace BrivoVia.Tests.Documents
                 container.ComposeExportedValue<IEditorFactory>("EditorFactory", _factories[type]);
             }
             _manager = container.GetExportedValue<DocumentManager>();
+            WriteProject();
+            container.GetExportedValue<IProjectManagerService>().LoadProject(Path.Combine(_root, "Plant.fz"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// Mixer holds the function block Valve (Motor.fbt) with its setting Speed; Line, the
+        /// active run environment, runs a Mixer block on device Pc whose settings are not yet set.
+        /// </summary>
+        private void WriteProject()
+        {
+            var mixer = new ApplicationBlock();
+            mixer.FunctionBlocks.Add(new FunctionBlock { Name = "Valve", Path = "Motor.fbt" });
+            mixer.Settings.Add(new Setting { FunctionBlock = "Valve", InterfaceElement = "Speed", Value = "5", Type = SettingType.Set });
+            mixer.SaveToFile(Path.Combine(_root, "Mixer.fza"));
+            var app = new App { Name = "Main" };
+            app.Blocks.Add(new Block { Name = "Mix", TypeName = "Mixer" });
+            var device = new BrivoViaDevice { Name = "Pc" };
+            device.Apps.Add(app);
+            var line = new RunEnvironment();
+            line.BrivoViaDevice.Add(device);
+            line.SaveToFile(Path.Combine(_root, "Line.fze"));
+            var project = new BrivoViaProject();
+            project.ApplicationBlocks.Add(new BrivoVia.ProjectExplorer.Models.ApplicationBlock { ProjectElement = new ProjectElement { Name = "Mixer", Path = "Mixer.fza" } });
+            project.RunEnvironments.Add(new BrivoVia.ProjectExplorer.Models.RunEnvironment { IsActive = "True", ProjectElement = new ProjectElement { Name = "Line", Path = "Line.fze" } });
+            project.SaveToFile(Path.Combine(_root, "Plant.fz"));
         }
 
         /// <summary>
@@ -101,7 +149,8 @@ namespace BrivoVia.Tests.Documents
 
         /// <summary>
         /// Save, allowed while the active document has changes, saves every changed document and
-        /// then lets the update service bring the environments in step.
+        /// then lets the update service bring the environments in step: Line's Mixer block takes
+        /// Mixer's settings.
         /// </summary>
         [Fact]
         public void SaveWritesEveryChangedDocument()
@@ -123,7 +172,8 @@ namespace BrivoVia.Tests.Documents
             Assert.Equal(new[] { 1, 1, 0 }, new[] { map.Saves, lua.Saves, app.Saves });
             Assert.False(map.IsDirty || lua.IsDirty);
             Assert.Equal("b.lua", lua.Title);
-            Assert.Equal(1, _updates.AllDocumentsUpdates);
+            var mix = RunEnvironment.LoadFromFile(Path.Combine(_root, "Line.fze")).BrivoViaDevice.Single().Apps.Single().Blocks.Single();
+            Assert.Equal(("Valve.Speed", "5"), mix.Setting.Select(setting => (setting.Name, setting.Value)).Single());
             Assert.False(_commands.SaveCommand.CanExecute(null));
         }
 
@@ -146,8 +196,8 @@ namespace BrivoVia.Tests.Documents
 
         /// <summary>
         /// Renaming a function block in the explorer: its open document follows the file, the
-        /// update service rewrites the files that use it, and every open document renames its
-        /// references.
+        /// update service rewrites the application blocks that use it, and every open document
+        /// renames its references.
         /// </summary>
         [Fact]
         public void ARenameReachesTheOpenDocuments()
@@ -161,7 +211,7 @@ namespace BrivoVia.Tests.Documents
 
             Assert.Equal("/p/Pump.fbt", block.FileName);
             Assert.Equal("Pump.fbt", block.Title);
-            Assert.Equal("/p/Pump.fbt", _updates.Renamed.NewFilePath);
+            Assert.Equal("Pump.fbt", ApplicationBlock.LoadFromFile(Path.Combine(_root, "Mixer.fza")).FunctionBlocks.Single().Path);
             foreach (var document in new[] { block, app })
             {
                 var rename = Assert.Single(document.Renames);
@@ -274,6 +324,10 @@ namespace BrivoVia.Tests.Documents
         /// </summary>
         private sealed class TestCommands : ApplicationCommandsProxy
         {
+            public override CompositeCommand NewCommand { get; } = new CompositeCommand();
+            public override CompositeCommand OpenCommand { get; } = new CompositeCommand();
+            public override CompositeCommand ProjectExport { get; } = new CompositeCommand();
+            public override CompositeCommand ProjectClose { get; } = new CompositeCommand();
             public override CompositeCommand SaveCommand { get; } = new CompositeCommand();
             public override CompositeCommand SaveAllCommand { get; } = new CompositeCommand();
             public override CompositeCommand DeleteSelection { get; } = new CompositeCommand();
@@ -306,22 +360,6 @@ namespace BrivoVia.Tests.Documents
             public IEnumerator<IRegion> GetEnumerator() => _regions.Values.GetEnumerator();
 
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        }
-
-        private sealed class UpdateLog : IUpdateDocumentService
-        {
-            public int AllDocumentsUpdates;
-            public ProjectElementInfo Renamed;
-
-            public void AppBlockConnectorsUpdate(ApplicationElementInfo aeInfo) { }
-
-            public void DeviceConnectorUpdate(ApplicationElementInfo aeInfo, bool deleteConnections) { }
-
-            public void UpdateAfterDeleteEvent(ModifiedElementInfo aeInfo) { }
-
-            public void RenameProjectElementAutoUpdate(ProjectElementInfo peInfo) => Renamed = peInfo;
-
-            public void AllDocumentsUpdate() => AllDocumentsUpdates++;
         }
     }
 }

@@ -4,7 +4,8 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using BrivoVia.Editors.Infrastructure.Interfaces;
+using BrivoVia.EditorsModule.Services;
+using BrivoVia.EditorsModule.ViewModels;
 using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events;
@@ -15,6 +16,7 @@ using BrivoVia.ProjectExplorer.Models;
 using BrivoVia.ProjectExplorer.Services;
 using BrivoVia.ProjectExplorer.ViewModels;
 using NorvaRio.Interfaces;
+using NorvaRio.Services;
 using Prism.Commands;
 using Prism.Events;
 using Xunit;
@@ -26,9 +28,9 @@ namespace BrivoVia.Tests.Projects
 {
     /// <summary>
     /// The project manager and its tree nodes composed as the shell composes them, with the real
-    /// component resolver (element templates shipped beside the program). The dialogs and message
-    /// boxes are WPF: the tests start with the calls made once a dialog has answered. The document
-    /// manager, model provider and property grid are stand-ins that answer as the editors would.
+    /// component resolver (element templates shipped beside the program), the editors' model
+    /// provider and the properties window. The dialogs and message boxes are WPF: the tests start
+    /// with the calls made once a dialog has answered. The document manager is a stand-in.
     /// </summary>
     public class ProjectManagerTests : IDisposable
     {
@@ -43,15 +45,14 @@ namespace BrivoVia.Tests.Projects
         public ProjectManagerTests()
         {
             var container = _container = new CompositionContainer(new TypeCatalog(typeof(ProjectManagerService), typeof(ProjectItemViewModel),
-                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(ComponentResolver), typeof(Dependency)), true);
+                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(ComponentResolver), typeof(Dependency), typeof(ModelProvider), typeof(PropertiesViewModel)), true);
             container.ComposeExportedValue(container);
             container.ComposeExportedValue<IEventAggregator>(_events);
             container.ComposeExportedValue<ApplicationCommandsProxy>(_commands);
+            // DocumentManager's close prompt takes MessageBoxResult from IMessageService.AskForSave.
             container.ComposeExportedValue(Stand.Of<IDocumentManager>(out _documents, (name, args) => true));
-            container.ComposeExportedValue(Stand.Of<IModelProvider>(out _, ModelAnswer));
-            container.ComposeExportedValue(Stand.Of<IPropertyGrid>(out _));
             container.ComposeExportedValue<IMessageService>(null);
-            container.ComposeExportedValue<IBrivoViaLogger>(null);
+            container.ComposeExportedValue<IBrivoViaLogger>(new BrivoViaLogger());
             _manager = (ProjectManagerService)container.GetExportedValue<IProjectManagerService>();
             _events.GetEvent<ConfigurationChangedEvent>().Subscribe(_configurations.Add, ThreadOption.PublisherThread, true);
         }
@@ -202,6 +203,27 @@ namespace BrivoVia.Tests.Projects
         }
 
         /// <summary>
+        /// Build, the editors and the model providers turn a block's type name into the open
+        /// project's file that defines it, ignoring case; a name the project lacks gives an empty
+        /// path. Event map types are the project's maps plus the standard library's.
+        /// </summary>
+        [Fact]
+        public void TypeNamesResolveToTheOpenProjectsFiles()
+        {
+            NewProject("Plant");
+            var resolver = _container.GetExportedValue<IComponentResolver>();
+            if (Directory.Exists(resolver.StandardDataMapFolder))
+                Directory.Delete(resolver.StandardDataMapFolder, true);
+            Directory.CreateDirectory(resolver.StandardDataMapFolder);
+            File.WriteAllText(Path.Combine(resolver.StandardDataMapFolder, "INT.map"), "");
+            File.WriteAllText(Path.Combine(resolver.StandardDataMapFolder, "tank.map"), "");
+
+            Assert.Equal(Path.Combine(_root, "Plant", "Application Blocks", "Mixer.fza"), resolver.GetFileForType("mixer", ProjectElementType.ApplicationBlock));
+            Assert.Equal(string.Empty, resolver.GetFileForType("Valve", ProjectElementType.ApplicationBlock));
+            Assert.Equal(new[] { "Tank", "INT" }, resolver.GetTypesForAllDataMaps());
+        }
+
+        /// <summary>
         /// A project file that cannot be read does not open.
         /// </summary>
         [Fact]
@@ -268,27 +290,6 @@ namespace BrivoVia.Tests.Projects
                 node = node.ChildItems.Single(item => item.Name == name);
             return node;
         }
-
-        /// <summary>
-        /// The editors' model provider as the explorer uses it: run environments read from their
-        /// files.
-        /// </summary>
-        private object ModelAnswer(string name, object[] args)
-        {
-            switch (name)
-            {
-                case "LoadEnvironment":
-                    var id = Guid.NewGuid();
-                    _environments[id] = (string)args[0];
-                    return id;
-                case "GetEnvironmentModel":
-                    return Environment.LoadFromFile(_environments[(Guid)args[0]]);
-                default:
-                    return null;
-            }
-        }
-
-        private readonly Dictionary<Guid, string> _environments = new Dictionary<Guid, string>();
 
         private sealed class TestCommands : ApplicationCommandsProxy
         {
