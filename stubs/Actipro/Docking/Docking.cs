@@ -1,7 +1,7 @@
 // Stand-in for Actipro's docking (ActiproSoftware.Windows.Controls.Docking): written from this
 // project's callers. A plain WPF dock panel: tool windows in tab panes on their dock side, documents
 // (and tool windows in the Document state) in tabs in the middle. It opens, activates and closes
-// windows and reports it; it does no floating, dragging or layout saving.
+// windows and reports the closing; it does no floating, dragging or layout saving.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -181,8 +181,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
         /// <summary>The document activated last that is still open, whichever window is active now.</summary>
         public DocumentWindow PrimaryDocument { get; private set; }
 
-        public event EventHandler<DockingWindowEventArgs> WindowActivated;
-
         public event EventHandler<DockingWindowClosingEventArgs> WindowClosing;
 
         public event EventHandler<DockingWindowEventArgs> WindowClosed;
@@ -201,7 +199,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
             window.IsActive = true;
             if (_tabs.TryGetValue(window, out var tab))
                 tab.IsSelected = true;
-            WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
         }
 
         internal void OnIsActiveChanged(DockingWindow window, bool isActive)

@@ -11,8 +11,6 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
     /// <summary>One row of a property grid.</summary>
     public interface IPropertyModel : INotifyPropertyChanged
     {
-        string Name { get; }
-
         string DisplayName { get; }
 
         string Category { get; }
@@ -50,8 +48,6 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         public object Target { get; }
 
         public PropertyDescriptor PropertyDescriptor { get; }
-
-        public virtual string Name => PropertyDescriptor.Name;
 
         public virtual string DisplayName { get; set; }
 

@@ -12,10 +12,6 @@ namespace ActiproSoftware.Windows
     /// <summary>Routed event arguments whose handler can cancel the action reported.</summary>
     public class CancelRoutedEventArgs : RoutedEventArgs
     {
-        public CancelRoutedEventArgs() { }
-
-        public CancelRoutedEventArgs(RoutedEventArgs routedEvent) : base(routedEvent?.RoutedEvent) { }
-
         public bool Cancel { get; set; }
     }
 }

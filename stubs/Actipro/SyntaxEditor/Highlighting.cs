@@ -1,8 +1,7 @@
 // Stand-in for Actipro's SyntaxEditor highlighting styles
 // (ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting[.Implementation]): written from this
-// project's callers. The registry keeps the styles; the stand-in editor draws none of them.
-using System;
-using System.Collections.Generic;
+// project's callers. The stand-in editor draws no highlighting, so the registry keeps none of the
+// styles registered with it.
 using System.Windows.Media;
 using ActiproSoftware.Text;
 
@@ -10,26 +9,15 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting
 {
     public interface IHighlightingStyle
     {
-        Color? Foreground { get; }
-
-        Color? Background { get; }
     }
 
     /// <summary>The styles of classification types, shared by every editor.</summary>
     public class AmbientHighlightingStyleRegistry
     {
-        private readonly Dictionary<string, IHighlightingStyle> _styles = new Dictionary<string, IHighlightingStyle>();
-
         public static AmbientHighlightingStyleRegistry Instance { get; } = new AmbientHighlightingStyleRegistry();
-
-        public IHighlightingStyle this[IClassificationType classificationType] =>
-            _styles.TryGetValue(classificationType.Key, out var style) ? style : null;
 
         public void Register(IClassificationType classificationType, IHighlightingStyle style)
         {
-            if (classificationType == null)
-                throw new ArgumentNullException(nameof(classificationType));
-            _styles[classificationType.Key] = style;
         }
     }
 }
@@ -40,13 +28,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting.Implementat
     {
         public HighlightingStyle(Color? foreground, Color? background)
         {
-            Foreground = foreground;
-            Background = background;
         }
-
-        public Color? Foreground { get; }
-
-        public Color? Background { get; }
     }
 }
 

@@ -42,13 +42,10 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
     public class EditorViewSearchEventArgs : EventArgs
     {
-        public EditorViewSearchEventArgs(IEditorView view, ISearchResultSet resultSet)
+        public EditorViewSearchEventArgs(ISearchResultSet resultSet)
         {
-            View = view;
             ResultSet = resultSet;
         }
-
-        public IEditorView View { get; }
 
         public ISearchResultSet ResultSet { get; }
     }
@@ -85,7 +82,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         public event EventHandler<EditorViewSearchEventArgs> ViewSearch;
 
         internal void RaiseViewSearch(ISearchResultSet resultSet) =>
-            ViewSearch?.Invoke(this, new EditorViewSearchEventArgs(ActiveView, resultSet));
+            ViewSearch?.Invoke(this, new EditorViewSearchEventArgs(resultSet));
 
         /// <summary>True when an edit of the range would touch a read-only region of the document:
         /// an insertion strictly inside one, or a removal overlapping one.</summary>
@@ -123,7 +120,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         private void OnDocumentReadOnlyChanged(object sender, EventArgs e) =>
             IsReadOnly = Document == null || Document.IsReadOnly;
 
-        private void OnDocumentTextChanged(object sender, TextSnapshotChangedEventArgs e)
+        private void OnDocumentTextChanged(object sender, EventArgs e)
         {
             if (!_syncing)
                 ShowDocumentText();
@@ -165,7 +162,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             _syncing = true;
             try
             {
-                document.ApplyChange(TextChangeTypes.Typing, prefix, oldText.Length - prefix - suffix,
+                document.ApplyChange(prefix, oldText.Length - prefix - suffix,
                     newText.Substring(prefix, newText.Length - prefix - suffix));
             }
             finally

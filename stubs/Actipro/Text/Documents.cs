@@ -14,32 +14,17 @@ namespace ActiproSoftware.Text
     {
         ITextSnapshot CurrentSnapshot { get; }
 
-        string Text { get; set; }
-
-        bool IsModified { get; set; }
-
-        bool IsReadOnly { get; set; }
+        bool IsReadOnly { get; }
 
         /// <summary>Values attached to the document, e.g. its taggers keyed by their type.</summary>
         PropertyDictionary Properties { get; }
 
-        event EventHandler IsModifiedChanged;
-
-        event EventHandler<TextSnapshotChangedEventArgs> TextChanged;
-
-        /// <summary>Replaces the range (translated to the current snapshot) with text; false when the
-        /// document is read-only.</summary>
-        bool ReplaceText(TextChangeTypes changeType, TextSnapshotRange snapshotRange, string text);
-
-        void LoadFile(string path);
-
-        void SaveFile(string path, LineTerminator lineTerminator);
+        event EventHandler TextChanged;
     }
 
     /// <summary>A document with a syntax language.</summary>
     public interface ICodeDocument : ITextDocument
     {
-        ISyntaxLanguage Language { get; set; }
     }
 }
 
@@ -61,7 +46,7 @@ namespace ActiproSoftware.Text.Implementation
         public string Text
         {
             get => _currentSnapshot.GetText();
-            set => ApplyChange(TextChangeTypes.Replace, 0, _currentSnapshot.Length, value ?? string.Empty);
+            set => ApplyChange(0, _currentSnapshot.Length, value ?? string.Empty);
         }
 
         public bool IsModified
@@ -92,17 +77,19 @@ namespace ActiproSoftware.Text.Implementation
 
         public event EventHandler IsModifiedChanged;
 
-        public event EventHandler<TextSnapshotChangedEventArgs> TextChanged;
+        public event EventHandler TextChanged;
 
         /// <summary>Lets an editor view follow the flag.</summary>
         internal event EventHandler IsReadOnlyChanged;
 
+        /// <summary>Replaces the range (translated to the current snapshot) with text; false when the
+        /// document is read-only.</summary>
         public bool ReplaceText(TextChangeTypes changeType, TextSnapshotRange snapshotRange, string text)
         {
             if (IsReadOnly || snapshotRange.IsDeleted)
                 return false;
             var range = snapshotRange.TranslateTo(_currentSnapshot, TextRangeTrackingModes.Default);
-            ApplyChange(changeType, range.StartOffset, range.Length, text ?? string.Empty);
+            ApplyChange(range.StartOffset, range.Length, text ?? string.Empty);
             return true;
         }
 
@@ -123,7 +110,7 @@ namespace ActiproSoftware.Text.Implementation
 
         /// <summary>Makes a new current snapshot with the change; any edit marks the document
         /// modified.</summary>
-        internal void ApplyChange(TextChangeTypes changeType, int offset, int removedLength, string inserted)
+        internal void ApplyChange(int offset, int removedLength, string inserted)
         {
             var old = _currentSnapshot;
             string text = old.GetText();
@@ -137,7 +124,7 @@ namespace ActiproSoftware.Text.Implementation
             };
             old.Next = next;
             _currentSnapshot = next;
-            TextChanged?.Invoke(this, new TextSnapshotChangedEventArgs(old, next, changeType));
+            TextChanged?.Invoke(this, EventArgs.Empty);
             IsModified = true;
         }
 

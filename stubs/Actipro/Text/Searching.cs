@@ -47,10 +47,6 @@ namespace ActiproSoftware.Text.Searching
     /// </summary>
     public interface ISearchResultSet
     {
-        SearchOperationType OperationType { get; }
-
-        SearchOptions Options { get; }
-
         IList<ISearchResult> Results { get; }
     }
 

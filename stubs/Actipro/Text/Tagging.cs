@@ -14,7 +14,6 @@ namespace ActiproSoftware.Text.Tagging
 
     public interface IClassificationTag : ITag
     {
-        IClassificationType ClassificationType { get; }
     }
 
     /// <summary>Marks a range that the user may not edit.</summary>
@@ -24,7 +23,6 @@ namespace ActiproSoftware.Text.Tagging
 
     public interface ITagger
     {
-        event EventHandler<TagsChangedEventArgs> TagsChanged;
     }
 
     public interface ITagger<T> : ITagger where T : ITag
@@ -47,14 +45,12 @@ namespace ActiproSoftware.Text.Tagging
         public T Tag { get; }
     }
 
+    /// <summary>Reports the tags of a range as changed; nothing here listens.</summary>
     public class TagsChangedEventArgs : EventArgs
     {
         public TagsChangedEventArgs(TextSnapshotRange snapshotRange)
         {
-            SnapshotRange = snapshotRange;
         }
-
-        public TextSnapshotRange SnapshotRange { get; }
     }
 
     /// <summary>A language service that gives each code document its tagger.</summary>
@@ -77,37 +73,19 @@ namespace ActiproSoftware.Text.Tagging.Implementation
         public CollectionTagger(string key, IEnumerable<Ordering> orderings, ICodeDocument document,
             bool isForLanguage)
         {
-            Key = key;
-            Orderings = orderings?.ToList() ?? new List<Ordering>();
             Document = document ?? throw new ArgumentNullException(nameof(document));
-            IsForLanguage = isForLanguage;
         }
 
-        public string Key { get; }
-
-        public IList<Ordering> Orderings { get; }
-
         public ICodeDocument Document { get; }
-
-        public bool IsForLanguage { get; }
-
-        public int Count => _tags.Count;
-
-        public event EventHandler<TagsChangedEventArgs> TagsChanged;
 
         public void Add(TextSnapshotRange snapshotRange, T tag)
         {
             _tags.Add(new TagSnapshotRange<T>(snapshotRange, tag));
-            OnTagsChanged(new TagsChangedEventArgs(snapshotRange));
         }
 
         public void Clear()
         {
-            if (_tags.Count == 0)
-                return;
             _tags.Clear();
-            var snapshot = Document.CurrentSnapshot;
-            OnTagsChanged(new TagsChangedEventArgs(new TextSnapshotRange(snapshot, snapshot.TextRange)));
         }
 
         public IEnumerable<TagSnapshotRange<T>> GetTags(NormalizedTextSnapshotRangeCollection snapshotRanges,
@@ -124,15 +102,14 @@ namespace ActiproSoftware.Text.Tagging.Implementation
             }
         }
 
+        /// <summary>Nothing here listens for changed tags: the editor asks for them at each edit.</summary>
         protected virtual void OnTagsChanged(TagsChangedEventArgs e)
         {
-            TagsChanged?.Invoke(this, e);
         }
     }
 
     public class ReadOnlyRegionTag : IReadOnlyRegionTag, IClassificationTag
     {
-        public IClassificationType ClassificationType => ClassificationTypes.ReadOnlyRegion;
     }
 
     /// <summary>Creates one tagger of the given type per document, kept in the document's properties

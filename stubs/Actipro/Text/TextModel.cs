@@ -18,8 +18,7 @@ namespace ActiproSoftware.Text
     /// <summary>Why a text change was made.</summary>
     public enum TextChangeTypes
     {
-        Replace,
-        Typing
+        Replace
     }
 
     /// <summary>How a range follows edits made at its edges: by default an insertion at either edge
@@ -30,10 +29,8 @@ namespace ActiproSoftware.Text
     }
 
     /// <summary>An offset range within a text, end exclusive.</summary>
-    public struct TextRange : IEquatable<TextRange>
+    public struct TextRange
     {
-        public TextRange(int offset) : this(offset, offset) { }
-
         public TextRange(int startOffset, int endOffset)
         {
             StartOffset = Math.Min(startOffset, endOffset);
@@ -47,31 +44,17 @@ namespace ActiproSoftware.Text
         public int Length => EndOffset - StartOffset;
 
         public bool IsZeroLength => EndOffset == StartOffset;
-
-        public bool Equals(TextRange other) => StartOffset == other.StartOffset && EndOffset == other.EndOffset;
-
-        public override bool Equals(object obj) => obj is TextRange other && Equals(other);
-
-        public override int GetHashCode() => (StartOffset * 397) ^ EndOffset;
-
-        public override string ToString() => $"{StartOffset}-{EndOffset}";
     }
 
     /// <summary>One immutable version of a document's text.</summary>
     public interface ITextSnapshot
     {
-        ITextDocument Document { get; }
-
-        int Version { get; }
-
         int Length { get; }
 
         /// <summary>The range covering the whole text.</summary>
         TextRange TextRange { get; }
 
         string GetText();
-
-        string GetText(LineTerminator lineTerminator);
 
         string GetSubstring(TextRange range);
     }
@@ -80,8 +63,6 @@ namespace ActiproSoftware.Text
     /// counts as deleted.</summary>
     public struct TextSnapshotRange
     {
-        public static readonly TextSnapshotRange Deleted = default(TextSnapshotRange);
-
         public TextSnapshotRange(ITextSnapshot snapshot, TextRange textRange)
         {
             Snapshot = snapshot ?? throw new ArgumentNullException(nameof(snapshot));
@@ -104,8 +85,6 @@ namespace ActiproSoftware.Text
         public int Length => TextRange.Length;
 
         public bool IsDeleted => Snapshot == null;
-
-        public string Text => IsDeleted ? null : Snapshot.GetSubstring(TextRange);
 
         public bool IntersectsWith(TextSnapshotRange other)
         {
@@ -148,77 +127,25 @@ namespace ActiproSoftware.Text
             end = Math.Min(Math.Max(end, start), snapshot.Length);
             return new TextSnapshotRange(snapshot, start, end);
         }
-
-        public override string ToString() => IsDeleted ? "(deleted)" : $"{TextRange} @ v{Snapshot.Version}";
     }
 
-    /// <summary>Arguments of a document's text change.</summary>
-    public class TextSnapshotChangedEventArgs : EventArgs
-    {
-        public TextSnapshotChangedEventArgs(ITextSnapshot oldSnapshot, ITextSnapshot newSnapshot,
-            TextChangeTypes changeType)
-        {
-            OldSnapshot = oldSnapshot;
-            NewSnapshot = newSnapshot;
-            ChangeType = changeType;
-        }
-
-        public ITextSnapshot OldSnapshot { get; }
-
-        public ITextSnapshot NewSnapshot { get; }
-
-        public TextChangeTypes ChangeType { get; }
-    }
-
-    /// <summary>Ranges of one snapshot, sorted and with overlaps merged.</summary>
+    /// <summary>The ranges a tagger is asked for: here always one range, the whole text.</summary>
     public class NormalizedTextSnapshotRangeCollection : ReadOnlyCollection<TextSnapshotRange>
     {
         public NormalizedTextSnapshotRangeCollection(TextSnapshotRange snapshotRange)
-            : this(new[] { snapshotRange }) { }
-
-        public NormalizedTextSnapshotRangeCollection(IEnumerable<TextSnapshotRange> snapshotRanges)
-            : base(Normalize(snapshotRanges)) { }
-
-        private static IList<TextSnapshotRange> Normalize(IEnumerable<TextSnapshotRange> ranges)
-        {
-            var list = ranges.Where(r => !r.IsDeleted).ToList();
-            if (list.Count == 0)
-                return list;
-            var snapshot = list[0].Snapshot;
-            var sorted = list.Select(r => r.TranslateTo(snapshot, TextRangeTrackingModes.Default).TextRange)
-                .OrderBy(r => r.StartOffset).ToList();
-            var result = new List<TextSnapshotRange>();
-            var current = sorted[0];
-            foreach (var range in sorted.Skip(1))
-            {
-                if (range.StartOffset <= current.EndOffset)
-                {
-                    current = new TextRange(current.StartOffset, Math.Max(current.EndOffset, range.EndOffset));
-                }
-                else
-                {
-                    result.Add(new TextSnapshotRange(snapshot, current));
-                    current = range;
-                }
-            }
-            result.Add(new TextSnapshotRange(snapshot, current));
-            return result;
-        }
+            : base(new[] { snapshotRange }) { }
     }
 
-    /// <summary>A kind of classified text, e.g. a read-only region.</summary>
+    /// <summary>A kind of classified text, e.g. a read-only region. The stand-in editor draws no
+    /// classified text, so a kind carries nothing but its identity.</summary>
     public interface IClassificationType
     {
-        string Key { get; }
-
-        string Description { get; }
     }
 
     /// <summary>The classification types the project names.</summary>
     public static class ClassificationTypes
     {
-        public static IClassificationType ReadOnlyRegion { get; } =
-            new Implementation.ClassificationType("ReadOnlyRegion", "Read-only region");
+        public static IClassificationType ReadOnlyRegion { get; } = new Implementation.ClassificationType();
     }
 }
 
@@ -226,17 +153,6 @@ namespace ActiproSoftware.Text.Implementation
 {
     public class ClassificationType : IClassificationType
     {
-        public ClassificationType(string key, string description)
-        {
-            Key = key;
-            Description = description;
-        }
-
-        public string Key { get; }
-
-        public string Description { get; }
-
-        public override string ToString() => Key;
     }
 
     /// <summary>One replacement: Length characters at Offset became InsertedLength characters.</summary>
@@ -320,7 +236,5 @@ namespace ActiproSoftware.Text.Implementation
         }
 
         public string GetSubstring(TextRange range) => _text.Substring(range.StartOffset, range.Length);
-
-        public override string ToString() => _text;
     }
 }

@@ -7,36 +7,22 @@ namespace ActiproSoftware.Text.Utility
 {
     public enum OrderPlacement
     {
-        Before,
         After
     }
 
-    /// <summary>Places an item before or after the item with the given key.</summary>
+    /// <summary>Places an item after the item with the given key; nothing here orders taggers, so
+    /// neither is kept.</summary>
     public class Ordering
     {
         public Ordering(string key, OrderPlacement placement)
         {
-            Key = key;
-            Placement = placement;
         }
-
-        public string Key { get; }
-
-        public OrderPlacement Placement { get; }
     }
 
     /// <summary>Values keyed by any object, read back with their own type.</summary>
     public class PropertyDictionary
     {
         private readonly Dictionary<object, object> _values = new Dictionary<object, object>();
-
-        public object this[object key]
-        {
-            get => _values.TryGetValue(key, out var value) ? value : null;
-            set => _values[key] = value;
-        }
-
-        public bool ContainsKey(object key) => _values.ContainsKey(key);
 
         public bool Remove(object key) => _values.Remove(key);
 

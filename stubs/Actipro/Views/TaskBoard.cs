@@ -7,23 +7,17 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 using System.Windows.Media;
-
-[assembly: XmlnsDefinition("http://schemas.actiprosoftware.com/winfx/xaml/views", "ActiproSoftware.Windows.Controls.Views")]
 
 namespace ActiproSoftware.Windows.Controls.Views
 {
     public class TaskCardEventArgs : CancelRoutedEventArgs
     {
-        public TaskCardEventArgs(object card, object sourceColumn, object targetColumn)
+        public TaskCardEventArgs(object sourceColumn, object targetColumn)
         {
-            Card = card;
             SourceColumn = sourceColumn;
             TargetColumn = targetColumn;
         }
-
-        public object Card { get; }
 
         public object SourceColumn { get; }
 
@@ -33,16 +27,6 @@ namespace ActiproSoftware.Windows.Controls.Views
 
     public class TaskColumnEventArgs : CancelRoutedEventArgs
     {
-        public TaskColumnEventArgs(object column, object targetColumn)
-        {
-            Column = column;
-            TargetColumn = targetColumn;
-        }
-
-        public object Column { get; }
-
-        /// <summary>The column it is dropped on; null before.</summary>
-        public object TargetColumn { get; }
     }
 
     public class TaskBoard : ItemsControl
@@ -107,7 +91,7 @@ namespace ActiproSoftware.Windows.Controls.Views
         {
             base.OnPreviewMouseLeftButtonUp(e);
             if (_pressed?.Card != null)
-                CardTapped?.Invoke(this, new TaskCardEventArgs(_pressed.Card, _pressed.Column, null));
+                CardTapped?.Invoke(this, new TaskCardEventArgs(_pressed.Column, null));
             _pressed = null;
         }
 
@@ -123,8 +107,8 @@ namespace ActiproSoftware.Windows.Controls.Views
                 return;
             _pressed = null;
             CancelRoutedEventArgs dragging = pressed.Card != null
-                ? new TaskCardEventArgs(pressed.Card, pressed.Column, null)
-                : (CancelRoutedEventArgs)new TaskColumnEventArgs(pressed.Column, null);
+                ? new TaskCardEventArgs(pressed.Column, null)
+                : (CancelRoutedEventArgs)new TaskColumnEventArgs();
             if (pressed.Card != null)
                 CardDragging?.Invoke(this, (TaskCardEventArgs)dragging);
             else
@@ -143,7 +127,7 @@ namespace ActiproSoftware.Windows.Controls.Views
             e.Handled = true;
             if (source.Card != null)
             {
-                var dropped = new TaskCardEventArgs(source.Card, source.Column, target.Column);
+                var dropped = new TaskCardEventArgs(source.Column, target.Column);
                 CardDropped?.Invoke(this, dropped);
                 if (dropped.Cancel || target.Cards == null || Equals(target.Card, source.Card))
                     return;
@@ -152,7 +136,7 @@ namespace ActiproSoftware.Windows.Controls.Views
             }
             else
             {
-                var dropped = new TaskColumnEventArgs(source.Column, target.Column);
+                var dropped = new TaskColumnEventArgs();
                 ColumnDropped?.Invoke(this, dropped);
                 var columns = ItemsSource as IList ?? Items;
                 if (dropped.Cancel || Equals(source.Column, target.Column))
