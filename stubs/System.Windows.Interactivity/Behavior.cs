@@ -4,8 +4,8 @@ using System;
 namespace System.Windows.Interactivity
 {
     /// <summary>
-    /// A piece of behaviour attached to one object, which it hooks in OnAttached and unhooks in
-    /// OnDetaching.
+    /// A piece of behaviour attached to one object, which it hooks in OnAttached. Nothing here
+    /// detaches a behaviour, so OnDetaching, which a behaviour may override, is never called.
     /// </summary>
     public abstract class Behavior : DependencyObject
     {
@@ -34,15 +34,6 @@ namespace System.Windows.Interactivity
             }
             AssociatedObject = dependencyObject;
             OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (AssociatedObject != null)
-            {
-                OnDetaching();
-                AssociatedObject = null;
-            }
         }
 
         protected virtual void OnAttached()

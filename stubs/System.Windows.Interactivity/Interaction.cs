@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 namespace System.Windows.Interactivity
 {
     /// <summary>
-    /// The behaviours of one object: each is attached to it when added and detached when removed.
+    /// The behaviours of one object: each is attached to it when added.
     /// </summary>
     public sealed class BehaviorCollection : Collection<Behavior>
     {
@@ -19,28 +19,6 @@ namespace System.Windows.Interactivity
         {
             base.InsertItem(index, item);
             item.Attach(AssociatedObject);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(AssociatedObject);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this)
-            {
-                behavior.Detach();
-            }
-            base.ClearItems();
         }
     }
 

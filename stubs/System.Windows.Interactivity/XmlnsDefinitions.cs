@@ -1,5 +1,4 @@
 // Stand-in for System.Windows.Interactivity (XAML namespace): written from this project's callers.
 using System.Windows.Markup;
 
-[assembly: XmlnsPrefix("http://schemas.microsoft.com/expression/2010/interactivity", "i")]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]

@@ -55,17 +55,13 @@ namespace Prism.Events
     }
 
     /// <summary>
-    /// Identifies one subscription, for Unsubscribe and Contains.
+    /// Identifies one subscription, for Unsubscribe.
     /// </summary>
     public sealed class SubscriptionToken : IEquatable<SubscriptionToken>
     {
         private readonly Guid _id = Guid.NewGuid();
 
         public bool Equals(SubscriptionToken other) => other != null && other._id == _id;
-
-        public override bool Equals(object obj) => Equals(obj as SubscriptionToken);
-
-        public override int GetHashCode() => _id.GetHashCode();
     }
 
     /// <summary>
@@ -161,27 +157,11 @@ namespace Prism.Events
             }
         }
 
-        protected bool InternalContains(Delegate action)
-        {
-            lock (_subscriptions)
-            {
-                return _subscriptions.Exists(s => s.Matches(action));
-            }
-        }
-
         public virtual void Unsubscribe(SubscriptionToken token)
         {
             lock (_subscriptions)
             {
                 _subscriptions.RemoveAll(s => s.Token.Equals(token));
-            }
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (_subscriptions)
-            {
-                return _subscriptions.Exists(s => s.Token.Equals(token));
             }
         }
 

@@ -52,11 +52,6 @@ namespace Prism.Events
         {
             InternalUnsubscribe(subscriber);
         }
-
-        public virtual bool Contains(Action<TPayload> subscriber)
-        {
-            return InternalContains(subscriber);
-        }
     }
 
     /// <summary>
@@ -74,11 +69,6 @@ namespace Prism.Events
             return Subscribe(action, threadOption, false);
         }
 
-        public SubscriptionToken Subscribe(Action action, bool keepSubscriberReferenceAlive)
-        {
-            return Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-        }
-
         public virtual SubscriptionToken Subscribe(Action action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
         {
             return InternalSubscribe(action, threadOption, keepSubscriberReferenceAlive, null);
@@ -92,11 +82,6 @@ namespace Prism.Events
         public virtual void Unsubscribe(Action subscriber)
         {
             InternalUnsubscribe(subscriber);
-        }
-
-        public virtual bool Contains(Action subscriber)
-        {
-            return InternalContains(subscriber);
         }
     }
 }

@@ -1,8 +1,4 @@
-// Stand-in for Prism 6 (Prism.Logging): written from this project's callers; does the real work.
-using System;
-using System.Globalization;
-using System.IO;
-
+// Stand-in for Prism 6 (Prism.Logging): written from this project's callers.
 namespace Prism.Logging
 {
     /// <summary>
@@ -21,8 +17,6 @@ namespace Prism.Logging
     /// </summary>
     public enum Priority
     {
-        None,
-        High,
         Medium,
         Low
     }
@@ -33,28 +27,5 @@ namespace Prism.Logging
     public interface ILoggerFacade
     {
         void Log(string message, Category category, Priority priority);
-    }
-
-    /// <summary>
-    /// Default logger: one line per entry on a text writer (the console unless one is given).
-    /// </summary>
-    public class TextLogger : ILoggerFacade
-    {
-        private readonly TextWriter _writer;
-
-        public TextLogger() : this(Console.Out)
-        {
-        }
-
-        public TextLogger(TextWriter writer)
-        {
-            _writer = writer ?? throw new ArgumentNullException(nameof(writer));
-        }
-
-        public void Log(string message, Category category, Priority priority)
-        {
-            _writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss} [{1}/{2}] {3}",
-                DateTime.Now, category, priority, message));
-        }
     }
 }

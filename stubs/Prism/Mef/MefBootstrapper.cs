@@ -8,7 +8,6 @@ using System.ComponentModel.Composition.ReflectionModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using Prism.Events;
 using Prism.Logging;
 using Prism.Modularity;
@@ -55,15 +54,9 @@ namespace Prism.Mef
             Logger.Log("Bootstrapper sequence completed.", Category.Debug, Priority.Low);
         }
 
-        protected virtual ILoggerFacade CreateLogger()
-        {
-            return new TextLogger();
-        }
+        protected abstract ILoggerFacade CreateLogger();
 
-        protected virtual IModuleCatalog CreateModuleCatalog()
-        {
-            return new ModuleCatalog();
-        }
+        protected abstract IModuleCatalog CreateModuleCatalog();
 
         /// <summary>
         /// Adds Prism's own parts: the event aggregator, region manager, region view registry,
@@ -98,25 +91,18 @@ namespace Prism.Mef
         }
 
         /// <summary>
-        /// The shared adapter mappings, with the default adapters for ContentControl and
-        /// ItemsControl.
+        /// The shared adapter mappings, to which the application adds an adapter for each kind of
+        /// control it names as a region.
         /// </summary>
         protected virtual RegionAdapterMappings ConfigureRegionAdapterMappings()
         {
-            RegionAdapterMappings mappings = Container.GetExportedValue<RegionAdapterMappings>();
-            IRegionBehaviorFactory behaviorFactory = Container.GetExportedValue<IRegionBehaviorFactory>();
-            mappings.RegisterMapping(typeof(ContentControl), new ContentControlRegionAdapter(behaviorFactory));
-            mappings.RegisterMapping(typeof(ItemsControl), new ItemsControlRegionAdapter(behaviorFactory));
-            return mappings;
+            return Container.GetExportedValue<RegionAdapterMappings>();
         }
 
         /// <summary>
-        /// The main window; none by default, and then no shell step runs.
+        /// The main window; when there is none, no shell step runs.
         /// </summary>
-        protected virtual DependencyObject CreateShell()
-        {
-            return null;
-        }
+        protected abstract DependencyObject CreateShell();
 
         protected virtual void InitializeShell()
         {

@@ -6,8 +6,8 @@ using Prism.Modularity;
 namespace Prism.Mef.Modularity
 {
     /// <summary>
-    /// Exports a module to MEF as an <see cref="IModule"/>, with its name, type and initialisation
-    /// mode as metadata, so that the bootstrapper finds and initialises it.
+    /// Exports a module to MEF as an <see cref="IModule"/>, with its name and initialisation mode as
+    /// metadata, so that the bootstrapper finds and initialises it.
     /// </summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
@@ -15,13 +15,10 @@ namespace Prism.Mef.Modularity
     {
         public ModuleExportAttribute(Type moduleType) : base(typeof(IModule))
         {
-            ModuleType = moduleType ?? throw new ArgumentNullException(nameof(moduleType));
-            ModuleName = moduleType.Name;
+            ModuleName = (moduleType ?? throw new ArgumentNullException(nameof(moduleType))).Name;
         }
 
         public string ModuleName { get; private set; }
-
-        public Type ModuleType { get; private set; }
 
         public InitializationMode InitializationMode { get; set; } = InitializationMode.WhenAvailable;
     }

@@ -27,12 +27,7 @@ namespace Prism.Regions
 
         IViewsCollection ActiveViews { get; }
 
-        /// <summary>
-        /// The region manager the region was added to.
-        /// </summary>
-        IRegionManager RegionManager { get; set; }
-
-        IRegionManager Add(object view);
+        void Add(object view);
 
         void Remove(object view);
 
@@ -67,9 +62,7 @@ namespace Prism.Regions
 
         public IViewsCollection ActiveViews => _activeViews;
 
-        public IRegionManager RegionManager { get; set; }
-
-        public virtual IRegionManager Add(object view)
+        public virtual void Add(object view)
         {
             if (view == null)
             {
@@ -80,7 +73,6 @@ namespace Prism.Regions
                 throw new InvalidOperationException("The view is already in region " + Name + ".");
             }
             _views.Items.Add(view);
-            return RegionManager;
         }
 
         public virtual void Remove(object view)
@@ -149,16 +141,10 @@ namespace Prism.Regions
     /// </summary>
     public class AllActiveRegion : Region
     {
-        public override IRegionManager Add(object view)
+        public override void Add(object view)
         {
-            IRegionManager manager = base.Add(view);
+            base.Add(view);
             Activate(view);
-            return manager;
-        }
-
-        public override void Deactivate(object view)
-        {
-            throw new InvalidOperationException("Views in an all-active region cannot be deactivated.");
         }
     }
 }

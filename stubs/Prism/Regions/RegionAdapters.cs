@@ -1,10 +1,7 @@
 // Stand-in for Prism 6 (Prism.Regions): written from this project's callers; does the real work.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.ComponentModel.Composition;
-using System.Linq;
-using System.Windows.Controls;
 
 namespace Prism.Regions
 {
@@ -38,10 +35,7 @@ namespace Prism.Regions
     {
         protected RegionAdapterBase(IRegionBehaviorFactory regionBehaviorFactory)
         {
-            RegionBehaviorFactory = regionBehaviorFactory;
         }
-
-        public IRegionBehaviorFactory RegionBehaviorFactory { get; }
 
         public IRegion Initialize(T regionTarget, string regionName)
         {
@@ -102,54 +96,6 @@ namespace Prism.Regions
                 }
             }
             throw new KeyNotFoundException("No region adapter is registered for " + controlType.Name + ".");
-        }
-    }
-
-    /// <summary>
-    /// A ContentControl shows the one active view of its region; the first view added becomes
-    /// active when none is.
-    /// </summary>
-    public class ContentControlRegionAdapter : RegionAdapterBase<ContentControl>
-    {
-        public ContentControlRegionAdapter(IRegionBehaviorFactory regionBehaviorFactory) : base(regionBehaviorFactory)
-        {
-        }
-
-        protected override void Adapt(IRegion region, ContentControl regionTarget)
-        {
-            region.ActiveViews.CollectionChanged += (sender, e) => regionTarget.Content = region.ActiveViews.FirstOrDefault();
-            region.Views.CollectionChanged += (sender, e) =>
-            {
-                if (e.Action == NotifyCollectionChangedAction.Add && !region.ActiveViews.Any())
-                {
-                    region.Activate(e.NewItems[0]);
-                }
-            };
-        }
-
-        protected override IRegion CreateRegion()
-        {
-            return new SingleActiveRegion();
-        }
-    }
-
-    /// <summary>
-    /// An ItemsControl lists every view of its region.
-    /// </summary>
-    public class ItemsControlRegionAdapter : RegionAdapterBase<ItemsControl>
-    {
-        public ItemsControlRegionAdapter(IRegionBehaviorFactory regionBehaviorFactory) : base(regionBehaviorFactory)
-        {
-        }
-
-        protected override void Adapt(IRegion region, ItemsControl regionTarget)
-        {
-            regionTarget.ItemsSource = region.Views;
-        }
-
-        protected override IRegion CreateRegion()
-        {
-            return new AllActiveRegion();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Prism.Regions
     }
 
     /// <summary>
-    /// The regions of a region manager; it reports added and removed regions.
+    /// The regions of a region manager; it reports added regions.
     /// </summary>
     public interface IRegionCollection : IEnumerable<IRegion>, INotifyCollectionChanged
     {
@@ -31,8 +31,6 @@ namespace Prism.Regions
         IRegion this[string regionName] { get; }
 
         void Add(IRegion region);
-
-        bool Remove(string regionName);
 
         bool ContainsRegionWithName(string regionName);
     }
@@ -64,7 +62,7 @@ namespace Prism.Regions
         public RegionManager(RegionAdapterMappings regionAdapterMappings)
         {
             _regionAdapterMappings = regionAdapterMappings;
-            Regions = new RegionCollection(this);
+            Regions = new RegionCollection();
         }
 
         public IRegionCollection Regions { get; }
@@ -163,12 +161,6 @@ namespace Prism.Regions
         private sealed class RegionCollection : IRegionCollection
         {
             private readonly List<IRegion> _regions = new List<IRegion>();
-            private readonly IRegionManager _owner;
-
-            public RegionCollection(IRegionManager owner)
-            {
-                _owner = owner;
-            }
 
             public event NotifyCollectionChangedEventHandler CollectionChanged;
 
@@ -195,23 +187,8 @@ namespace Prism.Regions
                 {
                     throw new ArgumentException("A region named " + region.Name + " is already registered.", nameof(region));
                 }
-                region.RegionManager = _owner;
                 _regions.Add(region);
                 CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, region, _regions.Count - 1));
-            }
-
-            public bool Remove(string regionName)
-            {
-                int index = _regions.FindIndex(r => r.Name == regionName);
-                if (index < 0)
-                {
-                    return false;
-                }
-                IRegion region = _regions[index];
-                _regions.RemoveAt(index);
-                region.RegionManager = null;
-                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, region, index));
-                return true;
             }
 
             public bool ContainsRegionWithName(string regionName)
