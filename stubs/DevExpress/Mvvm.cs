@@ -48,10 +48,7 @@ namespace DevExpress.Mvvm
 
         public ServiceContainer(object owner)
         {
-            Owner = owner;
         }
-
-        public object Owner { get; }
 
         public void RegisterService(object service)
         {

@@ -13,9 +13,7 @@ using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.WindowsUI.Navigation;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/windowsui", "DevExpress.Xpf.WindowsUI")]
-[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/windowsui/navigation", "DevExpress.Xpf.WindowsUI.Navigation")]
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/editors", "DevExpress.Xpf.Editors")]
-[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/core", "DevExpress.Xpf.Core")]
 
 namespace DevExpress.Xpf.Core
 {
@@ -41,17 +39,14 @@ namespace DevExpress.Xpf.WindowsUI.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object parameter, object content)
+        public NavigationEventArgs(object parameter)
         {
             Parameter = parameter;
-            Content = content;
         }
 
         /// <summary>What the caller handed to Navigate, or what the page was shown with before when
         /// going back.</summary>
         public object Parameter { get; }
-
-        public object Content { get; }
     }
 }
 
@@ -140,7 +135,7 @@ namespace DevExpress.Xpf.WindowsUI
         {
             var entry = _journal[index];
             Content = entry.Key;
-            (entry.Key as NavigationPage)?.RaiseNavigatedTo(new NavigationEventArgs(entry.Value, entry.Key));
+            (entry.Key as NavigationPage)?.RaiseNavigatedTo(new NavigationEventArgs(entry.Value));
         }
     }
 

@@ -31,9 +31,6 @@ namespace Prism.Modularity
     {
         public string ModuleName { get; set; }
 
-        /// <summary>Assembly-qualified name of the module's type.</summary>
-        public string ModuleType { get; set; }
-
         /// <summary>Path of the assembly that holds the module, if it must be loaded.</summary>
         public string Ref { get; set; }
 
@@ -49,8 +46,6 @@ namespace Prism.Modularity
 
         /// <summary>Loads the catalog's modules; only the first call does.</summary>
         void Initialize();
-
-        void AddModule(ModuleInfo moduleInfo);
     }
 
     public class ModuleCatalog : IModuleCatalog
@@ -100,7 +95,7 @@ namespace Prism.Modularity
     }
 
     /// <summary>
-    /// Reads <c>&lt;module assemblyFile="..." moduleType="..." moduleName="..." startupLoaded="true|false"/&gt;</c>
+    /// Reads <c>&lt;module assemblyFile="..." moduleName="..." startupLoaded="true|false"/&gt;</c>
     /// entries; a module with startupLoaded="false" is OnDemand.
     /// </summary>
     public class ModulesConfigurationSectionHandler : IConfigurationSectionHandler
@@ -113,7 +108,6 @@ namespace Prism.Modularity
                 modules.Add(new ModuleInfo
                 {
                     ModuleName = element.GetAttribute("moduleName"),
-                    ModuleType = element.GetAttribute("moduleType"),
                     Ref = element.GetAttribute("assemblyFile"),
                     InitializationMode = element.GetAttribute("startupLoaded") == "false"
                         ? InitializationMode.OnDemand

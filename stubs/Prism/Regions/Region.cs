@@ -13,7 +13,6 @@ namespace Prism.Regions
     /// </summary>
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
-        bool Contains(object value);
     }
 
     /// <summary>
@@ -32,8 +31,6 @@ namespace Prism.Regions
         void Remove(object view);
 
         void Activate(object view);
-
-        void Deactivate(object view);
     }
 
     /// <summary>
