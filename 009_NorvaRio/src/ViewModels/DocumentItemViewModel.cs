@@ -163,14 +163,18 @@ namespace NorvaRio.ViewModels
 
         /// <summary>
         /// Takes the file; a top-level document is identified by its path and titled by its file
-        /// name, a sub-document keeps the id and title its editor gave it.
+        /// name, a sub-document keeps the id and title its editor gave it. A device document shows
+        /// a device of its run environment's file, so it keeps its own id beside that file's editor.
         /// </summary>
         public virtual void LoadFromFile(string documentPath)
         {
             FileName = documentPath;
             if (!IsSubDocument)
             {
-                SerializationId = documentPath;
+                if (DocumentType != DocumentType.Device)
+                {
+                    SerializationId = documentPath;
+                }
                 Title = Path.GetFileName(documentPath);
             }
         }
