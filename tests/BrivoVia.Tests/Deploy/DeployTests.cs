@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
@@ -48,17 +49,27 @@ namespace BrivoVia.Tests.Deploy
         }
 
         /// <summary>
-        /// With no build yet, the transfer builds first, then copies the built app into the
-        /// device's deploy folder.
+        /// With no build yet, the transfer builds first, then copies each enabled app of the device
+        /// into the device's deploy folder; a disabled app is not transferred.
         /// </summary>
         [Fact]
-        public async Task TransferBuildsAndCopiesTheAppToTheLocalDevice()
+        public async Task TransferBuildsAndCopiesEachEnabledAppToTheLocalDevice()
         {
+            var device = DeployJob.Device("Pc", "127.0.0.1", "win64", Path.Combine(_root, "deploy"), _port);
+            device.Apps.Add(new App { Name = "Dosing", Target = "BrivoVia", ManagementPort = (_port + 3).ToString(), Enabled = "False" });
+            device.Apps.Add(new App { Name = "Panel", Target = "BrivoVia", ManagementPort = (_port + 6).ToString() });
+            _job.Open(Project, device);
+
             await AppCommands.TransferApps.ExecuteAsync();
 
-            Assert.Contains("Mixer.fzb", DeployJob.Tree(Deployed));
-            Assert.Contains("brivovia.exe", DeployJob.Tree(Deployed));
-            Assert.Equal(DeployJob.Tree(Built), DeployJob.Tree(Deployed));
+            foreach (var app in new[] { "Mixer", "Panel" })
+            {
+                var deployed = Path.Combine(_root, "deploy", "Line", "Pc", app);
+                Assert.Contains(app + ".fzb", DeployJob.Tree(deployed));
+                Assert.Contains("brivovia.exe", DeployJob.Tree(deployed));
+                Assert.Equal(DeployJob.Tree(Path.Combine(Project, "Apps", "Line", "127.0.0.1", "Pc", app)), DeployJob.Tree(deployed));
+            }
+            Assert.False(Directory.Exists(Path.Combine(_root, "deploy", "Line", "Pc", "Dosing")));
             Assert.True(_job.Dependency.Resolve<IAppTransferer>().TransferExists);
         }
 

@@ -216,11 +216,11 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     if (dev.IP == "localhost" || dev.IP == "127.0.0.1" ||
                         (string.IsNullOrEmpty(dev.IP) && dev.Platform.Contains("win")))
                     {
-                        TaskList.Add(Task.Run(() => HandleTransferOfApp(dev, dev.Apps[0], cToken)));
+                        TaskList.Add(Task.Run(() => HandleTransferInDevice(dev, cToken)));
                     }
                     else
                     {
-                        TaskList.Add(Task.Run(() => HandleTransferOfAppRemotly(dev, dev.Apps[0], cToken)));
+                        TaskList.Add(Task.Run(() => HandleTransferInRemote(dev, cToken)));
                     }
 
                 }
