@@ -10,14 +10,13 @@ using BrivoVia.Tests.Support;
 using Eramake;
 using Renci.SshNet;
 using Xunit;
-using Xunit.Abstractions;
 using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
 
 namespace BrivoVia.Tests.Deploy
 {
     /// <summary>
     /// Transfer to a remote raspbian device over SSH. The device is the OpenSSH server that
-    /// .ci/run starts on 127.0.0.2:22 with user brivovia; without it these tests return early.
+    /// .ci/run starts on 127.0.0.2:22 with user brivovia; without it these tests fail.
     /// The login is stored beforehand in DVM.Config through the transferer's own store, so no
     /// prompt opens.
     /// </summary>
@@ -27,7 +26,6 @@ namespace BrivoVia.Tests.Deploy
         private const string Device = "127.0.0.2";
         private const string User = "brivovia";
         private const string Password = "brivovia-test";
-        private readonly ITestOutputHelper _log;
         private readonly DeployJob _job = DeployJob.Instance;
         private readonly string _root = Directory.CreateTempSubdirectory("brivovia-remote-").FullName;
         private readonly string _deployPath = "deploy-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -37,9 +35,8 @@ namespace BrivoVia.Tests.Deploy
         private string Project => Path.Combine(_root, "Plant");
         private string Remote => $"/home/{User}/{_deployPath}/Pi/Mixer";
 
-        public RemoteDeployTests(ITestOutputHelper log)
+        public RemoteDeployTests()
         {
-            _log = log;
             DeployJob.WriteRuntimes(Path.Combine(_root, "Runtimes"));
             Settings.Set("MelrevioPath", Path.Combine(_root, "Runtimes"));
         }
@@ -50,7 +47,7 @@ namespace BrivoVia.Tests.Deploy
             {
                 new DeviceManagerConfig().DeteleWrongUserNameAndPassword(DvmConfig, _device, "Plant");
             }
-            if (SshdRuns())
+            if (DeployJob.Answers(Device, 22))
             {
                 using (var client = new SshClient(Device, User, Password))
                 {
@@ -71,10 +68,6 @@ namespace BrivoVia.Tests.Deploy
         [Fact]
         public async Task TransferUploadsTheAppToTheRemoteDeviceOverSsh()
         {
-            if (!SshdRuns())
-            {
-                return;
-            }
             Open(Device, Password);
 
             await AppCommands.TransferApps.ExecuteAsync();
@@ -97,10 +90,6 @@ namespace BrivoVia.Tests.Deploy
         [Fact]
         public async Task AWrongLoginFailsTheTransferAndIsDropped()
         {
-            if (!SshdRuns())
-            {
-                return;
-            }
             Open(Device, "wrong");
 
             await AppCommands.TransferApps.ExecuteAsync();
@@ -131,16 +120,6 @@ namespace BrivoVia.Tests.Deploy
             return _job.Output.Skip(_outputBefore)
                 .Where(m => m.SourceType == OutputWindowSourceType.Deploy && m.MessageType == OutputWindowMessageType.Error)
                 .Select(m => m.Message).ToArray();
-        }
-
-        private bool SshdRuns()
-        {
-            var runs = DeployJob.Answers(Device, 22);
-            if (!runs)
-            {
-                _log.WriteLine($"No SSH server on {Device}:22 (.ci/run starts one): the remote transfer is not tried.");
-            }
-            return runs;
         }
     }
 }
