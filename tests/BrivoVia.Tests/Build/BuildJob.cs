@@ -1,36 +1,40 @@
-using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using BrivoVia.Build;
 using BrivoVia.Build.Services;
-using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
-using BrivoVia.Infrastructure.Common;
+using BrivoVia.DrmComm.Deployment.DrmDeployment;
+using BrivoVia.DrmComm.Deployment.IdeDeployment;
+using BrivoVia.DrmComm.FDMP;
+using BrivoVia.EditorsModule.Services;
+using BrivoVia.EditorsModule.ViewModels;
+using BrivoVia.Infrastructure.BrivoViaCommands;
+using BrivoVia.Infrastructure.Events;
 using BrivoVia.Infrastructure.Events.Output;
-using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Output;
+using BrivoVia.ProjectCommands;
 using BrivoVia.ProjectCommands.Commands;
-using BrivoVia.Tests.Support;
-using NorvaRio.Interfaces;
+using BrivoVia.ProjectExplorer.Models;
+using BrivoVia.ProjectExplorer.Services;
+using BrivoVia.ProjectExplorer.ViewModels;
+using BrivoVia.RuntimeComm.Services.Management;
 using NorvaRio.Services;
 using Prism.Events;
 using Prism.Modularity;
+using Prism.Regions;
 
 namespace BrivoVia.Tests.Build
 {
     /// <summary>
-    /// The build module and the services it resolves, composed once as the program composes them:
-    /// AppBuilder and AppCleaner register on the static Commands.BuildApps/DeleteApps, so a second
-    /// composition would register a second builder. The project explorer, document manager, model
-    /// provider and extension service are WPF-bound or do not compile yet: they are stand-ins that
-    /// answer with the open project's folders and the run environment the explorer announces.
-    /// IMessageService names WPF's MessageBoxResult, so no stand-in can implement it: it is null,
-    /// and no test reaches a question.
+    /// The program's parts composed once, as the program composes them: the build (002), deploy
+    /// (003, with the project commands module that picks the transferer and launcher) and runtime
+    /// (008) modules, the project manager (007), the model provider and extensions (004), the
+    /// document manager (009) and the services they resolve. Their commands are static, so a
+    /// second composition would register a second handler.
     /// </summary>
     public class BuildJob
     {
@@ -40,62 +44,57 @@ namespace BrivoVia.Tests.Build
         public readonly IEventAggregator Events;
         public readonly ConcurrentQueue<OutputMessage> Output = new ConcurrentQueue<OutputMessage>();
         public readonly ConcurrentQueue<StatusBarMessage> StatusBar = new ConcurrentQueue<StatusBarMessage>();
-        public string ProjectDirectory;
-        private readonly Dictionary<string, RunEnvironment> _environments = new Dictionary<string, RunEnvironment>();
-        private string _activeRunEnvironment;
 
         private BuildJob()
         {
-            Container = new CompositionContainer(new TypeCatalog(typeof(BuildModule), typeof(AppBuilder), typeof(AppCleaner),
-                typeof(MelrevioBuildService), typeof(FbrtBuildService), typeof(BootDirectoryBuilder), typeof(StartFileCreator),
-                typeof(AppBuilder).Assembly.GetType("BrivoVia.Build.Services.ExtensionBuilder"), typeof(CommandsProxy),
-                typeof(FileSystem), typeof(ComponentPathProvider), typeof(ComponentResolver), typeof(RuntimeModelProvider), typeof(Dependency),
-                typeof(SettingsProvider), typeof(OutputMessageManager), typeof(StatusBarNotifier), typeof(EventAggregator)), true);
+            var deployment = typeof(UserNameAndPassword).Assembly;
+            Container = new CompositionContainer(new TypeCatalog(typeof(ApplicationStartManager).Assembly.GetTypes().Concat(new[]
+            {
+                typeof(BuildModule), typeof(AppBuilder), typeof(AppCleaner), typeof(MelrevioBuildService), typeof(FbrtBuildService),
+                typeof(BootDirectoryBuilder), typeof(StartFileCreator), typeof(AppBuilder).Assembly.GetType("BrivoVia.Build.Services.ExtensionBuilder"),
+                typeof(ProjectCommandsModule), typeof(CommandsProxy), deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppTransferer"),
+                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppLauncher"),
+                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppKiller"),
+                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.TransferCleaner"),
+                typeof(UserNameAndPassword), typeof(DrmAppTransferer), typeof(DrmCommHandler),
+                typeof(ProjectManagerService), typeof(ProjectItemViewModel), typeof(ExportProjectViewModel), typeof(SelectSourceViewModel),
+                typeof(ModelProvider), typeof(ExtensionsService), typeof(PropertiesViewModel), typeof(DocumentManager), typeof(UpdateDocumentService),
+                typeof(ApplicationCommandsProxy), typeof(FileSystem), typeof(ComponentPathProvider), typeof(ComponentResolver),
+                typeof(RuntimeModelProvider), typeof(ComponentModelProvider), typeof(Dependency), typeof(SettingsProvider),
+                typeof(OutputMessageManager), typeof(StatusBarNotifier), typeof(EventAggregator)
+            })), true);
             Container.ComposeExportedValue(Container);
             Container.ComposeExportedValue<IBrivoViaLogger>(new BrivoViaLogger());
+            // IMessageService: AskForSave returns WPF's MessageBoxResult; no test reaches a question.
             Container.ComposeExportedValue<IMessageService>(null);
-            Container.ComposeExportedValue(Stand.In<IDocumentManager>());
-            Container.ComposeExportedValue(Stand.In<IExtensionsService>());
-            Container.ComposeExportedValue(Stand.In<IProjectManagerService>(
-                ("GetProjectDirectory", _ => ProjectDirectory),
-                ("GetProjectName", _ => Path.GetFileName(ProjectDirectory)),
-                ("GetProjectFiles", _ => new List<string>()),
-                ("GetMapsDirectory", _ => Path.Combine(ProjectDirectory, "Data Maps")),
-                ("GetLuaLibrariesDirectory", _ => Path.Combine(ProjectDirectory, "Lua Libraries"))));
-            Container.ComposeExportedValue(Stand.In<IModelProvider>(("GetActiveRunEnvironment", _ => ActiveRunEnvironment())));
+            // IRegionManager: Prism's RegionManager names WPF's DependencyProperty; no document opens.
+            Container.ComposeExportedValue<IRegionManager>(null);
 
             Events = Container.GetExportedValue<IEventAggregator>();
-            Events.GetEvent<ConfigurationChangedEvent>().Subscribe(info => _activeRunEnvironment = info.Path, true);
             Events.GetEvent<OutputPostedEvent>().Subscribe(Output.Enqueue, true);
             Events.GetEvent<StatusBarMessageEvent>().Subscribe(StatusBar.Enqueue, true);
-            Container.GetExportedValue<IModule>().Initialize();
+            Container.GetExportedValues<IModule>().ToList().ForEach(module => module.Initialize());
         }
 
         /// <summary>
-        /// Opens the project and makes the run environment active, as the project explorer does.
+        /// Writes the project file of the folder, with the run environment active and the given
+        /// application blocks, and opens it as File > Open does, but for closing the open documents
+        /// first: DocumentManager.CloseAllDocuments names WPF's MessageBoxResult.
         /// </summary>
-        public void Open(string projectDirectory, string runEnvironmentFile)
+        public void Open(string projectDirectory, string runEnvironmentFile, params string[] applicationBlocks)
         {
-            ProjectDirectory = projectDirectory;
-            Events.GetEvent<ConfigurationChangedEvent>().Publish(new ConfigurationInfo
-            {
-                EventType = ConfigurationEventType.ActiveConfiguration,
-                Path = runEnvironmentFile
-            });
+            var project = new BrivoViaProject();
+            project.RunEnvironments.Add(new RunEnvironment { IsActive = bool.TrueString, ProjectElement = Element(projectDirectory, runEnvironmentFile) });
+            applicationBlocks.ToList().ForEach(file => project.ApplicationBlocks.Add(new ApplicationBlock { ProjectElement = Element(projectDirectory, file) }));
+            var file = Path.Combine(projectDirectory, Path.GetFileName(projectDirectory) + ".fz");
+            project.SaveToFile(file);
+            Events.GetEvent<ProjectOpenEvent>().Publish();
+            Container.GetExportedValue<IProjectManagerService>().LoadProject(file);
         }
 
-        /// <summary>
-        /// As 004's model provider: the file is read once, and named after the file.
-        /// </summary>
-        private RunEnvironment ActiveRunEnvironment()
+        private static ProjectElement Element(string projectDirectory, string file)
         {
-            if (!_environments.TryGetValue(_activeRunEnvironment, out var environment))
-            {
-                environment = RunEnvironment.LoadFromFile(_activeRunEnvironment);
-                environment.Name = Path.GetFileNameWithoutExtension(_activeRunEnvironment);
-                _environments[_activeRunEnvironment] = environment;
-            }
-            return environment;
+            return new ProjectElement { Name = Path.GetFileNameWithoutExtension(file), Path = Path.GetRelativePath(projectDirectory, file) };
         }
     }
 

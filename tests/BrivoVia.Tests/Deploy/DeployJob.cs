@@ -1,95 +1,35 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using BrivoVia.DrmComm.Deployment.DrmDeployment;
-using BrivoVia.DrmComm.Deployment.IdeDeployment;
-using BrivoVia.DrmComm.FDMP;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
-using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Interfaces.Build;
-using BrivoVia.Infrastructure.Interfaces.Comm.Management;
-using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
-using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Output;
-using BrivoVia.Infrastructure.Types.Runtime;
-using BrivoVia.ProjectCommands;
-using BrivoVia.RuntimeComm.Services;
-using BrivoVia.RuntimeComm.Services.Communication;
-using BrivoVia.RuntimeComm.Services.Management;
-using BrivoVia.RuntimeComm.Services.Monitoring;
 using BrivoVia.Tests.Build;
-using BrivoVia.Tests.Support;
-using NorvaRio.Interfaces;
-using Prism.Events;
-using Prism.Modularity;
 using Xunit;
 
-// The deploy, build and runtime parts register on the static Commands, so a command that one
-// test runs reaches the handlers the other tests' compositions registered: tests run one at a
-// time, and each composition acts only on the run environment its own running test opened.
+// The deploy, build and runtime parts register on the static Commands, and the program's one
+// project is open at a time: tests run one at a time, each on the project it opened.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrivoVia.Tests.Deploy
 {
     /// <summary>
-    /// The deploy parts (003), the project commands module that picks the transferer and launcher,
-    /// the runtime parts the killer and launcher talk to the runtime through (008) and the services
-    /// they resolve, composed once as the program composes them. Build, delete, the project and the
-    /// documents come from the build tests' composition, so one builder answers Commands.BuildApps.
-    /// Start, stop and monitoring stop are stand-ins (they register on the static commands the
-    /// runtime tests run); IMessageService is null (it names WPF types), and no test reaches a
-    /// question.
+    /// The deploy jobs run on the build tests' composition of the program (BuildJob): a local or
+    /// remote device's project, the runtime folder and the servers the deploy tests talk to.
     /// </summary>
     public class DeployJob
     {
         public static readonly DeployJob Instance = new DeployJob();
 
-        public readonly CompositionContainer Container;
-        public readonly IDependency Dependency;
-        public readonly ConcurrentQueue<OutputMessage> Output = new ConcurrentQueue<OutputMessage>();
-        public bool Active;
-        private static readonly RunEnvironment None = new RunEnvironment { Name = "None" };
-
-        private DeployJob()
-        {
-            var build = BuildJob.Instance.Container;
-            var deployment = typeof(UserNameAndPassword).Assembly;
-            Container = new CompositionContainer(new TypeCatalog(typeof(ProjectCommandsModule),
-                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppTransferer"),
-                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppLauncher"),
-                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.IdeAppKiller"),
-                deployment.GetType("BrivoVia.DrmComm.Deployment.IdeDeployment.TransferCleaner"),
-                typeof(UserNameAndPassword), typeof(DrmAppTransferer), typeof(DrmCommHandler),
-                typeof(MelrevioAppStarter), typeof(MelrevioManagementMessageHandler), typeof(AsyncSocketCommProvider<>),
-                typeof(AsyncTcpTcpSocket), typeof(ThreadPoolWrapper), typeof(ConsoleWindow),
-                typeof(Dependency), typeof(FileSystem), typeof(ComponentPathProvider), typeof(ComponentResolver),
-                typeof(RuntimeModelProvider), typeof(SettingsProvider), typeof(OutputMessageManager), typeof(StatusBarNotifier),
-                typeof(EventAggregator)), true);
-            Container.ComposeExportedValue(Container);
-            Container.ComposeExportedValue(build.GetExportedValue<IBrivoViaLogger>());
-            Container.ComposeExportedValue(build.GetExportedValue<IAppBuilder>());
-            Container.ComposeExportedValue(build.GetExportedValue<IAppCleaner>());
-            Container.ComposeExportedValue(build.GetExportedValue<IProjectManagerService>());
-            Container.ComposeExportedValue(build.GetExportedValue<IDocumentManager>());
-            var model = build.GetExportedValue<IModelProvider>();
-            Container.ComposeExportedValue(Stand.In<IModelProvider>(("GetActiveRunEnvironment", _ => Active ? model.GetActiveRunEnvironment() : None)));
-            Container.ComposeExportedValue<IMessageService>(null);
-            Container.ComposeExportedValue(Stand.In<IApplicationStartManager>(("get_StartedAppBlocks", _ => new List<StartedAppBlocks>())));
-            Container.ComposeExportedValue(Stand.In<IApplicationStopper>());
-            Container.ComposeExportedValue(Stand.In<IAppMonitoringStop>());
-
-            Dependency = Container.GetExportedValue<IDependency>();
-            Container.GetExportedValue<IEventAggregator>().GetEvent<OutputPostedEvent>().Subscribe(Output.Enqueue, true);
-            Container.GetExportedValue<IModule>().Initialize();
-        }
+        public readonly CompositionContainer Container = BuildJob.Instance.Container;
+        public readonly IDependency Dependency = BuildJob.Instance.Container.GetExportedValue<IDependency>();
+        public readonly ConcurrentQueue<OutputMessage> Output = BuildJob.Instance.Output;
 
         /// <summary>
         /// Opens the project with run environment "Line" of the given devices, as the project
@@ -105,7 +45,6 @@ namespace BrivoVia.Tests.Deploy
             Directory.CreateDirectory(Path.Combine(project, "Lua Libraries"));
             environment.SaveToFile(file);
             BuildJob.Instance.Open(project, file);
-            Active = true;
         }
 
         public static BrivoViaDevice Device(string name, string ip, string platform, string deployPath, int port)

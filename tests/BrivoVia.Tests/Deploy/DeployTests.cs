@@ -6,6 +6,7 @@ using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
+using BrivoVia.ProjectCommands;
 using BrivoVia.ProjectCommands.Commands;
 using BrivoVia.ProjectCommands.Interfaces;
 using BrivoVia.Tests.Support;
@@ -43,7 +44,6 @@ namespace BrivoVia.Tests.Deploy
         public void Dispose()
         {
             Launcher.GetProcessForLaunchedRuntime(Runtime)?.Kill();
-            _job.Active = false;
             Settings.Remove("MelrevioPath");
             Directory.Delete(_root, true);
         }
@@ -142,7 +142,7 @@ namespace BrivoVia.Tests.Deploy
             await AppCommands.BuildApps.ExecuteAsync();
             var brokerPort = DeployJob.FreePorts();
             var stored = Path.Combine(_root, "drm");
-            var module = _job.Container.GetExportedValue<IModule>();
+            var module = _job.Container.GetExportedValues<IModule>().OfType<ProjectCommandsModule>().Single();
             using (var broker = DeployJob.Start("DrmBroker.dll", $"tcp://127.0.0.1:{brokerPort}", stored))
             {
                 try

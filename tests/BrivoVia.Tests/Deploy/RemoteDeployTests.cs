@@ -55,7 +55,6 @@ namespace BrivoVia.Tests.Deploy
                     client.RunCommand($"rm -rf ~/{_deployPath}");
                 }
             }
-            _job.Active = false;
             Settings.Remove("MelrevioPath");
             Directory.Delete(_root, true);
         }

@@ -1,27 +1,16 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
-using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Interfaces.Build;
-using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
-using BrivoVia.Infrastructure.Services;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
-using BrivoVia.RuntimeComm.Services.Management;
-using NorvaRio.Interfaces;
 using Prism.Events;
-using Prism.Modularity;
-using BrivoVia.Tests.Support;
+using BrivoVia.Tests.Build;
 using StandInRuntime;
 using Xunit;
 
@@ -33,37 +22,16 @@ namespace BrivoVia.Tests.RuntimeComm
     }
 
     /// <summary>
-    /// The runtime parts composed once, as the program composes them (every part of the runtime
-    /// assembly, the infrastructure services they resolve, the event aggregator, the container
-    /// exported into itself, the module initialised), since the commands they register are static.
-    /// Parts of other assemblies are fakes; the message service is null, as it names WPF types.
+    /// The runtime jobs run on the build tests' composition of the program (BuildJob); the output
+    /// they post is collected on the publishing thread.
     /// </summary>
     public sealed class RuntimeCommFixture
     {
         public RuntimeCommFixture()
         {
-            var parts = typeof(ApplicationStartManager).Assembly.GetTypes().Concat(new[]
-            {
-                typeof(Dependency), typeof(OutputMessageManager), typeof(StatusBarNotifier), typeof(RuntimeModelProvider),
-                typeof(ComponentModelProvider), typeof(EventAggregator)
-            });
-            var container = new CompositionContainer(new TypeCatalog(parts), true);
-            container.ComposeExportedValue(container);
-            container.ComposeExportedValue<IMessageService>(null);
-            container.ComposeExportedValue(Stand.In<IModelProvider>(("GetActiveRunEnvironment", a => RunEnvironment), ("GetApplicationBlockModel", a => ApplicationBlock)));
-            container.ComposeExportedValue(Stand.In<IAppLauncher>(("get_LaunchExists", a => true)));
-            container.ComposeExportedValue(Stand.In<IBootDirectoryBuilder>(("GetBootFileName", a => a[0] + ".fzb")));
-            container.ComposeExportedValue(Stand.In<IBrivoViaLogger>());
-            container.ComposeExportedValue(Stand.In<IProjectManagerService>());
-            container.ComposeExportedValue(Stand.In<IDocumentManager>());
-            container.ComposeExportedValue(Stand.In<IComponentResolver>());
-            container.ComposeExportedValue(Stand.In<IAppBuilder>());
-            container.ComposeExportedValue(Stand.In<IAppCleaner>());
-            container.ComposeExportedValue(Stand.In<IAppKiller>());
-            Dependency = container.GetExportedValue<IDependency>();
-            Events = container.GetExportedValue<IEventAggregator>();
+            Dependency = BuildJob.Instance.Container.GetExportedValue<IDependency>();
+            Events = BuildJob.Instance.Events;
             Events.GetEvent<OutputPostedEvent>().Subscribe(Output.Enqueue, ThreadOption.PublisherThread, true);
-            container.GetExportedValue<IModule>().Initialize();
         }
 
         public IDependency Dependency { get; }
@@ -72,14 +40,13 @@ namespace BrivoVia.Tests.RuntimeComm
 
         public ConcurrentQueue<OutputMessage> Output { get; } = new ConcurrentQueue<OutputMessage>();
 
-        public RunEnvironment RunEnvironment { get; set; }
-
-        public ApplicationBlock ApplicationBlock { get; set; }
+        public RunEnvironment RunEnvironment { get; private set; }
 
         /// <summary>
         /// A stand-in runtime on free ports whose working folder holds App.fzb with the given
-        /// blocks, and the active run environment holding one device with app "App" on it. The
-        /// output collected so far is dropped.
+        /// blocks, and an open project whose active run environment holds one device with app
+        /// "App" on it; its application block AB is Session.ApplicationBlockFile. The output
+        /// collected so far is dropped.
         /// </summary>
         public Session Session(string platform, string target, params string[] blocks)
         {
@@ -98,9 +65,16 @@ namespace BrivoVia.Tests.RuntimeComm
             blocks.ToList().ForEach(b => app.Blocks.Add(new Block { Name = b, TypeName = "AB" }));
             var device = new BrivoViaDevice { Name = "Dev" + port, IP = "127.0.0.1", Platform = platform };
             device.Apps.Add(app);
-            RunEnvironment = new RunEnvironment { Name = "Env" };
+            RunEnvironment = new RunEnvironment();
             RunEnvironment.BrivoViaDevice.Add(device);
-            return new Session(this, runtime, Dependency.Resolve<IRuntimeModelProvider>().ConstructRuntimeDetail(app, device), folder);
+            var project = Path.Combine(folder, "Plant");
+            var environment = Path.Combine(project, "System Builder", "Env.fze");
+            Directory.CreateDirectory(Path.GetDirectoryName(environment));
+            Directory.CreateDirectory(Path.Combine(project, "Application Blocks"));
+            RunEnvironment.SaveToFile(environment);
+            var applicationBlock = Path.Combine(project, "Application Blocks", "AB.fza");
+            BuildJob.Instance.Open(project, environment, applicationBlock);
+            return new Session(this, runtime, Dependency.Resolve<IRuntimeModelProvider>().ConstructRuntimeDetail(app, device), folder, applicationBlock);
         }
 
         /// <summary>
@@ -136,18 +110,22 @@ namespace BrivoVia.Tests.RuntimeComm
     {
         private readonly RuntimeCommFixture _fixture;
 
-        public Session(RuntimeCommFixture fixture, Runtime runtime, RuntimeDetail detail, string folder)
+        public Session(RuntimeCommFixture fixture, Runtime runtime, RuntimeDetail detail, string folder, string applicationBlockFile)
         {
             _fixture = fixture;
             Runtime = runtime;
             Detail = detail;
             Folder = folder;
+            ApplicationBlockFile = applicationBlockFile;
         }
 
         /// <summary>The runtime's working folder.</summary>
         public string Folder { get; }
 
         public Runtime Runtime { get; }
+
+        /// <summary>The project's application block AB, which the app's blocks are of.</summary>
+        public string ApplicationBlockFile { get; }
 
         public RuntimeDetail Detail { get; }
 
