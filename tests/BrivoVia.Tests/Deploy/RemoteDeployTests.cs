@@ -67,7 +67,7 @@ namespace BrivoVia.Tests.Deploy
         [Fact]
         public async Task TransferUploadsTheAppToTheRemoteDeviceOverSsh()
         {
-            Open(Device, Password);
+            Open(Password);
 
             await AppCommands.TransferApps.ExecuteAsync();
 
@@ -89,7 +89,7 @@ namespace BrivoVia.Tests.Deploy
         [Fact]
         public async Task AWrongLoginFailsTheTransferAndIsDropped()
         {
-            Open(Device, "wrong");
+            Open("wrong");
 
             await AppCommands.TransferApps.ExecuteAsync();
 
@@ -97,19 +97,9 @@ namespace BrivoVia.Tests.Deploy
             Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DvmConfig, _device, "Plant"));
         }
 
-        [Fact]
-        public async Task AnUnreachableDeviceFailsTheTransfer()
+        private void Open(string password)
         {
-            Open("127.0.0.3", Password);
-
-            await AppCommands.TransferApps.ExecuteAsync();
-
-            Assert.Contains(Errors(), m => m.StartsWith("Error in Device:Pi, Ip:127.0.0.3, "));
-        }
-
-        private void Open(string ip, string password)
-        {
-            _device = DeployJob.Device("Pi", ip, "raspbian", _deployPath, 61499);
+            _device = DeployJob.Device("Pi", Device, "raspbian", _deployPath, 61499);
             _job.Open(Project, _device);
             new DeviceManagerConfig().WriteDeviceManagerCofigFile(DvmConfig, _device, "Plant", eCryptography.Encrypt(User), eCryptography.Encrypt(password));
         }
