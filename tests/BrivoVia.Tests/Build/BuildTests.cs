@@ -152,8 +152,8 @@ namespace BrivoVia.Tests.Build
 
         /// <summary>
         /// A platform the enum lacks stops the build before anything is written. The program then
-        /// shows an exit error through IMessageService, which no test can implement (it names a WPF
-        /// type), so the command's handler is run here.
+        /// shows an exit error through IMessageService, which no test can implement (AskForSave
+        /// returns WPF's MessageBoxResult), so the command's handler is run here.
         /// </summary>
         [Fact]
         public async Task AnUnknownPlatformStopsTheBuildBeforeAnythingIsWritten()
