@@ -3,6 +3,9 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using BrivoVia.EditorsModule.Services;
+using BrivoVia.EditorsModule.ViewModels;
+using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events;
 using BrivoVia.Infrastructure.Events.Toolbox;
@@ -11,8 +14,9 @@ using BrivoVia.Infrastructure.Services;
 using BrivoVia.ProjectExplorer.Services;
 using BrivoVia.ProjectExplorer.ViewModels;
 using BrivoVia.Tests.Support;
-using NorvaRio.Interfaces;
+using NorvaRio.Services;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace BrivoVia.Tests.Projects
@@ -45,19 +49,7 @@ namespace BrivoVia.Tests.Projects
         public void TheToolboxOffersTheLibraryAndTheExtensions()
         {
             var events = new EventAggregator();
-            var container = new CompositionContainer(new TypeCatalog(typeof(ToolBoxViewModel), typeof(ToolboxManagerService),
-                typeof(ComponentResolver), typeof(Dependency), typeof(SettingsProvider)), true);
-            container.ComposeExportedValue(container);
-            container.ComposeExportedValue<IEventAggregator>(events);
-            container.ComposeExportedValue(Stand.Of<IExtensionsService>(out _));
-            container.ComposeExportedValue(Stand.Of<IModelProvider>(out _));
-            container.ComposeExportedValue(Stand.Of<IDocumentManager>(out _));
-            var resolver = container.GetExportedValue<IComponentResolver>();
-            _motor = Path.Combine(Directory.CreateDirectory(resolver.FzFbFolder).FullName, "Motor.fbt");
-            File.WriteAllText(_motor, "<FBType />");
-            File.WriteAllText(Path.ChangeExtension(_motor, "html"), "<html />");
-            Settings.Set("MelrevioPath", Extension("Modbus"));
-            var toolbox = container.GetExportedValue<ToolBoxViewModel>();
+            var toolbox = Compose(events);
 
             var runtime = toolbox.ToolBoxes.Single(entry => entry.Name == "Runtimes").SubFoldersAndFiles.Single();
             var library = Open(runtime, "Standard Library");
@@ -83,6 +75,30 @@ namespace BrivoVia.Tests.Projects
             Assert.Equal(new[] { "Profinet" }, extensions.SubFoldersAndFiles.Select(entry => entry.Name));
             Assert.False(extensions.IsVisible);
             Assert.True(library.IsVisible);
+        }
+
+        /// <summary>
+        /// The toolbox composed with the program's own services over a standard library holding
+        /// Motor and an extensions folder holding Modbus. The region manager and the message service
+        /// name WPF types (DependencyObject, MessageBoxResult) and stay null.
+        /// </summary>
+        private ToolBoxViewModel Compose(IEventAggregator events)
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(ToolBoxViewModel), typeof(ToolboxManagerService),
+                typeof(ComponentResolver), typeof(Dependency), typeof(SettingsProvider), typeof(ExtensionsService), typeof(ModelProvider),
+                typeof(DocumentManager), typeof(UpdateDocumentService), typeof(ProjectManagerService), typeof(ProjectItemViewModel),
+                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(PropertiesViewModel), typeof(ApplicationCommandsProxy)), true);
+            container.ComposeExportedValue(container);
+            container.ComposeExportedValue(events);
+            container.ComposeExportedValue<IBrivoViaLogger>(new BrivoViaLogger());
+            container.ComposeExportedValue<IRegionManager>(null);
+            container.ComposeExportedValue<IMessageService>(null);
+            var resolver = container.GetExportedValue<IComponentResolver>();
+            _motor = Path.Combine(Directory.CreateDirectory(resolver.FzFbFolder).FullName, "Motor.fbt");
+            File.WriteAllText(_motor, "<FBType />");
+            File.WriteAllText(Path.ChangeExtension(_motor, "html"), "<html />");
+            Settings.Set("MelrevioPath", Extension("Modbus"));
+            return container.GetExportedValue<ToolBoxViewModel>();
         }
 
         private static ToolBoxEntryViewModel Open(ToolBoxEntryViewModel folder, string name)
