@@ -145,10 +145,10 @@ namespace BrivoVia.ProjectExplorer.ViewModels
             {
                 switch (editorInfo.EditorName)
                 {
-                    case ActiveEditorType.ServiceEditor:
+                    case ActiveEditorType.Device:
                         ServiceProviderSelection(ToolBoxes);
                         break;
-                    case ActiveEditorType.FunctionBlockEditor:
+                    case ActiveEditorType.AppBlockEditor:
                         FuntionBlockSelection(ToolBoxes);
                         break;
                     // Any other editor has no matching parts, so every toolbox root is hidden.

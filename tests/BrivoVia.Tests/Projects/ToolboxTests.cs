@@ -42,8 +42,7 @@ namespace BrivoVia.Tests.Projects
         /// <summary>
         /// The library's function blocks and the extensions' contracts are read from their folders
         /// when opened, and dragged as the editors expect; a selected one shows its description. An
-        /// options change reads the extensions from the setting again, and a function block editor
-        /// shows the standard library only.
+        /// options change reads the extensions from the setting again.
         /// </summary>
         [Fact]
         public void TheToolboxOffersTheLibraryAndTheExtensions()
@@ -70,11 +69,30 @@ namespace BrivoVia.Tests.Projects
 
             Settings.Set("MelrevioPath", Extension("Profinet"));
             events.GetEvent<OptionsChangedEvent>().Publish();
-            events.GetEvent<ToolBoxSelectionOnActiveEditor>().Publish(new EditorInfo { IsActive = true, EditorName = ActiveEditorType.FunctionBlockEditor });
 
             Assert.Equal(new[] { "Profinet" }, extensions.SubFoldersAndFiles.Select(entry => entry.Name));
-            Assert.False(extensions.IsVisible);
-            Assert.True(library.IsVisible);
+        }
+
+        /// <summary>
+        /// The application-block editor's notice shows the standard library's function blocks and
+        /// hides the extensions; the device editor's shows the extensions and hides the library.
+        /// </summary>
+        [Fact]
+        public void TheActiveEditorsNoticeShowsThePartsItTakes()
+        {
+            var events = new EventAggregator();
+            var toolbox = Compose(events);
+            var runtime = toolbox.ToolBoxes.Single(entry => entry.Name == "Runtimes").SubFoldersAndFiles.Single();
+            var library = runtime.SubFoldersAndFiles.Single(entry => entry.Name == "Standard Library");
+            var extensions = runtime.SubFoldersAndFiles.Single(entry => entry.Name == "Extensions");
+            var notice = events.GetEvent<ToolBoxSelectionOnActiveEditor>();
+
+            notice.Publish(new EditorInfo { IsActive = true, EditorName = ActiveEditorType.AppBlockEditor });
+            Assert.Equal((true, false), (library.IsVisible, extensions.IsVisible));
+            Assert.True(library.SubFoldersAndFiles.Single(entry => entry.Name == "Function Blocks").IsVisible);
+
+            notice.Publish(new EditorInfo { IsActive = true, EditorName = ActiveEditorType.Device });
+            Assert.Equal((false, true), (library.IsVisible, extensions.IsVisible));
         }
 
         /// <summary>

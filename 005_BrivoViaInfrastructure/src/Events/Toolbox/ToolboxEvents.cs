@@ -28,8 +28,6 @@ namespace BrivoVia.Infrastructure.Events.Toolbox
     public enum ActiveEditorType
     {
         AppBlockEditor,
-        FunctionBlockEditor,
-        ServiceEditor,
         Device
     }
 }
