@@ -93,6 +93,7 @@ namespace BrivoVia.Tests.Editors
             Assert.Equal("Press", device.Name);
             device.IP = "127.0.0.1";
             device.Apps.Add(new App { Name = "Main", Target = "BrivoVia" });
+            // The device editor, DeviceEditorExViewModel, holds a WPF Visibility: its OnSave is followed here.
             device.SaveToFile(path);
 
             var saved = BrivoViaDevice.LoadFromFile(path);
@@ -123,6 +124,7 @@ namespace BrivoVia.Tests.Editors
             Assert.Same(environment, _models.GetEnvironmentModel(_models.LoadEnvironment(path)));
             environment.BrivoViaDevice.Single().Position = "40,60";
             environment.BrivoViaDevice.Add(new BrivoViaDevice { Name = "Drill" });
+            // RunEnvironmentEditorViewModel holds a WPF Visibility: the editor's OnSave is followed here.
             environment.SaveToFile(path);
 
             var saved = RunEnvironment.LoadFromFile(path);

@@ -6,30 +6,40 @@ using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.EditorsModule.Commands;
 using BrivoVia.EditorsModule.Services;
 using BrivoVia.EditorsModule.ViewModels.Controls;
+using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Interfaces;
+using BrivoVia.Infrastructure.Services;
+using BrivoVia.ProjectExplorer.Services;
+using BrivoVia.ProjectExplorer.ViewModels;
+using BrivoVia.Tests.Support;
+using NorvaRio.Services;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace BrivoVia.Tests.Editors
 {
     /// <summary>
     /// The device service registry reads a device's providers against the contracts of the
-    /// runtime extensions installed for its platform, and writes its edits back into the device
-    /// file.
+    /// runtime extensions installed for its platform (in the folder of the MelrevioPath setting),
+    /// and writes its edits back into the device file.
     /// </summary>
+    [Collection("Settings")]
     public class DeviceServiceRegistryTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "edB-runtime-" + Guid.NewGuid());
-
-        public void Dispose() => Directory.Delete(_folder, true);
+        private readonly string _devicePath;
+        private readonly BrivoViaDevice _device;
+        private readonly DeviceServicesViewModel _registry;
 
         /// <summary>
-        /// Only the platform's contracts are offered; a saved service takes its direction from its
-        /// contract, and a renamed service is saved under its new name.
+        /// The registry composed with the program's own services, loading a win64 device whose
+        /// providers Udp1 (service Rx) and Udp2 (service Tx) take the Udp contract of extension
+        /// FzUDP. The region manager and the message service name WPF types (DependencyObject,
+        /// MessageBoxResult) and stay null.
         /// </summary>
-        [Fact]
-        public void ProviderServicesFollowTheirContractIntoTheDeviceFile()
+        public DeviceServiceRegistryTests()
         {
             Directory.CreateDirectory(Path.Combine(_folder, "udp"));
             File.WriteAllText(Path.Combine(_folder, "udp", "udp.xml"),
@@ -39,41 +49,55 @@ namespace BrivoVia.Tests.Editors
                 "<BrivoViaServiceContract xmlns=\"http://tempuri.org/FZServiceContract\" Name=\"Udp\"><VersionInfo Number=\"2.0\" />" +
                 "<Services><Service Name=\"Send\" Type=\"Out\" MapType=\"INT\" /><Service Name=\"Receive\" Type=\"In\" MapType=\"INT\" /></Services>" +
                 "<Parameters /></BrivoViaServiceContract>");
-            var devicePath = Path.Combine(_folder, "Press.fze");
-            File.WriteAllText(devicePath,
+            _devicePath = Path.Combine(_folder, "Press.fze");
+            File.WriteAllText(_devicePath,
                 "<BrivoViaDevice Name=\"Press\" Platform=\"win64\"><Apps /><ServiceProviders>" +
                 "<ServiceProvider Name=\"Udp1\" Contract=\"Udp\" Extension=\"FzUDP\" VersionNumber=\"2.0\">" +
-                "<Services><Service Name=\"Rx\" TypeName=\"Receive\" ProviderName=\"Udp1\" Direction=\"Out\" /></Services>" +
-                "</ServiceProvider></ServiceProviders></BrivoViaDevice>");
+                "<Services><Service Name=\"Rx\" TypeName=\"Receive\" ProviderName=\"Udp1\" Direction=\"Out\" /></Services></ServiceProvider>" +
+                "<ServiceProvider Name=\"Udp2\" Contract=\"Udp\" Extension=\"FzUDP\" VersionNumber=\"2.0\">" +
+                "<Services><Service Name=\"Tx\" TypeName=\"Send\" ProviderName=\"Udp2\" Direction=\"Out\" /></Services></ServiceProvider>" +
+                "</ServiceProviders></BrivoViaDevice>");
+            Settings.Set("MelrevioPath", _folder);
 
-            var events = new EventAggregator();
-            var container = DeviceEditorTests.Compose(events, typeof(DeviceServicesViewModel), typeof(DeviceServiceProviderVm),
-                typeof(DeviceServiceVm), typeof(ExtensionsService), typeof(ModelProvider), typeof(DeviceCommandsProxy));
-            container.ComposeExportedValue(DeviceEditorTests.Nothing<IComponentResolver>(_folder));
-            container.ComposeExportedValue(DeviceEditorTests.Nothing<ISettingsProvider>());
-            container.ComposeExportedValue(DeviceEditorTests.Nothing<IProjectManagerService>());
-            container.ComposeExportedValue(DeviceEditorTests.Nothing<IDependency>());
+            var container = DeviceEditorTests.Compose(new EventAggregator(), typeof(DeviceServicesViewModel), typeof(DeviceServiceProviderVm),
+                typeof(DeviceServiceVm), typeof(ExtensionsService), typeof(ModelProvider), typeof(DeviceCommandsProxy), typeof(ComponentResolver),
+                typeof(SettingsProvider), typeof(Dependency), typeof(ProjectManagerService), typeof(ProjectItemViewModel),
+                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(DocumentManager), typeof(UpdateDocumentService),
+                typeof(ApplicationCommandsProxy));
+            container.ComposeExportedValue(container);
+            container.ComposeExportedValue<IRegionManager>(null);
+            container.ComposeExportedValue<IMessageService>(null);
             var models = container.GetExportedValue<IModelProvider>();
-            var device = models.GetDeviceModel(models.LoadDevice(devicePath));
-            var registry = container.GetExportedValue<DeviceServicesViewModel>();
-            try
-            {
-                registry.Load(device);
-                registry.ValidateForPlatform(BrivoViaDevicePlatform.win64);
-                var contract = Assert.Single(registry.ContractTypes);
-                Assert.Equal(("Udp", "FzUDP"), (contract.Name, contract.Extension));
+            _device = models.GetDeviceModel(models.LoadDevice(_devicePath));
+            _registry = container.GetExportedValue<DeviceServicesViewModel>();
+            _registry.Load(_device);
+            _registry.ValidateForPlatform(BrivoViaDevicePlatform.win64);
+        }
 
-                Assert.Equal("Udp1", Assert.Single(registry.ServiceProviders).Name);
-                Assert.Single(registry.AllServices).Name = "Input";
-                registry.SaveToModel(device);
-                device.SaveToFile(devicePath);
-            }
-            finally
-            {
-                registry.DeInitialize();
-            }
+        public void Dispose()
+        {
+            _registry.DeInitialize();
+            Settings.Remove("MelrevioPath");
+            Directory.Delete(_folder, true);
+        }
 
-            var saved = Assert.Single(BrivoViaDevice.LoadFromFile(devicePath).ServiceProviders);
+        /// <summary>
+        /// Only the platform's contracts are offered; a saved service takes its direction from its
+        /// contract, and a renamed service is saved under its new name.
+        /// </summary>
+        [Fact]
+        public void ProviderServicesFollowTheirContractIntoTheDeviceFile()
+        {
+            var contract = Assert.Single(_registry.ContractTypes);
+            Assert.Equal(("Udp", "FzUDP"), (contract.Name, contract.Extension));
+
+            Assert.Equal(new[] { "Udp1", "Udp2" }, _registry.ServiceProviders.Select(provider => provider.Name));
+            _registry.AllServices.First().Name = "Input";
+            _registry.SaveToModel(_device);
+            // The device editor, DeviceEditorExViewModel, holds a WPF Visibility: its OnSave is followed here.
+            _device.SaveToFile(_devicePath);
+
+            var saved = BrivoViaDevice.LoadFromFile(_devicePath).ServiceProviders.First();
             Assert.Equal(("Udp1", "Udp", "FzUDP", "2.0"), (saved.Name, saved.Contract, saved.Extension, saved.VersionNumber));
             var service = Assert.Single(saved.Services);
             Assert.Equal(("Input", "Receive", "Udp1", "In"), (service.Name, service.TypeName, service.ProviderName, service.Direction));

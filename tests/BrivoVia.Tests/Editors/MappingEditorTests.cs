@@ -46,6 +46,7 @@ namespace BrivoVia.Tests.Editors
             mapping.Memory.ViewType = MemoryViewType.Bit;
             mapping.Tags.Add(new Tag { Name = "Limit", DataType = "REAL", Offset = "4", ValueSource = TagValueSource.Fixed, Value = "2.5" });
 
+            // The mapping editor's TagViewModel is made with a WPF Brush: its OnSave is followed here.
             Assert.True(mapping.SaveToFile(_path, out var error), error?.Message);
 
             var saved = BrivoViaMapping.LoadFromFile(_path);
