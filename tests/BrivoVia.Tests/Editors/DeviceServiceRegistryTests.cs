@@ -102,5 +102,24 @@ namespace BrivoVia.Tests.Editors
             var service = Assert.Single(saved.Services);
             Assert.Equal(("Input", "Receive", "Udp1", "In"), (service.Name, service.TypeName, service.ProviderName, service.Direction));
         }
+
+        /// <summary>
+        /// A provider renamed to another provider's name is flagged and its services take the name
+        /// it is given; when it loses focus it takes the first free name, which its services follow.
+        /// </summary>
+        [Fact]
+        public void ARenamedProviderIsCheckedAgainstTheOthersAndItsServicesFollowIt()
+        {
+            var renamed = _registry.ServiceProviders[1];
+
+            renamed.Name = "Udp1";
+            Assert.True(renamed.IsError);
+            Assert.Equal("Udp1", renamed.Services.Single().Provider);
+
+            renamed.LostFocusCommand.Execute("Udp1");
+            Assert.Equal(("Udp1_1", false), (renamed.Name, renamed.IsError));
+            _registry.SaveToModel(_device);
+            Assert.Equal("Udp1_1", _device.ServiceProviders[1].Services.Single().ProviderName);
+        }
     }
 }
