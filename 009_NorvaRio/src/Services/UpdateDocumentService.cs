@@ -153,10 +153,10 @@ namespace NorvaRio.Services
         {
             switch (meInfo.EditorType)
             {
-                case ModifiedEditorType.ApplicationBlock:
+                case ModifiedEditorType.ProjectItems:
                     switch (meInfo.ElementType)
                     {
-                        case ModifiedElementType.EventIn:
+                        case ModifiedElementType.ApplicationBlock:
                             this.DeviceConnectorDelete(meInfo);
                             break;
 
@@ -167,10 +167,10 @@ namespace NorvaRio.Services
                     }
 
                     break;
-                case ModifiedEditorType.Mapping:
+                case ModifiedEditorType.ApplicationBlock:
                     this.DeviceConnectorDelete(meInfo);
                     break;
-                case ModifiedEditorType.FunctionBlock:
+                case ModifiedEditorType.Mapping:
                 case ModifiedEditorType.InternalVariable:
                     this.DeleteApplicationBlockElements(meInfo);
                     break;
@@ -178,9 +178,9 @@ namespace NorvaRio.Services
         }
 
         /// <summary>
-        /// When a function block element is deleted, the IO blocks that refer to it are searched.
-        /// When an internal variable is deleted, the function blocks are searched. Matching
-        /// compares file names without their extension on both sides.
+        /// When a map's tag is deleted, the IO blocks of that map are searched. When an internal
+        /// variable is deleted, the function blocks are searched. Matching compares file names
+        /// without their extension on both sides.
         /// </summary>
         private void DeleteApplicationBlockElements(ModifiedElementInfo meInfo)
         {
@@ -191,7 +191,7 @@ namespace NorvaRio.Services
                 var applicationModel = this.ModelProvider.GetApplicationBlockModel(documentId);
                 if (applicationModel != null)
                 {
-                    if (meInfo.EditorType == ModifiedEditorType.FunctionBlock)
+                    if (meInfo.EditorType == ModifiedEditorType.Mapping)
                     {
                         foreach (var functionBlockObj in applicationModel.IOBlocks.Where(x => Path.GetFileNameWithoutExtension(x.Path) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
                         {
@@ -257,11 +257,11 @@ namespace NorvaRio.Services
                             // Block type names are stored without an extension, so the parent path
                             // is trimmed the same way before comparing.
                             var blocks = app.Blocks.Where(x => x.TypeName == Path.GetFileNameWithoutExtension(meinfo.parentElementName)).ToList();
-                            if (meinfo.ElementType == ModifiedElementType.EventIn)
+                            if (meinfo.ElementType == ModifiedElementType.ApplicationBlock)
                             {
                                 foreach (var block in blocks)
                                 {
-                                    // An EventIn deletion removes the whole block from the app,
+                                    // A deleted block file removes the whole block from the app,
                                     // together with all of its connectors and the bindings and
                                     // events for each of its IO maps.
                                     var connectorsToBeRemoved = app.DeviceConnectors.Where(x => x.Terminal.AppBlock == block.Name).ToList();
