@@ -1,19 +1,11 @@
 using System;
-using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using BrivoVia.Editors.Infrastructure.ABDefinition;
-using BrivoVia.EditorsModule.Services;
-using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Events.Editors;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Services;
-using BrivoVia.ProjectExplorer.Services;
-using BrivoVia.ProjectExplorer.ViewModels;
-using NorvaRio.Services;
 using Prism.Events;
-using Prism.Regions;
 using Xunit;
 using Device = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using Project = BrivoVia.ProjectExplorer.Models;
@@ -32,8 +24,7 @@ namespace BrivoVia.Tests.Editors
         /// <summary>
         /// Project Plant: application block Mixer holds IO block Tank_1 (map Tank) wired from its
         /// tags Speed and Level to function block Valve_1; the active run environment Main has an
-        /// app with a Mixer block wired at Tank_1. The region manager and the message service name
-        /// WPF types (DependencyObject, MessageBoxResult) and stay null.
+        /// app with a Mixer block wired at Tank_1.
         /// </summary>
         public DeletionUpdateTests()
         {
@@ -57,12 +48,7 @@ namespace BrivoVia.Tests.Editors
             project.RunEnvironments.Add(new Project.RunEnvironment { IsActive = "True", ProjectElement = new Project.ProjectElement { Name = "Main", Path = "Main.fze" } });
             project.SaveToFile(Path.Combine(_folder, "Plant.fz"));
 
-            var container = DeviceEditorTests.Compose(new EventAggregator(), typeof(UpdateDocumentService), typeof(ModelProvider),
-                typeof(ComponentResolver), typeof(SettingsProvider), typeof(Dependency), typeof(ProjectManagerService), typeof(ProjectItemViewModel),
-                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(DocumentManager), typeof(ApplicationCommandsProxy));
-            container.ComposeExportedValue(container);
-            container.ComposeExportedValue<IRegionManager>(null);
-            container.ComposeExportedValue<IMessageService>(null);
+            var container = DeviceEditorTests.ComposeWithProject(new EventAggregator());
             Assert.True(container.GetExportedValue<IProjectManagerService>().LoadProject(Path.Combine(_folder, "Plant.fz")));
             _updates = container.GetExportedValue<IUpdateDocumentService>();
         }

@@ -7,9 +7,15 @@ using System.Reflection;
 using BrivoVia.Editors.Infrastructure.Interfaces;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.EditorsModule.Services;
+using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
+using BrivoVia.Infrastructure.Services;
+using BrivoVia.ProjectExplorer.Services;
+using BrivoVia.ProjectExplorer.ViewModels;
+using NorvaRio.Services;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace BrivoVia.Tests.Editors
@@ -42,6 +48,22 @@ namespace BrivoVia.Tests.Editors
             container.ComposeExportedValue(events);
             container.ComposeExportedValue(Nothing<IBrivoViaLogger>());
             container.ComposeExportedValue(Nothing<IPropertyGrid>());
+            return container;
+        }
+
+        /// <summary>
+        /// The parts named with the program's resolver, settings, model provider, project manager
+        /// and document services, as the shell composes them. The region manager and the message
+        /// service name WPF types (DependencyObject, MessageBoxResult) and stay null.
+        /// </summary>
+        internal static CompositionContainer ComposeWithProject(IEventAggregator events, params Type[] parts)
+        {
+            var container = Compose(events, parts.Concat(new[] { typeof(ComponentResolver), typeof(SettingsProvider), typeof(Dependency),
+                typeof(ModelProvider), typeof(ProjectManagerService), typeof(ProjectItemViewModel), typeof(ExportProjectViewModel),
+                typeof(SelectSourceViewModel), typeof(DocumentManager), typeof(UpdateDocumentService), typeof(ApplicationCommandsProxy) }).ToArray());
+            container.ComposeExportedValue(container);
+            container.ComposeExportedValue<IRegionManager>(null);
+            container.ComposeExportedValue<IMessageService>(null);
             return container;
         }
 

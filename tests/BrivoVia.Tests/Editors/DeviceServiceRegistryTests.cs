@@ -1,21 +1,14 @@
 using System;
-using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.EditorsModule.Commands;
 using BrivoVia.EditorsModule.Services;
 using BrivoVia.EditorsModule.ViewModels.Controls;
-using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Common;
 using BrivoVia.Infrastructure.Interfaces;
-using BrivoVia.Infrastructure.Services;
-using BrivoVia.ProjectExplorer.Services;
-using BrivoVia.ProjectExplorer.ViewModels;
 using BrivoVia.Tests.Support;
-using NorvaRio.Services;
 using Prism.Events;
-using Prism.Regions;
 using Xunit;
 
 namespace BrivoVia.Tests.Editors
@@ -36,8 +29,7 @@ namespace BrivoVia.Tests.Editors
         /// <summary>
         /// The registry composed with the program's own services, loading a win64 device whose
         /// providers Udp1 (service Rx) and Udp2 (service Tx) take the Udp contract of extension
-        /// FzUDP. The region manager and the message service name WPF types (DependencyObject,
-        /// MessageBoxResult) and stay null.
+        /// FzUDP.
         /// </summary>
         public DeviceServiceRegistryTests()
         {
@@ -59,14 +51,8 @@ namespace BrivoVia.Tests.Editors
                 "</ServiceProviders></BrivoViaDevice>");
             Settings.Set("MelrevioPath", _folder);
 
-            var container = DeviceEditorTests.Compose(new EventAggregator(), typeof(DeviceServicesViewModel), typeof(DeviceServiceProviderVm),
-                typeof(DeviceServiceVm), typeof(ExtensionsService), typeof(ModelProvider), typeof(DeviceCommandsProxy), typeof(ComponentResolver),
-                typeof(SettingsProvider), typeof(Dependency), typeof(ProjectManagerService), typeof(ProjectItemViewModel),
-                typeof(ExportProjectViewModel), typeof(SelectSourceViewModel), typeof(DocumentManager), typeof(UpdateDocumentService),
-                typeof(ApplicationCommandsProxy));
-            container.ComposeExportedValue(container);
-            container.ComposeExportedValue<IRegionManager>(null);
-            container.ComposeExportedValue<IMessageService>(null);
+            var container = DeviceEditorTests.ComposeWithProject(new EventAggregator(), typeof(DeviceServicesViewModel),
+                typeof(DeviceServiceProviderVm), typeof(DeviceServiceVm), typeof(ExtensionsService), typeof(DeviceCommandsProxy));
             var models = container.GetExportedValue<IModelProvider>();
             _device = models.GetDeviceModel(models.LoadDevice(_devicePath));
             _registry = container.GetExportedValue<DeviceServicesViewModel>();
