@@ -7,6 +7,7 @@ using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
+using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using Prism.Events;
@@ -135,6 +136,9 @@ namespace BrivoVia.Tests.RuntimeComm
         {
             Starter?.Disconnect(Detail);
             _fixture.Dependency.Resolve<IApplicationStartManager>().StartedAppBlocks.Clear();
+            // Monitoring stop leaves the monitoring mode set (only Start and Stop clear it), and a
+            // launch in monitoring mode skips the transfer: the next test starts outside it.
+            _fixture.Dependency.Resolve<IConsoleWindow>().IsMonitoringMode = false;
             Runtime.Stop();
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 
 namespace BrivoVia.Tests.Support
@@ -20,15 +19,6 @@ namespace BrivoVia.Tests.Support
             stand = (Stand)(object)proxy;
             stand.Answer = answer ?? stand.Answer;
             return proxy;
-        }
-
-        /// <summary>
-        /// An implementation of T answering the named members; the others return their default.
-        /// </summary>
-        public static T In<T>(params (string Method, Func<object[], object> Answer)[] answers)
-        {
-            var byName = answers.ToDictionary(a => a.Method, a => a.Answer);
-            return Of<T>(out _, (name, args) => byName.TryGetValue(name, out var answer) ? answer(args) : null);
         }
 
         protected override object Invoke(MethodInfo targetMethod, object[] args)
