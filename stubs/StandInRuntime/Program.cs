@@ -1,14 +1,17 @@
 // Stand-in for a device runtime: the command line the IDE's launcher uses to start one.
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
 
 namespace StandInRuntime
 {
     public static class Program
     {
         /// <summary>
-        /// brivovia &lt;management port&gt; &lt;monitoring port&gt; &lt;mapping port&gt; [boot file] [--forte &lt;port&gt;]
-        /// Runs in the working directory until a stop request arrives or the console is interrupted.
+        /// brivovia &lt;management port&gt; &lt;monitoring port&gt; &lt;mapping port&gt; [boot file] [--forte &lt;port&gt;] [--address &lt;ip&gt;]
+        /// Runs in the working directory until a stop request arrives or the console is interrupted;
+        /// it listens on the address (127.0.0.1 unless given).
         /// </summary>
         public static int Main(string[] args)
         {
@@ -18,7 +21,13 @@ namespace StandInRuntime
             {
                 return Usage();
             }
-            var rest = forteAt >= 0 ? args[..forteAt] : args;
+            var addressAt = Array.IndexOf(args, "--address");
+            var address = IPAddress.Loopback;
+            if (addressAt >= 0 && (addressAt + 1 >= args.Length || !IPAddress.TryParse(args[addressAt + 1], out address)))
+            {
+                return Usage();
+            }
+            var rest = args[..new[] { forteAt, addressAt, args.Length }.Where(at => at >= 0).Min()];
             if (rest.Length < 3 || rest.Length > 4
                 || !int.TryParse(rest[0], out var management) || !int.TryParse(rest[1], out var monitoring)
                 || !int.TryParse(rest[2], out var mapping))
@@ -26,7 +35,7 @@ namespace StandInRuntime
                 return Usage();
             }
 
-            var runtime = new Runtime(Directory.GetCurrentDirectory());
+            var runtime = new Runtime(Directory.GetCurrentDirectory(), address);
             runtime.Start(management, monitoring, mapping, fortePort);
             if (rest.Length == 4)
             {
@@ -34,7 +43,7 @@ namespace StandInRuntime
                     ? $"Loaded {rest[3]}."
                     : $"Boot file {rest[3]} not loaded.");
             }
-            Console.WriteLine($"Listening on 127.0.0.1:{management}, {monitoring}, {mapping}" +
+            Console.WriteLine($"Listening on {address}:{management}, {monitoring}, {mapping}" +
                               (fortePort >= 0 ? $", IEC 61499 {runtime.FortePort}" : ""));
             Console.CancelKeyPress += (sender, e) =>
             {
@@ -47,7 +56,7 @@ namespace StandInRuntime
 
         private static int Usage()
         {
-            Console.Error.WriteLine("usage: brivovia <management port> <monitoring port> <mapping port> [boot file] [--forte <port>]");
+            Console.Error.WriteLine("usage: brivovia <management port> <monitoring port> <mapping port> [boot file] [--forte <port>] [--address <ip>]");
             return 2;
         }
     }

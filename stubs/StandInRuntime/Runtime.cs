@@ -1,6 +1,6 @@
-// Stand-in for a device runtime. It runs no function blocks: it listens on loopback and answers
-// the IDE's management, monitoring, mapping and IEC 61499 requests in their framing, computing
-// each answer from the requests it received.
+// Stand-in for a device runtime. It runs no function blocks: it listens on loopback (or the
+// address it is given) and answers the IDE's management, monitoring, mapping and IEC 61499
+// requests in their framing, computing each answer from the requests it received.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +37,7 @@ namespace StandInRuntime
         private const ushort MapUpdate = 0x34, WatchUpdate = 0x36;
 
         private readonly string _workingDirectory;
+        private readonly IPAddress _address;
         private readonly List<TcpListener> _listeners = new List<TcpListener>();
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly object _state = new object();
@@ -48,9 +49,11 @@ namespace StandInRuntime
         private readonly Dictionary<string, HashSet<string>> _resources = new Dictionary<string, HashSet<string>>();
         private ushort _pushSequence;
 
-        public Runtime(string workingDirectory)
+        /// <summary>A runtime in the working directory that listens on the address, or on loopback.</summary>
+        public Runtime(string workingDirectory, IPAddress address = null)
         {
             _workingDirectory = workingDirectory;
+            _address = address ?? IPAddress.Loopback;
         }
 
         /// <summary>Set once the runtime has stopped, by Stop or by a stop request.</summary>
@@ -68,7 +71,7 @@ namespace StandInRuntime
         {
             for (var attempt = 0; port == 0; attempt++)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
+                var probe = new TcpListener(_address, 0);
                 probe.Start();
                 var free = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
@@ -137,7 +140,7 @@ namespace StandInRuntime
 
         private int Listen(int port, Action<NetworkStream> serve)
         {
-            var listener = new TcpListener(IPAddress.Loopback, port);
+            var listener = new TcpListener(_address, port);
             lock (_listeners)
             {
                 _listeners.Add(listener);
