@@ -7,10 +7,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using BrivoVia.DrmComm.Deployment.IdeDeployment;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Interfaces;
 using BrivoVia.Infrastructure.Types.Output;
+using BrivoVia.Infrastructure.Utilities;
 using BrivoVia.Tests.Build;
+using Eramake;
+using Renci.SshNet;
 using Xunit;
 
 // The deploy, build and runtime parts register on the static Commands, and the program's one
@@ -25,6 +29,14 @@ namespace BrivoVia.Tests.Deploy
     /// </summary>
     public class DeployJob
     {
+        /// <summary>
+        /// The remote device: the OpenSSH server that .ci/run starts on 127.0.0.2:22, user
+        /// brivovia, with sudo and the systemctl stand-in (stubs/SshDevice).
+        /// </summary>
+        public const string SshDevice = "127.0.0.2";
+        public const string SshUser = "brivovia";
+        public const string SshPassword = "brivovia-test";
+
         public static readonly DeployJob Instance = new DeployJob();
 
         public readonly CompositionContainer Container = BuildJob.Instance.Container;
@@ -125,6 +137,29 @@ namespace BrivoVia.Tests.Deploy
                 Directory.CreateDirectory(Path.Combine(folder, platform));
                 File.WriteAllText(Path.Combine(folder, platform, "brivovia"), "");
                 File.WriteAllText(Path.Combine(folder, platform, "libfzsp_intrf.so"), "");
+            }
+        }
+
+        /// <summary>
+        /// Stores the device's login for project Plant in DVM.Config through the transferer's
+        /// own store, so no prompt opens.
+        /// </summary>
+        public static void StoreLogin(BrivoViaDevice device, string password)
+        {
+            new DeviceManagerConfig().WriteDeviceManagerCofigFile(DvmConfig, device, "Plant", eCryptography.Encrypt(SshUser), eCryptography.Encrypt(password));
+        }
+
+        public static string DvmConfig => Path.Combine(SystemInformation.DVMDirectoryPath, "DVM.Config");
+
+        /// <summary>
+        /// Runs a shell command on the SSH device as brivovia and returns what it printed.
+        /// </summary>
+        public static string OnSshDevice(string command)
+        {
+            using (var client = new SshClient(SshDevice, SshUser, SshPassword))
+            {
+                client.Connect();
+                return client.RunCommand(command).Result;
             }
         }
 

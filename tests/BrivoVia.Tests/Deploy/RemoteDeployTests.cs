@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using BrivoVia.DrmComm.Deployment.IdeDeployment;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Types.Output;
-using BrivoVia.Infrastructure.Utilities;
 using BrivoVia.Tests.Support;
-using Eramake;
 using Renci.SshNet;
 using Xunit;
 using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
@@ -16,24 +14,20 @@ namespace BrivoVia.Tests.Deploy
 {
     /// <summary>
     /// Transfer to a remote raspbian device over SSH. The device is the OpenSSH server that
-    /// .ci/run starts on 127.0.0.2:22 with user brivovia; without it these tests fail.
-    /// The login is stored beforehand in DVM.Config through the transferer's own store, so no
-    /// prompt opens.
+    /// .ci/run starts on 127.0.0.2:22 with user brivovia (DeployJob.SshDevice); without it these
+    /// tests fail. The login is stored beforehand in DVM.Config, so no prompt opens.
     /// </summary>
     [Collection("Settings")]
     public class RemoteDeployTests : IDisposable
     {
-        private const string Device = "127.0.0.2";
-        private const string User = "brivovia";
-        private const string Password = "brivovia-test";
+        private const string Device = DeployJob.SshDevice;
         private readonly DeployJob _job = DeployJob.Instance;
         private readonly string _root = Directory.CreateTempSubdirectory("brivovia-remote-").FullName;
         private readonly string _deployPath = "deploy-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly int _outputBefore = DeployJob.Instance.Output.Count;
         private BrivoViaDevice _device;
-        private static string DvmConfig => Path.Combine(SystemInformation.DVMDirectoryPath, "DVM.Config");
         private string Project => Path.Combine(_root, "Plant");
-        private string Remote => $"/home/{User}/{_deployPath}/Pi/Mixer";
+        private string Remote => $"/home/{DeployJob.SshUser}/{_deployPath}/Pi/Mixer";
 
         public RemoteDeployTests()
         {
@@ -43,42 +37,37 @@ namespace BrivoVia.Tests.Deploy
 
         public void Dispose()
         {
-            if (_device != null && File.Exists(DvmConfig))
+            if (_device != null && File.Exists(DeployJob.DvmConfig))
             {
-                new DeviceManagerConfig().DeteleWrongUserNameAndPassword(DvmConfig, _device, "Plant");
+                new DeviceManagerConfig().DeteleWrongUserNameAndPassword(DeployJob.DvmConfig, _device, "Plant");
             }
             if (DeployJob.Answers(Device, 22))
             {
-                using (var client = new SshClient(Device, User, Password))
-                {
-                    client.Connect();
-                    client.RunCommand($"rm -rf ~/{_deployPath}");
-                }
+                DeployJob.OnSshDevice($"sudo rm -f /etc/systemd/system/BrivoVia_Pi_Mixer.service; rm -rf ~/{_deployPath}");
             }
             Settings.Remove("MelrevioPath");
             Directory.Delete(_root, true);
         }
 
         /// <summary>
-        /// The built app, its systemd unit file and its executable bits reach the device's deploy
-        /// folder under the user's home. (The unit is moved to /etc/systemd/system with sudo on a
-        /// device; here, without sudo, it stays beside the app.)
+        /// The built app and its executable bits reach the device's deploy folder under the user's
+        /// home, and its systemd unit file is moved to /etc/systemd/system with sudo.
         /// </summary>
         [Fact]
         public async Task TransferUploadsTheAppToTheRemoteDeviceOverSsh()
         {
-            Open(Password);
+            Open(DeployJob.SshPassword);
 
             await AppCommands.TransferApps.ExecuteAsync();
 
-            using (var sftp = new SftpClient(Device, User, Password))
+            using (var sftp = new SftpClient(Device, DeployJob.SshUser, DeployJob.SshPassword))
             {
                 sftp.Connect();
                 var built = Path.Combine(Project, "Apps", "Line", Device, "Pi", "Mixer");
                 Assert.Equal(File.ReadAllBytes(Path.Combine(built, "Mixer.fzb")), sftp.ReadAllBytes(Remote + "/Mixer.fzb"));
                 Assert.True(sftp.GetAttributes(Remote + "/brivovia").OwnerCanExecute);
-                Assert.Contains($"ExecStart= /home/{User}/{_deployPath}/Pi/Mixer/brivovia 61499 61500 61501 Mixer.fzb",
-                    sftp.ReadAllLines(Remote + "/BrivoVia_Pi_Mixer.service"));
+                Assert.Contains($"ExecStart= {Remote}/brivovia 61499 61500 61501 Mixer.fzb",
+                    sftp.ReadAllLines("/etc/systemd/system/BrivoVia_Pi_Mixer.service"));
             }
             Assert.DoesNotContain(Errors(), m => m.StartsWith("Error in Device:Pi"));
         }
@@ -94,14 +83,14 @@ namespace BrivoVia.Tests.Deploy
             await AppCommands.TransferApps.ExecuteAsync();
 
             Assert.Contains($"Error in Device:Pi, Ip:{Device}, Permission denied (password).", Errors());
-            Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DvmConfig, _device, "Plant"));
+            Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DeployJob.DvmConfig, _device, "Plant"));
         }
 
         private void Open(string password)
         {
             _device = DeployJob.Device("Pi", Device, "raspbian", _deployPath, 61499);
             _job.Open(Project, _device);
-            new DeviceManagerConfig().WriteDeviceManagerCofigFile(DvmConfig, _device, "Plant", eCryptography.Encrypt(User), eCryptography.Encrypt(password));
+            DeployJob.StoreLogin(_device, password);
         }
 
         private string[] Errors()
