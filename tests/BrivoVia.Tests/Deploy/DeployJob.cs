@@ -115,28 +115,27 @@ namespace BrivoVia.Tests.Deploy
         }
 
         /// <summary>
-        /// The runtime binaries folder (MelrevioPath): the stand-in runtime as brivovia.exe of the
-        /// Windows platforms, a script that runs its assembly beside the tests, and a plain file
-        /// as brivovia of the Linux ones; each platform's interface library beside it.
+        /// The runtime binaries folder (MelrevioPath): the stand-in runtime as a script that runs
+        /// its assembly beside the tests, brivovia.exe of the Windows platforms on loopback and
+        /// brivovia of the Linux ones on the SSH device's address; each platform's interface
+        /// library beside it.
         /// </summary>
         public static void WriteRuntimes(string folder)
         {
             var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
             var standIn = Path.Combine(AppContext.BaseDirectory, "brivovia.dll");
-            foreach (var platform in new[] { "win32", "win64" })
+            foreach (var (platform, runtime, library, address) in new[]
             {
-                var exe = Path.Combine(folder, platform, "brivovia.exe");
+                ("win32", "brivovia.exe", "fzsp_intrf.dll", "127.0.0.1"), ("win64", "brivovia.exe", "fzsp_intrf.dll", "127.0.0.1"),
+                ("raspbian", "brivovia", "libfzsp_intrf.so", SshDevice), ("pixtend_v2", "brivovia", "libfzsp_intrf.so", SshDevice)
+            })
+            {
+                var exe = Path.Combine(folder, platform, runtime);
                 Directory.CreateDirectory(Path.GetDirectoryName(exe));
-                File.WriteAllText(exe, $"#!/bin/sh\nexec '{dotnet}' '{standIn}' \"$@\"\n");
+                File.WriteAllText(exe, $"#!/bin/sh\nexec '{dotnet}' '{standIn}' \"$@\" --address {address}\n");
                 File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute |
                     UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.OtherRead | UnixFileMode.OtherExecute);
-                File.WriteAllText(Path.Combine(folder, platform, "fzsp_intrf.dll"), "");
-            }
-            foreach (var platform in new[] { "raspbian", "pixtend_v2" })
-            {
-                Directory.CreateDirectory(Path.Combine(folder, platform));
-                File.WriteAllText(Path.Combine(folder, platform, "brivovia"), "");
-                File.WriteAllText(Path.Combine(folder, platform, "libfzsp_intrf.so"), "");
+                File.WriteAllText(Path.Combine(folder, platform, library), "");
             }
         }
 

@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using BrivoVia.DrmComm.Deployment.IdeDeployment;
+using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
@@ -12,6 +14,8 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using Prism.Events;
 using BrivoVia.Tests.Build;
+using BrivoVia.Tests.Deploy;
+using BrivoVia.Tests.Support;
 using StandInRuntime;
 using Xunit;
 
@@ -41,8 +45,6 @@ namespace BrivoVia.Tests.RuntimeComm
 
         public ConcurrentQueue<OutputMessage> Output { get; } = new ConcurrentQueue<OutputMessage>();
 
-        public RunEnvironment RunEnvironment { get; private set; }
-
         /// <summary>
         /// A stand-in runtime on free ports whose working folder holds App.fzb with the given
         /// blocks, and an open project whose active run environment holds one device with app
@@ -51,7 +53,6 @@ namespace BrivoVia.Tests.RuntimeComm
         /// </summary>
         public Session Session(string platform, string target, params string[] blocks)
         {
-            Output.Clear();
             var folder = Directory.CreateTempSubdirectory("standin").FullName;
             var bootApp = new App { Name = "App" };
             blocks.ToList().ForEach(b => bootApp.Blocks.Add(new Block { Name = b }));
@@ -62,20 +63,58 @@ namespace BrivoVia.Tests.RuntimeComm
             runtime.Start(0, 0);
 
             var port = target == "UserInterface" ? runtime.FortePort : runtime.ManagementPort;
+            var device = new BrivoViaDevice { Name = "Dev" + port, IP = "127.0.0.1", Platform = platform };
+            return Open(folder, device, target, port, blocks, runtime.Stop);
+        }
+
+        /// <summary>
+        /// An open project whose active run environment holds the SSH device (DeployJob.SshDevice)
+        /// as a remote raspbian device with app "App" of the given blocks on free ports, its login
+        /// stored in DVM.Config and the runtime folder of DeployJob.WriteRuntimes set: Start
+        /// transfers, launches the app's unit through the device's systemctl and starts the
+        /// runtime it runs. Disposing stops the unit and removes it and the deploy folder.
+        /// </summary>
+        public Session Device(string target, params string[] blocks)
+        {
+            var folder = Directory.CreateTempSubdirectory("brivovia-device-").FullName;
+            var port = DeployJob.FreePorts();
+            var device = new BrivoViaDevice { Name = "Dev" + port, IP = DeployJob.SshDevice, Platform = "raspbian", DeployPath = Path.GetFileName(folder) };
+            var unit = $"BrivoVia_{device.Name}_App.service";
+            DeployJob.WriteRuntimes(Path.Combine(folder, "Runtimes"));
+            Settings.Set("MelrevioPath", Path.Combine(folder, "Runtimes"));
+            var session = Open(folder, device, target, port, blocks, () =>
+            {
+                DeployJob.OnSshDevice($"sudo systemctl stop {unit}; sudo rm -f /etc/systemd/system/{unit}; rm -rf ~/{device.DeployPath}");
+                new DeviceManagerConfig().DeteleWrongUserNameAndPassword(DeployJob.DvmConfig, device, "Plant");
+                Settings.Remove("MelrevioPath");
+            });
+            DeployJob.StoreLogin(device, DeployJob.SshPassword);
+            return session;
+        }
+
+        /// <summary>
+        /// Opens project Plant in the folder with the device in its active run environment and
+        /// app "App" of the blocks (of application block AB) on the port.
+        /// </summary>
+        private Session Open(string folder, BrivoViaDevice device, string target, int port, string[] blocks, Action stop)
+        {
+            Output.Clear();
             var app = new App { Name = "App", Target = target, ManagementPort = port.ToString() };
             blocks.ToList().ForEach(b => app.Blocks.Add(new Block { Name = b, TypeName = "AB" }));
-            var device = new BrivoViaDevice { Name = "Dev" + port, IP = "127.0.0.1", Platform = platform };
             device.Apps.Add(app);
-            RunEnvironment = new RunEnvironment();
-            RunEnvironment.BrivoViaDevice.Add(device);
+            var runEnvironment = new RunEnvironment();
+            runEnvironment.BrivoViaDevice.Add(device);
             var project = Path.Combine(folder, "Plant");
             var environment = Path.Combine(project, "System Builder", "Env.fze");
             Directory.CreateDirectory(Path.GetDirectoryName(environment));
             Directory.CreateDirectory(Path.Combine(project, "Application Blocks"));
-            RunEnvironment.SaveToFile(environment);
+            Directory.CreateDirectory(Path.Combine(project, "Data Maps"));
+            Directory.CreateDirectory(Path.Combine(project, "Lua Libraries"));
+            runEnvironment.SaveToFile(environment);
             var applicationBlock = Path.Combine(project, "Application Blocks", "AB.fza");
+            new ApplicationBlock().SaveToFile(applicationBlock);
             BuildJob.Instance.Open(project, environment, applicationBlock);
-            return new Session(this, runtime, Dependency.Resolve<IRuntimeModelProvider>().ConstructRuntimeDetail(app, device), folder, applicationBlock);
+            return new Session(this, Dependency.Resolve<IRuntimeModelProvider>().ConstructRuntimeDetail(app, device), folder, applicationBlock, stop);
         }
 
         /// <summary>
@@ -105,25 +144,25 @@ namespace BrivoVia.Tests.RuntimeComm
     }
 
     /// <summary>
-    /// A test's runtime; disposing ends the status polling of its app and stops the runtime.
+    /// A test's runtime; disposing ends the status polling of its app, stops the runtime and
+    /// removes the test's folder.
     /// </summary>
     public sealed class Session : IDisposable
     {
         private readonly RuntimeCommFixture _fixture;
+        private readonly Action _stop;
 
-        public Session(RuntimeCommFixture fixture, Runtime runtime, RuntimeDetail detail, string folder, string applicationBlockFile)
+        public Session(RuntimeCommFixture fixture, RuntimeDetail detail, string folder, string applicationBlockFile, Action stop)
         {
             _fixture = fixture;
-            Runtime = runtime;
             Detail = detail;
             Folder = folder;
             ApplicationBlockFile = applicationBlockFile;
+            _stop = stop;
         }
 
-        /// <summary>The runtime's working folder.</summary>
+        /// <summary>The test's folder: the project and a local runtime's working folder.</summary>
         public string Folder { get; }
-
-        public Runtime Runtime { get; }
 
         /// <summary>The project's application block AB, which the app's blocks are of.</summary>
         public string ApplicationBlockFile { get; }
@@ -139,7 +178,8 @@ namespace BrivoVia.Tests.RuntimeComm
             // Monitoring stop leaves the monitoring mode set (only Start and Stop clear it), and a
             // launch in monitoring mode skips the transfer: the next test starts outside it.
             _fixture.Dependency.Resolve<IConsoleWindow>().IsMonitoringMode = false;
-            Runtime.Stop();
+            _stop();
+            Directory.Delete(Folder, true);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.MappingDefinition;
@@ -20,6 +21,7 @@ using BrivoVia.Infrastructure.Types.MonitorService;
 using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.RuntimeComm.Exceptions;
+using BrivoVia.Tests.Deploy;
 using Xunit;
 using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
 
@@ -27,18 +29,13 @@ namespace BrivoVia.Tests.RuntimeComm
 {
     /// <summary>
     /// The runtime jobs from their command or event to the answer published back, against the
-    /// stand-in runtime on loopback. Devices are raspbian, the platform whose licence answer the
-    /// start does not show in a window (the stand-in's answer is never the licensed one).
+    /// stand-in runtime: on loopback, or started by Start's launch on the SSH device as a remote
+    /// device. Devices are raspbian, the platform whose licence answer the start does not show in
+    /// a window (the stand-in's answer is never the licensed one).
     /// </summary>
     [Collection("RuntimeComm")]
     public class RuntimeCommTests
     {
-        /// <summary>
-        /// Start runs Launch first while no launch exists, and none does once a project opens;
-        /// Launch refuses a local raspbian device, so these Start tests fail until issue 19 decides.
-        /// </summary>
-        private const string StartLaunchesFirst = "Start launches first, and Launch refuses a local raspbian device (issue 19)";
-
         private readonly RuntimeCommFixture _f;
 
         public RuntimeCommTests(RuntimeCommFixture fixture)
@@ -47,29 +44,33 @@ namespace BrivoVia.Tests.RuntimeComm
         }
 
         /// <summary>
-        /// Start asks the licence status, has the runtime load App.fzb and polls its status: the
-        /// blocks the runtime read from the boot file are published as running.
+        /// Start launches first (transfer, then the app's unit started on the device), asks the
+        /// licence status, has the runtime load App.fzb and polls its status: the blocks the
+        /// runtime read from the boot file are published, and tracked, as running.
         /// </summary>
-        [Fact(Skip = StartLaunchesFirst)]
+        [Fact]
         public async Task StartRunsTheBootFileBlocksOnTheRuntime()
         {
-            using var session = _f.Session("raspbian", "BrivoVia", "Pump", "Valve");
+            using var session = _f.Device("BrivoVia", "Pump", "Valve");
             var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Count == 2 && b.All(x => x.Running));
 
             await AppCommands.Start.ExecuteAsync();
 
             Assert.Equal(new[] { "Pump", "Valve" }, (await running).Select(b => b.Name));
             Assert.All(await running, b => Assert.Equal(session.Detail, b.RuntimeDetail));
+            Assert.Equal(new[] { "Pump", "Valve" }, _f.Dependency.Resolve<IApplicationStartManager>().StartedAppBlocks.Where(b => b.Running).Select(b => b.Name));
         }
 
         /// <summary>
         /// An app targeting the user interface is downloaded as IEC 61499 requests: resource,
         /// function blocks, connection, parameter, start; the runtime accepts each by its id.
         /// </summary>
-        [Fact(Skip = StartLaunchesFirst)]
+        [Fact(Skip = "Launch cannot start a user-interface app on a remote raspbian device: its build holds the FBRT " +
+            "(FbrtBuildService) and no brivovia, while the unit the transfer writes (IdeAppTransferer.ServiceFileCreate) " +
+            "always runs <app>/brivovia <port> <port+1> <port+2> <app>.fzb, so nothing answers the IEC 61499 download")]
         public async Task StartDownloadsAnIec61499AppAndStartsItsResource()
         {
-            using var session = _f.Session("win64", "UserInterface", "Panel");
+            using var session = _f.Device("UserInterface", "Panel");
             var applicationBlock = new ApplicationBlock();
             applicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Clock", Path = "lib/E_CYCLE.fbt" });
             applicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Count", Path = "lib/E_CTU.fbt" });
@@ -92,12 +93,12 @@ namespace BrivoVia.Tests.RuntimeComm
 
         /// <summary>
         /// Stop runs the kill command: the killer sends the stop request, the runtime accepts, the
-        /// app counts as stopped and the runtime ends.
+        /// app counts as stopped and the runtime ends, so its unit no longer runs.
         /// </summary>
-        [Fact(Skip = StartLaunchesFirst)]
+        [Fact]
         public async Task StopSendsTheStopRequestAndTheRuntimeEnds()
         {
-            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
+            using var session = _f.Device("BrivoVia", "Pump");
             var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Any(x => x.Running));
             await AppCommands.Start.ExecuteAsync();
             await running;
@@ -106,7 +107,8 @@ namespace BrivoVia.Tests.RuntimeComm
             AppCommands.StopApplications.Execute(null);
 
             await off;
-            Assert.True(session.Runtime.Stopped.Wait(TimeSpan.FromSeconds(5)));
+            Assert.True(SpinWait.SpinUntil(() => !DeployJob.Answers(DeployJob.SshDevice, session.Detail.Port), TimeSpan.FromSeconds(5)));
+            Assert.DoesNotContain($"BrivoVia_{session.Detail.DeviceName}_App.service", DeployJob.OnSshDevice("systemctl"));
         }
 
         /// <summary>
@@ -205,32 +207,34 @@ namespace BrivoVia.Tests.RuntimeComm
         }
 
         /// <summary>
-        /// Start against a device where no runtime listens reports the failed connection in the
-        /// start output instead of failing silently.
+        /// Start against a device where no runtime listens (its runtime file is empty, so the unit
+        /// ends at once) reports the failed connection in the start output instead of failing
+        /// silently.
         /// </summary>
-        [Fact(Skip = StartLaunchesFirst)]
+        [Fact]
         public async Task StartWithoutARuntimeReportsTheConnectionFailure()
         {
-            using (_f.Session("raspbian", "BrivoVia", "Pump"))
-            {
-            }
-            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
+            using var session = _f.Device("BrivoVia", "Pump");
+            File.WriteAllText(Path.Combine(session.Folder, "Runtimes", "raspbian", "brivovia"), "");
 
             await AppCommands.Start.ExecuteAsync();
 
-            Assert.Contains(_f.RunEnvironment.BrivoViaDevice[0].IP, (await reported).Message);
+            // The launch's kill first asks the device's runtime to stop and reports that none
+            // answers in the start output too: the start's own report follows the transfer.
+            Assert.Contains(_f.Output.SkipWhile(m => m.SourceType != OutputWindowSourceType.Deploy), m => m.SourceType == OutputWindowSourceType.Start
+                && m.MessageType == OutputWindowMessageType.Error && m.Message.Contains(DeployJob.SshDevice));
         }
 
         /// <summary>
-        /// A runtime that declines loading the boot file (it has none) gets the decline reported,
-        /// and no block of it is tracked as started.
+        /// A runtime that declines loading the boot file (an app without blocks, which it cannot
+        /// run) gets the decline reported, and no block of it is tracked as started.
         /// </summary>
-        [Fact(Skip = StartLaunchesFirst)]
+        [Fact]
         public async Task ADeclinedBootFileIsReported()
         {
-            using var session = _f.Session("raspbian", "BrivoVia", "Pump");
-            File.Delete(Path.Combine(session.Folder, "App.fzb"));
-            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start && m.MessageType == OutputWindowMessageType.Error);
+            using var session = _f.Device("BrivoVia");
+            var reported = _f.Next<OutputPostedEvent, OutputMessage>(m => m.SourceType == OutputWindowSourceType.Start
+                && m.MessageType == OutputWindowMessageType.Error && m.Message.StartsWith("Response 0x"));
 
             await AppCommands.Start.ExecuteAsync();
 
