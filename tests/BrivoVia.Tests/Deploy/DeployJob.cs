@@ -122,21 +122,39 @@ namespace BrivoVia.Tests.Deploy
         /// </summary>
         public static void WriteRuntimes(string folder)
         {
-            var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-            var standIn = Path.Combine(AppContext.BaseDirectory, "brivovia.dll");
             foreach (var (platform, runtime, library, address) in new[]
             {
                 ("win32", "brivovia.exe", "fzsp_intrf.dll", "127.0.0.1"), ("win64", "brivovia.exe", "fzsp_intrf.dll", "127.0.0.1"),
                 ("raspbian", "brivovia", "libfzsp_intrf.so", SshDevice), ("pixtend_v2", "brivovia", "libfzsp_intrf.so", SshDevice)
             })
             {
-                var exe = Path.Combine(folder, platform, runtime);
-                Directory.CreateDirectory(Path.GetDirectoryName(exe));
-                File.WriteAllText(exe, $"#!/bin/sh\nexec '{dotnet}' '{standIn}' \"$@\" --address {address}\n");
-                File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute |
-                    UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.OtherRead | UnixFileMode.OtherExecute);
+                WriteScript(Path.Combine(folder, platform, runtime), $"exec {StandIn} \"$@\" --address {address}");
                 File.WriteAllText(Path.Combine(folder, platform, library), "");
             }
+        }
+
+        /// <summary>
+        /// The FBRT folder (FbrtPath), whose fbrt.jar the build copies into a user-interface app,
+        /// and the JRE's bin folder (JreBinPath) with java: a stand-in for the JRE running the
+        /// FBRT, a script that runs the stand-in runtime answering IEC 61499 on the port that the
+        /// launcher gives with -s (its management, monitoring and mapping ports are free ones).
+        /// </summary>
+        public static void WriteFbrt(string fbrtFolder, string jreBinFolder)
+        {
+            Directory.CreateDirectory(fbrtFolder);
+            File.WriteAllText(Path.Combine(fbrtFolder, "fbrt.jar"), "");
+            WriteScript(Path.Combine(jreBinFolder, "java"), $"for a; do [ \"$p\" = -s ] && exec {StandIn} 0 0 0 --forte \"$a\"; p=$a; done");
+        }
+
+        /// <summary>The command that runs the stand-in runtime's assembly beside the tests.</summary>
+        private static string StandIn => $"'{Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet"}' '{Path.Combine(AppContext.BaseDirectory, "brivovia.dll")}'";
+
+        private static void WriteScript(string file, string command)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, $"#!/bin/sh\n{command}\n");
+            File.SetUnixFileMode(file, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute |
+                UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.OtherRead | UnixFileMode.OtherExecute);
         }
 
         /// <summary>

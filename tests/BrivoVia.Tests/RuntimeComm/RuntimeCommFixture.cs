@@ -8,6 +8,7 @@ using BrivoVia.Editors.Infrastructure.ABDefinition;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces;
+using BrivoVia.Infrastructure.Interfaces.Comm.Deployment;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
 using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
 using BrivoVia.Infrastructure.Types.Output;
@@ -90,6 +91,30 @@ namespace BrivoVia.Tests.RuntimeComm
             });
             DeployJob.StoreLogin(device, DeployJob.SshPassword);
             return session;
+        }
+
+        /// <summary>
+        /// An open project whose active run environment holds a local win64 device at 127.0.0.1
+        /// with user-interface app "App" of the given blocks on a free port, FbrtPath and
+        /// JreBinPath set to the folders of DeployJob.WriteFbrt: Start builds and transfers the
+        /// app, launches java from JreBinPath and downloads the app to the runtime it runs.
+        /// Disposing kills that process through the launcher's process map (the killer searches
+        /// for it with cmd and wmic) and removes the settings.
+        /// </summary>
+        public Session UserInterfaceDevice(params string[] blocks)
+        {
+            var folder = Directory.CreateTempSubdirectory("brivovia-panel-").FullName;
+            var port = DeployJob.FreePorts();
+            var device = new BrivoViaDevice { Name = "Dev" + port, IP = "127.0.0.1", Platform = "win64", DeployPath = Path.Combine(folder, "deploy") };
+            DeployJob.WriteFbrt(Path.Combine(folder, "fbrt"), Path.Combine(folder, "jre", "bin"));
+            Settings.Set("FbrtPath", Path.Combine(folder, "fbrt"));
+            Settings.Set("JreBinPath", Path.Combine(folder, "jre", "bin"));
+            return Open(folder, device, "UserInterface", port, blocks, () =>
+            {
+                Dependency.Resolve<IAppLauncher>().GetProcessForLaunchedRuntime(new RuntimeDetail { Ip = device.IP, Port = port })?.Kill();
+                Settings.Remove("FbrtPath");
+                Settings.Remove("JreBinPath");
+            });
         }
 
         /// <summary>

@@ -30,8 +30,9 @@ namespace BrivoVia.Tests.RuntimeComm
     /// <summary>
     /// The runtime jobs from their command or event to the answer published back, against the
     /// stand-in runtime: on loopback, or started by Start's launch on the SSH device as a remote
-    /// device. Devices are raspbian, the platform whose licence answer the start does not show in
-    /// a window (the stand-in's answer is never the licensed one).
+    /// device or on a local win64 device. Devices of apps that target BrivoVia are raspbian, the
+    /// platform whose licence answer the start does not show in a window (the stand-in's answer is
+    /// never the licensed one); the start of a user-interface app asks no licence.
     /// </summary>
     [Collection("RuntimeComm")]
     public class RuntimeCommTests
@@ -62,15 +63,15 @@ namespace BrivoVia.Tests.RuntimeComm
         }
 
         /// <summary>
-        /// An app targeting the user interface is downloaded as IEC 61499 requests: resource,
-        /// function blocks, connection, parameter, start; the runtime accepts each by its id.
+        /// Start launches an app targeting the user interface on a local win64 device (its build
+        /// and transfer hold the FBRT, run by java of JreBinPath), then downloads it as IEC 61499
+        /// requests: resource, function blocks, connection, parameter, start; the runtime accepts
+        /// each by its id.
         /// </summary>
-        [Fact(Skip = "Launch cannot start a user-interface app on a remote raspbian device: its build holds the FBRT " +
-            "(FbrtBuildService) and no brivovia, while the unit the transfer writes (IdeAppTransferer.ServiceFileCreate) " +
-            "always runs <app>/brivovia <port> <port+1> <port+2> <app>.fzb, so nothing answers the IEC 61499 download")]
+        [Fact]
         public async Task StartDownloadsAnIec61499AppAndStartsItsResource()
         {
-            using var session = _f.Device("UserInterface", "Panel");
+            using var session = _f.UserInterfaceDevice("Panel");
             var applicationBlock = new ApplicationBlock();
             applicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Clock", Path = "lib/E_CYCLE.fbt" });
             applicationBlock.FunctionBlocks.Add(new FunctionBlock { Name = "Count", Path = "lib/E_CTU.fbt" });
@@ -88,7 +89,10 @@ namespace BrivoVia.Tests.RuntimeComm
             var panel = (await started).Single(b => b.Name == "Panel");
             Assert.True(panel.Running);
             Assert.Equal("Panel_PANEL_RESOURCE", panel.Resource.Name);
-            Assert.DoesNotContain(_f.Output, m => m.MessageType == OutputWindowMessageType.Error && m.SourceType == OutputWindowSourceType.Start);
+            // The launch's kill reports in the start output that no runtime answers yet: the start's
+            // own output follows the transfer.
+            Assert.DoesNotContain(_f.Output.SkipWhile(m => m.SourceType != OutputWindowSourceType.Deploy),
+                m => m.MessageType == OutputWindowMessageType.Error && m.SourceType == OutputWindowSourceType.Start);
         }
 
         /// <summary>
