@@ -3,10 +3,10 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BrivoVia.Editors.Infrastructure.Interfaces;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.EditorsModule.Services;
+using BrivoVia.EditorsModule.ViewModels;
 using BrivoVia.Infrastructure.BrivoViaCommands;
 using BrivoVia.Infrastructure.Events.ProjectExplorer;
 using BrivoVia.Infrastructure.Interfaces;
@@ -39,15 +39,14 @@ namespace BrivoVia.Tests.Editors
         public void Dispose() => Directory.Delete(_folder, true);
 
         /// <summary>
-        /// The parts named, composed as the program composes them, with a logger and a property
-        /// grid that drop what they are given.
+        /// The parts named, composed as the program composes them, with the program's logger and
+        /// property grid.
         /// </summary>
         internal static CompositionContainer Compose(IEventAggregator events, params Type[] parts)
         {
-            var container = new CompositionContainer(new TypeCatalog(parts), true);
+            var container = new CompositionContainer(new TypeCatalog(parts.Append(typeof(PropertiesViewModel))), true);
             container.ComposeExportedValue(events);
-            container.ComposeExportedValue(Nothing<IBrivoViaLogger>());
-            container.ComposeExportedValue(Nothing<IPropertyGrid>());
+            container.ComposeExportedValue<IBrivoViaLogger>(new BrivoViaLogger());
             return container;
         }
 
@@ -65,32 +64,6 @@ namespace BrivoVia.Tests.Editors
             container.ComposeExportedValue<IRegionManager>(null);
             container.ComposeExportedValue<IMessageService>(null);
             return container;
-        }
-
-        /// <summary>
-        /// An implementation whose members do nothing: text members answer the given text, lists
-        /// are empty and everything else takes its default.
-        /// </summary>
-        internal static T Nothing<T>(string text = null)
-        {
-            var proxy = DispatchProxy.Create<T, NothingProxy>();
-            ((NothingProxy)(object)proxy).Text = text;
-            return proxy;
-        }
-
-        public class NothingProxy : DispatchProxy
-        {
-            public string Text;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var type = targetMethod.ReturnType;
-                if (type == typeof(string))
-                    return Text;
-                if (type == typeof(System.Collections.Generic.List<string>))
-                    return new System.Collections.Generic.List<string>();
-                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            }
         }
 
         private string Write(string name, string xml)

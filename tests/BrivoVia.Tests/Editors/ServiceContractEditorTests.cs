@@ -33,9 +33,8 @@ namespace BrivoVia.Tests.Editors
                 "<BrivoViaServiceContract xmlns=\"http://tempuri.org/FZServiceContract\" Name=\"Udp\"><VersionInfo Number=\"1.0\" />" +
                 "<Services><Service Name=\"Send\" Type=\"Out\" MapType=\"INT\" /></Services><Parameters /></BrivoViaServiceContract>");
             var events = new EventAggregator();
-            var container = DeviceEditorTests.Compose(events, typeof(ServiceInterfaceEditorFactory), typeof(ServiceInterfaceInterface),
-                typeof(ServiceViewModel), typeof(ServiceContractViewModel), typeof(ModelProvider));
-            container.ComposeExportedValue(DeviceEditorTests.Nothing<IComponentResolver>());
+            var container = DeviceEditorTests.ComposeWithProject(events, typeof(ServiceInterfaceEditorFactory), typeof(ServiceInterfaceInterface),
+                typeof(ServiceViewModel), typeof(ServiceContractViewModel));
             var factory = container.GetExportedValues<IEditorFactory>("EditorFactory").Single();
 
             var document = (CompositeDocumentViewModel)factory.CreateDocumentEditor();
