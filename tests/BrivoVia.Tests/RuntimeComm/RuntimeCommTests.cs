@@ -63,6 +63,22 @@ namespace BrivoVia.Tests.RuntimeComm
         }
 
         /// <summary>
+        /// Start after a separate Launch (the Project menu's command) uses that launch: the
+        /// blocks run, with no launch_failed.
+        /// </summary>
+        [Fact]
+        public async Task StartAfterLaunchRunsTheBlocks()
+        {
+            using var session = _f.Device("BrivoVia", "Pump");
+            await AppCommands.LaunchApps.ExecuteAsync();
+            var running = _f.Next<AppBlockStatusChangedEvent, List<StartedAppBlocks>>(b => b.Count == 1 && b.All(x => x.Running));
+
+            await AppCommands.Start.ExecuteAsync();
+
+            Assert.Equal("Pump", (await running).Single().Name);
+        }
+
+        /// <summary>
         /// Start launches an app targeting the user interface on a local win64 device (its build
         /// and transfer hold the FBRT, run by java of JreBinPath), then downloads it as IEC 61499
         /// requests: resource, function blocks, connection, parameter, start; the runtime accepts

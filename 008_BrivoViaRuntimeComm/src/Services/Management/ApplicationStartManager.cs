@@ -157,14 +157,15 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
         /// <summary>
         /// If no launch exists, the launch command runs first. A cancelled launch returns without
-        /// an error. If the launch still does not exist afterwards, a StartException aborts the
-        /// start.
+        /// an error. If the launch that ran here still does not exist afterwards, a StartException
+        /// aborts the start.
         /// </summary>
         private async Task ValidateLaunch()
         {
             Logger.LogDebug("Checking to see if Launch is required...");
 
-            if (!_dependency.Resolve<IAppLauncher>().LaunchExists)
+            var launchRequired = !_dependency.Resolve<IAppLauncher>().LaunchExists;
+            if (launchRequired)
             {
                 await ProjectCommands.Commands.Commands.LaunchApps.ExecuteAsync(null);
             }
@@ -176,7 +177,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 return;
             }
 
-            if (!_dependency.Resolve<IAppLauncher>().LaunchExists)
+            if (launchRequired && !_dependency.Resolve<IAppLauncher>().LaunchExists)
             {
                 throw new StartException(Messages.Start.OutputWindow.Errors.launch_failed);
             }
