@@ -20,10 +20,10 @@ using BrivoVia.Infrastructure.Services;
 using BrivoVia.ProjectExplorer.Models;
 using BrivoVia.ProjectExplorer.Services;
 using BrivoVia.ProjectExplorer.ViewModels;
+using BrivoVia.Tests.Support;
 using NorvaRio.Interfaces;
 using NorvaRio.Services;
 using NorvaRio.ViewModels;
-using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Xunit;
@@ -317,24 +317,6 @@ namespace BrivoVia.Tests.Documents
                 Created.Add(document);
                 return document;
             }
-        }
-
-        /// <summary>
-        /// The application commands of one test: the static ones are shared by every composed part.
-        /// </summary>
-        private sealed class TestCommands : ApplicationCommandsProxy
-        {
-            public override CompositeCommand NewCommand { get; } = new CompositeCommand();
-            public override CompositeCommand OpenCommand { get; } = new CompositeCommand();
-            public override CompositeCommand ProjectExport { get; } = new CompositeCommand();
-            public override CompositeCommand ProjectClose { get; } = new CompositeCommand();
-            public override CompositeCommand SaveCommand { get; } = new CompositeCommand();
-            public override CompositeCommand SaveAllCommand { get; } = new CompositeCommand();
-            public override CompositeCommand DeleteSelection { get; } = new CompositeCommand();
-            public override CompositeCommand CopySelection { get; } = new CompositeCommand();
-            public override CompositeCommand PasteSelection { get; } = new CompositeCommand();
-            public override CompositeCommand UndoSelection { get; } = new CompositeCommand();
-            public override CompositeCommand RedoSelection { get; } = new CompositeCommand();
         }
 
         /// <summary>

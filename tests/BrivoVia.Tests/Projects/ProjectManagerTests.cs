@@ -17,7 +17,6 @@ using BrivoVia.ProjectExplorer.Services;
 using BrivoVia.ProjectExplorer.ViewModels;
 using NorvaRio.Interfaces;
 using NorvaRio.Services;
-using Prism.Commands;
 using Prism.Events;
 using Xunit;
 using Environment = BrivoVia.Editors.Infrastructure.Models.DeviceDefinition.RunEnvironment;
@@ -289,14 +288,6 @@ namespace BrivoVia.Tests.Projects
             foreach (var name in names)
                 node = node.ChildItems.Single(item => item.Name == name);
             return node;
-        }
-
-        private sealed class TestCommands : ApplicationCommandsProxy
-        {
-            public override CompositeCommand NewCommand { get; } = new CompositeCommand();
-            public override CompositeCommand OpenCommand { get; } = new CompositeCommand();
-            public override CompositeCommand ProjectExport { get; } = new CompositeCommand();
-            public override CompositeCommand ProjectClose { get; } = new CompositeCommand();
         }
     }
 }
