@@ -326,7 +326,7 @@ namespace BrivoVia.Build.Services
                 if (ser.Parameter.Where(x => x.Name == "TransferWebfiles").Any(x => x.Value == "True"))
                 {
                     var websrcPath = Path.Combine(_bootDirectory, "WebServer", ser.Name, "www");
-                    var sockedestpath = Path.Combine(_bootDirectory, "WebServer", ser.Name, "WebSocket");
+                    var sockedestpath = Path.Combine(_bootDirectory, "WebServer", ser.Name, "websocket");
                     // FirstOrDefault is dereferenced directly, so a provider without a
                     // DocumentRoot or WebsocketRoot parameter throws NullReferenceException here.
                     var websrcDir = ser.Parameter.FirstOrDefault(x => x.Name == "DocumentRoot").Value;
@@ -478,6 +478,14 @@ namespace BrivoVia.Build.Services
                 // The boot file has to be saved before the original paths are restored, so the
                 // saved file holds the relative ./WebServer paths.
                 _fileSystem.SaveBootFile(bootFile, Path.Combine(_bootDirectory, GetBootFileName(app.Name)));
+            }
+            catch (FileCreateException ex)
+            {
+                _logger.LogError("Error creating BootFile", ex);
+                throw new BuildBootDirectoryContentException(Messages.Build.BootDirectory.OutputWindow.Errors.cannot_create_boot_file, ex);
+            }
+            finally
+            {
                 bootFile.ServiceProviders.Where(x=>x.Extension == "CivetWebServer").ToList()
                 .ForEach(x => {
                     // Puts the original DocumentRoot and WebsocketRoot values back on the shared
@@ -490,11 +498,6 @@ namespace BrivoVia.Build.Services
                 // starts empty and the same provider name can be added again for the next app.
                 _webRootPathDic.Clear();
                 _documentRootPathDic.Clear();
-            }
-            catch (FileCreateException ex)
-            {
-                _logger.LogError("Error creating BootFile", ex);
-                throw new BuildBootDirectoryContentException(Messages.Build.BootDirectory.OutputWindow.Errors.cannot_create_boot_file, ex);
             }
             return true;
         }
