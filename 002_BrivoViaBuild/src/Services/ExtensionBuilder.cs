@@ -116,11 +116,13 @@ namespace BrivoVia.Build.Services
                     //  Get external service provider libraries build for current platform
                     var runtimeExtension = ExtensionService.GetExtensionForContractType(serviceProvider.Contract, device.Platform);
 
-                    // A provider with no extension for this platform ends the whole copy loop.
-                    // Providers after it are not copied, and the problem is posted only as
-                    // information.
+                    // A provider with no extension for this platform is skipped. Providers after it
+                    // are still copied, and the problem is posted as information.
                     if (runtimeExtension == null)
-                        throw new SourceNotFoundException(string.Format(Errors.extension_source_not_found, serviceProvider.Name));
+                    {
+                        _outputMessageManager.PostOutputMessage(string.Format(Errors.extension_source_not_found, serviceProvider.Name), OutputWindowMessageType.Info, OutputWindowSourceType.Build);
+                        continue;
+                    }
 
                     foreach (var extensionDependencyFile in runtimeExtension.ExtensionDependencyFiles)
                     {
