@@ -115,7 +115,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             feedback.Add(item);
 
-            using (Stream stream = File.OpenWrite(fileName))
+            using (Stream stream = File.Create(fileName))
             {
                 serializer.Serialize(stream, feedback);
             }
