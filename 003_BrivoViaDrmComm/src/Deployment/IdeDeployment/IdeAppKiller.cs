@@ -620,7 +620,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 }
             }
 
-            return !_stopRuntimeForcefully;
+            return isQueryStopRuntimeAccepted && !_stopRuntimeForcefully;
         }
 
         private void PostKillOutputMessage(string message, int level, OutputWindowMessageType type)
