@@ -443,7 +443,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 if (localDevices.Count > 0)
                 {
                     Task = await localDevices.AsyncContinueOnErrorForEach(async localDevice =>
-                        await HandleLaunchInDevice(localDevice, cToken));
+                        await HandleLaunchInDevice(localDevice, cToken)) && (remoteDevices.Count == 0 || Task);
                 }
             }
             else
