@@ -180,15 +180,14 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             {
                 foreach (BrivoViaDevice device in remoteDevices)
                 {
-                    // Every remote deploy folder is tried against every remote device, and result
-                    // is overwritten on each device, so only the last device's outcome survives;
-                    // the local pass below overwrites it again when local devices exist.
-                    result = remoteDeployFolders.ReturnOnErrorForEach(path => DeleteRemoteDeployementDirectory(path, device, cToken));
+                    // Every remote deploy folder is tried against every remote device; a failure
+                    // on any device, remote or local, leaves result false.
+                    result &= remoteDeployFolders.ReturnOnErrorForEach(path => DeleteRemoteDeployementDirectory(path, device, cToken));
                 }
             }
             if (localDevices.Count > 0)
             {
-                result = localDeployFolders.ReturnOnErrorForEach(path => DeleteDeploymentDirectory(path, cToken));
+                result &= localDeployFolders.ReturnOnErrorForEach(path => DeleteDeploymentDirectory(path, cToken));
             }
 
             Logger.LogDebug("Finished deleting deploy directories.");
