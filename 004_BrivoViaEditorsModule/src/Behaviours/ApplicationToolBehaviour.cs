@@ -139,9 +139,14 @@ namespace BrivoVia.EditorsModule.Behaviours
                 
              };
         
-            // A right click always ends connector mode and publishes EndConnection.
+            // A right click ends connector mode and publishes EndConnection once the context has
+            // been found.
             AssociatedObject.PreviewMouseRightButtonDown += (sender, e) =>
             {
+                if (!SaveAttachedContext((DependencyObject)e.OriginalSource))
+                {
+                    return;
+                }
                 _appControlVm.EventAggregator.GetEvent<ExitToolMode>().Publish(new ToolEventInfo
                 {
                     Type = ToolType.EndConnection
