@@ -161,12 +161,12 @@ namespace BrivoVia.EditorsModule.Behaviours
                 }
             };
 
-            // A right click always ends connection drawing and leaves tool mode, even before the
-            // context has been found.
+            // A right click always leaves tool mode; the exit event that ends connection drawing
+            // goes out once the context has been found.
             AssociatedObject.PreviewMouseRightButtonDown += (sender, e) =>
             {
-                // This line runs before any SaveAttachedContext call has set _deviceControlVm.
-                _deviceControlVm.EventAggregator.GetEvent<DeviceExitToolMode>().Publish(new ToolEventInfo { Type = ToolType.EndConnection });
+                if (SaveAttachedContext((DependencyObject)e.OriginalSource))
+                    _deviceControlVm.EventAggregator.GetEvent<DeviceExitToolMode>().Publish(new ToolEventInfo { Type = ToolType.EndConnection });
                 _reportMouseCliks = false;
             };
 
