@@ -73,7 +73,7 @@ namespace BrivoVia.EditorsModule.Behaviours
         /// Does nothing if the drop target is not inside an ApplicationBlock, or if that block has
         /// no data context.
         /// </summary>
-        private static void AddApplicationElement(DragEventArgs e,ApplicationEventType elementType,string elementFile)
+        private void AddApplicationElement(DragEventArgs e,ApplicationEventType elementType,string elementFile)
         {
    
             var appMain = (((DependencyObject)e.OriginalSource).FindAnchestor<ApplicationBlock>() as ApplicationBlock);
@@ -92,9 +92,8 @@ namespace BrivoVia.EditorsModule.Behaviours
             {
                 return;
             }
-            // The drop position is relative to the element directly under the cursor, not to the
-            // block or its canvas.
-            var dropPos=e.GetPosition(pt);
+            // The drop position is relative to the block's canvas, where its elements are placed.
+            var dropPos=e.GetPosition(AssociatedObject);
             var eventPayload = new ApplicationEventPayload
                 {
                     AppId = appMainCtx.ApplicationId,
