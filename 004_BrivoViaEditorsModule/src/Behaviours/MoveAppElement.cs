@@ -17,7 +17,7 @@ namespace BrivoVia.EditorsModule.Behaviours
     {
         protected override void OnAttached()
         {
-            // The context is read once when attached, so a later DataContext change is not seen.
+            // The context is read when attached, and again on a press while none has been found.
             SaveContext();
 
             AssociatedObject.MouseLeftButtonDown += (sender, e) =>
@@ -26,6 +26,10 @@ namespace BrivoVia.EditorsModule.Behaviours
                 // Clicks on a button that already holds the mouse are left to the button.
                 if (Mouse.Captured is System.Windows.Controls.Primitives.ButtonBase)
                    return;
+                if (_imb == null)
+                    SaveContext();
+                if (_imb == null)
+                    return;
                 if (! AssociatedObject.CaptureMouse() )
                     return;
                 _dragPoint = e.GetPosition(_item.Parent as Panel);
