@@ -67,6 +67,7 @@ namespace BrivoVia.EditorsModule.Behaviours
                 _scrollViewer.ScrollToVerticalOffset(newPositionY);
 
                 UpdateCenter();
+                e.Handled = true;
            };
 
             AssociatedObject.PreviewMouseLeftButtonDown += (sender, e) =>
@@ -127,11 +128,11 @@ namespace BrivoVia.EditorsModule.Behaviours
             {
                 return;
             }
-            // Half of the viewport divided by the zoom, so Center is the offset plus that
-            // half-size, taken in unzoomed units.
+            // Half of the viewport divided by the zoom, so Center is the offset divided by the
+            // zoom plus that half-size, taken in unzoomed units.
             double w = _scrollViewer.ViewportWidth / _panZoomInterface.ZoomFactor / 2;
             double h = _scrollViewer.ViewportHeight / _panZoomInterface.ZoomFactor / 2;
-            _panZoomInterface.Center = new Point(_scrollViewer.HorizontalOffset + w, _scrollViewer.VerticalOffset + h);
+            _panZoomInterface.Center = new Point(_scrollViewer.HorizontalOffset / _panZoomInterface.ZoomFactor + w, _scrollViewer.VerticalOffset / _panZoomInterface.ZoomFactor + h);
         }
 
 
