@@ -33,6 +33,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private ISyntaxLanguage _luaLanguage;
         private ISyntaxLanguage _cppLanguage;
         private readonly IEventAggregator _eventAggregator;
+        private Guid _functionBlockId;
 
         [Import]
         private ExportFactory<InterfaceVariableModel> _variableFactory;
@@ -54,7 +55,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private Editors.Infrastructure.Interfaces.IPropertyGrid PropertyGrid { get; set; }
 
         /// <summary>
-        /// Subscriptions are made here, before any block is loaded. Events that arrive before
+        /// Subscriptions are made here, before any block is loaded. Variable events that arrive before
         /// LoadFromModel still add to the lists and are dropped by the next Reset.
         /// </summary>
         [ImportingConstructor]
@@ -89,6 +90,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
             // clear actual form
             Reset();
+            _functionBlockId = functionblockId;
 
             // Fill Algorithms and code with data from the model
             SelectLanguageForType(AlgorithmType.Lua);
@@ -259,6 +261,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
         /// </summary>
         private void AddAlgorithmHandler(AlgorithmInfo obj)
         {
+            if (obj.FunctionBlockId != _functionBlockId)
+                return;
             var vm = new StateMachineAlgorithmVm(_eventAggregator, FunctionBlockService)
             {
                 Name = obj.NewValue, Type = obj.Type, Id = obj.Id, FunctionBlockId = obj.FunctionBlockId
