@@ -68,7 +68,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         {
             // Start state changed
             if (obj.EntryType == StateMachineElementType.State && obj.PropertyType == StateMachineElementPropertyType.SetStartState &&
-                obj.NewValue == bool.TrueString)
+                obj.NewValue == bool.TrueString && GetState(obj.EntryId) != null)
             {
                 // The originating state is excluded by id, so it keeps its new true value.
                 foreach (var state in States.Where(state => state.Id != obj.EntryId))
