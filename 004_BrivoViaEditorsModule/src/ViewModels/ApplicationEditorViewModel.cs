@@ -65,9 +65,8 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             FunctionBlockLocationCounter = FunctionBlockLocationCounter + 25;
             string FBDir = ProjectManager.GetFunctionBlocksDirectory();
-            // The return after this block skips data map pasting whenever function block pasting
-            // finishes without throwing. Data maps are only pasted when this block throws, such as
-            // when there is no function block clipboard entry and fb is null.
+            // Function blocks are pasted first, then data maps. Each kind is skipped when its
+            // clipboard entry is missing, since its block then throws and the error is ignored.
             try
             {
                 List<BrivoVia.Editors.Infrastructure.ABDefinition.FunctionBlock> fb = JsonConvert.DeserializeObject<List<BrivoVia.Editors.Infrastructure.ABDefinition.FunctionBlock>>(System.Windows.Clipboard.GetData("<FzDataFunctionBlock>") as String);
@@ -96,7 +95,6 @@ namespace BrivoVia.EditorsModule.ViewModels
                         _eventAggregator.GetEvent<ApplicationEvent>().Publish(payload);
                     }
                 }
-                return;
             }
             catch (Exception ex)
             {
@@ -148,9 +146,6 @@ namespace BrivoVia.EditorsModule.ViewModels
             string IOJson = "";
             if (docType == DocumentType.ApplicationBlock && ApplicationBlock.IsActive)
             {
-                // The clipboard is cleared first so entries from an earlier copy do not linger
-                // when a kind of block has no selection now.
-                System.Windows.Clipboard.Clear();
                 foreach (var x in ApplicationBlock.FunctionBlocks)
                 {
                     if (x.ElementDetails.Selected)
@@ -184,7 +179,11 @@ namespace BrivoVia.EditorsModule.ViewModels
                             Path = x.MapType == DataMapType.BrivoVia ? x.ElementDetails.MapTypes + ".map" : x.RelativePath
                         });
                         IOJson = JsonConvert.SerializeObject(IO);
-                        System.Windows.Clipboard.SetData("<FzDataMapData>", IOJson);
+                        var dataObject = new System.Windows.DataObject();
+                        if (FBJson != "")
+                            dataObject.SetData("<FzDataFunctionBlock>", FBJson);
+                        dataObject.SetData("<FzDataMapData>", IOJson);
+                        System.Windows.Clipboard.SetDataObject(dataObject, true);
                     }
                 }
             }
