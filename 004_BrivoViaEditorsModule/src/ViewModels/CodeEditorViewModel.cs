@@ -63,8 +63,11 @@ namespace BrivoVia.EditorsModule.ViewModels
 
                 CodeDocument.LoadFile(documentPath);
             }
-            catch (Exception e)
+            catch (Exception)
             {
+                // A file that cannot be read opens empty and read-only, so no save can write the
+                // empty text over it.
+                IsReadOnly = true;
             }
         }
 
