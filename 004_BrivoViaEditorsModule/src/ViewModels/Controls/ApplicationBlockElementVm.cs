@@ -230,6 +230,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // Movements of 3 units or less on both axes are treated as a click. The blocks keep
             // their snapped Left and Top, ElementLeft and ElementTop keep the drag start, and
             // nothing is reported as moved.
+            foreach (var elementVm in _appConnectors.SelectedFunctionBlocks)
+                elementVm._multidrag = false;
+            foreach (var elementVm in _appConnectors.SelectedIoBlocks)
+                elementVm._multidrag = false;
             if (Math.Abs(delta.X) > 3 || Math.Abs(delta.Y) > 3)
             {
                 foreach (var elementVm in _appConnectors.SelectedFunctionBlocks)
