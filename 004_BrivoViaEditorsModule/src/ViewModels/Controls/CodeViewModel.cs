@@ -38,10 +38,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             get => _selectedAlgorithm;
             set
             {
-                // Null is ignored, so deleting the last algorithm leaves the previous one selected
-                // and its document still shown.
+                // Null clears the selection and the shown document, as when the last algorithm is deleted.
                 if (value == null)
+                {
+                    SetProperty(ref _selectedAlgorithm, null);
+                    CodeDocument = null;
                     return;
+                }
 
                 //ensure algorithm variable items are deselected
                 foreach (var item in _codeManager.GetVariables(VariableSource.AllVariables))
@@ -197,16 +200,15 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // block acts.
             if (fbid != SelectedAlgorithm.FunctionBlockId) return;
             _codeManager?.DeleteAlgorithm(SelectedAlgorithm.Id);
-            // After deletion the first remaining algorithm is selected; with none left the setter
-            // ignores null.
+            // After deletion the first remaining algorithm is selected; with none left the
+            // selection is cleared.
             SelectedAlgorithm = Algorithms.Count > 0 ? Algorithms[0] : null;
             ShowSelectionProperties();
         }
 
         private void DeleteSelectedInternalVarHandler(Guid fbid)
         {
-            if (SelectedAlgorithm == null) return;
-            if (fbid != SelectedAlgorithm.FunctionBlockId) return;
+            if (fbid != _functionBlockId) return;
             _codeManager?.DeleteSelectedInternalVar();
         }
         #endregion
@@ -222,6 +224,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         public void OnViewSearch(object sender, EditorViewSearchEventArgs e)
         {
+            if (SelectedAlgorithm == null) return;
             var fileName = _functionBlockService.GetFunctionBlockFile(_functionBlockId);
             _eventAggregator.GetEvent<UpdateSearchResults>().Publish(new SearchResultsInfo()
             {
