@@ -901,10 +901,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                             if (bindingPoint.PointName == aeInfo.OldName)
                             {
                                 bindingPoint.PointName = aeInfo.NewName;
-                                // The pattern is a regex, so the leading '.' matches any
-                                // character, and every occurrence of the old name in the qualified
-                                // name is replaced.
-                                bindingPoint.PointQualifiedName = Regex.Replace(bindingPoint.PointQualifiedName, String.Format(".{0}", aeInfo.OldName), String.Format(".{0}", aeInfo.NewName));
+                                // Only the trailing '.' and old name of the qualified name are
+                                // replaced.
+                                bindingPoint.PointQualifiedName = Regex.Replace(bindingPoint.PointQualifiedName, String.Format("\\.{0}$", Regex.Escape(aeInfo.OldName)), String.Format(".{0}", aeInfo.NewName.Replace("$", "$$")));
                                 bindingPoint.BindedService.Name = bindingPoint.PointName;
                                 BindingandConnectorsPoint(bindingPoint);
                             }
@@ -914,7 +913,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                             if (bindingPoint.PointName == aeInfo.OldName)
                             {
                                 bindingPoint.PointName = aeInfo.NewName;
-                                bindingPoint.PointQualifiedName = Regex.Replace(bindingPoint.PointQualifiedName, String.Format(".{0}", aeInfo.OldName), String.Format(".{0}", aeInfo.NewName));
+                                bindingPoint.PointQualifiedName = Regex.Replace(bindingPoint.PointQualifiedName, String.Format("\\.{0}$", Regex.Escape(aeInfo.OldName)), String.Format(".{0}", aeInfo.NewName.Replace("$", "$$")));
                                 bindingPoint.BindedService.Name = bindingPoint.PointName;
                                 BindingandConnectorsPoint(bindingPoint);
                             }
@@ -1181,8 +1180,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     {
                         DeviceAppProviderVm matchingAppProvider = null;
                         // Scans for the app provider bound to the removed provider. If none
-                        // matches, the variable still holds the last provider examined, and that
-                        // one is removed.
+                        // matches, nothing is removed.
                         foreach (var element in AppElements)
                         {
                             if (element.ElementType == AppElementType.AppProvider)
@@ -1194,7 +1192,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                                 }
                             }
                         }
-                        if (matchingAppProvider != null)
+                        if (matchingAppProvider != null && matchingAppProvider.BindedProvider == provider)
                         {
                             var points = new List<DeviceAppBindingPointVm>();
                             points.AddRange(matchingAppProvider.InPoints);
