@@ -144,11 +144,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
               var tempname = obj;
               if (IsError)
               {
-                  var mask = obj + "_{0}";
+                  var mask = obj + "_";
                   var id = 1;
                   do
                   {
-                    tempname = string.Format(mask,id);
+                    tempname = mask + id;
                   IsValidName(tempname);
                   id++;
                   }
