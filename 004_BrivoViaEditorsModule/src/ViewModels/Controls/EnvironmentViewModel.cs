@@ -491,8 +491,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 				x.EditorId = EditorId;
 				x.DeviceModelId = newDevice.DeviceId;
 			});
-			// Unlike AddDeviceCmdHandler and OnPaste, the project manager is not informed here.
+			// As in AddDeviceCmdHandler and OnPaste, the project manager is informed outside loading.
 			Devices.Add(newDevice);
+			if (_loading == false)
+			{
+				_projectManagerService.AddRemoveDevice(EnvironmentName, newDevice.DeviceName, false);
+			}
 			SelectDeviceCmdHandler(newDevice);
 		}
 
@@ -501,8 +505,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			if (IsActive == false) return;
 			Clipboard.Clear();
 			// Only the first selected device is copied, even when several are selected. With none
-			// selected, copyDevice is null and SaveToModel throws.
+			// selected, nothing is copied.
 			var copyDevice = Devices.FirstOrDefault(dev => dev.IsSelected);
+			if (copyDevice == null) return;
 			var fzDev = new BrivoViaDevice();
 			copyDevice.SaveToModel(fzDev);
 			var saveDataJson = JsonConvert.SerializeObject(fzDev);
