@@ -148,11 +148,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (IsError)
             {
                 var tempName = obj;
-                var format = tempName + "_{0}";
+                var format = tempName + "_";
                 var i = 1;
                 do
                 {
-                    EventName = String.Format(format, i);
+                    EventName = format + i;
                     i++;
                 } while (IsError);
             }
