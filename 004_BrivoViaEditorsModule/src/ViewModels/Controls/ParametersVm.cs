@@ -235,15 +235,15 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                     }
                     else
                     {
-                        // A hyphen split also splits a negative bound, so "-5-5" yields "5" and
-                        // "5".
-                        var splithyphen = Range.Split(new string[] { $"-" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                        // The bounds are split at the first hyphen after the first character, so
+                        // "-5-5" yields "-5" and "5".
+                        var splithyphen = SplitRangeOnHyphen(Range);
                         return RealValidRange(value, splithyphen, ref minValue);
                     }
                 }
                 else
                 {
-                    var range = Range.Split(new string[] { $"-" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    var range = SplitRangeOnHyphen(Range);
                     return RealValidRange(value, range, ref minValue);
                 }
             }
@@ -280,6 +280,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return true;
             }
         }
+        private static List<string> SplitRangeOnHyphen(string range)
+        {
+            var index = range.IndexOf('-', 1);
+            if (index < 0)
+                return range.Split(new string[] { $"-" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            return new List<string> { range.Substring(0, index), range.Substring(index + 1) };
+        }
+
         private bool IsNotInRange(string value)
         {
             try
@@ -338,8 +346,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         }
 
         /// <summary>
-        /// This overload does not convert TransferWebfiles, so the cleared Value is written back as
-        /// is.
+        /// For TransferWebfiles this overload writes IsChecked back as the stored text, unless a
+        /// value was entered.
         /// </summary>
         public void SaveTo(ref Infrastructure.Models.SC.Parameter parameter)
         {
@@ -348,6 +356,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             parameter.DataType = DataType;
             parameter.Name = Name;
             parameter.Value = Value;
+            if (Name == "TransferWebfiles" && string.IsNullOrEmpty(Value))
+            {
+                parameter.Value = IsChecked.ToString();
+            }
             parameter.Comment = Comment;
         }
 
