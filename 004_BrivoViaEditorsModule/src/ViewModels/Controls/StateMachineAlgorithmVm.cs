@@ -137,10 +137,10 @@ end                -- lua script
       string name = obj;
       if (IsError)
       {
-        string template = obj + "_{0}";
+        string template = obj + "_";
         for (int i = 1; IsError; i++)
         {
-          name = string.Format(template, i);
+          name = template + i;
           IsValidName(name);
         }
       }
