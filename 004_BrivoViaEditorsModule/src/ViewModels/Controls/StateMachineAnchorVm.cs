@@ -48,7 +48,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
     public string Number
     {
       get { return _number; }
-      set { SetProperty(ref _number, value); }
+      set
+      {
+        SetProperty(ref _number, value);
+        ShowBackground = !_connected || !string.IsNullOrEmpty(_number);
+      }
     }
 
     public bool ShowBackground
