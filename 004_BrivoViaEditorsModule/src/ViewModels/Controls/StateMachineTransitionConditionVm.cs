@@ -56,7 +56,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             get
             {
-                if (_inputEvent == null)
+                if (string.IsNullOrEmpty(_expresion))
                     LateParsing();
                 return _inputEvent;
             }
@@ -157,7 +157,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
             // If the deleted event was selected, this falls back to None. That rewrites the code
             // without the event name and publishes it.
-            if (obj.EntryId == _inputEvent.Id)
+            if (obj.EntryId == InputEvent.Id)
             {
                 InputEvent = _noEvent;
             }
@@ -187,6 +187,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (obj.EntryType != InterfaceEntryType.InEvent) return;
             if (obj.FiedType != InterfaceEntryFieldType.Name) return;
 
+            var selectedEvent = InputEvent;
             var existingEvent = InputEventNames.FirstOrDefault(entry => entry.Id == obj.EntryId);
             if (existingEvent != null)
             {
@@ -195,7 +196,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 existingEvent.EventName = obj.NewValue;
                 // The code is rebuilt only when the renamed event is the selected one, so the
                 // stored name follows the rename.
-                if (InputEvent.Id == obj.EntryId)
+                if (selectedEvent.Id == obj.EntryId)
                 {
                     UpdateCode();
                 }
