@@ -70,12 +70,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var s = obj;
             if (IsError)
             {
-                // A name containing braces makes string.Format throw here.
-                string formatedString = obj + "_{0}";
+                // The name is used as a plain prefix, so braces in it are kept as typed.
+                string formatedString = obj + "_";
                 int count = 1;
                 do
                 {
-                    s = string.Format(formatedString, count);
+                    s = formatedString + count;
                     IsValidName(s);
                     count++;
                 }
