@@ -440,6 +440,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 case ConnectType.TransitionDestination:
                     // Passing 0 leaves the destination anchor unnumbered; only source anchors
                     // carry order numbers.
+                    if (state == null || transition == null)
+                        return;
                     ConnectTransition(state, transition, false, 0);
                     break;
                 case ConnectType.UnlinkTransition:
