@@ -369,6 +369,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                                 Status = TagStatus.JustAdded
                             };
                             newTt.Initialize(_eventAggregator, MappingId, ModelProvider, UpdateDoucment);
+                            newTt.TagId = Guid.NewGuid();
                             newTt.Name = string.Format("{0} [{1}]", Name, index);
                             // Element size is set to 0 so an element never builds nested elements.
                             newTt.ArraySize = 0;
