@@ -43,6 +43,11 @@ namespace BrivoVia.EditorsModule.ViewModels
         private DelegateCommand<object> _addAlgorithmCommand;
         private DelegateCommand _deleteAlgorithmCommand;
 
+        private DelegateCommand _addinternalVariableCommand;
+        private DelegateCommand _deleteInternalVariableCommand;
+
+        private FunctionBlockCommandsProxy _functionBlockCommandsProxy;
+
         [ImportingConstructor]
         public FunctionBlockEditorViewModel(IEventAggregator eventAggregator
             , FunctionBlockCommandsProxy fbCommandsProxy)
@@ -76,6 +81,8 @@ namespace BrivoVia.EditorsModule.ViewModels
         /// </summary>
         private void RegisterCommands(FunctionBlockCommandsProxy functionBlockCommandsProxy)
         {
+            _functionBlockCommandsProxy = functionBlockCommandsProxy;
+
             // InEvent
             _addInEventCommand = new DelegateCommand(() => AddElementHandler(InterfaceEntryType.InEvent), () => CanAddInterfaceElement(InterfaceEntryType.InEvent));
             functionBlockCommandsProxy.AddInEvent.RegisterCommand(_addInEventCommand);
@@ -120,10 +127,36 @@ namespace BrivoVia.EditorsModule.ViewModels
             functionBlockCommandsProxy.DeleteAlgorithm.RegisterCommand(_deleteAlgorithmCommand);
 
             // Internal Variables
-            var _addinternalVariableCommand = new DelegateCommand(AddInternalVarHandler);
+            _addinternalVariableCommand = new DelegateCommand(AddInternalVarHandler);
             functionBlockCommandsProxy.AddInternalVariable.RegisterCommand(_addinternalVariableCommand);
-            var _deleteInternalVariableCommand = new DelegateCommand(DeleteInternalVarHandler);
+            _deleteInternalVariableCommand = new DelegateCommand(DeleteInternalVarHandler);
             functionBlockCommandsProxy.DeleteInternalVariable.RegisterCommand(_deleteInternalVariableCommand);
+        }
+
+        private void UnregisterCommands()
+        {
+            var proxy = _functionBlockCommandsProxy;
+            if (proxy == null)
+            {
+                return;
+            }
+            proxy.AddInEvent.UnregisterCommand(_addInEventCommand);
+            proxy.AddOutEvent.UnregisterCommand(_addOutEventCommand);
+            proxy.AddInData.UnregisterCommand(_addInDataCommand);
+            proxy.AddOutData.UnregisterCommand(_addOutDataCommand);
+            proxy.AddPlug.UnregisterCommand(_addPlugCommand);
+            proxy.AddSocket.UnregisterCommand(_addSocketCommand);
+            proxy.AddAction.UnregisterCommand(_smAddAction);
+            proxy.DeleteAction.UnregisterCommand(_smDeleteAction);
+            proxy.ActionUp.UnregisterCommand(_smActionUp);
+            proxy.ActionDown.UnregisterCommand(_smActionDown);
+            proxy.TransitionUp.UnregisterCommand(_smTransitionUp);
+            proxy.TransitionDown.UnregisterCommand(_smTransitionDown);
+            proxy.AddAlgorithm.UnregisterCommand(_addAlgorithmCommand);
+            proxy.DeleteAlgorithm.UnregisterCommand(_deleteAlgorithmCommand);
+            proxy.AddInternalVariable.UnregisterCommand(_addinternalVariableCommand);
+            proxy.DeleteInternalVariable.UnregisterCommand(_deleteInternalVariableCommand);
+            _functionBlockCommandsProxy = null;
         }
 
         public override void OnActiveChanged()
@@ -365,6 +398,7 @@ namespace BrivoVia.EditorsModule.ViewModels
         {
             base.DocumentClosed();
             FunctionBlockService.UnloadFunctionBlock(FileName);
+            UnregisterCommands();
             // Forces a collection after unloading so the released function block's memory and
             // finalizers are reclaimed when the document closes.
             GC.Collect();
