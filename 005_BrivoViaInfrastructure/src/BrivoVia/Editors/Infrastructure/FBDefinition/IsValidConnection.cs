@@ -76,6 +76,7 @@ namespace BrivoVia.Editors.Infrastructure.FBDefinition
 			switch (_destination)
 			{
 				case AllDataTypes.ANY:
+				case AllDataTypes.DATE:
 				case AllDataTypes.DATE_AND_TIME:
 				case AllDataTypes.TIME_OF_DAY:
 				case AllDataTypes.ANY_ELEMENTARY:
