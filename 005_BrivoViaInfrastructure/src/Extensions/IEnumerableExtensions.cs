@@ -87,18 +87,19 @@ namespace BrivoVia.Infrastructure.Extensions
         /// </summary>
         public static async Task<bool> AsyncContinueOnErrorForEach<T>(this IEnumerable<T> source, Func<T, Task<bool>> func)
         {
-            // Each call is awaited before the next starts, and the first false result ends the
-            // loop.
+            // Each call is awaited before the next starts, and a false result is remembered while
+            // the loop goes on.
+            bool result = true;
             foreach (T el in source)
             {
                 bool rv = await func(el);
                 if (!rv)
                 {
-                    return rv;
+                    result = false;
                 }
             }
 
-            return true;
+            return result;
         }
 
 
