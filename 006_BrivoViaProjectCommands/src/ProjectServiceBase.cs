@@ -71,15 +71,14 @@ namespace BrivoVia.ProjectCommands
 
         protected virtual void OnCommandCompletion(CompletionState result)
         {
-            // Subclass cleanup runs before the outcome is reported; an exception here leaves the
-            // cancel command registered.
+            // Keeps the cancel registration paired with the one made in BeginCommand, so the next
+            // run does not register it twice, also when the cleanup below throws.
+            CancelProjectCommand.UnregisterCommand(AsyncCommand.CancelCommand);
+            Logger.LogDebug($"Unregistered Cancel {ServiceName} Command.");
+            // Subclass cleanup runs before the outcome is reported.
             OnCommandEnd();
 
             Logger.LogDebug($"{ServiceName} complete with result <{result}>");
-            // Keeps the cancel registration paired with the one made in BeginCommand, so the next
-            // run does not register it twice.
-            CancelProjectCommand.UnregisterCommand(AsyncCommand.CancelCommand);
-            Logger.LogDebug($"Unregistered Cancel {ServiceName} Command.");
 
             switch (result)
             {
@@ -110,15 +109,17 @@ namespace BrivoVia.ProjectCommands
 
         protected virtual void OnCommandFaulted(AggregateException excp)
         {
-            // If cleanup itself fails, the fault is logged and an exit error shown, and the rest
-            // is skipped: cancel stays registered and the status bar is not updated.
+            // If cleanup itself fails, both faults are logged, cancel is unregistered and an exit
+            // error shown, and the rest is skipped: the status bar is not updated.
             try
             {
                 OnCommandEnd();
             }
             catch (Exception ex)
             {
+                Logger.LogError($"Failed to execute {ServiceName} Command.", excp);
                 Logger.LogError($"Failed to execute {ServiceName} Command.", ex);
+                CancelProjectCommand.UnregisterCommand(AsyncCommand.CancelCommand);
 
                 var caption = string.Format(Messages_MessageBox.aborted, ServiceName);
                 MessageService.ShowExitError(caption);
