@@ -59,11 +59,11 @@ namespace BrivoVia.ProjectExplorer.Behaviours
                      Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
                 {
                     // Get the dragged element
-                    var item = (FrameworkElement) e.OriginalSource;
+                    var item = e.OriginalSource as FrameworkElement;
 
                     // The entry under the pointer must carry an IToolInfo as its DataContext,
                     // otherwise nothing is dragged.
-                    var toolInfo = (IToolInfo) item?.DataContext;
+                    var toolInfo = item?.DataContext as IToolInfo;
 
                     if (toolInfo == null) return;
                     DataObject data = null;
