@@ -149,7 +149,7 @@ namespace BrivoVia.RuntimeComm.Services.Communication
             var marshalled = _socket2ForteInputStream.ReadBytes(2);
             var messageSize =
               BitConverter.ToInt16(new[] { marshalled[1], marshalled[0]}, 0);
-            result = new string(_socket2ForteInputStream.ReadChars(messageSize));
+            result = Encoding.GetEncoding(1252).GetString(_socket2ForteInputStream.ReadBytes(messageSize));
           }
           else
           {
