@@ -102,9 +102,9 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
     private bool ParseResponse(string response, int id)
     {
-      // Newlines are removed so that a single-line comparison works. After the first Replace no
-      // "\n" is left, so the second Replace never matches anything.
-      response = response.Replace("\n", "").Replace("\n\r", "");
+      // Newlines are removed so that a single-line comparison works. Both line feeds and
+      // carriage returns are removed.
+      response = response.Replace("\n", "").Replace("\r", "");
       // Two forms are accepted: an empty self-closing Response or one holding two spaces; any
       // other content counts as failure.
       return response == string.Format("<Response ID=\"{0}\" />", id) ||
