@@ -94,10 +94,16 @@ namespace BrivoVia.RuntimeComm.Services.Management
             }
 
             // ReturnOnErrorForEach stops at the first block that fails. Later blocks are not
-            // downloaded. The connection is still closed afterwards unless cancellation throws.
-            var startSuccess = appBlocks.ReturnOnErrorForEach(block => HandleDownload(block, runtimeDetail, cToken));
-
-            DownloadRequestsExecutor.Disconnect(runtimeDetail);
+            // downloaded. The connection is closed afterwards, also when cancellation throws.
+            bool startSuccess;
+            try
+            {
+                startSuccess = appBlocks.ReturnOnErrorForEach(block => HandleDownload(block, runtimeDetail, cToken));
+            }
+            finally
+            {
+                DownloadRequestsExecutor.Disconnect(runtimeDetail);
+            }
             return startSuccess;
         }
 
@@ -157,8 +163,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         private bool DownloadApplicationObjects(ForteDownloadObject downloadObject, ref int objectCount, CancellationToken cToken)
         {
             // Cancellation surfaces as an OperationCanceledException. The remaining objects are
-            // skipped, and so are StartResource and the Disconnect in
-            // DownloadAndStartApplications.
+            // skipped, and so is StartResource. DownloadAndStartApplications still disconnects.
             cToken.ThrowIfCancellationRequested();
 
             // Integer percentage of objects sent so far. _totalApplicationObjects is never zero
