@@ -122,7 +122,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             IsAppStopped = false;
             _dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>()
                        .VerifyAndRegisterCommHandler(runtimeDetail);
-            _queryCts = new CancellationTokenSource();
+            _queryCts = _queryCts ?? new CancellationTokenSource();
             var requestQueryLicenseStatus =
                 CreateMelrevioManagementRequest(ManagementMessageId.QueryStopRuntime, runtimeDetail);
             _logger.LogDebug($"Initializing polling block for <{runtimeDetail}>");
