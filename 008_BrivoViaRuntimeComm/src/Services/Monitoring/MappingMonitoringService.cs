@@ -41,7 +41,17 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
          // Requests run one at a time, so sequence numbers are assigned in the order requests were
          // queued, and _sequenceNumber is never touched by two threads at once.
-         _requestsActionBlock = new ActionBlock<MappingRequest>(x => ExecuteMappingRequest(x));
+         _requestsActionBlock = new ActionBlock<MappingRequest>(x =>
+         {
+            try
+            {
+               ExecuteMappingRequest(x);
+            }
+            catch (Exception ex)
+            {
+               _dependency.Resolve<IBrivoViaLogger>().LogError("Failed to execute mapping request.", ex);
+            }
+         });
 
          // The subscription keeps a strong reference and is delivered on the UI thread; the
          // handler only posts, so the UI thread is not blocked.
