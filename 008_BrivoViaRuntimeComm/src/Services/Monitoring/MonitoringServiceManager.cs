@@ -29,7 +29,18 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
          _dependency = dependency;
          // Batches pass through a single ActionBlock, so they are routed one at a time and in the
          // order they arrived.
-         _requestActionBlock = new ActionBlock<List<MonitoringRequest>>(x => RouteMonitoringRequests(x));
+         _requestActionBlock = new ActionBlock<List<MonitoringRequest>>(x =>
+         {
+            try
+            {
+               RouteMonitoringRequests(x);
+            }
+            catch (Exception ex)
+            {
+               // A batch that cannot be routed is dropped; the block keeps taking later batches.
+               _dependency.Resolve<IBrivoViaLogger>().LogError("Failed to route monitoring requests.", ex);
+            }
+         });
 
          // The handler is held strongly, with no filter, and runs on a background thread; it only
          // posts to the block.
