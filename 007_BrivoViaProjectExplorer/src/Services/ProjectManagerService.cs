@@ -1907,11 +1907,6 @@ namespace BrivoVia.ProjectExplorer.Services
                 return Path.Combine(targetFolder, fileName);
             }
 
-            string templatePath = !withFolder
-                ? Path.Combine(targetFolder, rootName + "_{0}" + Path.GetExtension(fileName))
-                : Path.Combine(targetFolder,
-                    rootName + "_{0}" + Path.DirectorySeparatorChar + rootName + "_{0}" + Path.GetExtension(fileName));
-
             string testPath;
             string testName;
             int index = 1;
@@ -1921,8 +1916,8 @@ namespace BrivoVia.ProjectExplorer.Services
             // if that is taken too.
             do
             {
-                testPath = string.Format(templatePath, index);
-                testName = string.Format(rootName + "_{0}" + Path.GetExtension(fileName), index);
+                testName = rootName + "_" + index + Path.GetExtension(fileName);
+                testPath = Path.Combine(targetFolder, withFolder ? rootName + "_" + index + Path.DirectorySeparatorChar + testName : testName);
                 index++;
             }
             while (avaiableFiles.Contains(testName) || File.Exists(testPath));

@@ -125,6 +125,21 @@ namespace BrivoVia.Tests.Projects
         }
 
         /// <summary>
+        /// In a project folder whose name holds braces, a name the project holds still gets a number.
+        /// </summary>
+        [Fact]
+        public void ATakenNameIsNumberedInAFolderWithBraces()
+        {
+            NewProject("Plant {1}");
+            var maps = (ProjectItemViewModel)Node("Project Library", "Data Maps");
+
+            maps.NewElement.Execute(null);
+            maps.NewElement.Execute(null);
+
+            Assert.True(File.Exists(Path.Combine(_root, "Plant {1}", "Data Maps", "DataMap_1.map")));
+        }
+
+        /// <summary>
         /// Renaming the project renames its file and folder; the elements, those under Scripts and
         /// the devices included, follow the folder.
         /// </summary>

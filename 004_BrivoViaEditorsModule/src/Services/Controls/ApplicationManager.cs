@@ -1185,12 +1185,12 @@ namespace BrivoVia.EditorsModule.Services.Controls
             {
                 return desiredName;
             }
-            var tempName = desiredName + "_{0}";
+            var tempName = desiredName + "_";
             var i = 1;
             string newName;
             do
             {
-                newName = string.Format(tempName, i);
+                newName = tempName + i;
                 i++;
             } while (usedNames.Contains(newName));
             return newName;

@@ -199,11 +199,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // IsError; this loops forever if no subscriber ever clears it.
             if (IsError)
             {
-                string baseName = obj + "_{0}";
+                string baseName = obj + "_";
                 int counter = 1;
                 do
                 {
-                    newName = string.Format(baseName, counter);
+                    newName = baseName + counter;
                     IsValidName(newName);
                     counter++;
                 } while (IsError);

@@ -276,13 +276,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (IsError)
             {
                 // Generate custom name
-                var format = obj + "_{0}";
+                var format = obj + "_";
                 var counter = 1;
                 // The loop ends only when IsError turns false, so it depends on the service
                 // eventually accepting one of the numbered names.
                 do
                 {
-                    DataName = string.Format(format, counter);
+                    DataName = format + counter;
                     counter++;
                 } while (IsError);
             }
