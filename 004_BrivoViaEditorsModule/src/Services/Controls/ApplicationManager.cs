@@ -1937,10 +1937,10 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 }
                 con._loading = false;
             }
-            foreach (var ep in EndPoints.ToList().Where(ep => ep.QualifiedName.Contains(oldName)))
+            foreach (var ep in EndPoints.ToList().Where(ep => ep.QualifiedName == oldName))
             {
                 _endPointsDictionary.Remove(ep.QualifiedName);
-                ep.QualifiedName = ep.QualifiedName.Replace(oldName, newName);
+                ep.QualifiedName = newName;
                 if (!_endPointsDictionary.ContainsKey(ep.QualifiedName))
                 {
                     _endPointsDictionary.Add(ep.QualifiedName, ep);
