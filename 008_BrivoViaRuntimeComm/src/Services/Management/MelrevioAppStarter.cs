@@ -103,7 +103,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             _dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>()
                        .VerifyAndRegisterCommHandler(runtimeDetail);
-            _queryCts = new CancellationTokenSource();
+            _queryCts = _queryCts ?? new CancellationTokenSource();
             var requestQueryLicenseStatus =
                 CreateMelrevioManagementRequest(ManagementMessageId.QueryLicenseStatus, runtimeDetail);
             _logger.LogDebug($"Initializing polling block for <{runtimeDetail}>");
@@ -158,6 +158,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
         {
             _dependency.Resolve<IAsyncSocketCommProvider<ManagementCommHandler>>()
                        .VerifyAndRegisterCommHandler(runtimeDetail);
+            StopApplicationStatusPoller();
             _queryCts = new CancellationTokenSource();
             var requestQueryAppStatus =
                 CreateMelrevioManagementRequest(ManagementMessageId.QueryAppStatus, runtimeDetail);
