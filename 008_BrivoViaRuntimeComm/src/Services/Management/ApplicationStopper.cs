@@ -244,7 +244,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
             // Line breaks are removed so that each message appears as a single line in the output
             // window.
             message = message.Replace("\n", "");
-            message = message.Replace("\n\r", "");
+            message = message.Replace("\r", "");
             _outputMessageManager.PostOutputMessage(message, null, 0, type, OutputWindowSourceType.Stop);
         }
       

@@ -178,8 +178,8 @@ namespace BrivoVia.RuntimeComm.Services.Management
         /// </summary>
         protected bool ParseResponse(string response, int id)
         {
-            // "\n" is removed first, which leaves no "\n\r" for the second Replace to find.
-            response = response.Replace("\n", "").Replace("\n\r", "");
+            // Line feeds and carriage returns are removed.
+            response = response.Replace("\n", "").Replace("\r", "");
             return response == $"<Response ID=\"{id}\" />" || response == $"<Response ID=\"{id}\">  </Response>";
         }
         private void PostOutputMessage(string message, int? id, bool error)

@@ -226,7 +226,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
     {
       // Newlines are stripped so each message stays on one output window line.
       message = message.Replace("\n", "");
-      message = message.Replace("\n\r", "");
+      message = message.Replace("\r", "");
       _outputMessageManager.PostOutputMessage(message,
         type: type,
         sourceType: OutputWindowSourceType.Stop);
