@@ -49,7 +49,14 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // from this path.
             _requestBlock = new ActionBlock<List<MonitoringRequest>>(monitoringRequest =>
             {
-                ExecuteMonitoringRequests(monitoringRequest);
+                try
+                {
+                    ExecuteMonitoringRequests(monitoringRequest);
+                }
+                catch (Exception ex)
+                {
+                    _dependency.Resolve<IBrivoViaLogger>().LogError("Failed to execute monitoring requests.", ex);
+                }
             });
             _monitoringRequestExecutor = _dependency.Resolve<IMelrevioMonitoringRequestResponseHandler>();
             _eventAggregator = _dependency.Resolve<IEventAggregator>();
