@@ -60,5 +60,11 @@ namespace BrivoVia.EditorsModule.ViewModels
 
             Loading = false;
         }
+
+        public override void DocumentClosed()
+        {
+            base.DocumentClosed();
+            SmViewModel.UnregisterCommands();
+        }
     }
 }

@@ -102,6 +102,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             ZoomLevels = new List<int> { 25, 50, 100, 150, 200 };
         }
 
+        public void UnregisterCommands()
+        {
+            FunctionBlockCommands.AddState.UnregisterCommand(_addStateCommand);
+            FunctionBlockCommands.DisconnectState.UnregisterCommand(_disconnectStateCommand);
+            FunctionBlockCommands.AddTransition.UnregisterCommand(_addTransitionCommand);
+            FunctionBlockCommands.DisconnectTransition.UnregisterCommand(_disconnectTransitionCommand);
+        }
+
         private void RegisterForEvents()
         {
             _eventAggregator.GetEvent<AddStateMachineElement>().Subscribe(AddStateMachineElement);
