@@ -173,8 +173,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                 return;
 
             // Walks up the visual tree; reaching a TextBox or ComboBox means the click was for
-            // editing, so selection is skipped, while a PropertyServiceProvider stops the walk as
-            // if nothing was found.
+            // editing, so selection is skipped; a PropertyServiceProvider, which holds the binding
+            // points, stops the walk and skips selection as well.
             while (src != null && !(src is TextBox) && !(src is ComboBox))
             {
                 src = VisualTreeHelper.GetParent(src);
