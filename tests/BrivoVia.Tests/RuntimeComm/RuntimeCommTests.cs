@@ -15,6 +15,7 @@ using BrivoVia.Infrastructure.Events.Monitoring;
 using BrivoVia.Infrastructure.Events.Output;
 using BrivoVia.Infrastructure.Interfaces.Comm.Communication;
 using BrivoVia.Infrastructure.Interfaces.Comm.Management;
+using BrivoVia.Infrastructure.Interfaces.Comm.Monitoring;
 using BrivoVia.Infrastructure.Types.CommHandlerTypes;
 using BrivoVia.Infrastructure.Types.MapMonitorService;
 using BrivoVia.Infrastructure.Types.MonitorService;
@@ -154,16 +155,19 @@ namespace BrivoVia.Tests.RuntimeComm
         }
 
         /// <summary>
-        /// A watch is acknowledged and the runtime sends the port's value; a forced value comes
-        /// back as the watched value, marked forced; a trigger (a force without value) is
-        /// acknowledged.
+        /// A watch is acknowledged and the runtime sends the port's value, also after a request
+        /// for an application the run environment lacks; a forced value comes back as the watched
+        /// value, marked forced; a trigger (a force without value) is acknowledged.
         /// </summary>
         [Fact]
         public async Task WatchForceAndTriggerAreAnswered()
         {
             using var session = _f.Session("raspbian", "BrivoVia", "Pump");
             var app = session.Detail.DeviceName + ".App.Pump";
-
+            _f.Dependency.Resolve<IMonitoringServiceManager>().OnMonitoringRequestGenerated(new List<MonitoringRequest>
+            {
+                new MonitoringRequest { MonitorType = MonitorType.AddWatch, ApplicationName = "Nowhere.App.Pump", FunctionBlockName = "Count", PortName = "CV" }
+            });
             var watched = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.Read));
             var ack = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.AddWatch));
             Publish(new MonitoringRequest { MonitorType = MonitorType.AddWatch, ApplicationName = app, FunctionBlockName = "Count", PortName = "CV" });
