@@ -31,7 +31,8 @@ namespace BrivoVia.Tests.Editors
         {
             File.WriteAllText(_path,
                 "<BrivoViaServiceContract xmlns=\"http://tempuri.org/FZServiceContract\" Name=\"Udp\"><VersionInfo Number=\"1.0\" />" +
-                "<Services><Service Name=\"Send\" Type=\"Out\" MapType=\"INT\" /></Services><Parameters /></BrivoViaServiceContract>");
+                "<Services><Service Name=\"Send\" Type=\"Out\" MapType=\"INT\" /></Services>" +
+                "<Parameters><Parameter Name=\"TransferWebfiles\" Value=\"True\" /><Parameter Name=\"Offset\" Range=\"-5-5\" Value=\"-2\" /></Parameters></BrivoViaServiceContract>");
             var events = new EventAggregator();
             var container = DeviceEditorTests.ComposeWithProject(events, typeof(ServiceInterfaceEditorFactory), typeof(ServiceInterfaceInterface),
                 typeof(ServiceViewModel), typeof(ServiceContractViewModel));
@@ -41,6 +42,8 @@ namespace BrivoVia.Tests.Editors
             document.LoadFromFile(_path);
             var contract = (ServiceContractViewModel)Assert.Single(document.SubEditors);
             Assert.Equal(("1.0", "Send"), (contract.Version, contract.Services.Single().Name));
+            // A negative lower bound is read as one: -2 lies in -5..5.
+            Assert.False(contract.Parameters.Single(p => p.Name == "Offset").IsError);
             Assert.False(document.IsDirty);
 
             contract.Version = "1.1";
@@ -57,6 +60,7 @@ namespace BrivoVia.Tests.Editors
             Assert.Equal("1.1", saved.VersionInfo.Number);
             Assert.Equal(new[] { ("Send", ServiceType.Out, "INT"), ("Receive", ServiceType.In, "BOOL") },
                 saved.Services.Select(s => (s.Name, s.Type, s.MapType)));
+            Assert.Equal(new[] { "True", "-2" }, saved.Parameters.Select(p => p.Value));
             Assert.False(document.IsDirty);
         }
     }
