@@ -127,6 +127,30 @@ namespace BrivoVia.Tests.Build
         }
 
         /// <summary>
+        /// A web server's document and websocket folders are copied into the boot folder, to the
+        /// paths its boot file names.
+        /// </summary>
+        [Fact]
+        public async Task AWebServersFilesGoWhereTheBootFileNamesThem()
+        {
+            Write(Path.Combine(_root, "www", "index.html"));
+            Write(Path.Combine(_root, "socket", "ws.lua"));
+            var device = Device("Pi", "raspbian", App("Mixer", AppTarget.BrivoVia, 61499));
+            var web = new ServiceProvider { Name = "Web", Extension = "CivetWebServer" };
+            web.Parameter.Add(new Parameter { Name = "TransferWebfiles", Value = "True" });
+            web.Parameter.Add(new Parameter { Name = "DocumentRoot", Value = Path.Combine(_root, "www") });
+            web.Parameter.Add(new Parameter { Name = "WebsocketRoot", Value = Path.Combine(_root, "socket") });
+            device.ServiceProviders.Add(web);
+            Open(device);
+
+            await AppCommands.BuildApps.ExecuteAsync();
+
+            var mixer = Built("Pi", "Mixer");
+            var roots = BrivoViaBootFile.LoadFromFile(Path.Combine(mixer, "Mixer.fzb")).ServiceProviders.Single().Parameter.Where(p => p.Name.EndsWith("Root"));
+            Assert.Equal(new[] { "index.html", "ws.lua" }, roots.SelectMany(root => Directory.GetFiles(Path.Combine(mixer, root.Value)).Select(Path.GetFileName)));
+        }
+
+        /// <summary>
         /// The runtime copy fails as a build error: posted to the Build output, the command ends
         /// as aborted without throwing, and nothing is built.
         /// </summary>
