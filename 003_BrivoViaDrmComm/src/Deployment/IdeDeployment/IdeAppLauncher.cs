@@ -46,7 +46,6 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
         private bool _previousLaunchInvalid = true;
         private readonly BrivoVia.Infrastructure.Interfaces.IDependency _dependency;
-        private BrivoVia.Infrastructure.Interfaces.IDependency _Consoeldependency;
         private readonly IEventAggregator _eventAggregator;
         private readonly IFileSystem _fileSystem;
         private readonly IProjectManagerService _projectManagerService;
@@ -58,7 +57,6 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         private readonly IDocumentManager _documentManager;
 
         private Thread STAThread;
-        private Thread Childhread;
 
         #endregion
 
@@ -104,7 +102,6 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         [ImportingConstructor]
         public IdeAppLauncher(IDependency dependency)
         {
-            _Consoeldependency = dependency;
             _dependency = dependency;
 
             Logger = _dependency.Resolve<IBrivoViaLogger>();
@@ -154,7 +151,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         /// </summary>
         private void DebugingWindowShow(string logfilePath, string platform, string ip, string username=null, string password=null)
         {
-            _Consoeldependency.Resolve<IAppKiller>().CanConsoleWindowExecute = true;
+            _dependency.Resolve<IAppKiller>().CanConsoleWindowExecute = true;
             STAThread = null;
             if (STAThread == null)
             {
@@ -164,13 +161,13 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     // credentials to follow the log remotely.
                     if (platform == BrivoViaDevicePlatform.win32.ToString() || platform == BrivoViaDevicePlatform.win64.ToString())
                     {
-                        Views.RemoteDebugingWindow remote = new Views.RemoteDebugingWindow(logfilePath, ip, _Consoeldependency);                       
+                        Views.RemoteDebugingWindow remote = new Views.RemoteDebugingWindow(logfilePath, ip, _dependency);                       
                         remote.Activate();
                         remote.ShowDialog();
                     }
                     else
                     {
-                        Views.RemoteDebugingWindow remote = new Views.RemoteDebugingWindow(ip, username, password, logfilePath, _Consoeldependency);
+                        Views.RemoteDebugingWindow remote = new Views.RemoteDebugingWindow(ip, username, password, logfilePath, _dependency);
                         remote.Activate();
                         remote.ShowDialog();
                     }
@@ -428,22 +425,22 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             #region AsynClocalAppLaunch
 
-            var Task = false;
+            var launched = false;
 
             if (remoteDevices.Count > 0 || localDevices.Count > 0)
             {
 
                 if (remoteDevices.Count > 0)
                 {
-                    Task = await remoteDevices.AsyncContinueOnErrorForEach(async remoteDevice =>
+                    launched = await remoteDevices.AsyncContinueOnErrorForEach(async remoteDevice =>
 
                         await HandelLaunchRemoteDevice(remoteDevice, cToken));
                 }
 
                 if (localDevices.Count > 0)
                 {
-                    Task = await localDevices.AsyncContinueOnErrorForEach(async localDevice =>
-                        await HandleLaunchInDevice(localDevice, cToken)) && (remoteDevices.Count == 0 || Task);
+                    launched = await localDevices.AsyncContinueOnErrorForEach(async localDevice =>
+                        await HandleLaunchInDevice(localDevice, cToken)) && (remoteDevices.Count == 0 || launched);
                 }
             }
             else
@@ -452,18 +449,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             }
             #endregion
 
-            bool retvalue = false;
-
-            if (Task == true)
-            {
-                retvalue = true;
-            }
-            else
-            {
-                retvalue = false;
-            }
-
-            return retvalue;
+            return launched;
         }
 
         #region Asynclocaldeviceapp
@@ -734,12 +720,12 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             string DaemonReloadCmd = $"sudo systemctl daemon-reload";
             string CmtServiceStart = $"sudo systemctl start {ShellQuote(UnitFile)}";
 
-            string ServiceRunningFilePath = client.RunCommand($" systemctl | grep BrivoVia | grep running").Result;
+            string runningUnits = client.RunCommand($" systemctl | grep BrivoVia | grep running").Result;
             StatusBarNotifier.PostMessage(40, StatusBarStatus.Busy, "Checking BrivoVia running apps..");
             // The grep output is split on the status words, spaces and newlines, so each remaining
             // token is expected to be a running unit name; any other word left in the output would
             // also be treated as a unit.
-            var appRunning = ServiceRunningFilePath.Split(new[] { "loaded", "active", "running", "BrivoviaTest", " ", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var appRunning = runningUnits.Split(new[] { "loaded", "active", "running", "BrivoviaTest", " ", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             foreach (var item in appRunning)
             {
                 cToken.ThrowIfCancellationRequested();
@@ -751,8 +737,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 var serviceFile = item.Split(new[] { "_", "." }, StringSplitOptions.None).ToList();
                 // Only the first running unit is asked about, because both branches below return
                 // from the method.
-                var j = MessageService.AskYesNoQuestion($"App {serviceFile[1]} already running in {device.Platform} device.{Environment.NewLine}Do you want to stop it and start {device.Name}", "Start/Stop App");
-                if (j == true)
+                var stopRunningApp = MessageService.AskYesNoQuestion($"App {serviceFile[1]} already running in {device.Platform} device.{Environment.NewLine}Do you want to stop it and start {device.Name}", "Start/Stop App");
+                if (stopRunningApp == true)
                 {
                     var serviceFileStop = $"sudo systemctl stop {ShellQuote(item)}";
 
@@ -768,9 +754,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     // The cd, daemon-reload and start are chained with && so the start only runs
                     // if the reload succeeded, and the reload picks up a unit file changed by the
                     // transfer.
-                    ServiceRunningFilePath = OpenSystemFolderCmd + " && " + DaemonReloadCmd + " && " + CmtServiceStart;
-
-                    client.RunCommand(ServiceRunningFilePath);
+                    client.RunCommand(OpenSystemFolderCmd + " && " + DaemonReloadCmd + " && " + CmtServiceStart);
 
                     StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "");
                     return true;
@@ -791,9 +775,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
             cToken.ThrowIfCancellationRequested();
 
-            ServiceRunningFilePath = OpenSystemFolderCmd + " && " + DaemonReloadCmd + " && " + CmtServiceStart;
-
-            client.RunCommand(ServiceRunningFilePath);
+            client.RunCommand(OpenSystemFolderCmd + " && " + DaemonReloadCmd + " && " + CmtServiceStart);
             StatusBarNotifier.PostMessage(60, StatusBarStatus.Busy, "");
 
             return true;
@@ -809,12 +791,12 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         private bool runningAppOfSameDevice(SshClient client, string item, BrivoViaDevice device)
         {
             #region app run from the same deployapath
-            string ServiceRunningFilePath = client.RunCommand($"cd /etc/systemd/system && cat {ShellQuote(item)}").Result;
+            string unitFileText = client.RunCommand($"cd /etc/systemd/system && cat {ShellQuote(item)}").Result;
             string deploypath = $"/home/{UserName}/{device.DeployPath}/{device.Name}";
             // The unit file text is split on newlines, carriage returns and '=' so that keys and
             // values become separate tokens; the path is read by position, so adding, removing or
             // reordering lines before it in the unit file changes which token is read.
-            var appListFilePath = ServiceRunningFilePath.Split(new[] { "\n", "\r", "=" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var appListFilePath = unitFileText.Split(new[] { "\n", "\r", "=" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             var appPath = appListFilePath[9];
             #endregion //app run from the same deployapath
             // The deploy path is used as a regular expression pattern, so characters such as '.'
