@@ -393,9 +393,9 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
 
         private void ServiceFileCreate(string runtimeDeploymentPath, string runtimeSourcePath, App app)
         {
-            int intportvalue = Convert.ToInt32(app.ManagementPort);
-            int strdirport = intportvalue + 1;
-            int stractlport = intportvalue + 2;
+            int managementPort = Convert.ToInt32(app.ManagementPort);
+            int monitoringPort = managementPort + 1;
+            int mappingPort = managementPort + 2;
 
             var strServiceValue =
                 "[Unit]" + System.Environment.NewLine +
@@ -404,7 +404,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 "[Service]" + System.Environment.NewLine +
                 "Type=simple" + System.Environment.NewLine +
                 $"WorkingDirectory= {runtimeDeploymentPath}/{app.Name}" + System.Environment.NewLine +
-                $"ExecStart= {runtimeDeploymentPath}/{app.Name}/brivovia {intportvalue} {strdirport} {stractlport} {app.Name}.fzb" + System.Environment.NewLine +
+                $"ExecStart= {runtimeDeploymentPath}/{app.Name}/brivovia {managementPort} {monitoringPort} {mappingPort} {app.Name}.fzb" + System.Environment.NewLine +
                 "Restart=on-abort" + System.Environment.NewLine + Environment.NewLine +
                 "[Install]" + System.Environment.NewLine +
                 "WantedBy=multi-user.target";
@@ -690,8 +690,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 client.RunCommand(removeCurentApp);
                 string copyNewApp = $" cp -a {QuoteShellArgument(strRemoteSourceFolder)}/. {QuoteShellArgument(dest)}";
                 client.RunCommand(copyNewApp);
-                string fransferringapptoplcnextapp = $"cd {QuoteShellArgument(dest)}&& mv {QuoteShellArgument(app.Name + ".fzb")} CurrentApp.fzb";
-                client.RunCommand(fransferringapptoplcnextapp);
+                string renameAppCommand = $"cd {QuoteShellArgument(dest)}&& mv {QuoteShellArgument(app.Name + ".fzb")} CurrentApp.fzb";
+                client.RunCommand(renameAppCommand);
                 StatusBarNotifier.PostMessage(80, StatusBarStatus.Busy, $"Files make executable.");
                 string runtimeExecutable = $"chmod -R 777 {QuoteShellArgument(dest)}";
                 client.RunCommand((runtimeExecutable));
