@@ -58,7 +58,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         public void WriteDeviceManagerCofigFile(string filePath, BrivoViaDevice device, string projectName, string _userName, string _password)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<DeviceMangerItems>));
-            List<DeviceMangerItems> jobs = null;
+            List<DeviceMangerItems> items = null;
 
             string path = System.IO.Path.GetDirectoryName(filePath);
 
@@ -78,7 +78,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 if (!File.Exists(filePath))
                 {
                     _filestream = new FileStream(Path.Combine(path, "DVM.Config"), FileMode.Create);
-                    serializer.Serialize(_filestream, jobs);
+                    serializer.Serialize(_filestream, items);
                     _filestream.Close();
                 }
             }
@@ -94,30 +94,30 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         private void AppendData(DeviceMangerItems item, string fileName)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<DeviceMangerItems>));
-            List<DeviceMangerItems> feedback = null;
+            List<DeviceMangerItems> items = null;
 
             try
             {
                 using (Stream stream = File.OpenRead(fileName))
                 {
-                    feedback = serializer.Deserialize(stream) as List<DeviceMangerItems>;
+                    items = serializer.Deserialize(stream) as List<DeviceMangerItems>;
                 }
             }
             catch (Exception)
             {
-                feedback = new List<DeviceMangerItems>();
+                items = new List<DeviceMangerItems>();
             }
 
-            if (feedback == null)
+            if (items == null)
             {
-                feedback = new List<DeviceMangerItems>();
+                items = new List<DeviceMangerItems>();
             }
 
-            feedback.Add(item);
+            items.Add(item);
 
             using (Stream stream = File.Create(fileName))
             {
-                serializer.Serialize(stream, feedback);
+                serializer.Serialize(stream, items);
             }
         }
 
@@ -131,13 +131,13 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         public bool DeserailizeDMConfigFile(string filePath, BrivoViaDevice device, string projectName)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<DeviceMangerItems>));
-            List<DeviceMangerItems> jobs = null;
+            List<DeviceMangerItems> items = null;
             if (Directory.Exists(System.IO.Path.GetDirectoryName(filePath)))
             {
                 if (!File.Exists(filePath))
                 {
                     _filestream = new FileStream(filePath, FileMode.Create);
-                    serializer.Serialize(_filestream, jobs);
+                    serializer.Serialize(_filestream, items);
                     _filestream.Close();
                     return false;
                 }
@@ -147,18 +147,18 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     {
                         using (Stream stream = File.OpenRead(filePath))
                         {
-                            jobs = serializer.Deserialize(stream) as List<DeviceMangerItems>;
+                            items = serializer.Deserialize(stream) as List<DeviceMangerItems>;
                         }
-                        var empliQuery =
-                          from item in jobs
+                        var matchingItems =
+                          from item in items
                           where item.ProjectName == projectName && item.DeviceName == device.Name && 
                           item.DevicePlatForm == device.Platform && item.IpAddress == device.IP && 
                           item.DeployPath == device.DeployPath
                           select item;
 
-                        if (empliQuery.Count() > 0)
+                        if (matchingItems.Count() > 0)
                         {
-                            foreach (var item in empliQuery.ToList())
+                            foreach (var item in matchingItems.ToList())
                             {
                                 UserName = item.UserName;
                                 Password = item.Password;
