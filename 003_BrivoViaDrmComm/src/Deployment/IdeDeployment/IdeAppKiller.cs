@@ -110,8 +110,6 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 STAThread = new Thread(() =>
                {
 
-                   UserAndPasswordViewModel userAndPasswordViewModel;
-                   userAndPasswordViewModel = new UserAndPasswordViewModel();
                    UserAndPassword userAndPasswordWindow;
                    userAndPasswordWindow = new UserAndPassword(platform);
                    userAndPasswordWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -120,7 +118,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                    var data = userAndPasswordWindow.GetUserData();
                    UserName = data.UserName;
                    Password = data.UserPassword;
-                   SaveCheck = (bool)data.SaveCheckBox;
+                   SaveCheck = data.SaveCheckBox;
 
                });
                 STAThread.SetApartmentState(ApartmentState.STA);
@@ -586,8 +584,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
         }
         private bool StopRuntimeByManagementPort(RuntimeDetail runtimeDetail, CancellationToken cToken)
         {
-            int lastnumber = 0;
-            int manualfeedissuedpopupcount = 2;
+            int pollCount = 0;
+            int promptExponent = 2;
             _stopRuntimeForcefully = false;
 
             _dependency.Resolve<IMelrevioAppStarter>().VerifyAndRegisterCommHandler(runtimeDetail);
@@ -604,13 +602,13 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 {
 
                     cToken.ThrowIfCancellationRequested();
-                    lastnumber++;
+                    pollCount++;
 
                     Task.Delay(100).Wait();
 
-                    if (lastnumber % Math.Pow(10, manualfeedissuedpopupcount) == 0)
+                    if (pollCount % Math.Pow(10, promptExponent) == 0)
                     {
-                        manualfeedissuedpopupcount++;
+                        promptExponent++;
                         _stopRuntimeForcefully = _messageService.AskYesNoQuestion("Stopping Runtime took longer than expected. Do you want to stop the Runtime forcefully now?", $"{runtimeDetail.DeviceName}@{runtimeDetail.Ip} Stopping runtime...");
                         if (_stopRuntimeForcefully)
                         {
