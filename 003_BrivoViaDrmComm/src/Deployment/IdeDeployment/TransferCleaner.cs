@@ -282,9 +282,9 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             string deployPath = $"{path}/{device.Name}";
             try
             {
-                SshClient sschclient = new SshClient(device.IP, UserName, Password);
-                sschclient.Connect();
-                if (sschclient.IsConnected)
+                SshClient sshClient = new SshClient(device.IP, UserName, Password);
+                sshClient.Connect();
+                if (sshClient.IsConnected)
                 {
                     // Non-plcnext devices get a deploy folder under the SSH user's home plus removal
                     // of their systemd unit files; plcnext devices instead have the app data folder
@@ -294,10 +294,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                         // Relative to /home/<user>, e.g. user admin, path deploy, device D1 gives
                         // /home/admin/deploy/D1.
                         deployPath = $"/home/{UserName}/{path}/{device.Name}";
-                        DeleteServiceFile(sschclient, device);
+                        DeleteServiceFile(sshClient, device);
                         string cmdCreatedir = $"sudo rm {QuoteShellArgument(deployPath)} -R";
                         // exectue the command
-                        sschclient.RunCommand(cmdCreatedir);
+                        sshClient.RunCommand(cmdCreatedir);
                         // The exit status of the remote commands is not checked, so a failed rm
                         // still reports success.
                         return true;
@@ -307,8 +307,8 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                     string archivePath = $"{appFolderPath}/Archive/{device.DeployPath}/{device.Name}";
                     string archiveCmd = $"rm {QuoteShellArgument(archivePath)} -R";
                     string currentAppCmd = $"rm -r {currentAppPath}";
-                    sschclient.RunCommand(currentAppCmd);
-                    sschclient.RunCommand(archiveCmd);
+                    sshClient.RunCommand(currentAppCmd);
+                    sshClient.RunCommand(archiveCmd);
                     return true;
 
                 }
@@ -325,7 +325,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 return false;
             }
         }
-        private void DeleteServiceFile(SshClient sschclient, BrivoViaDevice device)
+        private void DeleteServiceFile(SshClient sshClient, BrivoViaDevice device)
         {
             // One unit file per app, named BrivoVia_<device>_<app>.service, e.g. device D1 with
             // app A gives BrivoVia_D1_A.service.
@@ -334,7 +334,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 string serviceFileName = $"BrivoVia_{device.Name}_{app.Name}.service";
                 string cmdToDeleteFile = $"cd /etc/systemd/system" + " && " + $"sudo rm {QuoteShellArgument(serviceFileName)}";
                 // exectue the command
-                sschclient.RunCommand(cmdToDeleteFile);
+                sshClient.RunCommand(cmdToDeleteFile);
             }
         }
         /// <summary>
@@ -408,10 +408,10 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             catch (DirectoryDeleteException ex)
             {
                 Logger.LogError($"Error deleting deploy directory <{fullLocalDeploymentPath}>", ex);
-                string something = string.Format(Messages.CleanTransfer.MessageBox.Messages.clean_transfer_fail, ex.GetMessages());
+                string question = string.Format(Messages.CleanTransfer.MessageBox.Messages.clean_transfer_fail, ex.GetMessages());
                 // OK retries with the already resolved full path, which is rooted, so the retry
                 // takes the rooted branch; Cancel aborts the whole command as canceled.
-                if (MessageService.AskOkCancelQuestion(something))
+                if (MessageService.AskOkCancelQuestion(question))
                 {
                     return DeleteDeploymentDirectory(fullLocalDeploymentPath, cToken);
                 }
