@@ -853,11 +853,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 			}
 
 
-			string experiments = JsonConvert.SerializeObject(appData);
+			string appDataJson = JsonConvert.SerializeObject(appData);
 
 			// The clipboard holds the whole selection as JSON under a custom format name. OnPaste
 			// reads the same format name, so both must stay in step.
-			Clipboard.SetData("<FzAppData>", experiments);
+			Clipboard.SetData("<FzAppData>", appDataJson);
 			ClearSelection();
 
 		}
