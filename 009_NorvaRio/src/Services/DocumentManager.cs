@@ -198,20 +198,20 @@ namespace NorvaRio.Services
             // After a project rename, the document under the new path is opened or activated. An
             // open document that is not active is looked up again by path and type and made
             // active; if none can be created, the rest of the rename handling is skipped.
-            var docre = _documents.Where(doc => doc.FileName == obj.NewFilePath).ToList();
-            if (docre.Count > 0)
+            var openDocuments = _documents.Where(doc => doc.FileName == obj.NewFilePath).ToList();
+            if (openDocuments.Count > 0)
             {
-                foreach (var VARIABLE in docre)
+                foreach (var document in openDocuments)
                 {
-                    if (VARIABLE.IsActive==false)
+                    if (document.IsActive==false)
                     {
-                        var Document0 = GetDocument(obj.NewFilePath, false,
+                        var activeDocument = GetDocument(obj.NewFilePath, false,
                                 EnumMappings.ProjectElementType2DocumentType(obj.DocumentType));
-                            if (Document0==null)
+                            if (activeDocument==null)
                             {
                                 return;
                             }
-                            Document0.IsActive = true;
+                            activeDocument.IsActive = true;
                     }
                     
                 }
@@ -220,13 +220,13 @@ namespace NorvaRio.Services
             }
             else
             {
-                var Document0 = GetDocument(obj.NewFilePath, false,
+                var activeDocument = GetDocument(obj.NewFilePath, false,
                         EnumMappings.ProjectElementType2DocumentType(obj.DocumentType));
-                    if (Document0 == null)
+                    if (activeDocument == null)
                     {
                          return;
                     }
-                    Document0.IsActive = true;
+                    activeDocument.IsActive = true;
             }
          
 
@@ -242,14 +242,14 @@ namespace NorvaRio.Services
             // references from the old path to the new one.
             UpdateDocument.RenameProjectElementAutoUpdate(ProjectElementInfo);
 
-            var CommonElementInfo = new ApplicationElementInfo()
+            var renameInfo = new ApplicationElementInfo()
             {
                 EditorType = RenameEditorType.ProjectItems,
                 OldName = obj.OldFilePath,
                 NewName = obj.NewFilePath,
                 ElementType = (RenamedElementType)Enum.Parse(typeof(RenamedElementType), obj.DocumentType.ToString())
             };
-            OnRenameEventHandler(CommonElementInfo);
+            OnRenameEventHandler(renameInfo);
 
 
         }
