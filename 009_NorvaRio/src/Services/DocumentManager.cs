@@ -498,8 +498,7 @@ namespace NorvaRio.Services
         private bool OnCanDeleteSelection()
         {
             var doc = GetActiveDocument();
-            var result = doc != null && doc.CanDeleteSelection;
-            return result;
+            return doc != null && doc.CanDeleteSelection;
         }
 
         public void SaveAllDocuments()
