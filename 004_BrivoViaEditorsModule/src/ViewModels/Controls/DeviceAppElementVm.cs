@@ -318,7 +318,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             canMove = false;
         }
 
-        public void PositionChanged(double d, double d1)
+        public void PositionChanged(double left, double top)
         {
             canMove = true;
         }

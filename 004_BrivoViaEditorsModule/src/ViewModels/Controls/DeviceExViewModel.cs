@@ -95,7 +95,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
 
         }
 
-        public void PositionChanged(double d, double d1)
+        public void PositionChanged(double left, double top)
         {
 
         }

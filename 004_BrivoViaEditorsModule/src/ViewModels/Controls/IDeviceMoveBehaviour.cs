@@ -17,7 +17,7 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         /// </summary>
         void MoveEnded(object sender, double _dragStart_X, double _dragStart_Y);
 
-        void PositionChanged(double d, double d1);
+        void PositionChanged(double left, double top);
     }
 
 }
