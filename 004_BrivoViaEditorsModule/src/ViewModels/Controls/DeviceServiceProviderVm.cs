@@ -436,13 +436,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             // The return value tells whether the value changed. EditorGotDirty fires only for real
             // changes made outside loading.
-            var test = SetProperty(ref storage, value, propertyName);
+            var changed = SetProperty(ref storage, value, propertyName);
 
-            if (test && !_loading)
+            if (changed && !_loading)
             {
                 _eventAggregator.GetEvent<EditorGotDirty>().Publish(EditorId);
             }
-            return test;
+            return changed;
         }
 
         public void ValidateForPlatform(string platform)
