@@ -1185,12 +1185,12 @@ namespace BrivoVia.EditorsModule.Services.Controls
             {
                 return desiredName;
             }
-            var tempName = desiredName + "_";
+            var prefix = desiredName + "_";
             var i = 1;
             string newName;
             do
             {
-                newName = tempName + i;
+                newName = prefix + i;
                 i++;
             } while (usedNames.Contains(newName));
             return newName;

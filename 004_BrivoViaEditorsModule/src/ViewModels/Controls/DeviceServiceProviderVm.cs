@@ -216,14 +216,14 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             var parName = obj;
             if (IsError)
             {
-                var canName = obj + "_";
+                var prefix = obj + "_";
                 var i = 1;
                 // The loop ends only when IsError is false after a publish, and nothing in this
                 // method sets IsError. For "Pump" the names tried are "Pump_1", then "Pump_2", and
                 // so on.
                 do
                 {
-                    parName = canName + i;
+                    parName = prefix + i;
                     IsValidName(parName);
                     i++;
                 } while (IsError);

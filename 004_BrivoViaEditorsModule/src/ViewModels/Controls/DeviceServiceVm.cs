@@ -144,11 +144,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
               var tempname = obj;
               if (IsError)
               {
-                  var mask = obj + "_";
+                  var prefix = obj + "_";
                   var id = 1;
                   do
                   {
-                    tempname = mask + id;
+                    tempname = prefix + id;
                   IsValidName(tempname);
                   id++;
                   }

@@ -147,12 +147,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         {
             if (IsError)
             {
-                var tempName = obj;
-                var format = tempName + "_";
+                var prefix = obj + "_";
                 var i = 1;
                 do
                 {
-                    EventName = format + i;
+                    EventName = prefix + i;
                     i++;
                 } while (IsError);
             }

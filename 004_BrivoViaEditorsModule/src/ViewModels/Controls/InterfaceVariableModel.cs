@@ -276,13 +276,13 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (IsError)
             {
                 // Generate custom name
-                var format = obj + "_";
+                var prefix = obj + "_";
                 var counter = 1;
                 // The loop ends only when IsError turns false, so it depends on the service
                 // eventually accepting one of the numbered names.
                 do
                 {
-                    DataName = format + counter;
+                    DataName = prefix + counter;
                     counter++;
                 } while (IsError);
             }

@@ -137,10 +137,10 @@ end                -- lua script
       string name = obj;
       if (IsError)
       {
-        string template = obj + "_";
+        string prefix = obj + "_";
         for (int i = 1; IsError; i++)
         {
-          name = template + i;
+          name = prefix + i;
           IsValidName(name);
         }
       }

@@ -71,11 +71,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             if (IsError)
             {
                 // The name is used as a plain prefix, so braces in it are kept as typed.
-                string formatedString = obj + "_";
+                string prefix = obj + "_";
                 int count = 1;
                 do
                 {
-                    s = formatedString + count;
+                    s = prefix + count;
                     IsValidName(s);
                     count++;
                 }
