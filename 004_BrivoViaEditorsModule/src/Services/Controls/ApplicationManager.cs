@@ -275,8 +275,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 var RedoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
                 if ((RedoAction != null) && (RedoAction.RedoStackEvent.Count > 0) && IsActive)
                 {
-                    var ste = RedoAction.RedoStackEvent.Pop();
-                    switch (ste)
+                    var eventType = RedoAction.RedoStackEvent.Pop();
+                    switch (eventType)
                     {
                         // These types are never replayed. Popping them simply discards them.
                         case UndoRedoEventType.RemoveEndPoint:
@@ -376,9 +376,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private void RedoAddIoBlock(UndoRedoItems _RedoAction)
         {
             _RedoAction.UndoStackEvent.Push(UndoRedoEventType.AddIoBlock);
-            var fun = _RedoAction.IoBlockRedoStack.Pop();
-            _ioBlocks.Add(fun);
-            _RedoAction.IoBlockUndoStack.Push(fun);
+            var ioBlock = _RedoAction.IoBlockRedoStack.Pop();
+            _ioBlocks.Add(ioBlock);
+            _RedoAction.IoBlockUndoStack.Push(ioBlock);
         }
 
         /// <summary>
@@ -388,32 +388,32 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private void RedoRemoveFunctionBlock(UndoRedoItems _RedoAction)
         {
             _RedoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);
-            var RedoRemovestack = _RedoAction.FunctionBlockRedoStack.Pop();
-            _functionBlocks.Remove(RedoRemovestack);
+            var functionBlock = _RedoAction.FunctionBlockRedoStack.Pop();
+            _functionBlocks.Remove(functionBlock);
 
             // A snapshot copy taken before the RemoveAll on the next lines empties the live
             // entries.
-            var epToRemove = new ObservableCollection<ApplicationBlockEndPointVm>(EndPoints.Where(entry => entry.ElementId == RedoRemovestack.ElementDetails.Id).ToList());
-            var epToRemove1 = EndPoints.Where(ep => ep.ElementId == RedoRemovestack.ElementDetails.Id).Select(ep => ep.QualifiedName).ToList();
-            EndPoints.RemoveAll(entry => entry.ElementId == RedoRemovestack.ElementDetails.Id);
+            var epToRemove = new ObservableCollection<ApplicationBlockEndPointVm>(EndPoints.Where(entry => entry.ElementId == functionBlock.ElementDetails.Id).ToList());
+            var epToRemove1 = EndPoints.Where(ep => ep.ElementId == functionBlock.ElementDetails.Id).Select(ep => ep.QualifiedName).ToList();
+            EndPoints.RemoveAll(entry => entry.ElementId == functionBlock.ElementDetails.Id);
             foreach (var ep in epToRemove1)
             {
                 _endPointsDictionary.Remove(ep);
             }
             _RedoAction.EndPointUndoStack.Push(epToRemove);
-            _RedoAction.FunctionBlockUndoStack.Push(RedoRemovestack);
+            _RedoAction.FunctionBlockUndoStack.Push(functionBlock);
         }
 
         private void RedoAddFunctionBlock(UndoRedoItems _RedoAction)
         {
             _RedoAction.UndoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
-            var fun = _RedoAction.FunctionBlockRedoStack.Pop();
-            _functionBlocks.Add(fun);
+            var functionBlock = _RedoAction.FunctionBlockRedoStack.Pop();
+            _functionBlocks.Add(functionBlock);
 
             // Assumes a matching endpoint snapshot was pushed by UndoAddFunctionBlock. The pop
             // throws if the stack is empty, and that exception is swallowed by OnRedo1.
-            var push = _RedoAction.EndPointRedoStack.Pop();
-            foreach (ApplicationBlockEndPointVm ep in push)
+            var endPoints = _RedoAction.EndPointRedoStack.Pop();
+            foreach (ApplicationBlockEndPointVm ep in endPoints)
             {
                 var model = GetEntryDataModel(ep.ElementId, ep.Id, ep.ElementType);
                 // A data input with a non-empty default value counts as connected even when no
@@ -427,7 +427,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 // AddEndPoint re-registered the block.
                 _endPointsDictionary.Add(ep.QualifiedName, ep);
             }
-            _RedoAction.FunctionBlockUndoStack.Push(fun);
+            _RedoAction.FunctionBlockUndoStack.Push(functionBlock);
         }
         #endregion
         #region UnDo
@@ -442,8 +442,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 var UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
                 if ((UndoAction != null) && (UndoAction.UndoStackEvent.Count > 0) && IsActive)
                 {
-                    var ste = UndoAction.UndoStackEvent.Pop();
-                    switch (ste)
+                    var eventType = UndoAction.UndoStackEvent.Pop();
+                    switch (eventType)
                     {
                         case UndoRedoEventType.RemoveEndPoint:
                         case UndoRedoEventType.AddEndPoint:
@@ -530,9 +530,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private void UndoRemoveIoBlock(UndoRedoItems _UndoAction)
         {
             _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveIoBlock);
-            var fun = _UndoAction.IoBlockUndoStack.Pop();
-            _ioBlocks.Add(fun);
-            _UndoAction.IoBlockRedoStack.Push(fun);
+            var ioBlock = _UndoAction.IoBlockUndoStack.Pop();
+            _ioBlocks.Add(ioBlock);
+            _UndoAction.IoBlockRedoStack.Push(ioBlock);
         }
 
         private void UndoAddIoBlock(UndoRedoItems _UndoAction)
@@ -546,8 +546,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
         private void UndoRemoveFunctionBlock(UndoRedoItems _UndoAction)
         {
             _UndoAction.RedoStackEvent.Push(UndoRedoEventType.RemoveFunctionBlock);
-            var fun = _UndoAction.FunctionBlockUndoStack.Pop();
-            _functionBlocks.Add(fun);
+            var functionBlock = _UndoAction.FunctionBlockUndoStack.Pop();
+            _functionBlocks.Add(functionBlock);
             // The guard is needed because DeleteSelection pushes RemoveFunctionBlock without an endpoint
             // snapshot. In that case the block comes back without endpoints until AddEndPoint
             // registers them again.
@@ -564,24 +564,24 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     _endPointsDictionary.Add(ep.QualifiedName, ep);
                 }
             }
-            _UndoAction.FunctionBlockRedoStack.Push(fun);
+            _UndoAction.FunctionBlockRedoStack.Push(functionBlock);
         }
 
         private void UndoAddFunctionBlock(UndoRedoItems _UndoAction)
         {
             _UndoAction.RedoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
-            var fun = _UndoAction.FunctionBlockUndoStack.Pop();
-            _functionBlocks.Remove(fun);           
+            var functionBlock = _UndoAction.FunctionBlockUndoStack.Pop();
+            _functionBlocks.Remove(functionBlock);           
 
-            var epToRemove = new ObservableCollection<ApplicationBlockEndPointVm>(EndPoints.Where(entry => entry.ElementId == fun.ElementDetails.Id).ToList());
-            var epToRemove1 = EndPoints.Where(ep => ep.ElementId == fun.ElementDetails.Id).Select(ep => ep.QualifiedName).ToList();
-            EndPoints.RemoveAll(ep => ep.ElementId == fun.ElementDetails.Id);
+            var epToRemove = new ObservableCollection<ApplicationBlockEndPointVm>(EndPoints.Where(entry => entry.ElementId == functionBlock.ElementDetails.Id).ToList());
+            var epToRemove1 = EndPoints.Where(ep => ep.ElementId == functionBlock.ElementDetails.Id).Select(ep => ep.QualifiedName).ToList();
+            EndPoints.RemoveAll(ep => ep.ElementId == functionBlock.ElementDetails.Id);
             foreach (var ep in epToRemove1)
             {
                 _endPointsDictionary.Remove(ep);
             }
             _UndoAction.EndPointRedoStack.Push(epToRemove);
-            _UndoAction.FunctionBlockRedoStack.Push(fun);
+            _UndoAction.FunctionBlockRedoStack.Push(functionBlock);
         }
         #endregion
 
