@@ -1987,8 +1987,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
                     foreach (var ab in IoBlocks.Where(x => Path.GetFileNameWithoutExtension(x.RelativePath) == Path.GetFileNameWithoutExtension(meInfo.parentElementName)).ToList())
                     {
                         ab.ElementDetails.DataModels.RemoveAll(x => x.DataName == meInfo.OldName);
-                        var ai = $"{ab.Name}.{meInfo.OldName}";                        
-                        DeleteConnectors(ai);
+                        var oldQualifiedName = $"{ab.Name}.{meInfo.OldName}";                        
+                        DeleteConnectors(oldQualifiedName);
 
                     }
                     break;
@@ -2012,8 +2012,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
                                 ab.ElementDetails.EventOutModels.RemoveAll(x => x.EventName == meInfo.OldName);
                                 break;
                         }
-                        var ai = $"{ab.Name}.{meInfo.OldName}";
-                        DeleteConnectors(ai);
+                        var oldQualifiedName = $"{ab.Name}.{meInfo.OldName}";
+                        DeleteConnectors(oldQualifiedName);
                     }
                     
                     break;
@@ -2091,7 +2091,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
             // Captured before the removals below, which use the same Selected flags.
             var tempFbs = FunctionBlocks.Where(entry => entry.ElementDetails.Selected).ToList();
-            var abcb = Connectors.Where(con => con.Selected).ToList();
+            var selectedConnectors = Connectors.Where(con => con.Selected).ToList();
 
 
             if (!UndoRedoAction.Any(x => x.AppID == AppId))
@@ -2104,7 +2104,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
             // Each removed item gets its own undo event. Connectors are pushed first, so undo
             // restores blocks before their connectors. No endpoint snapshot is pushed here.
-            foreach (var con in abcb)
+            foreach (var con in selectedConnectors)
             {
                 _UndoAction.ConnectorsUndoStack.Push(con);                
                 _UndoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveConnector);                
