@@ -456,12 +456,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             RemovePathPoints(ConnectorPointType.FloatingPoint);
             RemovePathPoints(ConnectorPointType.ClampedPoint);
 
-            var foremost = Points.FirstOrDefault();
+            var first = Points.FirstOrDefault();
 
             var clampedPoint = PointFactory.CreateExport().Value;
             clampedPoint.Initialize(Id, _appId);
             clampedPoint.X = sourcePoint.X + len;
-            clampedPoint.Y = foremost?.Y ?? sourcePoint.Y;
+            clampedPoint.Y = first?.Y ?? sourcePoint.Y;
             clampedPoint.PointType = ConnectorPointType.ClampedPoint;
             clampedPoint.Behaviour = ConnectorPointBehaviour.ClampedSource;
             // Each Insert(0) pushes the earlier point forward, so the points must be inserted in
