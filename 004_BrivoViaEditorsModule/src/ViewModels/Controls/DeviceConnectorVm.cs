@@ -517,8 +517,9 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             permPoint.Initialize(Id, _appId);
             permPoint.X = destinationPoint.X - len;
             permPoint.Y = destinationPoint.Y;
-            // MaxX keeps the permissive point at least 24 units left of the destination point.
-            permPoint.MaxX = destinationPoint.X - 24;
+            // MaxX keeps the permissive point at least MinConnectorLen to the left of the
+            // destination point.
+            permPoint.MaxX = destinationPoint.X - MinConnectorLen;
             permPoint.PointType = ConnectorPointType.FreePoint;
             permPoint.Behaviour = ConnectorPointBehaviour.MarginalMax;
             Points.Add(permPoint);
