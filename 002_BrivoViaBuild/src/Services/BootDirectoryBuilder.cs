@@ -319,8 +319,8 @@ namespace BrivoVia.Build.Services
         }
         private void CopyWebServerFiles(string _bootDirectory, BrivoViaDevice device, App app)
         {
-            var cives = device.ServiceProviders.Where(x => x.Extension == "CivetWebServer");
-            foreach (var ser in cives) { 
+            var civetWebServers = device.ServiceProviders.Where(x => x.Extension == "CivetWebServer");
+            foreach (var ser in civetWebServers) { 
                 // Web files are copied only when a TransferWebfiles parameter has the exact string
                 // value "True".
                 if (ser.Parameter.Where(x => x.Name == "TransferWebfiles").Any(x => x.Value == "True"))
