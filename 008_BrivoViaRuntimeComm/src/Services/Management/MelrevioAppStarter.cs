@@ -257,13 +257,13 @@ namespace BrivoVia.RuntimeComm.Services.Management
             var       header =
                 new MelrevioManagementHeader
                 {
-                    StartTag          = 80,
+                    StartTag          = MelrevioHeaderConstants.StartTag,
                     MessageSize       = 0,
                     ManagementMessageId = messageId,
                     SequenceNumber    = _sequenceNumber++,
                     DataType          = data is null ? DataType.None : DataType.String,
-                    Revision          = 256,
-                    HandshakeMode     = '0'
+                    Revision          = MelrevioHeaderConstants.Revision,
+                    HandshakeMode     = MelrevioHeaderConstants.HandShakeModeOff
                 };
             var          messageBytes = data is null ? null : Encoding.UTF8.GetBytes(data);
             // The size counts everything after the StartTag and MessageSize fields. For example, a
