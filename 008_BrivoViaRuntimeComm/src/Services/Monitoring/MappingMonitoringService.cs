@@ -129,15 +129,15 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
 
          // MessageSize starts at zero. Its real value is set at the end, once the payload length
          // is known.
-         mySendHeader.StartTag = 80;
+         mySendHeader.StartTag = MelrevioHeaderConstants.StartTag;
          //initialize the first bits of the header
-         mySendHeader.MessageSize = (ushort)0;
+         mySendHeader.MessageSize = 0;
          mySendHeader.MappingMessageId = mappingMessageId;
          // The sequence number is a ushort, so after 65535 it wraps around to 0.
          mySendHeader.SequenceNumber = _sequenceNumber++;
          mySendHeader.DataType = xmlData == null ? DataType.None : DataType.Xml;
-         mySendHeader.Revision = 1 << 8; // 1 * 256
-         mySendHeader.HandshakeMode = '1';
+         mySendHeader.Revision = MelrevioHeaderConstants.Revision;
+         mySendHeader.HandshakeMode = MelrevioHeaderConstants.HandShakeModeOn;
 
          byte[] xmlDataBytes = null;
 
