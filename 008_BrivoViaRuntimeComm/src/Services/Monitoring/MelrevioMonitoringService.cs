@@ -105,21 +105,20 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         {
             var header = new MelrevioMonitoringHeader
             {
-                StartTag = 80,
+                StartTag = MelrevioHeaderConstants.StartTag,
                 MessageSize = 0,
                 MonitoringMessageId = monitoringMessageId,
                 SequenceNumber = _sequenceNumber++,
                 DataType = monitorData == null ? DataType.None : DataType.Xml,
-                Revision = 256,
-                HandshakeMode = '1'
+                Revision = MelrevioHeaderConstants.Revision,
+                HandshakeMode = MelrevioHeaderConstants.HandShakeModeOn
             };
 
             // Force requests always go out with handshake mode '0'; all other message ids keep
             // '1'.
             if (monitoringMessageId == MonitoringMessageId.ForceValue)
             {
-                var handshakeMode = false;
-                header.HandshakeMode = handshakeMode ? '1' : '0';
+                header.HandshakeMode = MelrevioHeaderConstants.HandShakeModeOff;
             }
 
             byte[] data = null;
