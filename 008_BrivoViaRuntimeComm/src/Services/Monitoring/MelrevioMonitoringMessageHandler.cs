@@ -146,12 +146,12 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             // can match it, and carries no payload (None).
             var responseHeader = new MelrevioMonitoringHeader
             {
-                StartTag = 0x50,
+                StartTag = MelrevioHeaderConstants.StartTag,
                 MessageSize = 0,
                 MonitoringMessageId = MonitoringMessageId.WatchUpdate,
                 SequenceNumber = melrevioMonitoringResponse.ResponseHeader.SequenceNumber,
                 DataType = DataType.None,
-                Revision = 256,
+                Revision = MelrevioHeaderConstants.Revision,
                 ResponseId = ResponseId.RequestAccepted
             };
             // MessageSize excludes the first 4 header bytes. For example, a 16-byte marshalled
