@@ -437,7 +437,7 @@ namespace BrivoVia.RuntimeComm.Services.Communication
 
                         //If the message size is more than 1518 byte, it is chunked data.
                         //So resize the actual buffer to hold the entire message.
-                        if (restDataLength > 1518)
+                        if (restDataLength > AsyncTcpSocketResponse.DataBufferSize)
                         {
                             //Buffer size is already pre-assigned to 1518 bytes, 
                             //just resize it.
@@ -472,7 +472,7 @@ namespace BrivoVia.RuntimeComm.Services.Communication
         private void ValidateStartTag(byte[] headerBuffer)
         {
             var received_start_tag = BitConverter.ToInt16(new[] { headerBuffer[0], headerBuffer[1] }, 0);
-            if (received_start_tag != 0x50)
+            if (received_start_tag != AsyncTcpSocketResponse.StartTag)
             {
                 _logger.LogError($"Invalid StartTag <{received_start_tag}>");                
                 throw new RuntimeCommException(
