@@ -114,8 +114,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Creating,
                 Name = fb.Name
             };
-            var result = HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
-            return result;
+            return HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
         }
 
         /// <summary>
@@ -255,8 +254,7 @@ namespace BrivoVia.RuntimeComm.Services.Management
                 Name = resource.Name,
                 DownloadMode = Infrastructure.Types.Runtime.Forte.DownloadMode.Starting
             };
-            var result = HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
-            return result;
+            return HandleRequestResponse(destination, request, response, downloadedForteObject, Id - 1);
         }
     }
 }
