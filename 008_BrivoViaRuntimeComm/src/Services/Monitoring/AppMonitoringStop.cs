@@ -239,9 +239,7 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
       return await (_dependency.Resolve<IModelProvider>().GetActiveRunEnvironment()
         ?.BrivoViaDevice).AsyncContinueOnErrorForEach(async device =>
         {
-          bool success = await HandleStopInDevice(device, cToken);
-
-          return success;
+          return await HandleStopInDevice(device, cToken);
         });
     }
 
