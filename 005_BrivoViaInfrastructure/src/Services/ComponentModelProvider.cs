@@ -33,9 +33,8 @@ namespace BrivoVia.Infrastructure.Services
             var deviceFileName     = _componentResolver.GetFileForType(type, ProjectElementType.Device);
             var deviceModelId      = _modelProvider.LoadDevice(deviceFileName);
             _modelProvider.GetDeviceModel(deviceModelId);
-            var deviceComponent    = _modelProvider.GetDeviceModel(deviceModelId);
 
-            return deviceComponent;
+            return _modelProvider.GetDeviceModel(deviceModelId);
         }
 
         public App GetAppFromRuntimeType(string type, BrivoViaDevice device)
@@ -43,17 +42,15 @@ namespace BrivoVia.Infrastructure.Services
             // Compares the Target string exactly, e.g. "BrivoVia" from
             // AppTarget.BrivoVia.ToString(). First throws InvalidOperationException when no app
             // matches and returns the first one when several do.
-            var appComponent  = device.Apps.Where(app => app.Target == type).ToList().First();
-            return appComponent;
+            return device.Apps.Where(app => app.Target == type).ToList().First();
         }
 
         public ApplicationBlock GetModelFromApplicationBlockType(string type)
         {
             var appBlockFileName        = _componentResolver.GetFileForType(type, ProjectElementType.ApplicationBlock);
             var appBlockModelId         = _modelProvider.LoadApplicationBlock(appBlockFileName);
-            var appBlockModelComponent = _modelProvider.GetApplicationBlockModel(appBlockModelId);
 
-            return appBlockModelComponent;
+            return _modelProvider.GetApplicationBlockModel(appBlockModelId);
         }
 
 
