@@ -30,10 +30,10 @@ using Prism.Regions;
 namespace BrivoVia.Tests.Build
 {
     /// <summary>
-    /// The program's parts composed once, as the program composes them: the build (002), deploy
-    /// (003, with the project commands module that picks the transferer and launcher) and runtime
-    /// (008) modules, the project manager (007), the model provider and extensions (004), the
-    /// document manager (009) and the services they resolve. Their commands are static, so a
+    /// The program's parts composed once, as the program composes them: the build, deploy (with
+    /// the project commands module that picks the transferer and launcher) and runtime modules,
+    /// the project manager, the model provider and extensions of the editors module, the document
+    /// manager and the services they resolve. Their commands are static, so a
     /// second composition would register a second handler.
     /// </summary>
     public class BuildJob

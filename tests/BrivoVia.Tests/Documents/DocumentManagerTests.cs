@@ -37,8 +37,8 @@ namespace BrivoVia.Tests.Documents
     /// <summary>
     /// The document manager composed as the shell composes it, with the update service, the
     /// project manager and the model provider, over an open project (Plant: application block
-    /// Mixer, run environment Line); the editor factories, of every document type that 004
-    /// exports, make plain test editors.
+    /// Mixer, run environment Line); the editor factories, of every document type that the
+    /// editors module exports, make plain test editors.
     /// </summary>
     public class DocumentManagerTests : IDisposable
     {
