@@ -45,6 +45,17 @@ namespace BrivoVia.RuntimeComm.BaseClasses
             return response.StartsWith(template.Substring(0, template.IndexOf('{')), StringComparison.Ordinal);
         }
 
+        /// <summary>
+        /// Accepts only an empty Response element whose ID equals the request id: self-closing or
+        /// holding two spaces; any other content counts as failure. Line feeds and carriage returns
+        /// are removed first, so a single-line comparison works.
+        /// </summary>
+        protected static bool ParseResponse(string response, int id)
+        {
+            response = response.Replace("\n", "").Replace("\r", "");
+            return response == $"<Response ID=\"{id}\" />" || response == $"<Response ID=\"{id}\">  </Response>";
+        }
+
         public void Disconnect(RuntimeDetail runtimeDetail)
         {
             string instanceName = Dependency.GetInstanceName(runtimeDetail);

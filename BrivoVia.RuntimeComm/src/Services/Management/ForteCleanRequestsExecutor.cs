@@ -100,17 +100,6 @@ namespace BrivoVia.RuntimeComm.Services.Management
       return true;
     }
 
-    private bool ParseResponse(string response, int id)
-    {
-      // Newlines are removed so that a single-line comparison works. Both line feeds and
-      // carriage returns are removed.
-      response = response.Replace("\n", "").Replace("\r", "");
-      // Two forms are accepted: an empty self-closing Response or one holding two spaces; any
-      // other content counts as failure.
-      return response == string.Format("<Response ID=\"{0}\" />", id) ||
-              response == string.Format("<Response ID=\"{0}\">  </Response>", id);
-    }
-
     private void PostOutputMessage(string message, int? id, bool error = false)
     {
       // The 1 passed here is an output window argument whose meaning is not shown; error messages

@@ -170,17 +170,6 @@ namespace BrivoVia.RuntimeComm.Services.Management
             PostOutputMessage(parsedSuccessString, requestId, false);
             return true;
         }
-
-        /// <summary>
-        /// Accepts only an empty Response element whose ID equals the request id; any attributes or
-        /// content other than the two spaces count as failure.
-        /// </summary>
-        protected bool ParseResponse(string response, int id)
-        {
-            // Line feeds and carriage returns are removed.
-            response = response.Replace("\n", "").Replace("\r", "");
-            return response == $"<Response ID=\"{id}\" />" || response == $"<Response ID=\"{id}\">  </Response>";
-        }
         private void PostOutputMessage(string message, int? id, bool error)
         {
             OutputMessageManager.PostOutputMessage(message, id, 1, error ?
