@@ -145,10 +145,6 @@ namespace BrivoVia.Build.Services
             {
                 throw new BuildExtensionException(Errors.build_external_extension_failed, e);
             }
-            catch (SourceNotFoundException e)
-            {
-                _outputMessageManager.PostOutputMessage(e.Message, OutputWindowMessageType.Info, OutputWindowSourceType.Build);
-            }
 
             return true;
         }
