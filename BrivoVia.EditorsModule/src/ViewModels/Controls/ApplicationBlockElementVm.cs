@@ -227,25 +227,23 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             // because all of them were offset by the same x and y in PozitionChanged.
             var delta = new Vector(_left - _elementLeft, _top - _elementTop);
 
-            // Movements of 3 units or less on both axes are treated as a click. The blocks keep
-            // their snapped Left and Top, ElementLeft and ElementTop keep the drag start, and
-            // nothing is reported as moved.
+            // The flag is cleared on every drag end, a click included, so that later single-block
+            // Left and Top edits record their position again.
             foreach (var elementVm in _appConnectors.SelectedFunctionBlocks)
                 elementVm._multidrag = false;
             foreach (var elementVm in _appConnectors.SelectedIoBlocks)
                 elementVm._multidrag = false;
+            // Movements of 3 units or less on both axes are treated as a click. The blocks keep
+            // their snapped Left and Top, ElementLeft and ElementTop keep the drag start, and
+            // nothing is reported as moved.
             if (Math.Abs(delta.X) > 3 || Math.Abs(delta.Y) > 3)
             {
                 foreach (var elementVm in _appConnectors.SelectedFunctionBlocks)
                 {
-                    // The flag is cleared before RecordDragPosition so that later single-block
-                    // Left and Top edits record their position again.
-                    elementVm._multidrag = false;
                     _appConnectors.FunctionBlockMoved(elementVm.ElementDetails.Id, delta);
                 }
                 foreach (var elementVm in _appConnectors.SelectedIoBlocks)
                 {
-                    elementVm._multidrag = false;
                     _appConnectors.FunctionBlockMoved(elementVm.ElementDetails.Id, delta);
                 }
                 RecordDragPosition();
