@@ -32,7 +32,6 @@ namespace BrivoVia.Infrastructure.Services
         {
             var deviceFileName     = _componentResolver.GetFileForType(type, ProjectElementType.Device);
             var deviceModelId      = _modelProvider.LoadDevice(deviceFileName);
-            _modelProvider.GetDeviceModel(deviceModelId);
 
             return _modelProvider.GetDeviceModel(deviceModelId);
         }
