@@ -136,10 +136,6 @@ namespace BrivoVia.EditorsModule.ViewModels
         private void UnregisterCommands()
         {
             var proxy = _functionBlockCommandsProxy;
-            if (proxy == null)
-            {
-                return;
-            }
             proxy.AddInEvent.UnregisterCommand(_addInEventCommand);
             proxy.AddOutEvent.UnregisterCommand(_addOutEventCommand);
             proxy.AddInData.UnregisterCommand(_addInDataCommand);
@@ -156,7 +152,6 @@ namespace BrivoVia.EditorsModule.ViewModels
             proxy.DeleteAlgorithm.UnregisterCommand(_deleteAlgorithmCommand);
             proxy.AddInternalVariable.UnregisterCommand(_addinternalVariableCommand);
             proxy.DeleteInternalVariable.UnregisterCommand(_deleteInternalVariableCommand);
-            _functionBlockCommandsProxy = null;
         }
 
         public override void OnActiveChanged()
