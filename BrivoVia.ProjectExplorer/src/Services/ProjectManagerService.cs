@@ -1916,8 +1916,9 @@ namespace BrivoVia.ProjectExplorer.Services
             // if that is taken too.
             do
             {
-                testName = rootName + "_" + index + Path.GetExtension(fileName);
-                testPath = Path.Combine(targetFolder, withFolder ? rootName + "_" + index + Path.DirectorySeparatorChar + testName : testName);
+                string numberedName = rootName + "_" + index;
+                testName = numberedName + Path.GetExtension(fileName);
+                testPath = Path.Combine(targetFolder, withFolder ? numberedName + Path.DirectorySeparatorChar + testName : testName);
                 index++;
             }
             while (avaiableFiles.Contains(testName) || File.Exists(testPath));
