@@ -2120,8 +2120,9 @@ namespace BrivoVia.ProjectExplorer.Services
 
         /// <summary>
         /// Creates a project from a template folder and opens it, as the new-project dialog
-        /// answered: a folder that already holds a project is refused, the open documents are
-        /// closed first, then the folder is emptied and filled from the template.
+        /// answered: a folder that already holds a project is refused, one that holds other files
+        /// is emptied only when the user agrees, the open documents are closed first, then the
+        /// folder is emptied and filled from the template.
         /// </summary>
         public void NewProject(string templatePath, string filename)
         {
@@ -2135,6 +2136,14 @@ namespace BrivoVia.ProjectExplorer.Services
                 if (Directory.GetFiles(projectdirname, "*.fz", SearchOption.TopDirectoryOnly).Length > 0)
                 {
                     MessageService.ShowError("The project cannot be created because another project already exists in the folder: \n" + projectdirname);
+                    return;
+                }
+
+                // The folder is emptied before the template is copied, so other files in it are
+                // deleted only when the user agrees.
+                if (Directory.EnumerateFileSystemEntries(projectdirname).Any() &&
+                    !MessageService.AskYesNoQuestion("The folder is not empty and all its files will be deleted: \n" + projectdirname + "\nDo you want to continue?", "Folder not empty"))
+                {
                     return;
                 }
             }
