@@ -2098,7 +2098,10 @@ namespace BrivoVia.ProjectExplorer.Services
                     RunNewProjectDialog();
                     break;
                 case ProjectElementType.ApplicationBlock:
-                    RunNewApplicationDialog();
+                    // A new application block goes into the open project; with none open there is
+                    // no tree to add it to and no project file to save it in.
+                    if (IsProjectOpen)
+                        RunNewApplicationDialog();
                     break;
             }
 

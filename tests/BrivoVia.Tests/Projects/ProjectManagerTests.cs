@@ -161,7 +161,7 @@ namespace BrivoVia.Tests.Projects
         /// <summary>
         /// Closing saves the project (with the run environment made active meanwhile) and announces
         /// it by name; documents that refuse to close keep the project open, and so does a project
-        /// opened meanwhile.
+        /// opened meanwhile. A new application block asked for once it is closed changes nothing.
         /// </summary>
         [Fact]
         public void ClosingSavesTheProjectUnlessItsDocumentsStayOpen()
@@ -186,7 +186,9 @@ namespace BrivoVia.Tests.Projects
             Assert.False(_manager.IsProjectOpen);
             Assert.Empty(_manager.RootItems);
             Assert.False(_commands.ProjectClose.CanExecute(null));
+            _commands.NewCommand.Execute(ProjectElementType.ApplicationBlock);
             Assert.Equal(new[] { "True", "False" }, BrivoViaProject.LoadFromFile(file).RunEnvironments.Select(env => env.IsActive));
+            Assert.Equal(new[] { "Mixer" }, BrivoViaProject.LoadFromFile(file).ApplicationBlocks.Select(app => app.ProjectElement.Name));
         }
 
         /// <summary>
