@@ -28,6 +28,7 @@ namespace BrivoVia.ProjectExplorer.ViewModels
         private string _name;
         private string _filePath;
         private string _tooltip;
+        private bool _tooltipSet;
         private bool _isExpanded;
         private bool _isSelected;
         private bool _inEditMode;
@@ -89,13 +90,14 @@ namespace BrivoVia.ProjectExplorer.ViewModels
         public string Tooltip
         {
             get => _tooltip;
-            // As with Name, the first non-empty value only initialises the comment. Later values
-            // are stored first, then written through the project manager, and then the project is
+            // The first value, even an empty one, only initialises the comment. Later values are
+            // stored first, then written through the project manager, and then the project is
             // marked modified.
             set
             {
-                if (String.IsNullOrEmpty(_tooltip))
+                if (!_tooltipSet)
                 {
+                    _tooltipSet = true;
                     _tooltip = value;
                     return;
                 }

@@ -96,7 +96,8 @@ namespace BrivoVia.Tests.Projects
         /// <summary>
         /// New elements (a data map, a run environment) come from the shipped templates, a name the
         /// project already holds gets a number, and renames (from the tree, and from an editor for a Lua library under Scripts)
-        /// move the files; each change is saved in the project file.
+        /// move the files; each change, and a comment given to an element that had none, is saved
+        /// in the project file.
         /// </summary>
         [Fact]
         public void AddedAndRenamedElementsAreSavedInTheProjectFile()
@@ -108,6 +109,7 @@ namespace BrivoVia.Tests.Projects
             ((ProjectItemViewModel)maps).NewElement.Execute(null);
             ((ProjectItemViewModel)Node("System Builder")).NewElement.Execute(null);
             Node("Project Library", "Scripts", "Function Blocks", "Valve").Name = "Pump";
+            Node("Project Library", "Data Maps", "Tank").Tooltip = "Tank levels";
             string luaPath = Node("Project Library", "Scripts", "Lua Libraries", "Helpers").FilePath;
             string newLuaPath = null;
             Assert.True(_manager.RenameProjectElement(ProjectElementType.LuaLibrary, luaPath, "Tools", ref newLuaPath));
@@ -115,6 +117,7 @@ namespace BrivoVia.Tests.Projects
             var saved = BrivoViaProject.LoadFromFile(file);
             Assert.Equal(new[] { "Tank", "DataMap", "DataMap_1" }, saved.DataMaps.Select(map => map.ProjectElement.Name));
             Assert.Equal(Path.Combine("Data Maps", "DataMap_1.map"), saved.DataMaps.Last().ProjectElement.Path);
+            Assert.Equal("Tank levels", saved.DataMaps.First().ProjectElement.Comment);
             Assert.True(File.Exists(Path.Combine(_root, "Plant", "Data Maps", "DataMap_1.map")));
             Assert.Equal(Path.Combine("System Builder", "RunEnvironment.fze"), saved.RunEnvironments.Last().ProjectElement.Path);
             Assert.Equal(Path.Combine("Function Blocks", "Pump.fbt"), saved.FunctionBlocks.Single().ProjectElement.Path);
