@@ -102,7 +102,7 @@ namespace BrivoVia.Build.Services
                 return DeleteAppsDirectory();
             }, cToken).ConfigureAwait(false);
 
-            // DeleteAppsDirectory returns true on every path, so this always reports Success.
+            // DeleteAppsDirectory returns false only when the folder stays after a failed delete.
             return result ? CompletionState.Success : CompletionState.Failed;
         }
 
@@ -126,15 +126,15 @@ namespace BrivoVia.Build.Services
             catch (DirectoryDeleteException exception)
             {
                 // On a failed delete the user is asked whether to retry, and each retry calls this
-                // method again. Its result is ignored, and the status bar is then set to cancelled
-                // even if the retry worked.
+                // method again and gives its result. Declining leaves the folder in place, so the
+                // delete has failed.
                 var dialogMessage = String.Format(Messages.Clean.MessageBox.Messages.clean_retry_question, exception.GetMessages());
                 if (MessageService.AskOkCancelQuestion(dialogMessage))
-                    DeleteAppsDirectory();
+                    return DeleteAppsDirectory();
 
                 StatusBarNotifier.PostMessage(0, StatusBarStatus.Ready, Messages.Clean.StatusBar.Messages.clean_cancelled);
 
-                return true;
+                return false;
             }
 
             return true;
