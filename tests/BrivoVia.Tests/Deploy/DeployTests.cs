@@ -133,6 +133,22 @@ namespace BrivoVia.Tests.Deploy
         }
 
         /// <summary>
+        /// An app that cannot be copied to the device (a file stands where its deploy folder goes)
+        /// fails the transfer, and the reason is reported.
+        /// </summary>
+        [Fact]
+        public async Task ATransferWhoseCopyFailsReportsIt()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Deployed));
+            File.WriteAllText(Deployed, "");
+
+            await AppCommands.TransferApps.ExecuteAsync();
+
+            Assert.Contains(_job.Output.Skip(_outputBefore), m => m.SourceType == OutputWindowSourceType.Deploy
+                && m.MessageType == OutputWindowMessageType.Error && m.Message.StartsWith("The app could not be copied to its deploy folder."));
+        }
+
+        /// <summary>
         /// With EnableDrm the module registers the DRM transferer, which sends each built file to
         /// the device runtime manager that FatpServerIp/FatpServerPort name; it stores them.
         /// </summary>

@@ -231,7 +231,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
             catch(Exception e)
             {
                 cToken.ThrowIfCancellationRequested();
-                var excep = e.Message;
+                PostErrorOutputMessage(e);
             }
 
 
