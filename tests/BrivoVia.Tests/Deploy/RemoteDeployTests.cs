@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using BrivoVia.DrmComm.Deployment.IdeDeployment;
 using BrivoVia.Editors.Infrastructure.Models.DeviceDefinition;
 using BrivoVia.Infrastructure.Types.Output;
+using BrivoVia.ProjectCommands.Commands;
 using BrivoVia.Tests.Support;
 using Renci.SshNet;
 using Xunit;
@@ -13,9 +14,10 @@ using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
 namespace BrivoVia.Tests.Deploy
 {
     /// <summary>
-    /// Transfer to a remote raspbian device over SSH. The device is the OpenSSH server that
-    /// .ci/run starts on 127.0.0.2:22 with user brivovia (DeployJob.SshDevice); without it these
-    /// tests fail. The login is stored beforehand in DVM.Config, so no prompt opens.
+    /// Transfer to a remote raspbian device, and kill on a remote device, over SSH. The device is
+    /// the OpenSSH server that .ci/run starts on 127.0.0.2:22 with user brivovia
+    /// (DeployJob.SshDevice); without it these tests fail. The login is stored beforehand in
+    /// DVM.Config, so no prompt opens.
     /// </summary>
     [Collection("Settings")]
     public class RemoteDeployTests : IDisposable
@@ -83,6 +85,24 @@ namespace BrivoVia.Tests.Deploy
             await AppCommands.TransferApps.ExecuteAsync();
 
             Assert.Contains($"Error in Device:Pi, Ip:{Device}, Permission denied (password).", Errors());
+            Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DeployJob.DvmConfig, _device, "Plant"));
+        }
+
+        /// <summary>
+        /// A Windows device at a remote address is killed over SSH as other remote devices are: a
+        /// stored login it refuses fails the kill, and is dropped from DVM.Config.
+        /// </summary>
+        [Fact]
+        public async Task AWrongLoginFailsTheKillOnARemoteWindowsDevice()
+        {
+            _device = DeployJob.Device("Pi", Device, "win32", _deployPath, 61499);
+            _job.Open(Project, _device);
+            DeployJob.StoreLogin(_device, "wrong");
+
+            await new CommandsProxy().KillDeployedApps.ExecuteAsync();
+
+            Assert.Contains(_job.Output.Skip(_outputBefore), m => m.SourceType == OutputWindowSourceType.Kill
+                && m.MessageType == OutputWindowMessageType.Error && m.Message == "Pi: Permission denied (password).");
             Assert.False(new DeviceManagerConfig().DeserailizeDMConfigFile(DeployJob.DvmConfig, _device, "Plant"));
         }
 

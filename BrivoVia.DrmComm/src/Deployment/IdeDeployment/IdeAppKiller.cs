@@ -311,7 +311,7 @@ namespace BrivoVia.DrmComm.Deployment.IdeDeployment
                 DeviceName = device.Name,
                 RuntimeType = app.GetAppTarget()
             };
-            if (runtimeDetail.Ip == "localhost" || runtimeDetail.Ip == "127.0.0.1" || (string.IsNullOrEmpty(runtimeDetail.Ip) && runtimeDetail.Platform == BrivoViaDevicePlatform.win64 || runtimeDetail.Platform == BrivoViaDevicePlatform.win32))
+            if (runtimeDetail.Ip == "localhost" || runtimeDetail.Ip == "127.0.0.1" || (string.IsNullOrEmpty(runtimeDetail.Ip) && (runtimeDetail.Platform == BrivoViaDevicePlatform.win64 || runtimeDetail.Platform == BrivoViaDevicePlatform.win32)))
             {
                 if (_dependency.Resolve<IConsoleWindow>().IsMonitoringMode)
                 {
