@@ -182,12 +182,15 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             {
                 // The request is recorded before it is sent, so an ack that arrives before
                 // SendRequest returns still finds it; a send that throws removes it again below.
-                _sentMelrevioMonitoringRequests.Add(monitoringRequestData);
+                // Acks are matched on the response thread, so the list is locked for each change.
+                lock (_sentMelrevioMonitoringRequests)
+                    _sentMelrevioMonitoringRequests.Add(monitoringRequestData);
                 _monitoringRequestExecutor.SendRequest(monitoringRequestData);
             }
             catch (SocketException ex)
             {
-                _sentMelrevioMonitoringRequests.Remove(monitoringRequestData);
+                lock (_sentMelrevioMonitoringRequests)
+                    _sentMelrevioMonitoringRequests.Remove(monitoringRequestData);
                 HanldeRequestException(ex);
             }
         }
@@ -253,10 +256,13 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
             {
                 // A reply is matched to its request by header sequence number. First throws when
                 // nothing matches, and the catch below treats that as an already-handled reply.
-                sentRequest = _sentMelrevioMonitoringRequests.First (x => x.RequestHeader.SequenceNumber == melrevioMonitoringResponse.ResponseHeader.SequenceNumber);
-                // The request is removed once matched, so a second reply with the same sequence
-                // number finds nothing and is dropped.
-                _sentMelrevioMonitoringRequests.Remove(sentRequest);
+                lock (_sentMelrevioMonitoringRequests)
+                {
+                    sentRequest = _sentMelrevioMonitoringRequests.First (x => x.RequestHeader.SequenceNumber == melrevioMonitoringResponse.ResponseHeader.SequenceNumber);
+                    // The request is removed once matched, so a second reply with the same sequence
+                    // number finds nothing and is dropped.
+                    _sentMelrevioMonitoringRequests.Remove(sentRequest);
+                }
             }
             catch (Exception)
             {
