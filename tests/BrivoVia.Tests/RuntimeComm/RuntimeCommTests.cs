@@ -157,7 +157,8 @@ namespace BrivoVia.Tests.RuntimeComm
         /// <summary>
         /// A watch is acknowledged and the runtime sends the port's value, also after a request
         /// for an application the run environment lacks; a forced value comes back as the watched
-        /// value, marked forced; a trigger (a force without value) is acknowledged.
+        /// value, marked forced, a decimal one whole; a trigger (a force without value) is
+        /// acknowledged.
         /// </summary>
         [Fact]
         public async Task WatchForceAndTriggerAreAnswered()
@@ -179,6 +180,9 @@ namespace BrivoVia.Tests.RuntimeComm
             Publish(new MonitoringRequest { MonitorType = MonitorType.Force, ApplicationName = app, FunctionBlockName = "Count", PortName = "CV", Value = "42" });
             read = (await forced).Single();
             Assert.Equal(("42", true), (read.Value, read.Forced));
+            forced = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.RequestType == MonitorType.Read));
+            Publish(new MonitoringRequest { MonitorType = MonitorType.Force, ApplicationName = app, FunctionBlockName = "Count", PortName = "CV", Value = "1.5" });
+            Assert.Equal("1.5", (await forced).Single().Value);
 
             var triggered = _f.Next<MonitoringResponseReceivedEvent, List<MonitoringResponse>>(r => r.Any(x => x.PortName == "CU"));
             Publish(new MonitoringRequest { MonitorType = MonitorType.Trigger, ApplicationName = app, FunctionBlockName = "Count", PortName = "CU" });

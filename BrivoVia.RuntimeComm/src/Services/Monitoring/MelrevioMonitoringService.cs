@@ -230,17 +230,16 @@ namespace BrivoVia.RuntimeComm.Services.Monitoring
         private List<MonitoringResponse> UpdateMonitoringResponseList(List<MonitoringResponse> monitoringReads, 
             Monitor portData, RuntimeDetail runtimeDetail)
         {                        
-            // The name is split into at most five parts, so a value holding further dots stays
-            // whole in the fifth part. With four parts the fourth is the value, and with five the
-            // fifth is; fewer than four parts throws.
-            var dataNameProcesses = portData.Name.Split(new[] { '.' }, 5);
+            // The name is split into at most four parts, so a value holding dots (a decimal
+            // number, say) stays whole in the fourth part; fewer than four parts throws.
+            var dataNameProcesses = portData.Name.Split(new[] { '.' }, 4);
             MonitoringResponse monitoringType = new MonitoringResponse
                     {
                         RequestType = Infrastructure.Types.Runtime.MonitorType.Read,
                         ApplicationName = runtimeDetail.DeviceName + "." + runtimeDetail.RuntimeName + "." + dataNameProcesses[0],
                         FunctionBlockName = dataNameProcesses[1],
                         PortName = dataNameProcesses[2],
-                        Value = dataNameProcesses.Length == 4 ? dataNameProcesses[3] : dataNameProcesses[4],
+                        Value = dataNameProcesses[3],
                         RequestResult = RuntimeRequestResult.RequestAccepted,
                         Forced = portData.Force == "True",                        
                     };
