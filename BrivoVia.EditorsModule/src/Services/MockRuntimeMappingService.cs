@@ -106,25 +106,25 @@ namespace BrivoVia.EditorsModule.Services
                                 // Each read needs its width in bytes starting at the offset; for
                                 // example, an 8-byte read at offset 12 of a 16-byte buffer throws
                                 // ArgumentException and stops the thread.
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToInt16(byteData,offset).ToString());
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, ((sbyte) byteData[offset]).ToString());
                                 break;
                             case StandardDataTypes.INT:
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToInt32(byteData, offset).ToString());
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToInt16(byteData, offset).ToString());
                                 break;
                             case StandardDataTypes.DINT:
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToInt64(byteData, offset).ToString());
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToInt32(byteData, offset).ToString());
                                 break;
                             case StandardDataTypes.WORD:
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, byteData[offset].ToString());
-                                break;
-                            case StandardDataTypes.USINT:
                                 Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToUInt16(byteData, offset).ToString());
                                 break;
+                            case StandardDataTypes.USINT:
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, byteData[offset].ToString());
+                                break;
                             case StandardDataTypes.UINT:
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToUInt32(byteData, offset).ToString());
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToUInt16(byteData, offset).ToString());
                                 break;
                             case StandardDataTypes.UDINT:
-                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToUInt64(byteData, offset).ToString());
+                                Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToUInt32(byteData, offset).ToString());
                                 break;
                             case StandardDataTypes.REAL:
                                 Mex.TagUpdated(keyValuePair.Key, tag.Name, BitConverter.ToSingle(byteData, offset).ToString(CultureInfo.InvariantCulture));

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.EditorsModule.Services;
@@ -22,15 +24,17 @@ namespace BrivoVia.Tests.Editors
         private readonly EventAggregator _events = new EventAggregator();
         private readonly IModelProvider _models;
         private readonly MappingExecutorService _executor;
+        private readonly MockRuntimeMappingService _generator;
 
         public MappingEditorTests()
         {
             File.WriteAllText(_path,
                 "<BrivoViaMapping Name=\"m\"><Memory Size=\"8\" ViewColums=\"4\" ViewType=\"Byte\" />" +
                 "<Tags><Tag Name=\"Speed\" DataType=\"INT\" Offset=\"2\" ValueSource=\"Mapper\" /></Tags></BrivoViaMapping>");
-            var container = DeviceEditorTests.Compose(_events, typeof(ModelProvider), typeof(MappingExecutorService));
+            var container = DeviceEditorTests.Compose(_events, typeof(ModelProvider), typeof(MappingExecutorService), typeof(MockRuntimeMappingService));
             _models = container.GetExportedValue<IModelProvider>();
             _executor = container.GetExportedValue<MappingExecutorService>();
+            _generator = container.GetExportedValue<MockRuntimeMappingService>();
         }
 
         public void Dispose() => File.Delete(_path);
@@ -83,6 +87,41 @@ namespace BrivoVia.Tests.Editors
 
             _executor.UnRegisterMapping("m");
             Assert.Throws<KeyNotFoundException>(() => _executor.DataReceived("m", new byte[1]));
+        }
+
+        /// <summary>
+        /// The editors' generator of runtime mapping data sends a memory frame, then each
+        /// internal-memory tag's value read from the frame at its type's width, up to the
+        /// memory's last byte.
+        /// </summary>
+        [Fact]
+        public void GeneratedTagValuesAreReadAtTheWidthOfTheirType()
+        {
+            var xml = "<BrivoViaMapping Name=\"g\"><Memory Size=\"3\" /><Tags>" +
+                "<Tag Name=\"Level\" DataType=\"INT\" Offset=\"0\" ValueSource=\"InternalMemory\" />" +
+                "<Tag Name=\"Step\" DataType=\"SINT\" Offset=\"2\" ValueSource=\"InternalMemory\" /></Tags></BrivoViaMapping>";
+            File.WriteAllText(_path, xml);
+            var frames = new BlockingCollection<byte[]>();
+            var values = new BlockingCollection<string>();
+            _events.GetEvent<MappingEvent>().Subscribe(frame => frames.Add(frame.NewData), true);
+            _events.GetEvent<TagEvent>().Subscribe(value => values.Add(value.NewValue), true);
+            _executor.RegisterMapping("g", _models.LoadMapping(_path), "127.0.0.1", 61501, "pi");
+
+            _generator.RegisterMapping("g", xml);
+            try
+            {
+                Assert.True(frames.TryTake(out var data, 5000));
+                Assert.True(values.TryTake(out var level, 5000));
+                Assert.True(values.TryTake(out var step, 5000));
+                Assert.Equal((BitConverter.ToInt16(data, 0).ToString(), ((sbyte)data[2]).ToString()), (level, step));
+            }
+            finally
+            {
+                // The generator walks its mappings unguarded; it is left to reach its two-second
+                // pause between frames before the mapping goes.
+                Thread.Sleep(200);
+                _generator.UnRegisterMapping("g");
+            }
         }
     }
 }
