@@ -1503,8 +1503,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
         }
 
         /// <summary>
-        /// Project and BrivoVia blocks need the Core target. Fbrt and any other
-        /// value fall to the default case and throw.
+        /// Project and BrivoVia blocks need the Core target. Fbrt blocks, which run on the FBRT
+        /// runtime, and Module blocks are not supported by it; any other value throws.
         /// </summary>
         private bool IsFbSupported(FunctionBlockTypeSource entryType)
         {
@@ -1514,6 +1514,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 case FunctionBlockTypeSource.BrivoVia:
                     return Target == ApplicationBlockTarget.Core;
 
+                case FunctionBlockTypeSource.Fbrt:
                 case FunctionBlockTypeSource.Module:
                 case FunctionBlockTypeSource.Unknown:
                     return false;
