@@ -120,11 +120,11 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             switch (Behaviour)
             {
                 case ConnectorPointBehaviour.Movable:
+                    // Set before the X and Y writes, so they leave _beforeMove at the drag start
+                    // and every offset is added to that origin.
+                    _moving = true;
                     X = SnapService.SnapHorizontalValue(_beforeMove.X + x);
                     Y = SnapService.SnapVerticalValue(_beforeMove.Y + y);
-                    // Set after the X and Y writes, so on the first move event those writes still
-                    // update _beforeMove; from then on the origin is held.
-                    _moving = true;
                     pozitionChanged = true;
                     break;
                 // Marginal points move only horizontally and stay at or below MaxX; a move past
@@ -134,8 +134,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         int newPosition = SnapService.SnapHorizontalValue(_beforeMove.X + x);
                         if (newPosition <= MaxX)
                         {
-                            X = newPosition;
                             _moving = true;
+                            X = newPosition;
                             pozitionChanged = true;
                         }
                     }
@@ -145,8 +145,8 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
                         int newPosition = SnapService.SnapHorizontalValue(_beforeMove.X + x);
                         if (newPosition >= MinX)
                         {
-                            X = newPosition;
                             _moving = true;
+                            X = newPosition;
                             pozitionChanged = true;
                         }
                     }
