@@ -184,8 +184,9 @@ namespace BrivoVia.EditorsModule.ViewModels
         #region 
 
         /// <summary>
-        /// Reverse of FromMonitorType. ResetAllWatch has no case here: the command handler sends it
-        /// as an application-level request before reaching this, and a list carrying it throws.
+        /// Reverse of FromMonitorType. The command handler sends ResetAllWatch as an
+        /// application-level request before reaching this; a function block's list carrying it
+        /// clears the watches as that request does.
         /// </summary>
         private static MonitorType FromMonitorRequestType(MonitorRequestType requestType)
         {
@@ -203,6 +204,8 @@ namespace BrivoVia.EditorsModule.ViewModels
                     return MonitorType.RemoveForce;
                 case MonitorRequestType.ValueReceived:
                     return MonitorType.Read;
+                case MonitorRequestType.ResetAllWatch:
+                    return MonitorType.ClearAll;
                 default:
                     throw new ArgumentOutOfRangeException(@"requestType");
             }
