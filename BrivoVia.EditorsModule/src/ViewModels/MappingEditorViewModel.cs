@@ -476,7 +476,8 @@ namespace BrivoVia.EditorsModule.ViewModels
         private void CheckTagMapping(TagViewModel tag)
         {
             //check mapping error
-            var length = (ulong)tag.ArraySize * (ulong)tag.DataType.SizeOf();
+            // As in UpdateTagsLayout, an ArraySize of 0 or less counts as a single element.
+            var length = (ulong)Math.Max(tag.ArraySize, 1) * (ulong)tag.DataType.SizeOf();
             // Offset is converted to long before adding the byte length, then the sum is compared
             // as unsigned. Example: offset 10, ArraySize 2, 4-byte type gives 10 + 8 = 18, so with
             // a memory size of 16 the tag is flagged.
