@@ -22,7 +22,7 @@ namespace BrivoVia.EditorsModule.ModelProperties
                 var propertyModels = new List<IPropertyModel>
                 {
                     new CustomPropertyModel(deviceAppVm,props["AppName"] ,"Name", "Definition","App name"){CustomIsValueReadOnly = true},
-                    new CustomPropertyModel(deviceAppVm,props["Comment"] ,"Target", "Definition","Application block target runtime"){CustomIsValueReadOnly = deviceAppVm.ReadOnly},
+                    new CustomPropertyModel(deviceAppVm,props["Comment"] ,"Comment", "Definition","Short app description"){CustomIsValueReadOnly = deviceAppVm.ReadOnly},
                     new CustomPropertyModel(deviceAppVm,props["Target"] ,"Target", "Definition","App target"){CustomIsValueReadOnly = true},
                     new CustomPropertyModel(deviceAppVm,props["Enabled"] ,"Enabled", "Definition","When disabled applications will not run on device"){CustomIsValueReadOnly = deviceAppVm.ReadOnly}
                 };
