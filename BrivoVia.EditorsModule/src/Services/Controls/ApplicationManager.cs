@@ -265,8 +265,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
         /// <summary>
         /// Replays the top redo entry. Each case pops its own typed stack, so the order of the
-        /// event stack and the typed stacks must match exactly. Any exception is swallowed, and the
-        /// event has already been popped by then, so a failed step is dropped from the history.
+        /// event stack and the typed stacks must match exactly. A step that throws has already
+        /// popped its event, so the stacks no longer match: the application's history is dropped
+        /// and the failure reported.
         /// </summary>
         private void OnRedo1()
         {
@@ -308,7 +309,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             catch (System.Exception e)
             {
-
+                UndoRedoAction.RemoveAll(item => item.AppID == AppId);
+                OutputMessage.PostOutputMessage($"Redo failed, the undo history is cleared: {e.Message}",
+                    new int?(0), 0, OutputWindowMessageType.Error, OutputWindowSourceType.Project);
             }
 
         }
@@ -318,10 +321,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
             _RedoAction.UndoStackEvent.Push(UndoRedoEventType.RemoveConnector);
             var _Connector = _RedoAction.ConnectorsRedoStack.Pop();
 
-            // Matches on Source alone, so every connector starting at the same endpoint is
-            // removed. This covers fan-out siblings and the instance that was re-created, which is
-            // a different object from the one on the stack.
-            Connectors.RemoveAll(entry => entry.Source == _Connector.Source);
+            // Matches on Source and Destination, so the instance that was re-created, a different
+            // object from the one on the stack, is removed and its fan-out siblings stay.
+            Connectors.RemoveAll(entry => entry.Source == _Connector.Source && entry.Destination == _Connector.Destination);
             _Connector.DeInitialize();
             //refresh conncted flag
             var allEps = new List<string>();
@@ -433,7 +435,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
         #region UnDo
         /// <summary>
         /// Mirror of OnRedo1: pops the top undo event, reverts it and pushes onto the redo stacks.
-        /// Exceptions are swallowed the same way.
+        /// A step that throws drops the history the same way.
         /// </summary>
         private void OnUndo1()
         {
@@ -474,7 +476,9 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
             catch (System.Exception e)
             {
-
+                UndoRedoAction.RemoveAll(item => item.AppID == AppId);
+                OutputMessage.PostOutputMessage($"Undo failed, the undo history is cleared: {e.Message}",
+                    new int?(0), 0, OutputWindowMessageType.Error, OutputWindowSourceType.Project);
             }
 
         }
@@ -507,9 +511,8 @@ namespace BrivoVia.EditorsModule.Services.Controls
             _UndoAction.RedoStackEvent.Push(UndoRedoEventType.AddConnector);
             var _Connector = _UndoAction.ConnectorsUndoStack.Pop();
 
-            // Removes by Source, so all connectors sharing that source endpoint go, not only the
-            // one that was added.
-            Connectors.RemoveAll(entry => entry.Source == _Connector.Source);
+            // Removes by Source and Destination, so connectors sharing that source endpoint stay.
+            Connectors.RemoveAll(entry => entry.Source == _Connector.Source && entry.Destination == _Connector.Destination);
 
             _Connector.DeInitialize();
             //refresh conncted flag
@@ -687,8 +690,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
                     var oldName = aep.FunctionBlockOldName;
                     // The trailing dot limits matches to a name prefix. For example, "FB1." does
-                    // not match "FB10.IN". Contains is still used, though, so "XFB1.IN" would be
-                    // rewritten too.
+                    // not match "FB10.IN", and StartsWith leaves "XFB1.IN" alone.
                     oldName = oldName + ".";
                     var newName = aep.FunctionBlockDesiredName;
                     newName = newName + ".";
@@ -696,17 +698,17 @@ namespace BrivoVia.EditorsModule.Services.Controls
 
                     foreach (var connector in Connectors)
                     {
-                        if (connector.Source != null)
+                        if (connector.Source != null && connector.Source.StartsWith(oldName))
                         {
                             connector.Source = connector.Source.Replace(oldName, newName);
                         }
-                        if (connector.Destination != null)
+                        if (connector.Destination != null && connector.Destination.StartsWith(oldName))
                         {
                             connector.Destination = connector.Destination.Replace(oldName, newName);
                         }                        
                     }
                     // ToList takes a snapshot because qualified names change inside the loop.
-                    foreach (var ep in EndPoints.ToList().Where(ep => ep.QualifiedName.Contains(oldName)))
+                    foreach (var ep in EndPoints.ToList().Where(ep => ep.QualifiedName.StartsWith(oldName)))
                     {
                         _endPointsDictionary.Remove(ep.QualifiedName);
                         ep.QualifiedName = ep.QualifiedName.Replace(oldName, newName);
@@ -931,8 +933,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             _functionBlocks.Add(appElement);
 
             var undoAction = appElement;
-            // Adding a block records it for undo. Nothing clears the redo stacks here, so older
-            // redo entries survive a new action.
+            // Adding a block records it for undo; a new action clears the redo stacks.
             if (!UndoRedoAction.Any(x => x.AppID == AppId))
             {
                 UndoRedoAction.Add(new UndoRedoItems() { AppID = AppId });
@@ -940,6 +941,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
             _UndoAction.FunctionBlockUndoStack.Push(undoAction);
             _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddFunctionBlock);
+            _UndoAction.ClearRedo();
 
         }
 
@@ -1016,6 +1018,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);
             _UndoAction.IoBlockUndoStack.Push(appElement);
             _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddIoBlock);
+            _UndoAction.ClearRedo();
         }
 
         private void EnterToolModeHandler(ToolEventInfo tei)
@@ -1065,6 +1068,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);                
             _UndoAction.ConnectorsUndoStack.Push(_editedConnector);
             _UndoAction.UndoStackEvent.Push(UndoRedoEventType.AddConnector);
+            _UndoAction.ClearRedo();
 
         }
 
@@ -1920,19 +1924,19 @@ namespace BrivoVia.EditorsModule.Services.Controls
         }
 
         /// <summary>
-        /// Connectors are matched on the exact qualified name. Endpoints, however, are matched by
-        /// substring, so "FB1.IN" also renames "FB1.IN2".
+        /// Connectors and endpoints are matched on the exact qualified name, so "FB1.IN" leaves
+        /// "FB1.IN2" alone, also at the other end of a connector.
         /// </summary>
         private void UpdateConnectorsAfterRenaming(string oldName, string newName)
         {
             foreach (var con in Connectors.Where(con => con.Source == oldName || con.Destination == oldName))
             {
                 con._loading = true;
-                if (con.Source != null)
+                if (con.Source == oldName)
                 {
                     con.Source = con.Source.Replace(oldName, newName);
                 }
-                if (con.Destination != null)
+                if (con.Destination == oldName)
                 {
                     con.Destination = con.Destination.Replace(oldName, newName);
                 }
@@ -2102,6 +2106,10 @@ namespace BrivoVia.EditorsModule.Services.Controls
             }
 
             UndoRedoItems _UndoAction = UndoRedoAction.FirstOrDefault(item => item.AppID == AppId);            
+            if (selectedConnectors.Count > 0 || elementsToRemove.Count > 0)
+            {
+                _UndoAction.ClearRedo();
+            }
 
             // Each removed item gets its own undo event. Connectors are pushed first, so undo
             // restores blocks before their connectors. No endpoint snapshot is pushed here.

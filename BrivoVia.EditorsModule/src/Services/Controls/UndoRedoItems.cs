@@ -66,5 +66,17 @@ namespace BrivoVia.EditorsModule.Services.Controls
             EndPointUndoStack = new Stack<ObservableCollection<ApplicationBlockEndPointVm>>();
             EndPointRedoStack = new Stack<ObservableCollection<ApplicationBlockEndPointVm>>();
         }
+
+        /// <summary>
+        /// A new action makes the undone steps stale, so every redo stack is emptied.
+        /// </summary>
+        public void ClearRedo()
+        {
+            FunctionBlockRedoStack.Clear();
+            RedoStackEvent.Clear();
+            IoBlockRedoStack.Clear();
+            ConnectorsRedoStack.Clear();
+            EndPointRedoStack.Clear();
+        }
     }
 }
