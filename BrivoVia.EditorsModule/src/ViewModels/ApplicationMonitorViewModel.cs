@@ -123,17 +123,17 @@ namespace BrivoVia.EditorsModule.ViewModels
         }
 
         /// <summary>
-        /// Replies for a different application or an unknown function block stop the whole loop
-        /// with return, not just that entry, so later replies in the same list are dropped.
+        /// Replies for a different application or an unknown function block are skipped; later
+        /// replies in the same list are still handled.
         /// </summary>
         private void MonitoringEventHandler(List<MonitoringResponse> responses)
         {
             foreach (var response in responses)
             {
-                if (response.ApplicationName != SerializationId) return;
+                if (response.ApplicationName != SerializationId) continue;
                 var fb = ApplicationBlock.FunctionBlocks.FirstOrDefault
                     (entry => entry.Name == response.FunctionBlockName);
-                if (fb == null) return;
+                if (fb == null) continue;
 
                 EventAggregator.GetEvent<InterfaceMonitorResponse>().Publish(new InterfaceMonitorInfo
                     {
