@@ -145,6 +145,10 @@ namespace BrivoVia.EditorsModule.Services.Controls
         /// </summary>
         public void Reset()
         {
+            foreach (var state in States)
+            {
+                state.EntryActions.UnregisterCommands();
+            }
             States.Clear();
             Transitions.Clear();
             Connectors.Clear();
@@ -189,6 +193,7 @@ namespace BrivoVia.EditorsModule.Services.Controls
             // Anchors attached to the state are released before the state disappears from the
             // collection.
             state.AnchorsManager.DisconnectAll();
+            state.EntryActions.UnregisterCommands();
 
             States.Remove(state);
             _selection.Remove(state.Id);

@@ -39,6 +39,12 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
         [Import]
         ExportFactory<StateActionVm>  StateActionFactory{ get; set; }
 
+        private readonly FunctionBlockCommandsProxy _fbCommands;
+        private readonly DelegateCommand<StateActionsVm> _addActionCommand;
+        private readonly DelegateCommand<StateActionVm> _deleteActionCommand;
+        private readonly DelegateCommand<StateActionVm> _actionUpCommand;
+        private readonly DelegateCommand<StateActionVm> _actionDownCommand;
+
         [ImportingConstructor]
         public StateActionsVm(
             FunctionBlockCommandsProxy fbCommands
@@ -48,13 +54,29 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             Actions = new ObservableCollection<StateActionVm>();
 
             // These are shared composite commands, so every instance receives each execution. Each
-            // handler ignores commands meant for other states.
-            fbCommands.AddAction.RegisterCommand(new DelegateCommand<StateActionsVm>(AddActionHandler));
-            fbCommands.DeleteAction.RegisterCommand(new DelegateCommand<StateActionVm>(DeleteActionHandler));
-            fbCommands.ActionUp.RegisterCommand(new DelegateCommand<StateActionVm>(ActionUpHandler));
-            fbCommands.ActionDown.RegisterCommand(new DelegateCommand<StateActionVm>(ActionDownHandler));
+            // handler ignores commands meant for other states; UnregisterCommands releases them.
+            _fbCommands = fbCommands;
+            _addActionCommand = new DelegateCommand<StateActionsVm>(AddActionHandler);
+            _deleteActionCommand = new DelegateCommand<StateActionVm>(DeleteActionHandler);
+            _actionUpCommand = new DelegateCommand<StateActionVm>(ActionUpHandler);
+            _actionDownCommand = new DelegateCommand<StateActionVm>(ActionDownHandler);
+            fbCommands.AddAction.RegisterCommand(_addActionCommand);
+            fbCommands.DeleteAction.RegisterCommand(_deleteActionCommand);
+            fbCommands.ActionUp.RegisterCommand(_actionUpCommand);
+            fbCommands.ActionDown.RegisterCommand(_actionDownCommand);
 
 
+        }
+
+        /// <summary>
+        /// Called when the state goes: its editor closes, it is deleted or the editor reloads.
+        /// </summary>
+        public void UnregisterCommands()
+        {
+            _fbCommands.AddAction.UnregisterCommand(_addActionCommand);
+            _fbCommands.DeleteAction.UnregisterCommand(_deleteActionCommand);
+            _fbCommands.ActionUp.UnregisterCommand(_actionUpCommand);
+            _fbCommands.ActionDown.UnregisterCommand(_actionDownCommand);
         }
 
         private void ActionUpHandler(StateActionVm obj)

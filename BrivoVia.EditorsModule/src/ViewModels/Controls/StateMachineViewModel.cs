@@ -108,6 +108,10 @@ namespace BrivoVia.EditorsModule.ViewModels.Controls
             FunctionBlockCommands.DisconnectState.UnregisterCommand(_disconnectStateCommand);
             FunctionBlockCommands.AddTransition.UnregisterCommand(_addTransitionCommand);
             FunctionBlockCommands.DisconnectTransition.UnregisterCommand(_disconnectTransitionCommand);
+            foreach (var state in States)
+            {
+                state.EntryActions.UnregisterCommands();
+            }
         }
 
         private void RegisterForEvents()
