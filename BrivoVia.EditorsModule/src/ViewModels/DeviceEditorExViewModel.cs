@@ -128,7 +128,8 @@ namespace BrivoVia.EditorsModule.ViewModels
             if (DeviceVm.NavigationService.CanGoBack)
                 DeviceVm.NavigationService.GoBack();
             // Home always makes the device page primary, even when there was nothing to go back
-            // to.
+            // to; the page it leaves is turned off, so only one page is active.
+            _primaryPage.IsActive = false;
             _primaryPage = DeviceVm;
             HasSelection = _primaryPage.HasSelection;
             _primaryPage.IsActive = true;
@@ -159,6 +160,7 @@ namespace BrivoVia.EditorsModule.ViewModels
                     return;
                 }
 
+                _primaryPage.IsActive = false;
                 _primaryPage = DeviceVm;
                 HasSelection = _primaryPage.HasSelection;
                 _primaryPage.IsActive = true;
