@@ -34,8 +34,9 @@ namespace BrivoVia.EditorsModule.Services
             var data = BrivoViaMapping.Deserialize(mapping);
             if(data == null)return;
             // Add throws if the name is already registered, and that happens before the request is
-            // published.
-            _mappings.Add(name,data);
+            // published. The generator thread copies the mappings under the same lock.
+            lock (_mappings)
+                _mappings.Add(name,data);
             var message = new Infrastructure.Types.MapMonitorService.MappingRequest
             {
                 MapRequestType = Infrastructure.Types.MapMonitorService.MapRequestType.UpdateTags,
@@ -67,8 +68,11 @@ namespace BrivoVia.EditorsModule.Services
             var data = BrivoViaMapping.Deserialize(mapping);
             if(data == null)return;
             // Only replaces mappings that already exist and never adds one.
-            if(!_mappings.ContainsKey(name))return;
-            _mappings[name] = data;
+            lock (_mappings)
+            {
+                if(!_mappings.ContainsKey(name))return;
+                _mappings[name] = data;
+            }
         }
 
         public void GenerateData()
@@ -78,9 +82,12 @@ namespace BrivoVia.EditorsModule.Services
             var random = new Random(12345);
             while (_serviceRunning)
             {
-                // _mappings is also changed from caller threads, so a register or unregister
-                // during this loop can make the enumeration throw.
-                foreach (var keyValuePair in _mappings)
+                // _mappings is also changed from caller threads, so the loop runs over a copy taken
+                // under the lock.
+                List<KeyValuePair<string, BrivoViaMapping>> mappings;
+                lock (_mappings)
+                    mappings = _mappings.ToList();
+                foreach (var keyValuePair in mappings)
                 {
                     // The memory size string must parse as an unsigned number; for example, "16"
                     // gives a 16-byte buffer.
@@ -162,7 +169,8 @@ namespace BrivoVia.EditorsModule.Services
 
         public void UnRegisterMapping(string name)
         {
-            _mappings.Remove(name);
+            lock (_mappings)
+                _mappings.Remove(name);
             // The loop sees the cleared flag only after its current sleep, so it can still publish
             // for one more round.
             if(_mappings.Count == 0)
