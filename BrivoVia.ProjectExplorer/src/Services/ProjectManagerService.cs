@@ -912,11 +912,12 @@ namespace BrivoVia.ProjectExplorer.Services
 
             string desriredNameOnlyfn = Path.GetFileNameWithoutExtension(filePath);
             string onlyfn = Path.GetFileNameWithoutExtension(fileName);
-            // If importing a function block forced a numbered name, references in the application
-            // block are retargeted to that name before it is saved.
+            // If importing a function block or data map forced a numbered name, references in the
+            // application block are retargeted to that name before it is saved.
             if (onlyfn != desriredNameOnlyfn)
             {
                 (from x in appmodel.FunctionBlocks where x.Path == desiredName select x).ToList().ForEach(x => { x.Path = Path.GetFileName(fileName); });
+                (from x in appmodel.IOBlocks where x.Path == desiredName select x).ToList().ForEach(x => { x.Path = Path.GetFileName(fileName); });
             }
             AddProjectBasicElements(parent, type, false, filePath, desiredName);
         }
@@ -1571,12 +1572,13 @@ namespace BrivoVia.ProjectExplorer.Services
         public bool RenameProjectElement(ProjectElementType type, string filePath, string value, ref string outPath)
         {
             string parentName = SelectParentName(type);
-            // The parent folder is found by name under Project Library or under its Scripts
-            // folder (function blocks, Lua libraries); types whose folder sits elsewhere yield no
-            // parent and false.
+            // The parent folder is found by name under Project Library, under its Scripts folder
+            // (function blocks, Lua libraries) or under the root (run environments); types without
+            // such a folder yield no parent and false.
             var projectlibrary = _rootItem.ChildItems.FirstOrDefault(item => item.Name == ProgramF);
             var parent = projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == parentName)
-                ?? projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == ScriptsF)?.ChildItems.FirstOrDefault(item => item.Name == parentName);
+                ?? projectlibrary?.ChildItems.FirstOrDefault(item => item.Name == ScriptsF)?.ChildItems.FirstOrDefault(item => item.Name == parentName)
+                ?? _rootItem.ChildItems.FirstOrDefault(item => item.Name == parentName);
 
             if (parent == null)
                 return false;

@@ -95,8 +95,8 @@ namespace BrivoVia.Tests.Projects
 
         /// <summary>
         /// New elements (a data map, a run environment) come from the shipped templates, a name the
-        /// project already holds gets a number, and renames (from the tree, and from an editor for a Lua library under Scripts)
-        /// move the files; each change, and a comment given to an element that had none, is saved
+        /// project already holds gets a number, and renames (from the tree, and from an editor for a Lua library under Scripts
+        /// and a run environment) move the files; each change, and a comment given to an element that had none, is saved
         /// in the project file.
         /// </summary>
         [Fact]
@@ -113,6 +113,9 @@ namespace BrivoVia.Tests.Projects
             string luaPath = Node("Project Library", "Scripts", "Lua Libraries", "Helpers").FilePath;
             string newLuaPath = null;
             Assert.True(_manager.RenameProjectElement(ProjectElementType.LuaLibrary, luaPath, "Tools", ref newLuaPath));
+            string testPath = Node("System Builder", "Test").FilePath;
+            string newTestPath = null;
+            Assert.True(_manager.RenameProjectElement(ProjectElementType.RunEnvironment, testPath, "Trial", ref newTestPath));
 
             var saved = BrivoViaProject.LoadFromFile(file);
             Assert.Equal(new[] { "Tank", "DataMap", "DataMap_1" }, saved.DataMaps.Select(map => map.ProjectElement.Name));
@@ -125,6 +128,7 @@ namespace BrivoVia.Tests.Projects
             Assert.Equal("Tools", saved.LuaLibraries.Single().ProjectElement.Name);
             Assert.Equal(Path.Combine(_root, "Plant", "Lua Libraries", "Tools.lua"), newLuaPath);
             Assert.Equal(newLuaPath, Node("Project Library", "Scripts", "Lua Libraries", "Tools").FilePath);
+            Assert.Contains(Path.Combine("System Builder", "Trial.fze"), saved.RunEnvironments.Select(env => env.ProjectElement.Path));
         }
 
         /// <summary>
