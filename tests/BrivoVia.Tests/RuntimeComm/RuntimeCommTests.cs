@@ -23,6 +23,7 @@ using BrivoVia.Infrastructure.Types.Output;
 using BrivoVia.Infrastructure.Types.Runtime;
 using BrivoVia.RuntimeComm.Exceptions;
 using BrivoVia.Tests.Deploy;
+using Prism.Events;
 using Xunit;
 using AppCommands = BrivoVia.ProjectCommands.Commands.Commands;
 
@@ -110,6 +111,42 @@ namespace BrivoVia.Tests.RuntimeComm
             // own output follows the transfer.
             Assert.DoesNotContain(_f.Output.SkipWhile(m => m.SourceType != OutputWindowSourceType.Deploy),
                 m => m.MessageType == OutputWindowMessageType.Error && m.SourceType == OutputWindowSourceType.Start);
+        }
+
+        /// <summary>
+        /// A start whose launch is cancelled (here in the build the launch runs first) is cancelled
+        /// too: no application is started.
+        /// </summary>
+        [Fact]
+        public async Task ACancelledLaunchCancelsTheStart()
+        {
+            using var session = _f.Device("BrivoVia", "Pump");
+            var cancelled = false;
+            var started = false;
+            var sourceEvent = _f.Events.GetEvent<OutputWindowSourceChangedEvent>();
+            var cancel = sourceEvent.Subscribe(source =>
+            {
+                if (source == OutputWindowSourceType.Build && !cancelled)
+                {
+                    cancelled = true;
+                    AppCommands.CancelOperation.Execute(null);
+                }
+            }, ThreadOption.PublisherThread, true);
+            var statusEvent = _f.Events.GetEvent<AppBlockStatusChangedEvent>();
+            // The launch's kill publishes the status of the apps it stops before the build.
+            var status = statusEvent.Subscribe(_ => started |= cancelled, ThreadOption.PublisherThread, true);
+            try
+            {
+                await AppCommands.Start.ExecuteAsync();
+            }
+            finally
+            {
+                sourceEvent.Unsubscribe(cancel);
+                statusEvent.Unsubscribe(status);
+            }
+
+            Assert.True(cancelled);
+            Assert.False(started);
         }
 
         /// <summary>
@@ -294,6 +331,49 @@ namespace BrivoVia.Tests.RuntimeComm
             listener.Stop();
 
             Assert.False(provider.Connected);
+        }
+
+        /// <summary>
+        /// A reply whose header comes in two reads is read whole, with its data.
+        /// </summary>
+        [Fact]
+        public async Task AHeaderInTwoReadsIsReadWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            // The mapping connection goes to the runtime's port + 2.
+            var detail = new RuntimeDetail { Ip = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port - 2, DeviceName = "Split", RuntimeName = "App" };
+            var received = _f.Next<RawMappingResponseReceivedEvent, RawAsyncResponse>(r => r.RuntimeDetail.DeviceName == "Split");
+            var accepted = listener.AcceptTcpClientAsync();
+            _f.Dependency.Resolve<IAsyncSocketCommProvider<MappingCommHandler>>().Connect(detail);
+            var header = new byte[] { 0x50, 0, 12, 0, 0x31, 0, 0, 0, 0, 0, 0, 1, 1, 0 };
+            using (var client = await accepted)
+            {
+                client.GetStream().Write(header, 0, 5);
+                await Task.Delay(200);
+                client.GetStream().Write(header, 5, 9);
+                client.GetStream().Write(new byte[] { 7, 8 });
+                Assert.Equal(header, (await received).HeaderBytes);
+                Assert.Equal(new byte[] { 7, 8 }, (await received).DataBytes);
+            }
+            listener.Stop();
+        }
+
+        /// <summary>
+        /// An IEC 61499 request sent without waiting leaves its reply unread; the next request that
+        /// waits gets its own reply.
+        /// </summary>
+        [Fact]
+        public void ARequestThatWaitsGetsItsOwnReply()
+        {
+            using var session = _f.Session("win64", "UserInterface", "Panel");
+            var provider = _f.Dependency.Resolve<ICommServiceProvider>();
+            Assert.Null(provider.Connect(session.Detail));
+
+            Assert.Null(provider.SendRequest("", "<Request ID=\"1\" Action=\"START\" />", false));
+
+            Assert.Equal("<Response ID=\"2\" />", provider.SendRequest("", "<Request ID=\"2\" Action=\"START\" />", true));
+            provider.Disconnect();
         }
 
         private void Publish(MonitoringRequest request)

@@ -351,6 +351,19 @@ namespace BrivoVia.RuntimeComm.Services.Communication
                     _socket2Runtime.Close();
                     return;
                 }
+                //A header that comes in several reads is read whole before it is parsed.
+                if (receiveAsyncState.RemainingDataLength == 0)
+                {
+                    receiveAsyncState.HeaderOffset += totalBytesReceived;
+                    if (receiveAsyncState.HeaderOffset < ActualHeaderSize)
+                    {
+                        iSocket.BeginReceive(receiveAsyncState.HeaderBuffer, receiveAsyncState.HeaderOffset,
+                            ActualHeaderSize - receiveAsyncState.HeaderOffset, SocketFlags.None, ReceiveCallBack, receiveAsyncState);
+                        return;
+                    }
+                    totalBytesReceived = receiveAsyncState.HeaderOffset;
+                    receiveAsyncState.HeaderOffset = 0;
+                }
                 //Validate Start tag
                 ValidateStartTag(receiveAsyncState.HeaderBuffer);
 

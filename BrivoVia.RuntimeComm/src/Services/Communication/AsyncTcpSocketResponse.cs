@@ -21,6 +21,10 @@ namespace BrivoVia.RuntimeComm.Services.Communication
         public int MessageSize;
         public int DataOffset;
         public int RemainingDataLength;
+        /// <summary>
+        /// The header bytes read so far when a header comes in several reads.
+        /// </summary>
+        public int HeaderOffset;
 
         public IAsyncTcpSocket ReadSocket;
     }

@@ -31,6 +31,8 @@ namespace BrivoVia.RuntimeComm.Services.Communication
     private BinaryReader _socket2ForteInputStream;
     private readonly IMessageService _messageService;
     private const int Asn1TagIecString = 0x50;
+    // Replies of the requests sent without waiting that are still in the stream.
+    private int _unreadResponses;
 
     public bool Connected => _socket2Forte != null && _socket2Forte.Connected;
     public RuntimeDetail RuntimeDetail { get; private set; }
@@ -81,6 +83,7 @@ namespace BrivoVia.RuntimeComm.Services.Communication
       _socket2ForteStream = _socket2Forte.GetStream();
       _socket2ForteOutputStream = new BinaryWriter(_socket2ForteStream);
       _socket2ForteInputStream = new BinaryReader(_socket2ForteStream);
+      _unreadResponses = 0;
     }
 
     public void Disconnect()
@@ -128,8 +131,13 @@ namespace BrivoVia.RuntimeComm.Services.Communication
           return string.Format(Commands.Default.Error_RequestSendingFailed, ex.GetType(), ex.Message);
         }
 
-        // Without waiting, any reply stays in the stream for the next reader.
-        if (!waitResponse) return null;
+        // Without waiting, the reply stays in the stream; it is counted, and the next request that
+        // waits reads past it to its own reply.
+        if (!waitResponse)
+        {
+          _unreadResponses++;
+          return null;
+        }
 
         // Read answer
         try
@@ -138,26 +146,32 @@ namespace BrivoVia.RuntimeComm.Services.Communication
           var reponsestopWatch = Stopwatch.StartNew();
           var timer = new Stopwatch();
           timer.Start();
+          string result;
+          // The replies left unread before this request come first and are read past.
+          var unreadResponses = _unreadResponses;
+          _unreadResponses = 0;
           do
           {
-          } while (!(_socket2ForteStream.DataAvailable) && timer.ElapsedMilliseconds < 5000);
-          string result;
-          if (_socket2ForteStream.DataAvailable)
-          {
-            // Skips the tag byte of the reply without checking it.
-            _socket2ForteInputStream.ReadByte();
-            var marshalled = _socket2ForteInputStream.ReadBytes(2);
-            var messageSize =
-              BitConverter.ToInt16(new[] { marshalled[1], marshalled[0]}, 0);
-            result = Encoding.GetEncoding(1252).GetString(_socket2ForteInputStream.ReadBytes(messageSize));
-          }
-          else
-          {
-            // Drops the connection when no reply comes within five seconds, then reports this
-            // through the read-failure text.
-            Disconnect();
-            throw new InvalidOperationException("Data not available to read in socket");
-          }
+            do
+            {
+            } while (!(_socket2ForteStream.DataAvailable) && timer.ElapsedMilliseconds < 5000);
+            if (_socket2ForteStream.DataAvailable)
+            {
+              // Skips the tag byte of the reply without checking it.
+              _socket2ForteInputStream.ReadByte();
+              var marshalled = _socket2ForteInputStream.ReadBytes(2);
+              var messageSize =
+                BitConverter.ToInt16(new[] { marshalled[1], marshalled[0]}, 0);
+              result = Encoding.GetEncoding(1252).GetString(_socket2ForteInputStream.ReadBytes(messageSize));
+            }
+            else
+            {
+              // Drops the connection when no reply comes within five seconds, then reports this
+              // through the read-failure text.
+              Disconnect();
+              throw new InvalidOperationException("Data not available to read in socket");
+            }
+          } while (unreadResponses-- > 0);
 
           // average time between request and response
           _avgtime = (_avgtime + reponsestopWatch.ElapsedMilliseconds)/2;

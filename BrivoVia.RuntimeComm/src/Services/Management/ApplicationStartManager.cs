@@ -156,9 +156,9 @@ namespace BrivoVia.RuntimeComm.Services.Management
         }
 
         /// <summary>
-        /// If no launch exists, the launch command runs first. A cancelled launch returns without
-        /// an error. If the launch that ran here still does not exist afterwards, a StartException
-        /// aborts the start.
+        /// If no launch exists, the launch command runs first. A cancelled launch cancels the start
+        /// without an error. If the launch that ran here still does not exist afterwards, a
+        /// StartException aborts the start.
         /// </summary>
         private async Task ValidateLaunch()
         {
@@ -172,9 +172,9 @@ namespace BrivoVia.RuntimeComm.Services.Management
 
             // A cancelled launch is checked before the existence check, so cancelling never raises
             // launch_failed.
-            if (_dependency.Resolve<IAppLauncher>().LaunchCancel)
+            if (launchRequired && _dependency.Resolve<IAppLauncher>().LaunchCancel)
             {
-                return;
+                throw new OperationCanceledException();
             }
 
             if (launchRequired && !_dependency.Resolve<IAppLauncher>().LaunchExists)
