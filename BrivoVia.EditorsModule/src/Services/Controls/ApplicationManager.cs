@@ -1934,11 +1934,11 @@ namespace BrivoVia.EditorsModule.Services.Controls
                 con._loading = true;
                 if (con.Source == oldName)
                 {
-                    con.Source = con.Source.Replace(oldName, newName);
+                    con.Source = newName;
                 }
                 if (con.Destination == oldName)
                 {
-                    con.Destination = con.Destination.Replace(oldName, newName);
+                    con.Destination = newName;
                 }
                 con._loading = false;
             }
