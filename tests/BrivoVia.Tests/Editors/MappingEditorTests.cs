@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using BrivoVia.Editors.Infrastructure.MappingDefinition;
 using BrivoVia.EditorsModule.Events;
 using BrivoVia.EditorsModule.Services;
@@ -117,9 +116,6 @@ namespace BrivoVia.Tests.Editors
             }
             finally
             {
-                // The generator walks its mappings unguarded; it is left to reach its two-second
-                // pause between frames before the mapping goes.
-                Thread.Sleep(200);
                 _generator.UnRegisterMapping("g");
             }
         }
